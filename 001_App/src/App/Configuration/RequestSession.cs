@@ -1,0 +1,768 @@
+using System;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using App.Native;
+using App.Resources;
+
+namespace App.Configuration
+{
+
+    /// <summary>
+    /// Proxies a request to an upstream server
+    /// </summary>
+    internal sealed class RequestSession
+    {
+        /// <summary>
+        /// State kept while the request body is read
+        /// </summary>
+        struct PendingState
+        {
+            public LocationRule Endpoint;
+            public string Method;
+            public string Path;
+            public byte[] Preamble;
+            public string Host;
+            public int EndpointIndex;
+            public NameValueCollection Headers;
+            public string StatusLine;
+            public byte[] HeaderBytes;
+        }
+
+        #region Private variables
+
+        private readonly SiteConfig parent;
+
+        // count of response body bytes still to be forwarded, -1 if unknown
+        private int zaLocalSpoofTimeout = -1;
+
+        // source http stream from web browser
+        private global::FileServer.NativeBuffer clStm;
+        // source sock from web browser
+        private global::FileServer.IoChannel clSock;
+        // connection to the upstream server
+        private Connector proxyClientObj;
+        // write queue towards the web browser
+        private global::FileServer.WriteQueue readerSrc;
+
+        // indicates that the response headers have been processed
+        private bool HTTPRD;
+        // caches the response received so far
+        private byte[] bodyBytes;
+
+        // response was malformed or could not be forwarded
+        private bool HTTPMALFORMED;
+        // response uses chunked transfer encoding
+        private bool chunked;
+        private int cleanupRef;
+
+        // indicates if cleanup has been done
+        private bool clean;
+        // indicates that the upstream connection is closing
+        private bool closing;
+
+        #endregion
+
+        /// <summary>
+        /// Default constructor
+        /// </summary>
+        public RequestSession(SiteConfig p)
+        {
+            parent = p;
+        }
+
+        /// <summary>
+        /// Destructor
+        /// </summary>
+        ~RequestSession()
+        {
+            if (!clean)
+            {
+                try
+                {
+                    Cleanup((clStm != null) && clStm.released);
+                }
+                catch (Exception ex)
+                {
+                    LogMessage(string.Format(StringDecoder.KG(), ex));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Begin processing
+        /// </summary>
+        public unsafe void BeginRequest(global::FileServer.IoChannel s, global::FileServer.NativeBuffer t, global::FileServer.PooledContext context, LocationRule config)
+        {
+
+            // store references on objects & streams
+            clSock = s;
+
+            if (context.Query.Length < parent.BasePath().Length)
+            {
+
+                s.Release();
+                t.Free();
+
+            }
+            else
+            {
+                if (config.Tags == null)
+                {
+
+                    t.Free();
+                    s.Release();
+
+                }
+                else
+                {
+
+                    readerSrc = new global::FileServer.WriteQueue(s, OnQueueDrained);
+
+                    clStm = t;
+
+                    var ipremote = PlatformNative.UintToIPv4String(s.WriteMask());
+                    if (s.WriteSize() != 80)
+                    {
+                        ipremote = string.Format(StringDecoder.Kg(), ipremote, s.WriteSize());
+                    }
+
+                    var coll = RecordBuffer.ReadParams(t.GetHandle());
+                    byte[] ra = null;
+                    int server_num = -1;
+
+                    if (!String.IsNullOrEmpty(config.Label) && config.Policy == j.B && coll.AllKeys.Contains(config.Label))
+                    {
+                        string val = coll.Get(config.Label);
+                        if (!string.IsNullOrEmpty(val))
+                        {
+                            if (!int.TryParse(val, out server_num))
+                            {
+                                server_num = val.GetHashCode();
+                            }
+
+                            if (server_num != -1)
+                            {
+                                server_num = Math.Abs(server_num);
+                            }
+                        }
+
+                    }
+
+                    if (server_num == -1 && config.Policy == j.a)
+                    {
+                        server_num = (int)s.ReadMask();
+                        if (server_num < 0)
+                        {
+                            server_num = Math.Abs(server_num);
+                        }
+                    }
+
+                    if (server_num != -1)
+                    {
+                        server_num = server_num % config.Tags.Length;
+                    }
+
+                    // Read request bodies completely before connecting
+                    if (context.reusable || context.Id == StringDecoder.hL() || context.Id == StringDecoder.hl())
+                    {
+                        ra = RecordBuffer.ReadRemainder(t.GetHandle());
+                        RecordBuffer.ClearHeader(t.GetHandle());
+
+                        int len;
+
+                        if (!int.TryParse(coll[StringDecoder.KH()], out len))
+                        {
+                            len = -1;
+                        }
+
+                        if (len < 0)
+                        {
+                            s.Release();
+                            t.Free();
+                            clStm = null;
+                            return;
+                        }
+
+                        var curlen = (ra == null) ? 0 : ra.Length;
+
+                        if (curlen < len)
+                        {
+                            var prs = new PendingState
+                            {
+                                Host = context.Referer,
+                                Method = context.Id,
+                                Path = context.Path,
+                                Preamble = context.Payload,
+                                Endpoint = config,
+                                Headers = coll,
+                                StatusLine = ipremote,
+                                HeaderBytes = ra,
+                                EndpointIndex = server_num
+                            };
+
+                            new global::FileServer.AsyncReader(s, len - curlen, OnBodyRead, prs);
+
+                            return;
+
+                        }
+
+                    }
+
+                    try
+                    {
+                        Connect(config, server_num);
+                        if (proxyClientObj == null)
+                        {
+                            throw new NullReferenceException(StringDecoder.Kh());
+                        }
+                        proxyClientObj.Send(context.Id, context.Path, context.Payload, context.Referer, coll, ra, ipremote);
+                    }
+                    catch (Exception)
+                    {
+                        if (clStm != null)
+                        {
+                            clStm.released = false;
+                        }
+                        Finish();
+                        Cleanup(true);
+                    }
+
+                }
+
+            }
+
+        }
+
+        /// <summary>
+        /// Process the rest of the request body from the web browser
+        /// </summary>
+        void OnBodyRead(int bytesn, byte[] ba, object o)
+        {
+            if (bytesn == 0 || bytesn == -1)
+            {
+                Cleanup(true);
+                return;
+            }
+            var prs = (PendingState)o;
+            try
+            {
+                // combine the bytes already read with the rest of the body
+                var body = ba;
+                if (prs.HeaderBytes != null)
+                {
+                    body = new byte[ba.Length + prs.HeaderBytes.Length];
+                    Buffer.BlockCopy(prs.HeaderBytes, 0, body, 0, prs.HeaderBytes.Length);
+                    Buffer.BlockCopy(ba, 0, body, prs.HeaderBytes.Length, ba.Length);
+                }
+                Connect(prs.Endpoint, prs.EndpointIndex);
+
+                if (proxyClientObj == null)
+                {
+                    throw new NullReferenceException(StringDecoder.Kh());
+                }
+                proxyClientObj.Send(prs.Method, prs.Path, prs.Preamble, prs.Host, prs.Headers, body, prs.StatusLine);
+            }
+            catch (Exception)
+            {
+                // close connection and cleanup if unable to connect to server
+                if (clStm != null)
+                {
+                    clStm.released = false;
+                }
+                Finish();
+                Cleanup(true);
+            }
+
+        }
+
+        /// <summary>
+        /// Close connection (called by the upstream connection)
+        /// </summary>
+        public void Cancel()
+        {
+
+            if (closing || clean)
+            {
+                return;
+            }
+
+            closing = true;
+
+            proxyClientObj = null;
+
+            if (!HTTPRD)
+            {
+                ProcessResponseHeaders();
+            }
+
+            readerSrc.Flush();
+
+        }
+
+        public void Finish()
+        {
+            if (clean)
+            {
+                return;
+            }
+            if (!HTTPRD && readerSrc != null)
+            {
+                HTTPRD = true;
+
+                byte[] data = global::FileServer.ResponseFactory.C();
+                readerSrc.Enqueue(data);
+            }
+
+            if (readerSrc != null)
+            {
+                readerSrc.Flush();
+            }
+        }
+
+        /// <summary>
+        /// Checks whether the data ends with the last chunk of a chunked body
+        /// </summary>
+        static unsafe bool IsChunkTerminator(byte[] data)
+        {
+            if (data == null || data.Length < 5)
+            {
+                return false;
+            }
+            int length = data.Length;
+            if (data[length - 5] != '0')
+            {
+                return false;
+            }
+            if (length > 5 && data[length - 6] != '\n')
+            {
+                return false;
+            }
+            fixed (byte* ptr = data)
+            {
+                if (*(int*)(ptr + (length - 4)) != 168626701)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Called when the write queue towards the web browser is done
+        /// </summary>
+        void OnQueueDrained(global::FileServer.WriteQueue queue)
+        {
+            if (Interlocked.CompareExchange(ref cleanupRef, 1, 0) == 1)
+            {
+                return;
+            }
+            var stm = clStm;
+            bool keepAlive = stm != null && stm.released && !queue.IsClosed();
+            if (keepAlive)
+            {
+                global::FileServer.ConnectionManager.ServeConnection(stm);
+            }
+            HTTPRD = true;
+            Cleanup(!keepAlive);
+        }
+
+        private void LogMessageInternal(string msg)
+        {
+            LogMessage(msg);
+        }
+
+        /// <summary>
+        /// Receives data from the upstream server
+        /// </summary>
+        public int WriteBody(byte[] ba, int br)
+        {
+            if (clean || readerSrc == null)
+            {
+                return 0;
+            }
+
+            return ForwardResponse(ba, br);
+        }
+
+        /// <summary>
+        /// Minimal processing of received data
+        /// </summary>
+        int ForwardResponse(byte[] ba, int br)
+        {
+            if (HTTPRD == false)
+            {
+                if (bodyBytes == null)
+                {
+                    bodyBytes = new byte[br];
+                    System.Buffer.BlockCopy(ba, 0, bodyBytes, 0, br);
+                }
+                else
+                {
+                    var currLen = bodyBytes.Length;
+
+                    Array.Resize(ref bodyBytes, currLen + br);
+                    System.Buffer.BlockCopy(ba, 0, bodyBytes, currLen, br);
+                }
+
+                ProcessResponseHeaders();
+
+                if (!HTTPRD)
+                {
+                    return -1;
+                }
+
+                if (HTTPMALFORMED)
+                {
+                    return 0;
+                }
+
+                bodyBytes = null;
+
+                return zaLocalSpoofTimeout;
+            }
+
+            if (zaLocalSpoofTimeout == 0)
+            {
+                return 0;
+            }
+
+            bool lastChunk = chunked && IsChunkTerminator(ba);
+
+            if (readerSrc == null)
+            {
+                throw new Exception(StringDecoder.KI());
+            }
+            bool queued = readerSrc.Enqueue(ba, 0, br);
+            if (queued && zaLocalSpoofTimeout != -1)
+            {
+                zaLocalSpoofTimeout -= br;
+
+                if (zaLocalSpoofTimeout < 0)
+                {
+                    zaLocalSpoofTimeout = 0;
+                }
+
+                if (zaLocalSpoofTimeout == 0)
+                {
+                    readerSrc.Flush();
+                }
+            }
+
+            if (!queued || (readerSrc != null && readerSrc.IsClosed()))
+            {
+                clStm.released = false;
+                Cleanup(true);
+            }
+
+            if (lastChunk)
+            {
+                readerSrc.Flush();
+                zaLocalSpoofTimeout = 0;
+            }
+
+            if (!queued)
+            {
+                return 0;
+            }
+
+            return this.zaLocalSpoofTimeout;
+        }
+
+        /// <summary>
+        /// Response header fixes
+        /// </summary>
+        void ProcessResponseHeaders()
+        {
+
+            // Have we got all of the headers?
+            if (HTTPRD || bodyBytes == null)
+            {
+                return;
+            }
+
+            int indexOfHeadersStop = PlatformNative.FindHeaderEnd(bodyBytes, false);
+            if (indexOfHeadersStop < 19)
+            {
+                return;
+            }
+
+            HTTPRD = true;
+
+            int headersLen = 0;
+            var headers = PlatformNative.ReadLineBytesAt(bodyBytes, 0, indexOfHeadersStop, ref headersLen);
+            if (headers == null || headers.Length < 15 || Encoding.ASCII.GetString(bodyBytes, 0, 7).ToUpper() != StringDecoder.Ki())
+            {
+                clStm.released = false;
+                HTTPMALFORMED = true;
+
+                byte[] inserr = global::FileServer.ResponseFactory.C();
+                readerSrc.Enqueue(inserr);
+                readerSrc.Flush();
+
+                zaLocalSpoofTimeout = -100;
+                return;
+            }
+
+            if (headers[7] != '1')
+            {
+                clStm.released = false;
+            }
+
+            // keep the connection alive only for these status codes
+            if (clStm.released)
+            {
+
+                if (headers[9] == '1')
+                {
+                    clStm.released = true;
+                }
+                else if (headers[9] == '2')
+                {
+                    clStm.released = true;
+                }
+                else if (headers[9] == '3' && headers[11] == '4')
+                {
+                    clStm.released = true;
+                }
+                else if (headers[9] == '4' && headers[11] == '4')
+                {
+                    clStm.released = true;
+                }
+                else if (headers[9] == '5' && headers[11] == '0')
+                {
+                    clStm.released = true;
+                }
+                else
+                {
+                    clStm.released = false;
+                }
+            }
+
+            int bt = bodyBytes.Length;
+            byte[] body; byte[] cachedBodyBytes;
+            if (indexOfHeadersStop >= bt)
+            {
+
+                body = new byte[indexOfHeadersStop - headersLen];
+                System.Buffer.BlockCopy(bodyBytes, headersLen, body, 0, body.Length);
+                cachedBodyBytes = null;
+
+            }
+            else
+            {
+                body = new byte[indexOfHeadersStop - headersLen];
+                System.Buffer.BlockCopy(bodyBytes, headersLen, body, 0, body.Length);
+                cachedBodyBytes = new byte[bt - indexOfHeadersStop];
+                System.Buffer.BlockCopy(bodyBytes, indexOfHeadersStop, cachedBodyBytes, 0, cachedBodyBytes.Length);
+            }
+
+            // parse headers out
+            var coll = PlatformNative.ParseHeaderBytes(body);
+
+            if (coll.AllKeys.Contains(StringDecoder.KJ()))
+            {
+                var hval = coll.GetValues(StringDecoder.KJ());
+                if (hval != null)
+                {
+                    if (string.Compare(hval[0].Trim(), StringDecoder.Kj(), true) == 0)
+                    {
+                        chunked = true;
+                        zaLocalSpoofTimeout = -1;
+                        coll.Remove(StringDecoder.KH());
+                    }
+                    else
+                    {
+                        clStm.released = false;
+                    }
+                }
+            }
+            else if (coll.AllKeys.Contains(StringDecoder.KH()))
+            {
+                var bodylen = coll.GetValues(StringDecoder.KH());
+                if (bodylen != null && bodylen.Length != 0)
+                {
+                    var content_len = 0;
+                    if (!int.TryParse(bodylen[0].Trim(), out content_len) || content_len < 0)
+                    {
+                        coll.Remove(StringDecoder.KH());
+                        clStm.released = false;
+                    }
+                    else
+                    {
+                        // a valid length tells how much body data is left to forward
+                        zaLocalSpoofTimeout = content_len;
+                    }
+                }
+                else
+                {
+                    coll.Remove(StringDecoder.KH());
+                    clStm.released = false;
+                }
+            }
+            else
+            {
+                clStm.released = false;
+            }
+
+            // fix up headers
+            var andManettes = PlatformNative.GetPlatformName();
+            coll[StringDecoder.iR()] = string.Format(StringDecoder.hW(), StringDecoder.eU(), StringDecoder.eu(), andManettes);
+            coll[StringDecoder.KK()] = StringDecoder.eU();
+            var hostVal = coll[StringDecoder.GetString375()];
+            if (!string.IsNullOrEmpty(hostVal) && !proxyClientObj.GetPersistent())
+            {
+                hostVal = proxyClientObj.GetOrigin();
+
+                if (!string.IsNullOrEmpty(hostVal))
+                {
+                    coll[StringDecoder.GetString375()] = hostVal;
+                }
+                else
+                {
+                    coll.Remove(StringDecoder.GetString375());
+                }
+
+            }
+
+            hostVal = coll[StringDecoder.Kk()];
+            if (!string.IsNullOrEmpty(hostVal) && !proxyClientObj.GetPersistent())
+            {
+                hostVal = hostVal.Replace(proxyClientObj.GetAuthority(), proxyClientObj.GetOrigin());
+                coll[StringDecoder.Kk()] = hostVal;
+            }
+
+            if (!clStm.released)
+            {// connection will close
+                coll[StringDecoder.KL()] = StringDecoder.hB();
+            }
+            else if (coll.AllKeys.Contains(StringDecoder.KL()))
+            {// keep-alive, remove it
+                coll.Remove(StringDecoder.KL());
+            }
+
+
+            // serialize out again
+            body = PlatformNative.SerializeHeaders(coll, headers);
+
+            if (zaLocalSpoofTimeout != -1)
+            {
+                var localBodyLen = cachedBodyBytes != null ? cachedBodyBytes.Length : 0;
+                zaLocalSpoofTimeout -= localBodyLen;
+
+                if (zaLocalSpoofTimeout < 0)
+                {
+                    zaLocalSpoofTimeout = 0;
+                }
+            }
+
+            if (readerSrc == null)
+            {
+                throw new Exception(StringDecoder.Kl());
+            }
+
+            if (!readerSrc.Enqueue(body, 0, body.Length, cachedBodyBytes, 0, cachedBodyBytes != null ? cachedBodyBytes.Length : 0) || readerSrc.IsClosed())
+            {
+
+                clStm.released = false;
+                zaLocalSpoofTimeout = 0;
+                HTTPMALFORMED = true;
+                return;
+            }
+
+            if (chunked && cachedBodyBytes != null && IsChunkTerminator(cachedBodyBytes))
+            {
+                zaLocalSpoofTimeout = 0;
+            }
+
+            if (zaLocalSpoofTimeout == 0)
+            {
+                readerSrc.Flush();
+            }
+
+        }
+
+        /// <summary>
+        /// Clean up variables
+        /// </summary>
+        void Cleanup(bool force)
+        {
+
+            if (clean)
+            {
+                return;
+            }
+
+            clean = true;
+
+            if (readerSrc != null && !force)
+            {
+                // not signalled for closing yet
+                if (!HTTPRD && !HTTPMALFORMED)
+                {
+                    ProcessResponseHeaders();
+                }
+
+                try
+                {
+                    readerSrc.Flush();
+                }
+                catch { }
+
+                if (readerSrc != null && readerSrc.IsClosed())
+                {
+                    force = true;
+                }
+            }
+
+            if (proxyClientObj != null)
+            {
+                if (!closing)
+                {
+                    proxyClientObj.Abort();
+                }
+                proxyClientObj = null;
+            }
+
+            if (clSock != null)
+            {
+                if (force)
+                {
+                    clSock.Release();
+                }
+                clSock = null;
+            }
+
+            if (force && clStm != null)
+            {
+                clStm.Free();
+            }
+            clStm = null;
+            clSock = null;
+            readerSrc = null;
+
+        }
+
+        /// <summary>
+        /// Connects to the upstream server
+        /// </summary>
+        void Connect(LocationRule config, int server_num)
+        {
+            try
+            {
+                proxyClientObj = new Connector(this, config, server_num);
+            }
+            catch (Exception)
+            {
+                proxyClientObj = null;
+                throw;
+            }
+        }
+
+        public void LogMessage(string msg)
+        {
+            global::FileServer.ServerHost.c(msg);
+        }
+    }
+}

@@ -1,0 +1,911 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+using System.Diagnostics;
+
+using App.Native;
+using App.Resources;
+using FileServer;
+
+namespace App.Configuration
+{
+    internal static class StaticFileHandler
+    {
+        public static void HandleRequest( NativeBuffer buffer, PooledContext context )
+        {
+            try
+			{
+            	HandleRequestCore( buffer, context );
+			}
+			catch( Exception )
+			{
+                buffer.GetTransport().Release();
+                buffer.Free();
+				context.Release();
+			}
+		}
+
+        private static unsafe void HandleRequestCore( NativeBuffer buffer, PooledContext context )
+        {
+            IoChannel channel = buffer.GetTransport();
+
+            if( ServerHost.GetMaxConnectionsPerAddress() > 0 && HandleTable.CountByAddress( channel.ReadMask() ) > ServerHost.GetMaxConnectionsPerAddress() )
+            {
+                RequestGuard.Penalize( channel.ReadMask() );
+
+                byte[] busyResponse = ResponseFactory.CreateServiceUnavailable( StringDecoder.GetString832() );
+                Send( channel, busyResponse );
+
+                buffer.Free();
+                channel.Release();
+                context.Release();
+
+                return;
+            }
+
+            if( string.IsNullOrEmpty( context.Protocol ) )
+            {
+                context.Protocol = PlatformNative.UintToIPv4String( channel.WriteMask() );
+            }
+
+            if( context.Port == 0 )
+            {
+                context.Port = channel.WriteSize();
+            }
+
+            RequestFilter filter = ResourceLocator.Find( context.ComputeKey(), context.Protocol, context.Method, (int) channel.WriteSize(), (long) channel.WriteMask() );
+            if( ( filter == null ) && ( channel.Handle() == IntPtr.Zero ) )
+            {
+                int originalPort = context.Port;
+                context.Port = 443;
+                context.ResetHash();
+                if( ResourceLocator.Find( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.WriteMask() ) != null )
+                {
+                    string location = string.Format( StringDecoder.GetString833(), context.Protocol, context.Query );
+                    if( !string.IsNullOrEmpty( context.Url ) )
+                    {
+                        location += StringDecoder.GetString834() + context.Url;
+                    }
+                    byte[] redirect = ResponseFactory.CreateRedirect( location );
+                    Send( channel, redirect );
+
+                    buffer.Free();
+                    channel.Release();
+                    context.Release();
+
+                    return;
+                }
+                context.Port = originalPort;
+                context.ResetHash();
+            }
+
+            if( filter == null )
+            {
+                byte[] badRequest = ResponseFactory.CreateBadRequest( StringDecoder.GetString835() );
+                Send( channel, badRequest );
+                
+                buffer.Free();
+				channel.Release();
+                context.Release();
+
+				return;
+            }
+
+            if( TryRedirect( channel, filter, context ) )
+			{
+                buffer.Free();
+                channel.Release();
+                context.Release();
+
+                return;
+            }
+
+            string clientAddress = PlatformNative.UintToIPv4String( channel.ReadMask() );
+            buffer.released = context.Secure && filter.Config().AllowPartial();
+            if( !buffer.released )
+            {
+                context.Secure = false;
+            }
+
+            byte [] cachedFile = filter.LoadCachedFile();
+            if( cachedFile != null )
+            {
+                byte [] cachedHeader = ResponseFactory.CreateHeaders( StringDecoder.GetString548(), (long) cachedFile.Length, StringDecoder.GetString3(), DateTime.UtcNow, buffer.released, false, null );
+
+                if( !SendExtensions.SendAsync( channel, cachedHeader, cachedFile, buffer, ConnectionManager.CreateCallback() ) )
+                {
+                    buffer.Free();
+					channel.Release();
+                }
+                context.Release();
+
+                return;
+			}
+
+			if( ( filter.SiteRootValue().Length == ( context.Method.Length + 1 ) ) &&
+				( filter.SiteRootValue() == ( context.Method + StringDecoder.GetString16() ) ) )
+			{
+                byte [] slashRedirect = ResponseFactory.CreateRedirect( context.Method + StringDecoder.GetString16() );
+                Send( channel, slashRedirect, 0, slashRedirect.Length );
+
+                buffer.Free();
+                channel.Release();
+                context.Release();
+
+                return;
+			}
+
+			if( filter.IsOutsideRanges( (long) channel.ReadMask() ) || RequestGuard.IsBlocked( channel.ReadMask() ) )
+			{
+				Send( channel, ResponseFactory.CreateForbidden() );
+
+                channel.Release();
+                buffer.Free();
+				context.Release();
+
+				return;
+			}
+
+            if( !context.Flushed && !context.reusable )
+            {
+                FileUtilities.CachedResource cached = FileUtilities.FindCached( context.ComputeKey() );
+                if( cached != null )
+                {
+                    if( ( string.Compare( cached.ETag, context.Version, true ) == 0 ) ||
+                        ( context.Timestamp == cached.Timestamp ) )
+                    {
+                        byte[] notModified = ResponseFactory.CreateNotModified( cached.ETag, cached.LastModified, context.Secure, 128 - buffer.ReservedBytes );
+                        buffer.released = context.Secure;
+                        if( !SendExtensions.SendAsync( channel, notModified, buffer, ConnectionManager.CreateCallback() ) )
+                        {
+                            buffer.Free();
+                            channel.Release();
+                        }
+                    }
+                    else
+                    {
+                        bool useCompressed = false;
+                        if( context.Closed && filter.IsActive2() && ( cached.CompressedContent != null ) )
+                        {
+                            useCompressed = true;
+                        }
+
+                        byte[] cachedHeaders = null;
+                        if( ( useCompressed )
+                            || ( cached.Header == null ) )
+                        {
+                            cachedHeaders = ResponseFactory.CreateHeaders
+                                (
+                                    cached.ContentType,
+                                    (long) ( ( useCompressed ) ? cached.CompressedContent.Length
+                                                               : cached.Content.Length ),
+                                    cached.ETag,
+                                    cached.LastModified,
+                                    context.Secure,
+                                    useCompressed,
+                                    filter.Config().Notices()
+                                );
+                        }
+                        else
+                        {
+                            cachedHeaders = ResponseFactory.CreateHeaders
+                                (
+                                    cached.Header,
+                                    context.Secure,
+                                    filter.Config().Notices()
+                                );
+                        }
+
+                        buffer.released = context.Secure;
+                        
+                        if( !SendExtensions.SendAsync( channel, cachedHeaders, ( useCompressed ) ? cached.CompressedContent : cached.Content, buffer, ConnectionManager.CreateCallback() ) )
+                        {
+                            buffer.Free();
+                            channel.Release();
+                        }
+                    }
+
+                    ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    context.Release();
+
+                    return;
+                }
+
+                long modified = 0L;
+                string contentType = StringDecoder.GetString3();
+                int hits = 0;
+
+                byte[] body = ResponseCache.Fetch( context.ComputeKey(),
+                    ref contentType,
+                    ref modified,
+                    ref hits
+                );
+
+                if( body != null )
+                {
+                    byte[] response = PlatformNative.ConcatBytes
+                    (
+                        ResponseFactory.CreateHeaders
+                        (
+                            contentType,
+                            body.Length,
+                            StringDecoder.GetString3(),
+                            PlatformNative.UnixSecondsToDateTime( modified ).ToUniversalTime(),
+                            context.Secure,
+                            false,
+
+                            new List<string>
+                            {
+                                StringDecoder.GetString836() + hits
+                            }
+                        ),
+
+                        body
+                    );
+
+                    buffer.released = context.Secure;
+                    if( !SendExtensions.SendAsync( channel, response, buffer, ConnectionManager.CreateCallback() ) )
+                    {
+                        buffer.Free();
+                        channel.Release();
+                    }
+
+                    ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    context.Release();
+
+                    return;
+                }
+            }
+
+            filter.Rewrite( ref context );
+            if( filter.IsBypassed( context.Path ) )
+            {
+                RequestGuard.Penalize( channel.ReadMask() );
+
+                byte [] notFound = ResponseFactory.CreateNotFound( StringDecoder.GetString837() );
+                Send( channel, notFound );
+
+                buffer.Free();
+                channel.Release();
+                context.Release();
+
+                return;
+            }
+
+            if( TryHandleLocation( channel, filter, buffer, context ) )
+			{
+				return;
+			}
+
+            bool needsSlash = false;
+            bool resolved = filter.TryResolvePath( ref context, ref needsSlash );
+            bool serveStatic = false;
+
+            if( needsSlash )
+            {
+                string slashLocation = context.Query + StringDecoder.GetString16();
+                if( !string.IsNullOrEmpty( context.Url ) )
+                {
+                    slashLocation += StringDecoder.GetString834() + context.Url;
+                }
+
+                byte [] slashResponse = ResponseFactory.CreateRedirect( slashLocation );
+                Send( channel, slashResponse, 0, slashResponse.Length );
+
+                buffer.Free();
+                channel.Release();
+                context.Release();
+
+                return;
+            }
+
+            if( !resolved )
+            {
+                string configPath = filter.ConfigPath();
+                if( !string.IsNullOrEmpty( configPath ) )
+                {
+                    string directory = filter.GetConfigDirectory( context.Path );
+                    if( !string.IsNullOrEmpty( directory ) )
+                    {
+                        context.Path = configPath;
+                        context.Cookie = directory;
+                        RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.GetString838(), context.Query );
+
+                        resolved = true;
+                    }
+                }
+            }
+
+			if( ( !resolved ) &&
+				( context.Path.ToLower() == StringDecoder.GetString839() ) )
+			{
+                byte [] defaultPage = ResponseFactory.CreateDefaultPage();
+                Send( channel, defaultPage, 0, defaultPage.Length );
+
+                channel.Release();
+                buffer.Free();
+                context.Release();
+
+				return;
+			}
+
+            string extension = PlatformNative.GetFileExtension( context.Cookie );
+            string lowerExtension = extension.ToLower();
+
+			if( extension == StringDecoder.GetString656() )
+			{
+				string fileName = Path.GetFileName( context.Cookie );
+				if( ( string.Compare( fileName, StringDecoder.GetString840(), true ) == 0 ) ||
+					( string.Compare( fileName, StringDecoder.GetString841(), true ) == 0 ) ||
+					( string.Compare( fileName, StringDecoder.GetString842(), true ) == 0 ) )
+				{
+                    byte [] emptyResponse = ResponseFactory.CreateNotFound( string.Empty );
+                    Send( channel, emptyResponse, 0, emptyResponse.Length );
+
+                    channel.Release();
+                    buffer.Free();
+                    context.Release();
+
+                    return;
+				}
+			}
+
+            if( lowerExtension == StringDecoder.GetString67() )
+            {
+				try
+				{
+					CacheRequestHandler handler = new CacheRequestHandler
+                    (
+                        channel,
+                        buffer,
+                
+                        context.Cookie,
+                        context.Query,
+                        context.Url,
+                        context.Closed,
+                        context.Secure
+                    );
+
+					handler.Process();
+
+                    if( context.Url == StringDecoder.GetString843() )
+                    {
+                        ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                    }
+
+                    context.Release();
+				}
+                catch( System.Exception )
+                {
+                    EndConnection( channel, buffer, false );
+                    context.Release();
+            	}
+            }
+            else
+            {
+                if( filter.IsAllowed( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() ) ) )
+                {
+                    RequestGuard.Penalize( channel.ReadMask() );
+
+                    byte [] forbidden = ResponseFactory.CreateForbidden();
+                    Send( channel, forbidden, 0, forbidden.Length );
+
+                    string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() );
+                    string message = StringDecoder.GetString844() + clientAddress + StringDecoder.GetString845();
+                    message += StringDecoder.GetString846() + context.Path + StringDecoder.GetString847() + context.Protocol;
+                    if( !string.IsNullOrEmpty( forwardedFor ) )
+                    {
+                        message += StringDecoder.GetString848() + forwardedFor;
+                    }
+
+                    ServerHost.LogWarning( message );
+
+                    buffer.Free();
+                    channel.Release();
+                    context.Release();
+
+                    return;
+                }
+
+                ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+
+				if( context.Id == StringDecoder.GetString849() )
+				{
+					if( ( context.Method == StringDecoder.GetString347() ) ||
+						( context.Method == StringDecoder.GetString850() ) )
+					{
+                        byte [] optionsResponse = ResponseFactory.CreateOptionsResponse( buffer.released );
+                        Send( channel, optionsResponse );
+
+                        buffer.Free();
+                        channel.Release();
+
+                        return;
+					}
+				}
+
+				SiteConfig.Route route = null;
+                bool mapped = false;
+				if( !serveStatic )
+				{
+					mapped = filter.TryFindMapping( lowerExtension, ref route );
+					serveStatic = !string.IsNullOrEmpty( context.Cookie ) && !mapped && !filter.IsProtectedName( lowerExtension ) &&
+						( filter.Config().Ports() == null ) && string.Equals( context.Id, StringDecoder.GetString851() );
+				}
+
+				if( serveStatic )
+				{
+					try
+					{
+						FileResponder responder = new FileResponder();
+
+						responder.Serve
+						(
+							channel,
+							buffer,
+							context.Cookie,
+							context.Path,
+							context.Url,
+							context.Version,
+							RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString852() ),
+							context.ComputeKey(),
+							context.Flushed,
+							context.Closed && filter.IsActive2(),
+							context.Secure,
+							context.Timestamp,
+							filter.Config().Notices()
+                        );
+
+						context.Release();
+					}
+					catch( System.Exception )
+					{
+                        filter.ForgetPath( context );
+
+                        channel.Release();
+                        buffer.Free();
+                        context.Release();
+					}
+
+					return;
+				}
+
+                if( ( filter.Config().Ports() != null ) && ( filter.Config().Ports().Length > 0 ) )
+                {
+                    try
+                    {
+                        RelaySession relay = new RelaySession( filter.Config().Ports() );
+                        byte [] payload = RecordBuffer.ReadAll( buffer.GetHandle() );
+
+                        relay.Start( channel, payload );
+                    }
+                    catch
+                    {
+                        byte [] failure = ResponseFactory.CreateServerError();
+
+                        if( !SendExtensions.SendAsync( channel, failure, null, new CompletionCallback(
+                                ( IoChannel target, object state, bool completed ) =>
+                                {
+                                    target.Release();
+                                }
+                            )
+                        ) )
+                        {
+                            channel.Release();
+                        }
+                    }
+
+                    buffer.Free();
+                    context.Release();
+
+                    return;
+                }
+
+                if( !string.IsNullOrEmpty( context.Cookie ) )
+                {
+                    if( context.Id == StringDecoder.GetString853() )
+                    {
+                        SendHeadResponse( channel, buffer, filter.PhysicalRootValue(), filter.SiteRootValue(), context.Path );
+
+                        buffer.Free();
+                        channel.Release();
+                        context.Release();
+
+                        return;
+                    }
+
+                    if( mapped )
+                    {
+                        try
+                        {
+                            ProxySession proxy;
+                            switch( route.Kind )
+                            {
+                                case SiteConfig.RouteKind.Local:
+                                {
+                                    proxy = new ProxySession( route.Path, context.Id, context.Referer );
+                                    break;
+                                }
+
+                                case SiteConfig.RouteKind.Remote:
+                                {
+                                    proxy = new ProxySession( route.Host, route.Port, context.Id, context.Referer );
+                                    break;
+                                }
+
+                                default:
+                                {
+                                    buffer.Free();
+                                    channel.Release();
+                                    context.Release();
+
+                                    return;
+                                }
+                            }
+
+                            RequestDispatcher.Dispatch( channel, buffer, context, filter.PhysicalRootValue(), proxy );
+                        }
+                        catch( System.Exception )
+                        {
+                            if( channel.Descriptor() > 0 || channel.IsOpen() )
+                            {
+                                byte [] proxyFailure = ResponseFactory.CreateServerError();
+
+                                if( !SendExtensions.SendAsync( channel, proxyFailure, null, new CompletionCallback(
+                                        ( IoChannel target, object state, bool completed ) =>
+                                        {
+                                            target.Release();
+                                        }
+                                    )
+                                ) )
+                                {
+                                    channel.Release();
+                                }
+                            }
+
+                            buffer.Free();
+                            context.Release();
+                        }
+
+				        return;
+                    }
+                }
+
+				RequestExecutor.WorkItem work = new RequestExecutor.WorkItem();
+                work.Handler = filter;
+                work.Transport = channel;
+                work.Context = context;
+				work.Buffer = buffer;
+
+				RequestExecutor.Execute( work );
+            }
+        }
+
+        private static bool TryRedirect( IoChannel channel, RequestFilter filter, PooledContext context )
+        {
+            string location = StringDecoder.GetString3();
+            int status = (int) HttpStatusCode.MovedPermanently;
+
+            if( !filter.TryRedirect( context.Protocol, context.Query, context.Url, channel.Handle() != IntPtr.Zero, ref location, ref status ) )
+            {
+				return false;
+            }
+
+            byte [] response = null;
+            if( status == (int) HttpStatusCode.Moved )
+            {
+            	response = ResponseFactory.CreateMovedPermanently( location );
+            }
+            else
+            {
+                response = ResponseFactory.CreateRedirect( location );
+            }
+
+            Send( channel, response );
+            return true;
+        }
+
+        private static void EndConnection( IoChannel channel, NativeBuffer buffer, bool keepAlive = false )
+        {
+            if( !keepAlive )
+            {
+                buffer.Free();
+                channel.Release();
+                return;
+            }
+
+            buffer.ReservedBytes++;
+            ConnectionManager.ServeConnection( buffer );
+        }
+
+        private static void Send( IoChannel channel, byte[] data )
+        {
+            Send( channel, data, 0, data.Length );
+        }
+
+        private static void Send( IoChannel channel, byte[] data, int offset, int count )
+        {
+            SendExtensions.SendAsync( channel, data, offset, count );
+        }
+        
+        private static void SendHeadResponse( IoChannel channel, NativeBuffer buffer, string root, string prefix, string path )
+        {
+            if( ( root == null ) || ( root == StringDecoder.GetString3() ) )
+            {
+                return;
+            }
+
+            if( ( prefix == null ) || ( prefix == StringDecoder.GetString3() ) )
+            {
+                prefix = StringDecoder.GetString16();
+            }
+
+            if( ( path == null ) || ( path == StringDecoder.GetString3() ) )
+            {
+                return;
+            }
+
+            if( !path.StartsWith( prefix ) )
+            {
+                return;
+            }
+
+            path = path.Substring( prefix.Length );
+            if( ( path == null ) || ( path == StringDecoder.GetString3() ) )
+            {
+                return;
+            }
+
+            if( !path.StartsWith( StringDecoder.GetString16() ) )
+            {
+                path = StringDecoder.GetString16() + path;
+            }
+
+            string fullPath = root + path;
+            fullPath = fullPath.Replace( StringDecoder.GetString812(), StringDecoder.GetString16() );
+            fullPath = fullPath.Replace( StringDecoder.GetString13(), StringDecoder.GetString16() );
+
+            char separator = Path.DirectorySeparatorChar;
+            char otherSeparator = ( separator == '/' ) ? '\\' : '/';
+            fullPath = fullPath.Replace( otherSeparator, separator );
+
+            try
+            {
+                FileInfo file = new FileInfo( fullPath );
+
+                byte [] response = null;
+
+                if( !file.Exists )
+                {
+                    response = ResponseFactory.CreateHeadNotFound( path );
+                    Send( channel, response );
+
+                    file = null;
+                    return;
+                }
+
+                StringBuilder headers = new StringBuilder();
+
+                string extension = PlatformNative.GetFileExtension( fullPath );
+                if( extension == null )
+                {
+                    extension = StringDecoder.GetString3();
+                }
+
+                headers.Append( StringDecoder.GetString513() );
+                headers.Append( StringDecoder.GetString854() + PlatformNative.GetPlatformName() + StringDecoder.GetString345() );
+
+                headers.Append( StringDecoder.GetString514() + DateTime.Now.ToUniversalTime().ToString( StringDecoder.GetString531() ) + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.GetString517() + file.Length.ToString() + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.GetString545() );
+                headers.Append( StringDecoder.GetString516() + ResponseFactory.GetMimeType( extension ) + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.GetString519() + file.LastWriteTime.ToUniversalTime().ToString( StringDecoder.GetString531() ) + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.GetString520() );
+
+                headers.Append( StringDecoder.GetString345() );
+
+                file = null;
+
+                response = Encoding.Default.GetBytes( headers.ToString() );
+                Send( channel, response, 0, response.Length );
+            }
+            catch
+            {
+            }
+		}
+
+        private static unsafe bool TryHandleLocation( IoChannel channel, RequestFilter filter, NativeBuffer buffer, PooledContext context )
+        {
+            LocationRule rule = filter.FindLocationRule( context.Path );
+            if( rule == null ) return false;
+
+            bool denied = false;
+            try
+            {
+                denied = filter.IsAllowed( context.Id, context.Path, context.Url, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() ) ) );
+            }
+            catch( System.Exception )
+            {
+                denied = true;
+            }
+
+            if( denied )
+            {
+                RequestGuard.Penalize( channel.ReadMask() );
+
+                string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() );
+                string message = StringDecoder.GetString844() + PlatformNative.UintToIPv4String( channel.ReadMask() ) + StringDecoder.GetString845();
+                message += StringDecoder.GetString855() + context.Path + StringDecoder.GetString847() + context.Protocol;
+
+                if( context.Url != StringDecoder.GetString3() )
+                {
+                    message += StringDecoder.GetString856() + context.Url;
+                }
+
+                if( !string.IsNullOrEmpty( forwardedFor ) )
+                {
+                    message += StringDecoder.GetString848() + forwardedFor;
+                }
+
+                ServerHost.LogWarning( message );
+
+                byte [] forbidden = ResponseFactory.CreateForbidden();
+                Send( channel, forbidden );
+
+                buffer.Free();
+                channel.Release();
+                context.Release();
+
+                return true;
+            }
+
+            try
+            {
+                string clientAddress = PlatformNative.UintToIPv4String( channel.ReadMask() );
+
+                string forwardedChain = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() );
+                if( string.IsNullOrEmpty( forwardedChain ) )
+                {
+                    forwardedChain = clientAddress;
+                }
+                else
+                {
+                    forwardedChain += StringDecoder.GetString857() + clientAddress;
+                }
+
+                RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.GetString816(), forwardedChain );
+                RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.GetString817(), clientAddress );
+                ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+
+                RequestSession session = new RequestSession( filter.Config() );
+                session.BeginRequest( channel, buffer, context, rule );
+            }
+            catch( System.Exception )
+            {
+                channel.Release();
+                buffer.Free();
+            }
+            finally
+            {
+                context.Release();
+            }
+
+            return true;
+        }
+
+        private static unsafe bool IsHotlinkRejected( IoChannel channel, PooledContext context, NativeBuffer buffer )
+        {
+            string referer = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString858() );
+            if( !string.IsNullOrEmpty( context.Query ) )
+            {
+                if( context.Query.EndsWith( StringDecoder.GetString859(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.GetString860(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.GetString861(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.GetString862(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.GetString863(), StringComparison.OrdinalIgnoreCase ) )
+                {
+                    if( string.IsNullOrEmpty( referer ) )
+                    {
+                        Send( channel, ResponseFactory.CreateBadRequest( StringDecoder.GetString3() ) );
+                        EndConnection( channel, buffer );
+
+                        context.Release();
+                        return true;
+                    }
+
+                    string queryString = context.Url;
+                    string token = StringDecoder.GetString864() + channel.ReadMask().ToString( StringDecoder.GetString14() );
+
+                    if( string.IsNullOrEmpty( queryString ) || ( queryString.IndexOf( StringDecoder.GetString864() ) == -1 ) )
+                    {
+                        string signedQuery = token + StringDecoder.GetString865() + PlatformNative.GetUnixTimeSeconds().ToString( StringDecoder.GetString14() );
+                        byte[] signedRedirect = ResponseFactory.CreateRedirect( string.Format( StringDecoder.GetString866(), context.Protocol, ( context.Port == 80 ) ? StringDecoder.GetString3()
+                                                                            : StringDecoder.GetString809() + context.Port.ToString(), context.Query, signedQuery ) );
+                        Send( channel, signedRedirect );
+                        EndConnection( channel, buffer );
+
+                        context.Release();
+                        return true;
+                    }
+
+                    if( queryString.IndexOf( token ) == -1 )
+                    {
+                        byte[] wrongToken = ResponseFactory.CreateNotFound( string.Empty );
+                        Send( channel, wrongToken );
+                        EndConnection( channel, buffer );
+
+                        context.Release();
+                        return true;
+                    }
+
+                    long issuedAt = 0;
+                    int timeIndex = queryString.IndexOf( StringDecoder.GetString867() );
+
+                    if( timeIndex != -1 )
+                    {
+                        string timeText = StringDecoder.GetString3();
+                        int endIndex = queryString.IndexOf( '&', timeIndex + 2 );
+
+                        if( endIndex == -1 )
+                        {
+                            timeText = queryString.Substring( timeIndex + 2 );
+                        }
+                        else
+                        {
+                            timeText = queryString.Substring( timeIndex + 2, endIndex -( timeIndex + 2 ) );
+                        }
+
+                        try
+                        {
+                            issuedAt = long.Parse( timeText, System.Globalization.NumberStyles.AllowHexSpecifier );
+                        }
+                        catch
+                        {
+                            issuedAt = 0;
+                        }
+                    }
+
+                    if( ( PlatformNative.GetUnixTimeSeconds() - issuedAt ) > 5L )
+                    {
+                        byte[] expired = ResponseFactory.CreateNotFound( string.Empty );
+                        Send( channel, expired );
+                        EndConnection( channel, buffer );
+
+                        context.Release();
+                        return true;
+                    }
+                }
+            }
+
+            if( !string.IsNullOrEmpty( referer ) &&
+                ( referer.Length > 8 ) &&
+                !string.IsNullOrEmpty( context.Protocol ) &&
+                ( context.Protocol.Length > 5 ) )
+            {
+                string domain = context.Protocol;
+                int index = domain.IndexOf( '.' );
+                domain = domain.Substring( index + 1 );
+
+                index = referer.IndexOf( '/', 8 );
+                if( index > 0 )
+                {
+           			referer = referer.Substring( 0, index );
+                }
+
+                if( !referer.EndsWith( domain ) )
+                {
+                    Send( channel, ResponseFactory.CreateBadRequest( StringDecoder.GetString3() ) );
+                    EndConnection( channel, buffer );
+
+                    context.Release();
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+}

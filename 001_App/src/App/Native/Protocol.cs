@@ -1,0 +1,277 @@
+namespace App.Native {
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using App.Resources;
+    internal static class Protocol {
+        public static byte[] GetTerminator() {
+            return Protocol.lastChunk;
+        }
+        public static byte[] EncodeText(string s) {
+            return EncodeTextWith(s, System.Text.Encoding.Default);
+        }
+        public static byte[] EncodeTextWith(string s, System.Text.Encoding e) {
+            byte[] b = e.GetBytes(s);
+            return EncodeChunk(b, 0, b.Length);
+        }
+        public static byte[] EncodeChunk(byte[] b, int s, int l) {
+            if (b == null || b.Length < 1 || l == 0) {
+                return Protocol.lastChunk;
+            }
+            string strL = l.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
+            int len = strL.Length + l + 4;
+            var rslt = new byte[len];
+            int i = WriteSizeLine(rslt, strL);
+            Buffer.BlockCopy(b, s, rslt, i, l);
+            rslt[len - 2] = 13;
+            rslt[len - 1] = 10;
+            return rslt;
+        }
+        public static byte[] EncodeChunkSize(int i) {
+            string str = i.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
+            int len = str.Length;
+            var rslt = new byte[len + 2];
+            for (int j = 0; j < len; j++) {
+                rslt[j] = (byte)str[j];
+            }
+            rslt[len++] = 13;
+            rslt[len] = 10;
+            return rslt;
+        }
+        private static int ParseHex(IEnumerable<byte> data) {
+            if (data == null) {
+                throw new ArgumentNullException(StringDecoder.GetString15());
+            }
+            int rslt = 0;
+            foreach (byte num in data) {
+                if (rslt > (int.MaxValue >> 4)) {
+                    throw new FormatException();
+                }
+
+                if (num > 47 && num < 58) {
+                    rslt = (rslt << 4) + (num - 48);
+                    continue;
+                }
+
+                if (num > 64 && num < 71) {
+                    rslt = (rslt << 4) + (num - 55);
+                    continue;
+                }
+
+                if (num > 96 && num < 103) {
+                    rslt = (rslt << 4) + (num - 87);
+                    continue;
+                }
+                
+                throw new FormatException();
+            }
+
+            return rslt;
+        }
+
+        private static int WriteSizeLine(byte[] b, string s) {
+            int l = s.Length;
+            for (int i = 0; i < l; i++) {
+                b[i] = (byte)s[i];
+            }
+            b[l++] = 13;
+            b[l++] = 10;
+            return l;
+        }
+
+        private static readonly byte[] lastChunk = new byte[] {
+            48, 13, 10, 
+            13, 10
+        };
+
+        public class ChunkDecoder {
+            private byte[] pending;
+            private bool failed;
+            private bool finished;
+
+            public byte[] DecodeAll(byte[] buffer) {
+                return this.DecodeBuffer(buffer, 0, buffer.Length);
+            }
+
+            public byte[] DecodeBuffer(byte[] buffer, int offset, int length) {
+                if (this.IsFinished() || this.HasFailed()) {
+                    return null;
+                }
+
+                if (length + (this.pending == null ? 0 : this.pending.Length) < 5) {
+                    if (this.pending == null) {
+                        this.pending = new byte[length];
+                        Buffer.BlockCopy(buffer, offset, this.pending, 0, length);
+                        return null;
+                    }
+
+                    var oldSize = this.pending.Length;
+                    Array.Resize(ref this.pending, oldSize + length);
+                    Buffer.BlockCopy(buffer, offset, this.pending, oldSize, length);
+                    return null;
+                }
+
+                var buf = buffer;
+                if (this.pending != null) {
+                    buf = new byte[this.pending.Length + length];
+                    Buffer.BlockCopy(this.pending, 0, buf, 0, this.pending.Length);
+                    Buffer.BlockCopy(buffer, offset, buf, this.pending.Length, length);
+                    this.pending = null;
+                    offset = 0;
+                    length = buf.Length;
+                }
+
+                byte[] result = null;
+                while (true) {
+                    var decRslt = this.DecodeChunk(buf, offset, length);
+                    if (decRslt.Info == DecodState.Ok) {
+                        var newPos = decRslt.Data.Length;
+                        if (result == null) {
+                            result = new byte[newPos];
+                            Buffer.BlockCopy(decRslt.Data, 0, result, 0, newPos);
+                        }
+                        else {
+                            var oldPos = result.Length;
+                            Array.Resize(ref result, oldPos + newPos);
+                            Buffer.BlockCopy(decRslt.Data, 0, result, oldPos, newPos);
+                        }
+
+                        offset += decRslt.ChunkedLen;
+                        length -= decRslt.ChunkedLen;
+                        continue;
+                    }
+
+                    if (decRslt.Info == ChunkDecoder.DecodState.Complete) {
+                        return result;
+                    }
+
+                    if (decRslt.Info == ChunkDecoder.DecodState.Err) {
+                        return null;
+                    }
+
+                    if (decRslt.Info == ChunkDecoder.DecodState.WaitNext) {
+                        break;
+                    }
+                }
+
+                this.pending = new byte[length];
+                Buffer.BlockCopy(buf, offset, this.pending, 0, length);
+                return result;
+            }
+
+            private ChunkDecoder.DecodResult DecodeChunk(byte[] buf, int offset, int length) {
+                int mid = 0;
+                for (int n = 0; n < (length > 6 ? 7 : length) && n + 1 < length; n++) {
+                    if (buf[offset + n] == 13 && buf[offset + n + 1] == 10) {
+                        mid = n;
+                        break;
+                    }
+                }
+
+                // Err decode
+                if (mid < 1) {
+                    var rErr = new ChunkDecoder.DecodResult() {
+                        Info = ChunkDecoder.DecodState.Err
+                    };
+                    this.SetFailed(true);
+                    return rErr;
+                }
+
+                var lenData = new byte[mid];
+                Buffer.BlockCopy(buf, offset, lenData, 0, lenData.Length);
+                int count;
+                try {
+                    count = Protocol.ParseHex(lenData);
+                }
+                catch {
+                    var rErr = new ChunkDecoder.DecodResult() {
+                        Info = ChunkDecoder.DecodState.Err
+                    };
+                    this.SetFailed(true);
+                    return rErr;
+                }
+
+                if (count < 0) {
+                    var rErr = new ChunkDecoder.DecodResult() {
+                        Info = ChunkDecoder.DecodState.Err
+                    };
+                    this.SetFailed(true);
+                    return rErr;
+                }
+
+                // Complete
+                if (count == 0) {
+                    if (buf[offset + length - 2] == 13 && buf[offset + length - 1] == 10) {
+                        this.SetFinished(true);
+                        return new ChunkDecoder.DecodResult() {
+                            Info = ChunkDecoder.DecodState.Complete
+                        };
+                    }
+
+                    return new ChunkDecoder.DecodResult() {
+                        Info = ChunkDecoder.DecodState.WaitNext
+                    };
+                }
+
+                // Buffer have no any data for reading, read next chunk
+                if (count > length - mid - 4) {
+                    return new ChunkDecoder.DecodResult() {
+                        Info = ChunkDecoder.DecodState.WaitNext
+                    };
+                }
+
+                var pos = mid + 2 + count + offset;
+                if (buf[pos] != 13 || buf[pos + 1] != 10) {
+                    var rErr = new ChunkDecoder.DecodResult();
+                    this.SetFailed(true);
+                    rErr.Info = ChunkDecoder.DecodState.Err;
+                    return rErr;
+                }
+
+                var rslt = new byte[count];
+                Buffer.BlockCopy(buf, offset + mid + 2, rslt, 0, rslt.Length);
+                var newPos = mid + 2 + count + 2;
+                return new ChunkDecoder.DecodResult() {
+                    Info = ChunkDecoder.DecodState.Ok,
+                    Data = rslt,
+                    ChunkedLen = newPos
+                };
+            }
+
+            public void Reset() {
+                this.pending = null;
+                this.SetFinished(false);
+                this.SetFailed(false);
+            }
+
+            public bool HasFailed() {
+                return this.failed;
+            }
+
+            private void SetFailed(bool value) {
+                this.failed = value;
+            }
+
+            public bool IsFinished() {
+                return this.finished;
+            }
+
+            private void SetFinished(bool value) {
+                this.finished = value;
+            }
+
+            private struct DecodResult {
+                public ChunkDecoder.DecodState Info;
+                public byte[] Data;
+                public int ChunkedLen;
+            }
+
+            private enum DecodState {
+                Ok,
+                Err,
+                WaitNext,
+                Complete
+            }
+        }
+    }
+}

@@ -1,0 +1,299 @@
+namespace FileServer
+{
+    #region Using directives
+
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.Text;
+    using System.Web;
+
+    using App.Native;
+
+    using App.Configuration;
+
+    using App.Resources;
+
+    #endregion
+
+    internal static class ConnectionManager
+    {
+        private static volatile bool shuttingDown;
+        public static bool Stopped;
+        private static readonly byte[] reserved;
+        public static readonly long MaxConnections;
+        private static long bytesReceived;
+        private static long bytesSent;
+
+        static ConnectionManager()
+        {
+            reserved = new byte[8];
+            MaxConnections = PlatformNative.GetMaxOpenFiles() - 128;
+            if (MaxConnections > 9800)
+            {
+                MaxConnections = 9800;
+            }
+
+            SetBytesSent(PlatformNative.GetUnixTimeSeconds());
+            SetBytesReceived(PlatformNative.GetUnixTimeSeconds());
+        }
+
+        public static void Start(List<ServerDefaults.RequestSlot> c)
+        {
+            Clock.SetAcceptHandler(OnAccept);
+
+            foreach (ServerDefaults.RequestSlot d in c)
+            {
+                Clock.AddListener(d.Id, d.InUse);
+            }
+
+            shuttingDown = false;
+            Stopped = false;
+            Clock.AddTimer(OnTimer);
+            Clock.AddTimer(IpFilter.Refresh);
+        }
+
+        public static void Stop()
+        {
+            Stopped = true;
+            shuttingDown = true;
+            Clock.Stop();
+        }
+
+        public static unsafe void ServeConnection(NativeBuffer c)
+        {
+            if (c == null)
+            {
+                throw new ArgumentNullException();
+            }
+
+            IoChannel d = c.GetTransport();
+            if (d == null)
+            {
+                throw new Exception(StringDecoder.GetString821());
+            }
+
+            if (!d.IsOpen() || ((IntPtr)c.GetHandle() == IntPtr.Zero))
+            {
+                c.Free();
+                if (d.Descriptor() > 2)
+                {
+                    d.Release();
+                }
+
+                return;
+            }
+
+            if (!c.released)
+            {
+                c.Free();
+                d.Release();
+                return;
+            }
+
+            c.ReservedBytes++;
+            var e = RecordBuffer.TrimConsumed(c.GetHandle());
+            if (e >= 18)
+            {
+                e = PlatformNative.FindHeaderEndPtr(c.GetHandle() + 2048, e, false);
+                if (e > 0)
+                {
+                    RequestProcessor.ProcessRequest(c, e);
+                    return;
+                }
+            }
+
+            bool g = false;
+            PosixApi.GetNonBlocking(d.Descriptor(), ref g);
+            if (g)
+            {
+                PosixApi.SetNonBlocking(d.Descriptor(), false);
+            }
+
+            RequestProcessor.Process(c);
+        }
+
+        private static void OnAccept(int c, bool d, uint e, ushort g, bool l)
+        {
+            SetBytesReceived(GetBytesSent());
+
+            if (IpFilter.IsBlocked(e))
+            {
+                Diagnostics2.Log(string.Format(StringDecoder.GetString822(), PlatformNative.UintToIPv4String(e)));
+                PosixApi.SetNoDelay(c, true);
+                if (PosixApi.SetNonBlocking(c, false) < 0)
+                {
+                    PosixApi.Shutdown(c, 2);
+                    PosixApi.Close(c);
+                    return;
+                }
+
+                var s = new byte[8000];
+                var t = 0;
+                PosixApi.Receive(c, s, 0, s.Length, ref t);
+                var u = ResponseFactory.CreateForbidden();
+                PosixApi.Send(c, u, 0, u.Length);
+                PosixApi.Shutdown(c, 0);
+                PosixApi.Close(c);
+                return;
+            }
+
+            if (shuttingDown || Stopped || (Clock.GetConnectionCount() > MaxConnections))
+            {
+                PosixApi.Shutdown(c, 2);
+                PosixApi.Close(c);
+                if (Clock.GetConnectionCount() > MaxConnections)
+                {
+                    Diagnostics2.SetOverloaded(true);
+                }
+
+                return;
+            }
+
+            IoChannel clientSocket = null;
+            NativeBuffer clientContext = null;
+
+            try
+            {
+                PosixApi.SetNoDelay(c, true);
+                if (d)
+                {
+                    var pending = new PendingRequest(delegate(PendingRequest p)
+                    {
+                        if (p.GetHandle() == IntPtr.Zero)
+                        {
+                            return;
+                        }
+
+                        clientSocket = new IoChannel(p.Socket, p.GetHandle(), p.Address, p.Port);
+                        clientContext = new NativeBuffer(clientSocket);
+                        RequestProcessor.Process(clientContext);
+                    });
+
+                    pending.Socket = c;
+                    pending.Address = e;
+                    pending.Port = g;
+                    pending.Start();
+                    return;
+                }
+
+                PosixApi.SetNonBlocking(c, false);
+                PosixApi.SetSendTimeout(c, 9000);
+                PosixApi.SetReceiveTimeout(c, 12000);
+                clientSocket = new IoChannel(c, IntPtr.Zero, e, g);
+                clientContext = new NativeBuffer(clientSocket);
+                RequestProcessor.Process(clientContext);
+            }
+            catch (Exception aa)
+            {
+                if (clientContext != null)
+                {
+                    clientContext.Free();
+                }
+
+                if (clientSocket != null)
+                {
+                    clientSocket.Release();
+                }
+                else
+                {
+                    PosixApi.Shutdown(c, 2);
+                    PosixApi.Close(c);
+                    Diagnostics2.Log(StringDecoder.GetString823() + aa);
+                }
+            }
+        }
+
+        public static CompletionCallback CreateCallback()
+        {
+            return OnReadCompleted;
+        }
+
+        private static void OnReadCompleted(IoChannel c, object d, bool e)
+        {
+            SetBytesReceived(GetBytesSent());
+            NativeBuffer g = d as NativeBuffer;
+            if ((g == null) || e || (c == null))
+            {
+                if (c != null)
+                {
+                    c.Release();
+                }
+
+                if (g != null)
+                {
+                    g.Free();
+                }
+
+                return;
+            }
+
+            if (g.released)
+            {
+                ServeConnection(g);
+            }
+            else
+            {
+                c.Release();
+                g.Free();
+            }
+        }
+
+        public static void SendErrorMessage(IoChannel c, string d)
+        {
+            var e = new Exception(d);
+            SendErrorReport(c, e);
+        }
+
+        public static void SendErrorReport(IoChannel c, Exception d)
+        {
+            var e = new StringBuilder();
+
+            var g = DateTime.Now;
+            g = g.ToUniversalTime();
+            var l = g.ToString(StringDecoder.GetString531());
+            var m = string.Format(StringDecoder.GetString824(), StringDecoder.GetString508(), StringDecoder.GetString509(), PlatformNative.GetPlatformName());
+
+            e.Append(StringDecoder.GetString825());
+            e.AppendFormat(StringDecoder.GetString826(), l);
+            e.Append(StringDecoder.GetString827());
+            e.Append(StringDecoder.GetString828());
+            e.AppendFormat(StringDecoder.GetString829(), m);
+            e.Append(StringDecoder.GetString830());
+            e.AppendFormat(StringDecoder.GetString831(), d);
+
+            byte[] s = Encoding.UTF8.GetBytes(e.ToString());
+            SendExtensions.SendAsync(c, s);
+        }
+
+        public static long GetBytesReceived()
+        {
+            return bytesReceived;
+        }
+
+        private static void SetBytesReceived(long c)
+        {
+            bytesReceived = c;
+        }
+
+        public static long GetBytesSent()
+        {
+            return bytesSent;
+        }
+
+        private static void SetBytesSent(long c)
+        {
+            bytesSent = c;
+        }
+
+        internal static void OnStatus(string c)
+        {
+        }
+
+        private static void OnTimer(object c)
+        {
+            SetBytesSent(Clock.GetTime());
+            Diagnostics2.Check();
+        }
+    }
+}

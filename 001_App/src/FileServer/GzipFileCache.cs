@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using App.Native;
+using App.Resources;
+
+namespace FileServer
+{
+    internal static class GzipFileCache
+    {
+        private static Dictionary<int, string> entries = new Dictionary<int, string>(500);
+        private static object syncRoot = new object();
+
+        static GzipFileCache()
+        {
+            try
+            {
+                if (Directory.Exists(StringDecoder.eF()))
+                {
+                    Directory.Delete(StringDecoder.eF(), true);
+                }
+                Directory.CreateDirectory(StringDecoder.eF());
+            }
+            catch
+            {
+                throw new IOException(StringDecoder.ef());
+            }
+        }
+
+        internal static string GetCachedPath(string c)
+        {
+            FileInfo info = null;
+            string str = StringDecoder.GetString3();
+            try
+            {
+                info = new FileInfo(c);
+                str = c + info.LastWriteTime.ToFileTime().ToString() + info.Length.ToString();
+            }
+            catch
+            {
+                return StringDecoder.GetString3();
+            }
+            int hashCode = str.GetHashCode();
+            string path = StringDecoder.GetString3();
+            if (entries.TryGetValue(hashCode, out path) && File.Exists(path))
+            {
+                return path;
+            }
+            if (string.IsNullOrEmpty(path))
+            {
+                path = StringDecoder.eG() + Guid.NewGuid().ToString(StringDecoder.eg());
+            }
+            try
+            {
+                byte[] bytes = PlatformNative.GzipCompress(File.ReadAllBytes(c));
+                File.WriteAllBytes(path, bytes);
+                lock (syncRoot)
+                {
+                    if (entries.ContainsKey(hashCode))
+                    {
+                        entries[hashCode] = path;
+                    }
+                    else
+                    {
+                        entries.Add(hashCode, path);
+                    }
+                }
+                return path;
+            }
+            catch
+            {
+                return StringDecoder.GetString3();
+            }
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Threading;
+using App.Native;
+using Mono.Unix.Native;
+
+namespace FileServer
+{
+    public class Program
+    {
+        public static long WorkerTimeout = PlatformNative.GetUnixTimeSeconds();
+
+        public static int Main(string[] args)
+        {
+            Thread.CurrentThread.Name = Strings.MainThreadName();
+
+            Stdlib.SetSignalAction(Signum.SIGPIPE, SignalAction.Ignore);
+            string firstArg = Environment.GetEnvironmentVariable(Strings.FirstArgEnvVar(), EnvironmentVariableTarget.Process);
+            string secondArg = Environment.GetEnvironmentVariable(Strings.SecondArgEnvVar(), EnvironmentVariableTarget.Process);
+            string startTime = Environment.GetEnvironmentVariable(Strings.StartTimeEnvVar(), EnvironmentVariableTarget.Process);
+
+            Environment.SetEnvironmentVariable(Strings.FirstArgEnvVar(), null, EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable(Strings.SecondArgEnvVar(), null, EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable(Strings.StartTimeEnvVar(), null, EnvironmentVariableTarget.Process);
+
+            string workRoot = Strings.WorkRoot();
+            string workDirPrefix = Strings.WorkDirPrefix();
+            string workDir;
+            int pid = Syscall.getpid();
+            workDir = Path.Combine(workRoot, workDirPrefix + pid);
+
+            if (!string.IsNullOrEmpty(firstArg) && !string.IsNullOrEmpty(secondArg) && Syscall.getppid() >= 1)
+            {
+                try
+                {
+                    if (!string.IsNullOrEmpty(startTime) && !long.TryParse(startTime, out WorkerTimeout))
+                    {
+                        WorkerTimeout = PlatformNative.GetUnixTimeSeconds();
+                    }
+
+                    string[] workerArgs = new string[2];
+                    workerArgs[0] = firstArg;
+                    workerArgs[1] = secondArg;
+
+                    if (Directory.Exists(workDir))
+                    {
+                        try
+                        {
+                            Directory.Delete(workDir, true);
+                        }
+                        catch
+                        {
+                        }
+                    }
+
+                    try
+                    {
+                        Directory.CreateDirectory(workDir);
+                    }
+                    catch
+                    {
+                        WorkerHost.Log(string.Concat(new string[]{
+                            Environment.NewLine,
+                            Strings.CreateDirFailedPrefix(),
+                            workDir,
+                            Strings.CreateDirFailedSuffix(),
+                            Environment.NewLine
+                        }));
+                        Environment.Exit(-1);
+                        return -1;
+                    }
+
+                    WorkerHost.Main(workerArgs);
+                }
+                catch (Exception ex)
+                {
+                    WorkerHost.Log(Environment.NewLine + Strings.WorkerFailed() + Environment.NewLine + ex.ToString());
+                    Environment.Exit(1);
+                }
+                finally
+                {
+                    if (Directory.Exists(workDir))
+                    {
+                        try
+                        {
+                            Directory.Delete(workDir, true);
+                        }
+                        catch
+                        {
+                        }
+                    }
+                }
+
+                return 0;
+            }
+
+            Console.WriteLine(Strings.Separator());
+            Console.WriteLine(Strings.Usage());
+            Console.WriteLine(Strings.Separator());
+            return 1;
+        }
+    }
+}

@@ -1,0 +1,128 @@
+namespace FileServer {
+    using App.Configuration;
+    using App.Native;
+    using App.Resources;
+    using System;
+    using System.Collections.Generic;
+    using System.Text;
+    using System.Threading;
+
+    internal sealed class RequestExecutor {
+
+        public sealed class WorkItem {
+            public RequestFilter Handler;
+            public NativeBuffer Buffer;
+            public PooledContext Context;
+            public IoChannel Transport;
+        }
+
+        public static void Execute(WorkItem item) {
+            Run(item);
+        }
+
+        private unsafe static void Run(object state) {
+            WorkItem item = state as WorkItem;
+            if (item == null) {
+                return;
+            }
+            RequestFilter handler = item.Handler;
+            if (handler == null) {
+                if (item.Transport != null) {
+                    ConnectionManager.SendErrorMessage(item.Transport, StringDecoder.EZ());
+                    item.Transport.Release();
+                }
+                if (item.Buffer != null) {
+                    item.Buffer.Free();
+                }
+                if (item.Context != null) {
+                    item.Context.Release();
+                }
+                return;
+            }
+            if (handler.Engine == null) {
+                try {
+                    Diagnostics2.A(handler);
+                } catch (Exception exception) {
+                    if (exception is ThreadAbortException) {
+                        Thread.ResetAbort();
+                    }
+                    if (handler.Engine != null) {
+                        handler.Engine = null;
+                    }
+                    ConnectionManager.SendErrorReport(item.Transport, exception);
+                    item.Transport.Release();
+                    item.Buffer.Free();
+                    if (item.Context != null) {
+                        item.Context.Release();
+                    }
+                    Diagnostics2.c(string.Format(StringDecoder.Ez(), Environment.NewLine, exception, handler.AppNameValue()));
+                    return;
+                }
+            }
+            PooledContext context = item.Context;
+            IoChannel transport = item.Transport;
+            NativeBuffer buffer = item.Buffer;
+            int handle = Diagnostics2.ws.Register(transport, buffer, handler.AppNameValue(), handler.PhysicalRootValue(), context.ComputeKey());
+            if (handle < 0) {
+                ConnectionManager.SendErrorMessage(transport, StringDecoder.eA());
+                buffer.Free();
+                transport.Release();
+                context.Release();
+                return;
+            }
+            IList<nint> pending = handler.TakePendingHandles();
+            try {
+                byte[] postbody = BuildRequestHead(context.Id, context.Path + context.Body, context.Url, context.Referer);
+                RecordBuffer.WriteBlob(buffer.GetHandle(), postbody);
+                RecordBuffer.WriteMetadata(buffer.GetHandle(), handle, transport.Descriptor(), (long) transport.Handle(), transport.WriteMask(), transport.ReadMask(), context.Port, (int) transport.ReadSize(), (0x80 - buffer.ReservedBytes), context.Secure);
+                long address = (long) buffer.GetHandle();
+                handler.ProcessRequest(address);
+                if (pending == null) {
+                    return;
+                }
+                foreach (nint pendingHandle in pending) {
+                    try {
+                        handler.ProcessRequest((long) pendingHandle);
+                    } catch {
+                        int queued = RecordBuffer.ReadStatusKind((byte*) pendingHandle);
+                        if (queued > 0) {
+                            Diagnostics2.ws.Close(queued, false);
+                        }
+                    }
+                }
+            } catch (AppDomainUnloadedException) {
+                Diagnostics2.A(handler.AppNameValue(), handler.HostKey(), null);
+                AppDomainUnloadedException exception2 = new AppDomainUnloadedException(StringDecoder.ea() + handler.AppNameValue());
+                ConnectionManager.SendErrorReport(transport, exception2);
+                Diagnostics2.ws.Close(handle, false);
+            } catch (ThreadAbortException) {
+                Thread.ResetAbort();
+                ConnectionManager.SendErrorMessage(transport, StringDecoder.eB());
+                Diagnostics2.ws.Close(handle, false);
+            } catch (Exception exception3) {
+                ConnectionManager.SendErrorReport(transport, exception3);
+                Diagnostics2.ws.Close(handle, false);
+            } finally {
+                context.Release();
+                if ((pending != null) && (pending.Count > 0)) {
+                    foreach (nint pendingHandle in pending) {
+                        int queued = RecordBuffer.ReadStatusKind((byte*) pendingHandle);
+                        if (queued >= 1) {
+                            Diagnostics2.ws.Close(queued, false);
+                        }
+                    }
+                }
+            }
+        }
+
+        private static byte[] BuildRequestHead(string id, string path, string url, string referer) {
+            string format = StringDecoder.GetString3();
+            if (string.IsNullOrEmpty(url)) {
+                format = string.Format(StringDecoder.eb(), id, path, referer);
+            } else {
+                format = string.Format(StringDecoder.eC(), id, path, url, referer);
+            }
+            return Encoding.ASCII.GetBytes(format);
+        }
+    }
+}

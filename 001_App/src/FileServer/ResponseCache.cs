@@ -1,0 +1,110 @@
+namespace FileServer {
+    using App.Native;
+    using System;
+    using System.Collections.Generic;
+    using System.Threading;
+
+    internal static class ResponseCache {
+        private static int totalBytes;
+        private const int MaxCacheBytes = 0x8000000;
+        private static readonly Dictionary<int, Entry> entries = new Dictionary<int, Entry>();
+        private static readonly ReaderWriterLockSlim entriesLock = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
+        private static long lastCleanup = (Clock.D() / 0x3e8L);
+        private static int cleaning;
+
+        public static int GetTotalBytes() {
+            return totalBytes;
+        }
+
+        private static void SetTotalBytes(int value) {
+            totalBytes = value;
+        }
+
+        public static void Store(int key, string path, byte[] data, int ttl) {
+            if (ttl >= 2) {
+                if (GetTotalBytes() >= MaxCacheBytes) {
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(Cleanup));
+                } else {
+                    entriesLock.EnterWriteLock();
+                    try {
+                        if (!entries.ContainsKey(key)) {
+                            Entry item = new Entry();
+                            item.Data = data;
+                            item.StoredAt = Clock.D();
+                            item.TtlSeconds = ttl;
+                            item.Path = path;
+                            entries.Add(key, item);
+                            SetTotalBytes(GetTotalBytes() + data.Length);
+                        }
+                    } finally {
+                        entriesLock.ExitWriteLock();
+                        if ((ConnectionManager.GetBytesSent() - lastCleanup) > 300L) {
+                            ThreadPool.QueueUserWorkItem(new WaitCallback(Cleanup));
+                        }
+                    }
+                }
+            }
+        }
+
+        public static byte[] Fetch(int key, ref string path, ref long storedAt, ref int secondsLeft) {
+            bool flag = false;
+            entriesLock.EnterReadLock();
+            try {
+                Entry local;
+                if (!entries.TryGetValue(key, out local)) {
+                    return null;
+                }
+                long num = local.TtlSeconds - ((Clock.D() - local.StoredAt) / 0x3e8L);
+                if (num < 2L) {
+                    if (num < 1L) {
+                        flag = true;
+                    }
+                    return null;
+                }
+                path = local.Path;
+                storedAt = local.StoredAt / 0x3e8L;
+                secondsLeft = (int) num;
+                return local.Data;
+            } finally {
+                entriesLock.ExitReadLock();
+                if (flag) {
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(Cleanup));
+                }
+            }
+        }
+
+        private static void Cleanup(object state) {
+            if (Interlocked.CompareExchange(ref cleaning, 1, 0) == 0) {
+                entriesLock.EnterWriteLock();
+                try {
+                    if (!(entries.Keys.Count < 1)) {
+                        int[] array = new int[entries.Keys.Count];
+                        entries.Keys.CopyTo(array, 0);
+                        long num = Clock.D();
+                        foreach (int num2 in array) {
+                            Entry local = entries[num2];
+                            if ((num - local.StoredAt) >= ((long) (local.TtlSeconds * 0x3e8))) {
+                                int length = local.Data.Length;
+                                if (entries.Remove(num2)) {
+                                    SetTotalBytes(GetTotalBytes() - length);
+                                }
+                            }
+                        }
+                        lastCleanup = ConnectionManager.GetBytesSent();
+                    }
+                } catch {
+                } finally {
+                    entriesLock.ExitWriteLock();
+                    Interlocked.Exchange(ref cleaning, 0);
+                }
+            }
+        }
+
+        private sealed class Entry {
+            public byte[] Data;
+            public int TtlSeconds;
+            public long StoredAt;
+            public string Path;
+        }
+    }
+}

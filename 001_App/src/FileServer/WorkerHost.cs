@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using App.Configuration;
+using App.Native;
+using App.Resources;
+using Mono.Unix;
+using Mono.Unix.Native;
+
+namespace FileServer
+{
+    internal static class WorkerHost
+    {
+        private static int parentPid;
+        private static bool crashed;
+        private static int companionPid;
+        private static volatile bool stopRequested = false;
+        private static int stopAttempts;
+        private static bool forcedStop;
+
+        internal static void Log(string c)
+        {
+            Diagnostics2.c(c);
+        }
+
+        public static void Main(string[] c)
+        {
+            parentPid = Syscall.getppid();
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(WorkerHost.OnUnhandledException);
+            string[] strArray = c[0].Split(new char[] { '-' });
+            List<ServerDefaults.RequestSlot> list = new List<ServerDefaults.RequestSlot>();
+            foreach (string str in strArray)
+            {
+                string[] strArray2 = str.Split(new char[] { '.' });
+                if (strArray2.Length >= 2)
+                {
+                    ServerDefaults.RequestSlot item = new ServerDefaults.RequestSlot();
+                    item.Id = int.Parse(strArray2[0]);
+                    if (item.Id >= 3) {
+                        item.InUse = strArray2[1] == StringDecoder.GetString73();
+                        list.Add(item);
+                    }
+                }
+            }
+            companionPid = int.Parse(c[1]);
+            Diagnostics2.A(Syscall.getppid(), companionPid, list);
+            if (!Diagnostics2.A(StringDecoder.GetString3()))
+            {
+                return;
+            }
+            try
+            {
+
+                PlatformNative.SetSignalHandler(2, OnSignal);
+                PlatformNative.SetSignalHandler(15, OnSignal);
+                PlatformNative.SetSignalHandler(10, OnSignal);
+                PlatformNative.SetSignalHandler(12, OnSignal);
+                int num = 0;
+                while (!stopRequested)
+                {
+                    Thread.Sleep(400);
+                    if (num >= 8)
+                    {
+                        num = 0;
+                        OnSignal(0);
+                    }
+                    num++;
+                }
+            }
+            catch
+            {
+            }
+            if (crashed)
+            {
+                Diagnostics2.C();
+                ProcessCleanup.A();
+            }
+            else
+            {
+                Thread thread;
+                try
+                {
+                    thread = new Thread(new ThreadStart(WorkerHost.Shutdown)) { IsBackground = false };
+                    thread.Start();
+                }
+                catch
+                {
+                    thread = null;
+                }
+                try
+                {
+                    if ((thread != null) && !thread.Join(0x1770))
+                    {
+                        thread.Abort();
+                    }
+                }
+                catch
+                {
+                }
+                ProcessCleanup.A();
+                Syscall._exit(0);
+            }
+        }
+
+        private static void Shutdown()
+        {
+            if (Diagnostics2.a())
+            {
+                try
+                {
+                    Diagnostics2.b(forcedStop);
+                }
+                catch (ThreadAbortException)
+                {
+                    Thread.ResetAbort();
+                }
+            }
+        }
+
+        public static void RequestStop()
+        {
+            int num;
+            if ((num = stopAttempts++) >= 3)
+            {
+                Environment.Exit(0);
+            }
+            else if (!stopRequested)
+            {
+                for (int i = 0; i < 5; i++)
+                {
+                    if ((Syscall.kill(Syscall.getpid(), Signum.SIGUSR1) == 0) || (Stdlib.GetLastError() != Errno.EINTR))
+                    {
+                        break;
+                    }
+                    Thread.Sleep(1);
+                }
+                stopRequested = true;
+            }
+        }
+    
+        private static void OnUnhandledException(object c, UnhandledExceptionEventArgs d)
+        {
+            StringBuilder builder = new StringBuilder();
+            Exception exceptionObject = (Exception) d.ExceptionObject;
+            builder.AppendLine();
+            builder.AppendLine(StringDecoder.ec());
+            builder.AppendLine(StringDecoder.eD() + exceptionObject.Message);
+            builder.AppendLine(StringDecoder.ed() + exceptionObject.GetType().Name);
+            builder.AppendLine(StringDecoder.eE() + d.IsTerminating.ToString());
+            builder.AppendLine();
+            builder.AppendLine(exceptionObject.ToString());
+            builder.AppendLine();
+            Log(builder.ToString());
+            if (d.IsTerminating)
+            {
+                crashed = true;
+                if (Syscall.kill(Syscall.getpid(), Signum.SIGUSR1) != 0)
+                {
+                    if (companionPid != 0)
+                    {
+                        PosixApi.a(companionPid, 2);
+                        PosixApi.A(companionPid);
+                    }
+                    ProcessCleanup.A();
+                    Environment.Exit(0);
+                }
+            }
+        }
+
+        private static void OnSignal(int c)
+        {
+            switch ((Signum) c)
+            {
+                case Signum.SIGUSR1:
+                    stopRequested = true;
+                    return;
+
+                case Signum.SIGUSR2:
+                    stopRequested = true;
+                    forcedStop = true;
+                    return;
+
+                case Signum.SIGINT:
+                case Signum.SIGTERM:
+                    stopRequested = true;
+                    return;
+            }
+            if (crashed)
+            {
+                stopRequested = true;
+            }
+            if ((Syscall.kill(parentPid, (Signum) 0) != 0) || (parentPid != Syscall.getppid()))
+            {
+                stopRequested = true;
+            }
+            if (!Diagnostics2.a())
+            {
+                stopRequested = true;
+            }
+        }
+    }
+}
