@@ -70,7 +70,7 @@ namespace FileServer
             IoChannel d = c.GetTransport();
             if (d == null)
             {
-                throw new Exception(StringDecoder.GetString821());
+                throw new Exception(StringDecoder.LookupString821());
             }
 
             if (!d.IsOpen() || ((IntPtr)c.GetHandle() == IntPtr.Zero))
@@ -119,7 +119,7 @@ namespace FileServer
 
             if (IpFilter.IsBlocked(e))
             {
-                Diagnostics2.Log(string.Format(StringDecoder.GetString822(), PlatformNative.UintToIPv4String(e)));
+                Diagnostics2.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
                 PosixApi.SetNoDelay(c, true);
                 if (PosixApi.SetNonBlocking(c, false) < 0)
                 {
@@ -199,7 +199,7 @@ namespace FileServer
                 {
                     PosixApi.Shutdown(c, 2);
                     PosixApi.Close(c);
-                    Diagnostics2.Log(StringDecoder.GetString823() + aa);
+                    Diagnostics2.Log(StringDecoder.LookupString823() + aa);
                 }
             }
         }
@@ -251,16 +251,16 @@ namespace FileServer
 
             var g = DateTime.Now;
             g = g.ToUniversalTime();
-            var l = g.ToString(StringDecoder.GetString531());
-            var m = string.Format(StringDecoder.GetString824(), StringDecoder.GetString508(), StringDecoder.GetString509(), PlatformNative.GetPlatformName());
+            var l = g.ToString(StringDecoder.CachedText531());
+            var m = string.Format(StringDecoder.LookupString824(), StringDecoder.CachedText508(), StringDecoder.CachedText509(), PlatformNative.GetPlatformName());
 
-            e.Append(StringDecoder.GetString825());
-            e.AppendFormat(StringDecoder.GetString826(), l);
-            e.Append(StringDecoder.GetString827());
-            e.Append(StringDecoder.GetString828());
-            e.AppendFormat(StringDecoder.GetString829(), m);
-            e.Append(StringDecoder.GetString830());
-            e.AppendFormat(StringDecoder.GetString831(), d);
+            e.Append(StringDecoder.LookupString825());
+            e.AppendFormat(StringDecoder.LookupString826(), l);
+            e.Append(StringDecoder.LookupString827());
+            e.Append(StringDecoder.LookupString828());
+            e.AppendFormat(StringDecoder.LookupString829(), m);
+            e.Append(StringDecoder.LookupString830());
+            e.AppendFormat(StringDecoder.LookupString831(), d);
 
             byte[] s = Encoding.UTF8.GetBytes(e.ToString());
             SendExtensions.SendAsync(c, s);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using App.Native;
 using Mono.Unix.Native;
+using App.Resources;
 
 namespace FileServer
 {
@@ -14,14 +15,14 @@ namespace FileServer
         private static readonly CacheEntry[] cache = new CacheEntry[8];
         private static int cacheCount = 0;
         private NativeBuffer buffer;
-        private string filePath = Strings.DefaultText();
+        private string filePath = StringDecoder.DefaultText();
         private bool allowCompression;
         private bool keepAlive;
-        private string etagToMatch = Strings.DefaultText();
-        private string queryString = Strings.DefaultText();
+        private string etagToMatch = StringDecoder.DefaultText();
+        private string queryString = StringDecoder.DefaultText();
         private int siteId;
         private bool hasRange;
-        private string rangeHeader = Strings.DefaultText();
+        private string rangeHeader = StringDecoder.DefaultText();
         private IoChannel channel;
         private List<string> extraHeaders;
         private bool responded;
@@ -102,7 +103,7 @@ namespace FileServer
 
             if (!PlatformNative.TryGetFileTimeAndSize(filePath, ref mtime, ref size))
             {
-                throw new IOException(string.Format(Strings.StatFailedFormat(), filePath));
+                throw new IOException(string.Format(StringDecoder.StatFailedFormat(), filePath));
             }
 
             if (ifRangeTime != 0L && mtime != ifRangeTime)
@@ -113,7 +114,7 @@ namespace FileServer
 
             if (size < 1L)
             {
-                byte[] emptyResponse = Encoding.Default.GetBytes(Strings.EmptyFileResponse());
+                byte[] emptyResponse = Encoding.Default.GetBytes(StringDecoder.EmptyFileResponse());
                 buffer.released = false;
 
                 if (!SendExtensions.SendAsync(channel, emptyResponse, buffer, ConnectionManager.CreateCallback()))
@@ -129,7 +130,7 @@ namespace FileServer
             string extension = PlatformNative.GetFileExtension(filePath);
             string lowerExtension = extension.ToLower();
 
-            if (lowerExtension == Strings.StreamExtension() || lowerExtension.ToLower() == Strings.AltStreamExtension())
+            if (lowerExtension == StringDecoder.StreamExtension() || lowerExtension.ToLower() == StringDecoder.AltStreamExtension())
             {
                 ServeStream(lowerExtension);
             }
@@ -196,12 +197,12 @@ namespace FileServer
             {
                 foreach (string pair in queryString.Split(new char[]{'&'}))
                 {
-                    if (pair.StartsWith(Strings.StartParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out start))
+                    if (pair.StartsWith(StringDecoder.StartParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out start))
                     {
                         start = 0;
                     }
 
-                    if (pair.StartsWith(Strings.EndParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out end))
+                    if (pair.StartsWith(StringDecoder.EndParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out end))
                     {
                         end = 0;
                     }
@@ -214,7 +215,7 @@ namespace FileServer
 
             if (!PlatformNative.TryGetFileTimeAndSize(filePath, ref mtime, ref size))
             {
-                throw new Exception(Strings.FileInfoError());
+                throw new Exception(StringDecoder.FileInfoError());
             }
 
             if (start > size - 1L || start <= 13)
@@ -232,7 +233,7 @@ namespace FileServer
 
             if (fd <= 0)
             {
-                throw new Exception(Strings.OpenFailedPrefix() + filePath + Strings.OpenFailedSeparator() + Stdlib.GetLastError());
+                throw new Exception(StringDecoder.OpenFailedPrefix() + filePath + StringDecoder.OpenFailedSeparator() + Stdlib.GetLastError());
             }
 
             byte[] body = null;
@@ -247,7 +248,7 @@ namespace FileServer
                     if (Syscall.read(fd, (void*)ptr, 9UL) != 9L)
                     {
                         Syscall.close(fd);
-                        throw new Exception(Strings.HeaderReadFailed());
+                        throw new Exception(StringDecoder.HeaderReadFailed());
                     }
                 }
 
@@ -271,7 +272,7 @@ namespace FileServer
                 if (read < 0)
                 {
                     Syscall.close(fd);
-                    throw new Exception(Strings.ReadFailed());
+                    throw new Exception(StringDecoder.ReadFailed());
                 }
 
                 if (read < chunk)
@@ -311,7 +312,7 @@ namespace FileServer
                 if (read < 0)
                 {
                     Syscall.close(fd);
-                    throw new Exception(Strings.ReadFailed());
+                    throw new Exception(StringDecoder.ReadFailed());
                 }
 
                 if (read < chunk)
@@ -435,7 +436,7 @@ namespace FileServer
                     Syscall.close(rawHandle);
                 }
 
-                throw new Exception(Strings.OpenFilePrefix() + path + Strings.OpenFileSuffix());
+                throw new Exception(StringDecoder.OpenFilePrefix() + path + StringDecoder.OpenFileSuffix());
             }
 
             int fd = Syscall.dup(handle.ToInt32());
@@ -528,23 +529,23 @@ namespace FileServer
 
         private byte[] BuildStreamHeader(string extension, int length, bool keepAlive)
         {
-            string contentType = Strings.StreamContentType();
+            string contentType = StringDecoder.StreamContentType();
             extension = extension.ToLower();
 
-            if (extension == Strings.AltStreamExtension())
+            if (extension == StringDecoder.AltStreamExtension())
             {
-                contentType = Strings.AltStreamContentType();
+                contentType = StringDecoder.AltStreamContentType();
             }
-            else if (extension != Strings.StreamExtension())
+            else if (extension != StringDecoder.StreamExtension())
             {
                 contentType = ResponseFactory.GetMimeType(extension);
             }
 
-            string header = string.Format(Strings.StreamHeaderFormat(), new object[]{
+            string header = string.Format(StringDecoder.StreamHeaderFormat(), new object[]{
                 ResponseFactory.ServerHeader,
                 contentType,
                 length,
-                keepAlive ? Strings.KeepAliveValue() : Strings.CloseValue()
+                keepAlive ? StringDecoder.KeepAliveValue() : StringDecoder.CloseValue()
             });
             return Encoding.ASCII.GetBytes(header);
         }

@@ -15,15 +15,15 @@ namespace FileServer
         {
             try
             {
-                if (Directory.Exists(StringDecoder.eF()))
+                if (Directory.Exists(StringDecoder.CachedText478()))
                 {
-                    Directory.Delete(StringDecoder.eF(), true);
+                    Directory.Delete(StringDecoder.CachedText478(), true);
                 }
-                Directory.CreateDirectory(StringDecoder.eF());
+                Directory.CreateDirectory(StringDecoder.CachedText478());
             }
             catch
             {
-                throw new IOException(StringDecoder.ef());
+                throw new IOException(StringDecoder.CachedText479());
             }
         }
 
@@ -48,7 +48,7 @@ namespace FileServer
             }
             if (string.IsNullOrEmpty(path))
             {
-                path = StringDecoder.eG() + Guid.NewGuid().ToString(StringDecoder.eg());
+                path = StringDecoder.CachedText480() + Guid.NewGuid().ToString(StringDecoder.CachedText481());
             }
             try
             {

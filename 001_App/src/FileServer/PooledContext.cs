@@ -93,7 +93,7 @@ namespace FileServer
             {
                 return this.hashKey;
             }
-            this.hashKey = string.Format(StringDecoder.ee(), new object[] { this.Id, this.Method, this.Protocol, this.Port, this.Url }).GetHashCode();
+            this.hashKey = string.Format(StringDecoder.CachedText477(), new object[] { this.Id, this.Method, this.Protocol, this.Port, this.Url }).GetHashCode();
             return this.hashKey;
         }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using App.Native;
 using Mono.Unix.Native;
+using App.Resources;
 
 namespace FileServer
 {
@@ -12,19 +13,19 @@ namespace FileServer
 
         public static int Main(string[] args)
         {
-            Thread.CurrentThread.Name = Strings.MainThreadName();
+            Thread.CurrentThread.Name = StringDecoder.MainThreadName();
 
             Stdlib.SetSignalAction(Signum.SIGPIPE, SignalAction.Ignore);
-            string firstArg = Environment.GetEnvironmentVariable(Strings.FirstArgEnvVar(), EnvironmentVariableTarget.Process);
-            string secondArg = Environment.GetEnvironmentVariable(Strings.SecondArgEnvVar(), EnvironmentVariableTarget.Process);
-            string startTime = Environment.GetEnvironmentVariable(Strings.StartTimeEnvVar(), EnvironmentVariableTarget.Process);
+            string firstArg = Environment.GetEnvironmentVariable(StringDecoder.FirstArgEnvVar(), EnvironmentVariableTarget.Process);
+            string secondArg = Environment.GetEnvironmentVariable(StringDecoder.SecondArgEnvVar(), EnvironmentVariableTarget.Process);
+            string startTime = Environment.GetEnvironmentVariable(StringDecoder.StartTimeEnvVar(), EnvironmentVariableTarget.Process);
 
-            Environment.SetEnvironmentVariable(Strings.FirstArgEnvVar(), null, EnvironmentVariableTarget.Process);
-            Environment.SetEnvironmentVariable(Strings.SecondArgEnvVar(), null, EnvironmentVariableTarget.Process);
-            Environment.SetEnvironmentVariable(Strings.StartTimeEnvVar(), null, EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable(StringDecoder.FirstArgEnvVar(), null, EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable(StringDecoder.SecondArgEnvVar(), null, EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable(StringDecoder.StartTimeEnvVar(), null, EnvironmentVariableTarget.Process);
 
-            string workRoot = Strings.WorkRoot();
-            string workDirPrefix = Strings.WorkDirPrefix();
+            string workRoot = StringDecoder.WorkRoot();
+            string workDirPrefix = StringDecoder.WorkDirPrefix();
             string workDir;
             int pid = Syscall.getpid();
             workDir = Path.Combine(workRoot, workDirPrefix + pid);
@@ -61,9 +62,9 @@ namespace FileServer
                     {
                         WorkerHost.Log(string.Concat(new string[]{
                             Environment.NewLine,
-                            Strings.CreateDirFailedPrefix(),
+                            StringDecoder.CreateDirFailedPrefix(),
                             workDir,
-                            Strings.CreateDirFailedSuffix(),
+                            StringDecoder.CreateDirFailedSuffix(),
                             Environment.NewLine
                         }));
                         Environment.Exit(-1);
@@ -74,7 +75,7 @@ namespace FileServer
                 }
                 catch (Exception ex)
                 {
-                    WorkerHost.Log(Environment.NewLine + Strings.WorkerFailed() + Environment.NewLine + ex.ToString());
+                    WorkerHost.Log(Environment.NewLine + StringDecoder.WorkerFailed() + Environment.NewLine + ex.ToString());
                     Environment.Exit(1);
                 }
                 finally
@@ -94,9 +95,9 @@ namespace FileServer
                 return 0;
             }
 
-            Console.WriteLine(Strings.Separator());
-            Console.WriteLine(Strings.Usage());
-            Console.WriteLine(Strings.Separator());
+            Console.WriteLine(StringDecoder.Separator());
+            Console.WriteLine(StringDecoder.Usage());
+            Console.WriteLine(StringDecoder.Separator());
             return 1;
         }
     }

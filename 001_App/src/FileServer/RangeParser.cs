@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using App.Resources;
 
 namespace FileServer
 {
@@ -60,7 +61,7 @@ namespace FileServer
                 throw new Exception();
             }
 
-            if (range.IndexOf(Strings.RangeUnit(), StringComparison.OrdinalIgnoreCase) < 0)
+            if (range.IndexOf(StringDecoder.RangeUnit(), StringComparison.OrdinalIgnoreCase) < 0)
             {
                 throw new Exception();
             }
@@ -69,7 +70,7 @@ namespace FileServer
             long start = 0L;
             long end = 0L;
 
-            if (spec.IndexOf(Strings.RangeSeparator()) < 0)
+            if (spec.IndexOf(StringDecoder.RangeSeparator()) < 0)
             {
                 if (TryParseSpec(spec, totalLength, ref start, ref end))
                 {

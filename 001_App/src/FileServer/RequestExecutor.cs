@@ -28,7 +28,7 @@ namespace FileServer {
             RequestFilter handler = item.Handler;
             if (handler == null) {
                 if (item.Transport != null) {
-                    ConnectionManager.SendErrorMessage(item.Transport, StringDecoder.EZ());
+                    ConnectionManager.SendErrorMessage(item.Transport, StringDecoder.CachedText466());
                     item.Transport.Release();
                 }
                 if (item.Buffer != null) {
@@ -55,7 +55,7 @@ namespace FileServer {
                     if (item.Context != null) {
                         item.Context.Release();
                     }
-                    Diagnostics2.c(string.Format(StringDecoder.Ez(), Environment.NewLine, exception, handler.AppNameValue()));
+                    Diagnostics2.c(string.Format(StringDecoder.CachedText467(), Environment.NewLine, exception, handler.AppNameValue()));
                     return;
                 }
             }
@@ -64,7 +64,7 @@ namespace FileServer {
             NativeBuffer buffer = item.Buffer;
             int handle = Diagnostics2.ws.Register(transport, buffer, handler.AppNameValue(), handler.PhysicalRootValue(), context.ComputeKey());
             if (handle < 0) {
-                ConnectionManager.SendErrorMessage(transport, StringDecoder.eA());
+                ConnectionManager.SendErrorMessage(transport, StringDecoder.CachedText468());
                 buffer.Free();
                 transport.Release();
                 context.Release();
@@ -92,12 +92,12 @@ namespace FileServer {
                 }
             } catch (AppDomainUnloadedException) {
                 Diagnostics2.A(handler.AppNameValue(), handler.HostKey(), null);
-                AppDomainUnloadedException exception2 = new AppDomainUnloadedException(StringDecoder.ea() + handler.AppNameValue());
+                AppDomainUnloadedException exception2 = new AppDomainUnloadedException(StringDecoder.CachedText469() + handler.AppNameValue());
                 ConnectionManager.SendErrorReport(transport, exception2);
                 Diagnostics2.ws.Close(handle, false);
             } catch (ThreadAbortException) {
                 Thread.ResetAbort();
-                ConnectionManager.SendErrorMessage(transport, StringDecoder.eB());
+                ConnectionManager.SendErrorMessage(transport, StringDecoder.CachedText470());
                 Diagnostics2.ws.Close(handle, false);
             } catch (Exception exception3) {
                 ConnectionManager.SendErrorReport(transport, exception3);
@@ -118,9 +118,9 @@ namespace FileServer {
         private static byte[] BuildRequestHead(string id, string path, string url, string referer) {
             string format = StringDecoder.GetString3();
             if (string.IsNullOrEmpty(url)) {
-                format = string.Format(StringDecoder.eb(), id, path, referer);
+                format = string.Format(StringDecoder.CachedText471(), id, path, referer);
             } else {
-                format = string.Format(StringDecoder.eC(), id, path, url, referer);
+                format = string.Format(StringDecoder.CachedText472(), id, path, url, referer);
             }
             return Encoding.ASCII.GetBytes(format);
         }

@@ -23,12 +23,12 @@ namespace FileServer
         {
             if (c == null)
             {
-                Console.WriteLine(StringDecoder.GetString795());
+                Console.WriteLine(StringDecoder.LookupString795());
             }
 
             if ((c != null) && (c.GetTransport() == null))
             {
-                Console.WriteLine(StringDecoder.GetString796());
+                Console.WriteLine(StringDecoder.LookupString796());
             }
 
             if (d == 0)
@@ -46,7 +46,7 @@ namespace FileServer
                 if (g)
                 {
                     SendContinue(c.GetTransport());
-                    RecordBuffer.RemoveNamedValue(c.GetHandle(), StringDecoder.GetString797());
+                    RecordBuffer.RemoveNamedValue(c.GetHandle(), StringDecoder.LookupString797());
                 }
 
                 StaticFileHandler.HandleRequest(c, e);
@@ -179,7 +179,7 @@ namespace FileServer
             byte[] t = PlatformNative.ReadLineBytes(d + 2048, e, ref m);
             if (t == null)
             {
-                throw new Exception(StringDecoder.GetString798());
+                throw new Exception(StringDecoder.LookupString798());
             }
 
             s = PlatformNative.GetHttpMethodLength(ref t);
@@ -188,7 +188,7 @@ namespace FileServer
             if (s == 0)
             {
                 string v = System.Text.Encoding.Default.GetString(t);
-                throw new Exception(StringDecoder.GetString799() + Environment.NewLine + v);
+                throw new Exception(StringDecoder.LookupString799() + Environment.NewLine + v);
             }
 
             // Length of what follows the request line
@@ -263,7 +263,7 @@ namespace FileServer
                                 c.Flushed = true;
                                 continue;
                             case 6:
-                                if (((*ap != 1701869637) || (ao[2] != 29795)) || !string.Equals(Marshal.PtrToStringAnsi((IntPtr)(an + 7), al - 7).Trim(), StringDecoder.GetString800(), StringComparison.OrdinalIgnoreCase))
+                                if (((*ap != 1701869637) || (ao[2] != 29795)) || !string.Equals(Marshal.PtrToStringAnsi((IntPtr)(an + 7), al - 7).Trim(), StringDecoder.LookupString800(), StringComparison.OrdinalIgnoreCase))
                                 {
                                     continue;
                                 }
@@ -382,10 +382,10 @@ namespace FileServer
 
             c.Id = ac.ToUpper();
             c.Referer = ae.ToUpper();
-            c.reusable = ((c.Id == StringDecoder.GetString801()) || (c.Id == StringDecoder.GetString802()) || (c.Id == StringDecoder.GetString803()));
+            c.reusable = ((c.Id == StringDecoder.LookupString801()) || (c.Id == StringDecoder.LookupString802()) || (c.Id == StringDecoder.LookupString803()));
 
-            var ah = !ConnectionManager.Stopped && (ab != StringDecoder.GetString782());
-            if (ah && (c.Referer == StringDecoder.GetString804()) && (ab != StringDecoder.GetString805()))
+            var ah = !ConnectionManager.Stopped && (ab != StringDecoder.LookupString782());
+            if (ah && (c.Referer == StringDecoder.LookupString804()) && (ab != StringDecoder.LookupString805()))
             {
                 ah = false;
             }
@@ -399,7 +399,7 @@ namespace FileServer
 
             if (!string.IsNullOrEmpty(c.Url))
             {
-                c.Url = c.Url.Replace(StringDecoder.GetString806(), StringDecoder.GetString807());
+                c.Url = c.Url.Replace(StringDecoder.LookupString806(), StringDecoder.LookupString807());
             }
 
             c.Method = ad.Trim();
@@ -415,9 +415,9 @@ namespace FileServer
                         ax = ax.Substring(1);
                     }
 
-                    string ay = StringDecoder.GetString808() + c.Protocol + ((c.Port == 0) || (c.Port == 80)
+                    string ay = StringDecoder.LookupString808() + c.Protocol + ((c.Port == 0) || (c.Port == 80)
                                             ? StringDecoder.GetString3()
-                                            : StringDecoder.GetString809() + c.Port);
+                                            : StringDecoder.LookupString809() + c.Port);
                     if (ax.StartsWith(ay, StringComparison.OrdinalIgnoreCase))
                     {
                         c.Method = ax.Substring(ay.Length);
@@ -437,12 +437,12 @@ namespace FileServer
         {
             if (continueBytes == null)
             {
-                continueBytes = System.Text.Encoding.ASCII.GetBytes(StringDecoder.GetString810());
+                continueBytes = System.Text.Encoding.ASCII.GetBytes(StringDecoder.LookupString810());
             }
 
             if (!SendExtensions.SendAsync(c, continueBytes))
             {
-                throw new Exception(StringDecoder.GetString811());
+                throw new Exception(StringDecoder.LookupString811());
             }
         }
 
@@ -546,7 +546,7 @@ namespace FileServer
             }
 
             bool d = c.EndsWith(StringDecoder.GetString16());
-            c = c.Replace(StringDecoder.GetString812(), StringDecoder.GetString16());
+            c = c.Replace(StringDecoder.LookupString812(), StringDecoder.GetString16());
             while (c.IndexOf('\\') != -1)
             {
                 c = c.Replace('\\', '/');
@@ -560,8 +560,8 @@ namespace FileServer
             {
                 if ((!string.IsNullOrEmpty(m)) && (m != StringDecoder.GetString350()))
                 {
-                    if ((m == StringDecoder.GetString813()) ||
-                        (m == StringDecoder.GetString814()))
+                    if ((m == StringDecoder.LookupString813()) ||
+                        (m == StringDecoder.LookupString814()))
                     {
                         if (l > 0)
                         {
@@ -570,7 +570,7 @@ namespace FileServer
                     }
                     else
                     {
-                        if (m.IndexOf(StringDecoder.GetString815()) != -1)
+                        if (m.IndexOf(StringDecoder.LookupString815()) != -1)
                         {
                             return StringDecoder.GetString16();
                         }
@@ -658,8 +658,8 @@ namespace FileServer
         /// <returns> The distinct addresses, joined </returns>
         private static string CollectForwardedAddresses(System.Collections.Generic.Dictionary<string, string> c)
         {
-            string d = c[StringDecoder.GetString816()];
-            string e = c[StringDecoder.GetString817()];
+            string d = c[StringDecoder.LookupString816()];
+            string e = c[StringDecoder.LookupString817()];
 
             string g = StringDecoder.GetString3();
             if (!string.IsNullOrEmpty(d))
@@ -671,7 +671,7 @@ namespace FileServer
             {
                 if (g != StringDecoder.GetString3())
                 {
-                    g += StringDecoder.GetString401();
+                    g += StringDecoder.CachedText401();
                 }
 
                 g += e;
@@ -682,14 +682,14 @@ namespace FileServer
                 return StringDecoder.GetString3();
             }
 
-            g = g.Replace(StringDecoder.GetString12(), StringDecoder.GetString401());
+            g = g.Replace(StringDecoder.GetString12(), StringDecoder.CachedText401());
             g = g.Replace(StringDecoder.GetString11(), StringDecoder.GetString3());
 
             string[] l = g.Split(',');
             var m = new System.Collections.Generic.List<string>();
             foreach (string s in l)
             {
-                if (((s.ToLower() != StringDecoder.GetString818())) && (!string.IsNullOrEmpty(s)) && PlatformNative.IsIpAddress(s))
+                if (((s.ToLower() != StringDecoder.LookupString818())) && (!string.IsNullOrEmpty(s)) && PlatformNative.IsIpAddress(s))
                 {
                     if ((m.Count <= 0) || (!m.Contains(s)))
                     {
@@ -705,7 +705,7 @@ namespace FileServer
 
             l = new string[m.Count];
             m.CopyTo(l);
-            return string.Join(StringDecoder.GetString401(), l);
+            return string.Join(StringDecoder.CachedText401(), l);
         }
 
         /// <summary>
@@ -752,8 +752,8 @@ namespace FileServer
             foreach (string e in d)
             {
                 string[] g = e.Trim().Split(';');
-                bool l = (g[0].ToLower().Trim() == StringDecoder.GetString819());
-                bool m = ((g.Length < 2) || (g[1].Trim() != StringDecoder.GetString820()));
+                bool l = (g[0].ToLower().Trim() == StringDecoder.LookupString819());
+                bool m = ((g.Length < 2) || (g[1].Trim() != StringDecoder.LookupString820()));
 
                 if (l)
                 {

@@ -24,7 +24,7 @@ namespace FileServer {
         private int RegisterLocked(IoChannel transport, NativeBuffer buffer, string key, string physicalRoot, int index) {
             int slotIndex = transport.Descriptor() % MaxSlots;
             if (this.slots[slotIndex] != null) {
-                Diagnostics2.c(string.Format(StringDecoder.EW(), transport.Descriptor()));
+                Diagnostics2.c(string.Format(StringDecoder.CachedText460(), transport.Descriptor()));
                 return -1;
             }
             this.sequence++;
@@ -82,7 +82,7 @@ namespace FileServer {
             try {
                 RequestSlot slot = this.Find(handle);
                 if (slot == null) {
-                    Diagnostics2.c(string.Format(StringDecoder.Ew(), handle));
+                    Diagnostics2.c(string.Format(StringDecoder.CachedText461(), handle));
                     return;
                 }
                 this.Remove(handle);
@@ -97,7 +97,7 @@ namespace FileServer {
                 return;
             }
             string key = slot.Key;
-            Diagnostics2.c(string.Format(StringDecoder.EX(), key, Environment.NewLine, message));
+            Diagnostics2.c(string.Format(StringDecoder.CachedText462(), key, Environment.NewLine, message));
         }
 
         private static void FlushToCache(int key, ResponseBuffer response) {
@@ -106,10 +106,10 @@ namespace FileServer {
                     byte[] source = response.Data;
                     int num = PlatformNative.FindHeaderEnd(source, false);
                     if ((num > 0) && ((source.Length - num) > 0x20)) {
-                        string str = PlatformNative.ExtractHeader(source, StringDecoder.Ex(), 0, num);
+                        string str = PlatformNative.ExtractHeader(source, StringDecoder.CachedText463(), 0, num);
                         bool flag = false;
-                        string str2 = PlatformNative.ExtractHeader(source, StringDecoder.EY(), 0, num);
-                        if (!string.IsNullOrEmpty(str2) && (str2.ToUpper() == StringDecoder.Ey())) {
+                        string str2 = PlatformNative.ExtractHeader(source, StringDecoder.CachedText464(), 0, num);
+                        if (!string.IsNullOrEmpty(str2) && (str2.ToUpper() == StringDecoder.CachedText465())) {
                             flag = true;
                         }
                         byte[] buffer = new byte[source.Length - num];

@@ -144,10 +144,10 @@ namespace FileServer
             StringBuilder builder = new StringBuilder();
             Exception exceptionObject = (Exception) d.ExceptionObject;
             builder.AppendLine();
-            builder.AppendLine(StringDecoder.ec());
-            builder.AppendLine(StringDecoder.eD() + exceptionObject.Message);
-            builder.AppendLine(StringDecoder.ed() + exceptionObject.GetType().Name);
-            builder.AppendLine(StringDecoder.eE() + d.IsTerminating.ToString());
+            builder.AppendLine(StringDecoder.CachedText473());
+            builder.AppendLine(StringDecoder.CachedText474() + exceptionObject.Message);
+            builder.AppendLine(StringDecoder.CachedText475() + exceptionObject.GetType().Name);
+            builder.AppendLine(StringDecoder.CachedText476() + d.IsTerminating.ToString());
             builder.AppendLine();
             builder.AppendLine(exceptionObject.ToString());
             builder.AppendLine();

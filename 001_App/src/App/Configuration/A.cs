@@ -186,7 +186,7 @@ namespace App.Configuration
 
         public static ulong HashStamp(long length, long time)
         {
-            return (ulong)(string.Format(StringDecoder.GetString927(), length, time).GetHashCode());
+            return (ulong)(string.Format(StringDecoder.LookupString927(), length, time).GetHashCode());
         }
 
         internal delegate void ChangedHandler(string path);
@@ -251,7 +251,7 @@ namespace App.Configuration
             xd.Load(path);
             if (!xd.HasChildNodes)
             {
-                throw new Exception(StringDecoder.GetString928());
+                throw new Exception(StringDecoder.LookupString928());
             }
 
             read_code(xd);
@@ -340,15 +340,15 @@ namespace App.Configuration
 
         private void read_code(XmlDocument xd)
         {
-            XmlNodeList nlCode = xd.GetElementsByTagName(StringDecoder.GetString929());
+            XmlNodeList nlCode = xd.GetElementsByTagName(StringDecoder.LookupString929());
             if (nlCode.Count < 1) return;
 
             XmlElement xe = (XmlElement)nlCode[0];
-            if (xe.GetAttribute(StringDecoder.GetString930()) != StringDecoder.GetString931())
+            if (xe.GetAttribute(StringDecoder.LookupString930()) != StringDecoder.LookupString931())
             {
                 return;
             }
-            code = xe.GetAttribute(StringDecoder.GetString932());
+            code = xe.GetAttribute(StringDecoder.LookupString932());
             if (string.IsNullOrEmpty(code))
                 return;
 
@@ -360,7 +360,7 @@ namespace App.Configuration
 
         private void read_methods(XmlDocument xd)
         {
-            XmlNodeList nlMethods = xd.GetElementsByTagName(StringDecoder.GetString933());
+            XmlNodeList nlMethods = xd.GetElementsByTagName(StringDecoder.LookupString933());
             if (nlMethods == null || nlMethods.Count < 1) return;
 
             _jws_methods = new PageEntry[nlMethods.Count];
@@ -371,8 +371,8 @@ namespace App.Configuration
                 XmlElement xeMethod = (XmlElement)node;
 
                 _jws_methods[i] = new PageEntry();
-                _jws_methods[i].Path = Path.Combine(directory, xeMethod.GetAttribute(StringDecoder.GetString934()));
-                _jws_methods[i].Id = long.Parse(xeMethod.GetAttribute(StringDecoder.GetString935()));
+                _jws_methods[i].Path = Path.Combine(directory, xeMethod.GetAttribute(StringDecoder.LookupString934()));
+                _jws_methods[i].Id = long.Parse(xeMethod.GetAttribute(StringDecoder.LookupString935()));
 
                 if (node.HasChildNodes)
                 {
@@ -381,17 +381,17 @@ namespace App.Configuration
                         XmlElement xeHeader = (XmlElement)(XmlNode)item;
                         if (xeHeader.Attributes.Count >= 1)
                         {
-                            string key = xeHeader.Attributes[StringDecoder.GetString930()].Value;
-                            string value = xeHeader.Attributes[StringDecoder.GetString936()].Value;
-                            if (key == StringDecoder.GetString937())
+                            string key = xeHeader.Attributes[StringDecoder.LookupString930()].Value;
+                            string value = xeHeader.Attributes[StringDecoder.LookupString936()].Value;
+                            if (key == StringDecoder.LookupString937())
                             {
                                 _jws_methods[i].Flags = int.Parse(value);
                             }
-                            if (key == StringDecoder.GetString938())
+                            if (key == StringDecoder.LookupString938())
                             {
                                 _jws_methods[i].Label = value;
                             }
-                            if (key == StringDecoder.GetString939())
+                            if (key == StringDecoder.LookupString939())
                             {
                                 _jws_methods[i].Timestamp = long.Parse(value);
                             }
@@ -403,7 +403,7 @@ namespace App.Configuration
 
         private void read_vars(XmlDocument xd)
         {
-            XmlNodeList nlvars = xd.GetElementsByTagName(StringDecoder.GetString940());
+            XmlNodeList nlvars = xd.GetElementsByTagName(StringDecoder.LookupString940());
             if (nlvars == null || nlvars.Count < 1) return;
 
             _jws_vars = new BlobEntry[nlvars.Count];
@@ -414,8 +414,8 @@ namespace App.Configuration
                 XmlElement xeVar = (XmlElement)node;
 
                 _jws_vars[i] = new BlobEntry();
-                _jws_vars[i].Path = Path.Combine(directory, xeVar.GetAttribute(StringDecoder.GetString934()));
-                _jws_vars[i].Id = long.Parse(xeVar.GetAttribute(StringDecoder.GetString935()));
+                _jws_vars[i].Path = Path.Combine(directory, xeVar.GetAttribute(StringDecoder.LookupString934()));
+                _jws_vars[i].Id = long.Parse(xeVar.GetAttribute(StringDecoder.LookupString935()));
 
                 if (node.HasChildNodes)
                 {
@@ -424,17 +424,17 @@ namespace App.Configuration
                         XmlElement xeHeader = (XmlElement)(XmlNode)item;
                         if (xeHeader.Attributes.Count >= 1)
                         {
-                            string key = xeHeader.Attributes[StringDecoder.GetString930()].Value;
-                            string value = xeHeader.Attributes[StringDecoder.GetString936()].Value;
-                            if (key == StringDecoder.GetString937())
+                            string key = xeHeader.Attributes[StringDecoder.LookupString930()].Value;
+                            string value = xeHeader.Attributes[StringDecoder.LookupString936()].Value;
+                            if (key == StringDecoder.LookupString937())
                             {
                                 _jws_vars[i].Flags = int.Parse(value);
                             }
-                            if (key == StringDecoder.GetString938())
+                            if (key == StringDecoder.LookupString938())
                             {
                                 _jws_vars[i].Label = value;
                             }
-                            if (key == StringDecoder.GetString939())
+                            if (key == StringDecoder.LookupString939())
                             {
                                 _jws_vars[i].Timestamp = long.Parse(value);
                             }
@@ -502,7 +502,7 @@ namespace App.Configuration
                 connection = null;
                 return;
             }
-            if (request_type == StringDecoder.GetString638())
+            if (request_type == StringDecoder.CachedText638())
             {
                 string path = ResourceCache.ReadText(request);
                 if (string.IsNullOrEmpty(path))
@@ -580,7 +580,7 @@ namespace App.Configuration
                 connection = null;
                 return;
             }
-            else if (request_type == StringDecoder.GetString941())
+            else if (request_type == StringDecoder.LookupString941())
             {
                 SendChunk();
                 return;
@@ -596,13 +596,13 @@ namespace App.Configuration
             int offset = 0;
             try
             {
-                if (reply_type == StringDecoder.GetString933())
+                if (reply_type == StringDecoder.LookupString933())
                 {
                     PageEntry m = ResourceCache.GetPageEntry(request, var_or_method_number);
                     path = m.Path;
                     offset = m.Flags;
                 }
-                else if (reply_type == StringDecoder.GetString940())
+                else if (reply_type == StringDecoder.LookupString940())
                 {
                     BlobEntry v = ResourceCache.GetBlobEntry(request, var_or_method_number);
                     path = v.Path;
@@ -623,12 +623,12 @@ namespace App.Configuration
             }
             
             byte[] resb = PlatformNative.ConcatBytes(Encoding.ASCII.GetBytes(
-                string.Format(StringDecoder.GetString942(),
+                string.Format(StringDecoder.LookupString942(),
                 ResponseFactory.ServerName,
                 bytes.Length,
                 reply_type,
-                DateTime.UtcNow.ToString(StringDecoder.GetString531()),
-                keep_alive ? StringDecoder.GetString783() : StringDecoder.GetString782()
+                DateTime.UtcNow.ToString(StringDecoder.CachedText531()),
+                keep_alive ? StringDecoder.LookupString783() : StringDecoder.LookupString782()
                 )
                 ), bytes);
             connection.released = keep_alive;
@@ -655,28 +655,28 @@ namespace App.Configuration
                     string value = item.Substring(offset + 1);
                     key = key.Trim().ToLower();
                     value = value.Trim().ToLower();
-                    if (key == StringDecoder.GetString943())
+                    if (key == StringDecoder.LookupString943())
                     {
                         request_type = value;
-                        if (StringDecoder.GetString638() == request_type)
+                        if (StringDecoder.CachedText638() == request_type)
                             break;
-                        if ((request_type != StringDecoder.GetString638()) 
-                            && (request_type != StringDecoder.GetString941())
+                        if ((request_type != StringDecoder.CachedText638()) 
+                            && (request_type != StringDecoder.LookupString941())
                             )
                         {
-                            throw new Exception(StringDecoder.GetString944() + request_type);
+                            throw new Exception(StringDecoder.LookupString944() + request_type);
                         }
                     }
-                    if (key == StringDecoder.GetString945())
+                    if (key == StringDecoder.LookupString945())
                         var_or_method_number = long.Parse(value);
-                    if (key == StringDecoder.GetString946())
+                    if (key == StringDecoder.LookupString946())
                         length = long.Parse(value);
-                    if (key == StringDecoder.GetString947())
+                    if (key == StringDecoder.LookupString947())
                     {
                         reply_type = value;
                         if (
-                            reply_type.ToLower() != StringDecoder.GetString933()
-                            && reply_type != StringDecoder.GetString940()
+                            reply_type.ToLower() != StringDecoder.LookupString933()
+                            && reply_type != StringDecoder.LookupString940()
                             )
                         {
                             throw new Exception();

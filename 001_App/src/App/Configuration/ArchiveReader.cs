@@ -33,7 +33,7 @@ namespace App.Configuration{
 		public ArchiveReader(string c){
 			System.IO.FileInfo _v=new System.IO.FileInfo(c);
 			if(!_v.Exists){
-				throw new Exception(StringDecoder.iT());
+				throw new Exception(StringDecoder.LookupString922());
 			}
 			long _v1=_v.Length;
 			long _v2=_v.LastWriteTime.ToFileTime();
@@ -68,7 +68,7 @@ namespace App.Configuration{
 		private void LoadIndex(){
 			FileStream _fs=this.stream;
 			if(_fs.Length<8){
-				throw new Exception(StringDecoder.iU());
+				throw new Exception(StringDecoder.LookupString924());
 			}
 			_fs.Seek(_fs.Length-8, SeekOrigin.Begin);
 			byte[] _ve=new byte[8];
@@ -76,7 +76,7 @@ namespace App.Configuration{
 
 			ulong _vl=ReadUInt64(_ve,0);
 			if(_vl>(ulong)_fs.Length || _vl>(ulong)int.MaxValue){
-				throw new Exception(StringDecoder.iU());
+				throw new Exception(StringDecoder.LookupString924());
 			}
 			long _st=_fs.Length-(long)_vl;
 			_fs.Seek(_st,SeekOrigin.Begin);
@@ -98,13 +98,13 @@ namespace App.Configuration{
 				string _sk=Encoding.ASCII.GetString(_sf,_sm+4,4);
 				_sg=new byte[_se];
 				Buffer.BlockCopy(_sf,_sm,_sg,0,_se);
-				if(_sk==StringDecoder.it()){
+				if(_sk==StringDecoder.LookupString923()){
 					_si=this.ParseIndexBlock(_sg);
 				}
 				_sm += _se;
 			}
 			if(!_si){
-				throw new Exception(StringDecoder.iU());
+				throw new Exception(StringDecoder.LookupString924());
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace App.Configuration{
 			_cpp.Read(_cpi,0,4);
 			_cpo=(int)ReadUInt32(_cpi,0);
 			_cpp.Read(_cpi,0,4);
-			if(Encoding.ASCII.GetString(_cpi).ToLower() != StringDecoder.iu()){
+			if(Encoding.ASCII.GetString(_cpi).ToLower() != StringDecoder.LookupString925()){
 				return null;
 			}
 			long _cph=_ps+_cpo;
@@ -193,7 +193,7 @@ namespace App.Configuration{
 			_cpp.Read(_cpi,0,4);
 			long _cpk=ReadUInt32(_cpi,0);
 			_cpp.Read(_cpi,0,4);
-			if(Encoding.ASCII.GetString(_cpi) != StringDecoder.iV()){
+			if(Encoding.ASCII.GetString(_cpi) != StringDecoder.LookupString926()){
 				return null;
 			}
 			_cpk += _cpo;

@@ -41,7 +41,7 @@ namespace App.Configuration
         {
             if (port != 80)
             {
-                return serverName + StringDecoder.ho() + port;
+                return serverName + StringDecoder.LookupString809() + port;
             }
             else
             {
@@ -140,7 +140,7 @@ namespace App.Configuration
 
             if (socktouse < 3)
             {
-                throw new Exception(StringDecoder.KM());
+                throw new Exception(StringDecoder.LookupString1064());
             }
 
             // create sock and stream
@@ -152,7 +152,7 @@ namespace App.Configuration
             {
                 PosixApi.a(socktouse, 2);
                 PosixApi.A(socktouse);
-                throw new Exception(StringDecoder.Km() + Environment.NewLine + ex.ToString());
+                throw new Exception(StringDecoder.LookupString1065() + Environment.NewLine + ex.ToString());
             }
 
         }
@@ -214,7 +214,7 @@ namespace App.Configuration
             }
 
             // Build search match
-            var matchhost = StringDecoder.hO() + hostname + prefix;
+            var matchhost = StringDecoder.LookupString808() + hostname + prefix;
             if (!matchhost.EndsWith(StringDecoder.GetString16()))
             {
                 matchhost += StringDecoder.GetString16();
@@ -227,7 +227,7 @@ namespace App.Configuration
             }
 
             // Build destination convert
-            var destconvert = StringDecoder.hO() + serverName + (port != 80 ? StringDecoder.ho() + port : StringDecoder.GetString3()) + host;
+            var destconvert = StringDecoder.LookupString808() + serverName + (port != 80 ? StringDecoder.LookupString809() + port : StringDecoder.GetString3()) + host;
             if (!destconvert.EndsWith(StringDecoder.GetString16()))
             {
                 destconvert += StringDecoder.GetString16();
@@ -252,7 +252,7 @@ namespace App.Configuration
         {
             var hasReplay = bodyBytes != null && bodyBytes.Length != 0;
 
-            var executeStr = Encoding.ASCII.GetBytes(method + StringDecoder.GetString11() + (hasReplay ? url + StringDecoder.IB() : url));
+            var executeStr = Encoding.ASCII.GetBytes(method + StringDecoder.GetString11() + (hasReplay ? url + StringDecoder.LookupString834() : url));
             var infoStr = Encoding.ASCII.GetBytes(StringDecoder.GetString11() + httpver + StringDecoder.GetString345());
             var output = new byte[executeStr.Length + infoStr.Length + (hasReplay ? bodyBytes.Length : 0)];
             int offset = 0;
@@ -285,9 +285,9 @@ namespace App.Configuration
             // remove header if it exists
             if (!string.IsNullOrEmpty(collection == null
                 ? string.Empty
-                : collection[StringDecoder.hi()]))
+                : collection[StringDecoder.LookupString797()]))
             {
-                collection.Remove(StringDecoder.hi());
+                collection.Remove(StringDecoder.LookupString797());
             }
 
             // convert url
@@ -308,12 +308,12 @@ namespace App.Configuration
 
             if (!string.IsNullOrEmpty(GetOrigin()))
             {
-                collection[StringDecoder.KN()] = GetOrigin();
+                collection[StringDecoder.LookupString1066()] = GetOrigin();
             }
 
-            if (collection.AllKeys.Contains(StringDecoder.IN()) && !GetPersistent() && !string.IsNullOrEmpty(collection[StringDecoder.IN()]))
+            if (collection.AllKeys.Contains(StringDecoder.LookupString858()) && !GetPersistent() && !string.IsNullOrEmpty(collection[StringDecoder.LookupString858()]))
             {
-                collection[StringDecoder.IN()] = PostConvert(collection[StringDecoder.IN()], GetOrigin());
+                collection[StringDecoder.LookupString858()] = PostConvert(collection[StringDecoder.LookupString858()], GetOrigin());
             }
 
             if (collection.AllKeys.Contains(StringDecoder.GetString375()) && !GetPersistent())
@@ -321,14 +321,14 @@ namespace App.Configuration
                 var hval = serverName;
                 if (port != 80)
                 {
-                    hval = serverName + StringDecoder.ho() + port;
+                    hval = serverName + StringDecoder.LookupString809() + port;
                 }
                 collection[StringDecoder.GetString375()] = hval;
             }
 
             // see if there is content length header
             int clen = 0;
-            string strcontentlen = collection.AllKeys.Contains(StringDecoder.KH()) ? collection[StringDecoder.KH()] : StringDecoder.GetString3();
+            string strcontentlen = collection.AllKeys.Contains(StringDecoder.LookupString1054()) ? collection[StringDecoder.LookupString1054()] : StringDecoder.GetString3();
             if (!string.IsNullOrEmpty(strcontentlen) && !int.TryParse(strcontentlen, out clen))
             {
                 clen = -1;
@@ -336,7 +336,7 @@ namespace App.Configuration
 
             if (clen < 0)
             {
-                if (method == StringDecoder.hk())
+                if (method == StringDecoder.LookupString801())
                 {
                     Shutdown();
                     return;
@@ -443,7 +443,7 @@ namespace App.Configuration
             if (!global::FileServer.SendExtensions.SendAsync(clientSock, op, new global::FileServer.CompletionCallback(OnWrite)))
             {
                 Shutdown();
-                throw new Exception(StringDecoder.Kn());
+                throw new Exception(StringDecoder.LookupString1067());
             }
         }
 

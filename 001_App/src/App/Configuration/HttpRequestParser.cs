@@ -42,32 +42,32 @@ namespace App.Configuration
 
         static HttpRequestParser()
         {
-            token0 = ToKey(StringDecoder.KO());
-            token1 = ToKey(StringDecoder.Ko());
-            token2 = ToKey(StringDecoder.KP());
-            token3 = ToKey(StringDecoder.Kp());
-            token4 = ToKey(StringDecoder.KQ());
-            token5 = ToKey(StringDecoder.Kq());
-            token6 = ToKey(StringDecoder.KR());
-            token7 = ToKey(StringDecoder.Kr());
-            token8 = ToKey(StringDecoder.KS());
-            token9 = ToKey(StringDecoder.hM());
-            token10 = ToKey(StringDecoder.Fj());
+            token0 = ToKey(StringDecoder.LookupString1068());
+            token1 = ToKey(StringDecoder.LookupString1069());
+            token2 = ToKey(StringDecoder.LookupString1070());
+            token3 = ToKey(StringDecoder.LookupString1071());
+            token4 = ToKey(StringDecoder.LookupString1072());
+            token5 = ToKey(StringDecoder.LookupString1073());
+            token6 = ToKey(StringDecoder.LookupString1074());
+            token7 = ToKey(StringDecoder.LookupString1075());
+            token8 = ToKey(StringDecoder.LookupString1076());
+            token9 = ToKey(StringDecoder.LookupString804());
+            token10 = ToKey(StringDecoder.CachedText539());
 
             table = new Tuple<long, string>[TableSize];
             lengthMasks = new long[9];
 
-            table[token0 % TableSize] = Tuple.Create(token0, StringDecoder.Ks());
-            table[token1 % TableSize] = Tuple.Create(token1, StringDecoder.KT());
-            table[token2 % TableSize] = Tuple.Create(token2, StringDecoder.Ij());
-            table[token3 % TableSize] = Tuple.Create(token3, StringDecoder.Ik());
-            table[token4 % TableSize] = Tuple.Create(token4, StringDecoder.hl());
-            table[token5 % TableSize] = Tuple.Create(token5, StringDecoder.hk());
-            table[token6 % TableSize] = Tuple.Create(token6, StringDecoder.hL());
-            table[token7 % TableSize] = Tuple.Create(token7, StringDecoder.Ii());
-            table[token8 % TableSize] = Tuple.Create(token8, StringDecoder.Kt());
-            table[token9 % TableSize] = Tuple.Create(token9, StringDecoder.hM());
-            table[token10 % TableSize] = Tuple.Create(token10, StringDecoder.Fj());
+            table[token0 % TableSize] = Tuple.Create(token0, StringDecoder.LookupString1077());
+            table[token1 % TableSize] = Tuple.Create(token1, StringDecoder.LookupString1078());
+            table[token2 % TableSize] = Tuple.Create(token2, StringDecoder.LookupString851());
+            table[token3 % TableSize] = Tuple.Create(token3, StringDecoder.LookupString853());
+            table[token4 % TableSize] = Tuple.Create(token4, StringDecoder.LookupString803());
+            table[token5 % TableSize] = Tuple.Create(token5, StringDecoder.LookupString801());
+            table[token6 % TableSize] = Tuple.Create(token6, StringDecoder.LookupString802());
+            table[token7 % TableSize] = Tuple.Create(token7, StringDecoder.LookupString849());
+            table[token8 % TableSize] = Tuple.Create(token8, StringDecoder.LookupString1079());
+            table[token9 % TableSize] = Tuple.Create(token9, StringDecoder.LookupString804());
+            table[token10 % TableSize] = Tuple.Create(token10, StringDecoder.CachedText539());
 
             lengthMasks[3] = 224L;
             lengthMasks[4] = 240L;

@@ -52,27 +52,27 @@ namespace App.Configuration
 
 		private static readonly string[] staticExtensions = new string[]
 		{
-			StringDecoder.ga(),
-			StringDecoder.gb(),
-			StringDecoder.Gz(),
-			StringDecoder.gF(),
-			StringDecoder.Fo(),
-			StringDecoder.Fn(),
-			StringDecoder.GP(),
-			StringDecoder.gM(),
-			StringDecoder.GR(),
-			StringDecoder.fE(),
-			StringDecoder.fz(),
-			StringDecoder.Ga(),
-			StringDecoder.Ft(),
-			StringDecoder.fs(),
-			StringDecoder.Fw()
+			StringDecoder.CachedText677(),
+			StringDecoder.CachedText679(),
+			StringDecoder.CachedText675(),
+			StringDecoder.CachedText686(),
+			StringDecoder.CachedText549(),
+			StringDecoder.CachedText547(),
+			StringDecoder.CachedText654(),
+			StringDecoder.CachedText700(),
+			StringDecoder.CachedText658(),
+			StringDecoder.CachedText580(),
+			StringDecoder.CachedText623(),
+			StringDecoder.CachedText625(),
+			StringDecoder.CachedText559(),
+			StringDecoder.CachedText609(),
+			StringDecoder.CachedText565()
 		};
 
 		private static readonly string[] blockedExtensions = new string[]
 		{
 			StringDecoder.GetString27(),
-			StringDecoder.KD(),
+			StringDecoder.LookupString1046(),
 			StringDecoder.GetString28(),
 			StringDecoder.GetString67(),
 			StringDecoder.GetString68(),
@@ -234,7 +234,7 @@ namespace App.Configuration
 			{
 				return true;
 			}
-			if (this.aspxExtensions.Contains(StringDecoder.GetString347()) || this.aspxExtensions.Contains(StringDecoder.JG()))
+			if (this.aspxExtensions.Contains(StringDecoder.GetString347()) || this.aspxExtensions.Contains(StringDecoder.LookupString948()))
 			{
 				return true;
 			}
@@ -272,7 +272,7 @@ namespace App.Configuration
 			this.AppNameValue = l.FileName;
 			this.SiteRootValue = l.BasePath;
 			this.PhysicalRootValue = l.RootDirectory;
-			this.cachedFilePath = Path.Combine(this.PhysicalRootValue, StringDecoder.Jg());
+			this.cachedFilePath = Path.Combine(this.PhysicalRootValue, StringDecoder.LookupString949());
 			this.IsActive2 = l.FollowLinks;
 			if (l.Aliases != null && l.Aliases.Count > 0)
 			{
@@ -311,16 +311,16 @@ namespace App.Configuration
 			{
 				text = text.Substring(0, text.Length - 1);
 			}
-			this.bypassPrefixes.Add(text + StringDecoder.JH());
-			this.bypassPrefixes.Add(text + StringDecoder.Jh());
-			this.bypassPrefixes.Add(text + StringDecoder.JI());
-			this.bypassPrefixes.Add(text + StringDecoder.Ji());
+			this.bypassPrefixes.Add(text + StringDecoder.LookupString950());
+			this.bypassPrefixes.Add(text + StringDecoder.LookupString951());
+			this.bypassPrefixes.Add(text + StringDecoder.LookupString952());
+			this.bypassPrefixes.Add(text + StringDecoder.LookupString953());
 			ArrayList list = l.RawEntries;
 			if (list != null)
 			{
 				foreach (string current2 in list)
 				{
-					string text2 = string.Format(StringDecoder.JJ(), text, current2);
+					string text2 = string.Format(StringDecoder.LookupString954(), text, current2);
 					if (text2[text2.Length - 1] != '/')
 					{
 						text2 += StringDecoder.GetString16();
@@ -332,26 +332,26 @@ namespace App.Configuration
 			{
 				this.defaultDocuments = new string[]
 				{
-					StringDecoder.Jj(),
-					StringDecoder.JK(),
-					StringDecoder.Jk(),
-					StringDecoder.JL(),
-					StringDecoder.Jl(),
-					StringDecoder.JM(),
-					StringDecoder.Jm(),
-					StringDecoder.JN(),
-					StringDecoder.Jn(),
-					StringDecoder.JO(),
-					StringDecoder.Jo(),
-					StringDecoder.JP(),
-					StringDecoder.Jp(),
-					StringDecoder.JQ(),
-					StringDecoder.Jq(),
-					StringDecoder.JR(),
-					StringDecoder.Jr(),
-					StringDecoder.JS(),
-					StringDecoder.Js(),
-					StringDecoder.JT()
+					StringDecoder.LookupString955(),
+					StringDecoder.LookupString956(),
+					StringDecoder.LookupString957(),
+					StringDecoder.LookupString958(),
+					StringDecoder.LookupString959(),
+					StringDecoder.LookupString960(),
+					StringDecoder.LookupString961(),
+					StringDecoder.LookupString962(),
+					StringDecoder.LookupString963(),
+					StringDecoder.LookupString964(),
+					StringDecoder.LookupString965(),
+					StringDecoder.LookupString966(),
+					StringDecoder.LookupString967(),
+					StringDecoder.LookupString968(),
+					StringDecoder.LookupString969(),
+					StringDecoder.LookupString970(),
+					StringDecoder.LookupString971(),
+					StringDecoder.LookupString972(),
+					StringDecoder.LookupString973(),
+					StringDecoder.LookupString974()
 				};
 			}
 			else
@@ -378,7 +378,7 @@ namespace App.Configuration
 					else
 					{
 						this.rewriteIgnoreCase[i] = false;
-						if (array2[0].EndsWith(StringDecoder.Jt()))
+						if (array2[0].EndsWith(StringDecoder.LookupString975()))
 						{
 							this.rewriteIgnoreCase[i] = true;
 							array2[0] = array2[0].Substring(0, array2[0].Length - 2);
@@ -408,7 +408,7 @@ namespace App.Configuration
 				}
 				catch (Exception ex)
 				{
-					ServerHost.c(StringDecoder.JU() + l.FileName + StringDecoder.Ju() + ex.Message);
+					ServerHost.c(StringDecoder.LookupString976() + l.FileName + StringDecoder.LookupString977() + ex.Message);
 				}
 			}
 			this.RebuildExtensions();
@@ -584,7 +584,7 @@ namespace App.Configuration
 				num += 10000;
 			}
 			string[] array = this.Config.Hosts;
-			if (array == null || array.Length == 0 || array.Contains(StringDecoder.GetString347()) || array.Contains(StringDecoder.JG()))
+			if (array == null || array.Length == 0 || array.Contains(StringDecoder.GetString347()) || array.Contains(StringDecoder.LookupString948()))
 			{
 				num += 10;
 			}
@@ -646,7 +646,7 @@ namespace App.Configuration
 			{
 				return 0;
 			}
-			if (l == StringDecoder.iO())
+			if (l == StringDecoder.LookupString912())
 			{
 				l = StringDecoder.GetString341();
 			}
@@ -775,7 +775,7 @@ namespace App.Configuration
 			{
 				l = HttpUtility.UrlDecode(l, Encoding.UTF8);
 			}
-			l = l.Replace(StringDecoder.hQ(), StringDecoder.GetString16());
+			l = l.Replace(StringDecoder.LookupString812(), StringDecoder.GetString16());
 			string text = this.MapToDisk(l, ref flag);
 			if (!text.StartsWith(this.PhysicalRootValue))
 			{
@@ -829,22 +829,22 @@ namespace App.Configuration
 				{
 					y = current.RedirectStatus;
 					StringBuilder stringBuilder = new StringBuilder();
-					if (!current.Target.StartsWith(StringDecoder.JV(), StringComparison.OrdinalIgnoreCase))
+					if (!current.Target.StartsWith(StringDecoder.LookupString978(), StringComparison.OrdinalIgnoreCase))
 					{
 						if (w)
 						{
-							stringBuilder.Append(StringDecoder.Jv());
+							stringBuilder.Append(StringDecoder.LookupString979());
 						}
 						else
 						{
-							stringBuilder.Append(StringDecoder.hO());
+							stringBuilder.Append(StringDecoder.LookupString808());
 						}
 					}
 					stringBuilder.Append(current.Target);
 					stringBuilder.Append(m);
 					if (!string.IsNullOrEmpty(q))
 					{
-						stringBuilder.AppendFormat(StringDecoder.JW(), q);
+						stringBuilder.AppendFormat(StringDecoder.LookupString980(), q);
 					}
 					x = stringBuilder.ToString();
 					return true;
@@ -899,7 +899,7 @@ namespace App.Configuration
 			l.Path = l.Query;
 			if (!string.IsNullOrEmpty(l.Url))
 			{
-				text = text + StringDecoder.IB() + l.Url;
+				text = text + StringDecoder.LookupString834() + l.Url;
 			}
 			string text2 = StringDecoder.GetString3();
 			if (this.TryRewrite(text, out text2))
@@ -924,7 +924,7 @@ namespace App.Configuration
 			m = l;
 			if (this.rewritePatterns == null || this.rewritePatterns.Length == 0)
 			{
-				if (l.IndexOf(StringDecoder.Jw()) <= 0)
+				if (l.IndexOf(StringDecoder.LookupString981()) <= 0)
 				{
 					return false;
 				}
@@ -959,19 +959,19 @@ namespace App.Configuration
 						}
 					}
 				}
-				if (l.IndexOf(StringDecoder.Jw()) < 1)
+				if (l.IndexOf(StringDecoder.LookupString981()) < 1)
 				{
 					return false;
 				}
 			}
-			if (Regex.IsMatch(l, StringDecoder.JX()))
+			if (Regex.IsMatch(l, StringDecoder.LookupString982()))
 			{
-				m = Regex.Replace(l, StringDecoder.JX(), StringDecoder.Jx());
+				m = Regex.Replace(l, StringDecoder.LookupString982(), StringDecoder.LookupString983());
 				return true;
 			}
-			if (Regex.IsMatch(l, StringDecoder.JY()))
+			if (Regex.IsMatch(l, StringDecoder.LookupString984()))
 			{
-				m = Regex.Replace(l, StringDecoder.JY(), StringDecoder.Jy());
+				m = Regex.Replace(l, StringDecoder.LookupString984(), StringDecoder.LookupString985());
 				return true;
 			}
 			return false;
@@ -1023,7 +1023,7 @@ namespace App.Configuration
 						for (int i = 0; i < tags.Length; i++)
 						{
 							string text = tags[i];
-							if (text.Trim().ToLower() == StringDecoder.JZ())
+							if (text.Trim().ToLower() == StringDecoder.LookupString986())
 							{
 								flag2 = true;
 								break;
@@ -1042,7 +1042,7 @@ namespace App.Configuration
 
 		public bool IsAllowed(string l, string m, string q, string w)
 		{
-			int hashCode = string.Format(StringDecoder.Jz(), l, m, q, w).GetHashCode();
+			int hashCode = string.Format(StringDecoder.LookupString987(), l, m, q, w).GetHashCode();
 			this.allowCacheLock.EnterReadLock();
 			bool result;
 			if (this.allowCache.TryGetValue(hashCode, out result))
@@ -1093,44 +1093,44 @@ namespace App.Configuration
 			{
 				m = HttpUtility.UrlDecode(m);
 			}
-			if (Regex.IsMatch(m, StringDecoder.jA(), RegexOptions.Compiled))
+			if (Regex.IsMatch(m, StringDecoder.LookupString988(), RegexOptions.Compiled))
 			{
 				return true;
 			}
-			if (Regex.IsMatch(m, StringDecoder.ja(), RegexOptions.IgnoreCase))
+			if (Regex.IsMatch(m, StringDecoder.LookupString989(), RegexOptions.IgnoreCase))
 			{
 				return true;
 			}
-			if (m.IndexOf(StringDecoder.jB()) != -1)
+			if (m.IndexOf(StringDecoder.LookupString990()) != -1)
 			{
 				return true;
 			}
-			if (m.IndexOf(StringDecoder.jb()) != -1)
+			if (m.IndexOf(StringDecoder.LookupString991()) != -1)
 			{
 				return true;
 			}
-			if (m.IndexOf(StringDecoder.jC()) != -1)
+			if (m.IndexOf(StringDecoder.LookupString992()) != -1)
 			{
 				return true;
 			}
-			if (m.IndexOf(StringDecoder.jc()) != -1)
+			if (m.IndexOf(StringDecoder.LookupString993()) != -1)
 			{
 				return true;
 			}
-			if (m.EndsWith(StringDecoder.jD()))
+			if (m.EndsWith(StringDecoder.LookupString994()))
 			{
 				return true;
 			}
-			if (m.EndsWith(StringDecoder.jd()))
+			if (m.EndsWith(StringDecoder.LookupString995()))
 			{
 				return true;
 			}
-			if (m.IndexOf(StringDecoder.jE()) != -1)
+			if (m.IndexOf(StringDecoder.LookupString996()) != -1)
 			{
 				return true;
 			}
 			string text2 = PlatformNative.GetFileExtension(m);
-			if (l == StringDecoder.je())
+			if (l == StringDecoder.LookupString997())
 			{
 				string[] array = RequestFilter.staticExtensions;
 				for (int i = 0; i < array.Length; i++)
@@ -1151,11 +1151,11 @@ namespace App.Configuration
 					return true;
 				}
 			}
-			if (Regex.IsMatch(m, StringDecoder.jF(), RegexOptions.Compiled))
+			if (Regex.IsMatch(m, StringDecoder.LookupString998(), RegexOptions.Compiled))
 			{
 				return true;
 			}
-			if (!string.IsNullOrEmpty(w) && w.IndexOf(StringDecoder.HZ()) > 1)
+			if (!string.IsNullOrEmpty(w) && w.IndexOf(StringDecoder.LookupString778()) > 1)
 			{
 				return true;
 			}
@@ -1169,42 +1169,42 @@ namespace App.Configuration
 			}
 			q = q.ToLower();
 			q = HttpUtility.UrlDecode(q);
-			q = q.Replace(StringDecoder.jf(), StringDecoder.GetString11()).Replace(StringDecoder.jG(), StringDecoder.GetString11());
+			q = q.Replace(StringDecoder.LookupString999(), StringDecoder.GetString11()).Replace(StringDecoder.LookupString1000(), StringDecoder.GetString11());
 			string[] array3 = new string[]
 			{
-				StringDecoder.HZ(),
-				StringDecoder.jg(),
-				StringDecoder.jH(),
-				StringDecoder.jh(),
-				StringDecoder.jI(),
-				StringDecoder.ji(),
-				StringDecoder.jJ(),
-				StringDecoder.jj(),
-				StringDecoder.jK(),
-				StringDecoder.jb(),
-				StringDecoder.jk(),
-				StringDecoder.jL(),
-				StringDecoder.jl(),
-				StringDecoder.jM(),
-				StringDecoder.jm(),
-				StringDecoder.jN(),
-				StringDecoder.jn(),
-				StringDecoder.jO(),
-				StringDecoder.jo(),
-				StringDecoder.jP(),
-				StringDecoder.jp(),
-				StringDecoder.jB(),
-				StringDecoder.jQ(),
-				StringDecoder.jq(),
-				StringDecoder.jR(),
-				StringDecoder.jr(),
-				StringDecoder.jS(),
-				StringDecoder.jC(),
-				StringDecoder.js(),
-				StringDecoder.jT(),
-				StringDecoder.jt(),
-				StringDecoder.jU(),
-				StringDecoder.ju()
+				StringDecoder.LookupString778(),
+				StringDecoder.LookupString1001(),
+				StringDecoder.LookupString1002(),
+				StringDecoder.LookupString1003(),
+				StringDecoder.LookupString1004(),
+				StringDecoder.LookupString1005(),
+				StringDecoder.LookupString1006(),
+				StringDecoder.LookupString1007(),
+				StringDecoder.LookupString1008(),
+				StringDecoder.LookupString991(),
+				StringDecoder.LookupString1009(),
+				StringDecoder.LookupString1010(),
+				StringDecoder.LookupString1011(),
+				StringDecoder.LookupString1012(),
+				StringDecoder.LookupString1013(),
+				StringDecoder.LookupString1014(),
+				StringDecoder.LookupString1015(),
+				StringDecoder.LookupString1016(),
+				StringDecoder.LookupString1017(),
+				StringDecoder.LookupString1018(),
+				StringDecoder.LookupString1019(),
+				StringDecoder.LookupString990(),
+				StringDecoder.LookupString1020(),
+				StringDecoder.LookupString1021(),
+				StringDecoder.LookupString1022(),
+				StringDecoder.LookupString1023(),
+				StringDecoder.LookupString1024(),
+				StringDecoder.LookupString992(),
+				StringDecoder.LookupString1025(),
+				StringDecoder.LookupString1026(),
+				StringDecoder.LookupString1027(),
+				StringDecoder.LookupString1028(),
+				StringDecoder.LookupString1029()
 			};
 			for (int i = 0; i < array3.Length; i++)
 			{
@@ -1216,22 +1216,22 @@ namespace App.Configuration
 			}
 			string[] array4 = new string[]
 			{
-				StringDecoder.jV(),
-				StringDecoder.jv(),
-				StringDecoder.jW(),
-				StringDecoder.jw(),
-				StringDecoder.jX(),
-				StringDecoder.jx(),
-				StringDecoder.jY(),
-				StringDecoder.jy(),
-				StringDecoder.jZ(),
-				StringDecoder.jz(),
-				StringDecoder.KA(),
-				StringDecoder.Ka(),
-				StringDecoder.KB(),
-				StringDecoder.Kb(),
-				StringDecoder.KC(),
-				StringDecoder.Kc()
+				StringDecoder.LookupString1030(),
+				StringDecoder.LookupString1031(),
+				StringDecoder.LookupString1032(),
+				StringDecoder.LookupString1033(),
+				StringDecoder.LookupString1034(),
+				StringDecoder.LookupString1035(),
+				StringDecoder.LookupString1036(),
+				StringDecoder.LookupString1037(),
+				StringDecoder.LookupString1038(),
+				StringDecoder.LookupString1039(),
+				StringDecoder.LookupString1040(),
+				StringDecoder.LookupString1041(),
+				StringDecoder.LookupString1042(),
+				StringDecoder.LookupString1043(),
+				StringDecoder.LookupString1044(),
+				StringDecoder.LookupString1045()
 			};
 			for (int i = 0; i < array4.Length; i++)
 			{

@@ -85,7 +85,7 @@ namespace App.Configuration
                 }
                 catch (Exception ex)
                 {
-                    LogMessage(string.Format(StringDecoder.KG(), ex));
+                    LogMessage(string.Format(StringDecoder.LookupString1052(), ex));
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace App.Configuration
                     var ipremote = PlatformNative.UintToIPv4String(s.WriteMask());
                     if (s.WriteSize() != 80)
                     {
-                        ipremote = string.Format(StringDecoder.Kg(), ipremote, s.WriteSize());
+                        ipremote = string.Format(StringDecoder.LookupString1053(), ipremote, s.WriteSize());
                     }
 
                     var coll = RecordBuffer.ReadParams(t.GetHandle());
@@ -165,14 +165,14 @@ namespace App.Configuration
                     }
 
                     // Read request bodies completely before connecting
-                    if (context.reusable || context.Id == StringDecoder.hL() || context.Id == StringDecoder.hl())
+                    if (context.reusable || context.Id == StringDecoder.LookupString802() || context.Id == StringDecoder.LookupString803())
                     {
                         ra = RecordBuffer.ReadRemainder(t.GetHandle());
                         RecordBuffer.ClearHeader(t.GetHandle());
 
                         int len;
 
-                        if (!int.TryParse(coll[StringDecoder.KH()], out len))
+                        if (!int.TryParse(coll[StringDecoder.LookupString1054()], out len))
                         {
                             len = -1;
                         }
@@ -215,7 +215,7 @@ namespace App.Configuration
                         Connect(config, server_num);
                         if (proxyClientObj == null)
                         {
-                            throw new NullReferenceException(StringDecoder.Kh());
+                            throw new NullReferenceException(StringDecoder.LookupString1055());
                         }
                         proxyClientObj.Send(context.Id, context.Path, context.Payload, context.Referer, coll, ra, ipremote);
                     }
@@ -260,7 +260,7 @@ namespace App.Configuration
 
                 if (proxyClientObj == null)
                 {
-                    throw new NullReferenceException(StringDecoder.Kh());
+                    throw new NullReferenceException(StringDecoder.LookupString1055());
                 }
                 proxyClientObj.Send(prs.Method, prs.Path, prs.Preamble, prs.Host, prs.Headers, body, prs.StatusLine);
             }
@@ -432,7 +432,7 @@ namespace App.Configuration
 
             if (readerSrc == null)
             {
-                throw new Exception(StringDecoder.KI());
+                throw new Exception(StringDecoder.LookupString1056());
             }
             bool queued = readerSrc.Enqueue(ba, 0, br);
             if (queued && zaLocalSpoofTimeout != -1)
@@ -492,7 +492,7 @@ namespace App.Configuration
 
             int headersLen = 0;
             var headers = PlatformNative.ReadLineBytesAt(bodyBytes, 0, indexOfHeadersStop, ref headersLen);
-            if (headers == null || headers.Length < 15 || Encoding.ASCII.GetString(bodyBytes, 0, 7).ToUpper() != StringDecoder.Ki())
+            if (headers == null || headers.Length < 15 || Encoding.ASCII.GetString(bodyBytes, 0, 7).ToUpper() != StringDecoder.LookupString1057())
             {
                 clStm.released = false;
                 HTTPMALFORMED = true;
@@ -561,16 +561,16 @@ namespace App.Configuration
             // parse headers out
             var coll = PlatformNative.ParseHeaderBytes(body);
 
-            if (coll.AllKeys.Contains(StringDecoder.KJ()))
+            if (coll.AllKeys.Contains(StringDecoder.LookupString1058()))
             {
-                var hval = coll.GetValues(StringDecoder.KJ());
+                var hval = coll.GetValues(StringDecoder.LookupString1058());
                 if (hval != null)
                 {
-                    if (string.Compare(hval[0].Trim(), StringDecoder.Kj(), true) == 0)
+                    if (string.Compare(hval[0].Trim(), StringDecoder.LookupString1059(), true) == 0)
                     {
                         chunked = true;
                         zaLocalSpoofTimeout = -1;
-                        coll.Remove(StringDecoder.KH());
+                        coll.Remove(StringDecoder.LookupString1054());
                     }
                     else
                     {
@@ -578,15 +578,15 @@ namespace App.Configuration
                     }
                 }
             }
-            else if (coll.AllKeys.Contains(StringDecoder.KH()))
+            else if (coll.AllKeys.Contains(StringDecoder.LookupString1054()))
             {
-                var bodylen = coll.GetValues(StringDecoder.KH());
+                var bodylen = coll.GetValues(StringDecoder.LookupString1054());
                 if (bodylen != null && bodylen.Length != 0)
                 {
                     var content_len = 0;
                     if (!int.TryParse(bodylen[0].Trim(), out content_len) || content_len < 0)
                     {
-                        coll.Remove(StringDecoder.KH());
+                        coll.Remove(StringDecoder.LookupString1054());
                         clStm.released = false;
                     }
                     else
@@ -597,7 +597,7 @@ namespace App.Configuration
                 }
                 else
                 {
-                    coll.Remove(StringDecoder.KH());
+                    coll.Remove(StringDecoder.LookupString1054());
                     clStm.released = false;
                 }
             }
@@ -608,8 +608,8 @@ namespace App.Configuration
 
             // fix up headers
             var andManettes = PlatformNative.GetPlatformName();
-            coll[StringDecoder.iR()] = string.Format(StringDecoder.hW(), StringDecoder.eU(), StringDecoder.eu(), andManettes);
-            coll[StringDecoder.KK()] = StringDecoder.eU();
+            coll[StringDecoder.LookupString918()] = string.Format(StringDecoder.LookupString824(), StringDecoder.CachedText508(), StringDecoder.CachedText509(), andManettes);
+            coll[StringDecoder.LookupString1060()] = StringDecoder.CachedText508();
             var hostVal = coll[StringDecoder.GetString375()];
             if (!string.IsNullOrEmpty(hostVal) && !proxyClientObj.GetPersistent())
             {
@@ -626,20 +626,20 @@ namespace App.Configuration
 
             }
 
-            hostVal = coll[StringDecoder.Kk()];
+            hostVal = coll[StringDecoder.LookupString1061()];
             if (!string.IsNullOrEmpty(hostVal) && !proxyClientObj.GetPersistent())
             {
                 hostVal = hostVal.Replace(proxyClientObj.GetAuthority(), proxyClientObj.GetOrigin());
-                coll[StringDecoder.Kk()] = hostVal;
+                coll[StringDecoder.LookupString1061()] = hostVal;
             }
 
             if (!clStm.released)
             {// connection will close
-                coll[StringDecoder.KL()] = StringDecoder.hB();
+                coll[StringDecoder.LookupString1062()] = StringDecoder.LookupString782();
             }
-            else if (coll.AllKeys.Contains(StringDecoder.KL()))
+            else if (coll.AllKeys.Contains(StringDecoder.LookupString1062()))
             {// keep-alive, remove it
-                coll.Remove(StringDecoder.KL());
+                coll.Remove(StringDecoder.LookupString1062());
             }
 
 
@@ -659,7 +659,7 @@ namespace App.Configuration
 
             if (readerSrc == null)
             {
-                throw new Exception(StringDecoder.Kl());
+                throw new Exception(StringDecoder.LookupString1063());
             }
 
             if (!readerSrc.Enqueue(body, 0, body.Length, cachedBodyBytes, 0, cachedBodyBytes != null ? cachedBodyBytes.Length : 0) || readerSrc.IsClosed())

@@ -25,7 +25,7 @@ namespace App.Configuration{
 		/// <summary>
 		/// config file name
 		/// </summary>
-		private string fileName=StringDecoder.IS();
+		private string fileName=StringDecoder.LookupString868();
 
 		private string basePath=StringDecoder.GetString16();
 
@@ -89,7 +89,7 @@ namespace App.Configuration{
 		/// <param name="sc"></param>
 		public SiteConfig(string sc){
 			if(string.IsNullOrEmpty(sc) || sc.Trim()==StringDecoder.GetString3()){
-				throw new Exception(StringDecoder.Is());
+				throw new Exception(StringDecoder.LookupString869());
 			}
 			sc=System.IO.Path.GetFullPath(sc);
 			if(!System.IO.File.Exists(sc)){
@@ -104,7 +104,7 @@ namespace App.Configuration{
 			}
 			#endregion
 
-			string _ev=Environment.GetEnvironmentVariable(StringDecoder.IT()+fileName);
+			string _ev=Environment.GetEnvironmentVariable(StringDecoder.LookupString870()+fileName);
 			if(!string.IsNullOrEmpty(_ev) && !int.TryParse(_ev,out envPort)){
 				envPort=0;
 			}
@@ -133,7 +133,7 @@ namespace App.Configuration{
 					basePath=_base;
 					rootDirectory=_root;
 				}
-			}else if(_k3==StringDecoder.dl()){
+			}else if(_k3==StringDecoder.CachedText387()){
 				if(!int.TryParse(_v2,out fingerprintCalc)){
 					fingerprintCalc=80;
 				}
@@ -143,23 +143,23 @@ namespace App.Configuration{
 				if(fingerprintCalc>65534){
 					fingerprintCalc=80;
 				}
-			}else if(_k3==StringDecoder.IU() || _k3==StringDecoder.Iu()){
-				if(_v2==StringDecoder.GetString347() || _v2==StringDecoder.im() || _v2==StringDecoder.iN()){
+			}else if(_k3==StringDecoder.LookupString872() || _k3==StringDecoder.LookupString873()){
+				if(_v2==StringDecoder.GetString347() || _v2==StringDecoder.LookupString909() || _v2==StringDecoder.LookupString910()){
 					return;
 				}
-				if(_v2==StringDecoder.@in() || _v2==StringDecoder.iO()){
+				if(_v2==StringDecoder.LookupString911() || _v2==StringDecoder.LookupString912()){
 					_v2=StringDecoder.GetString341();
 				}
 				maxSize=(PlatformNative.IsIpAddress(_v2)?PlatformNative.ParseIPv4ToLong(_v2):0L);
-			}else if(_k3==StringDecoder.IV()){
+			}else if(_k3==StringDecoder.LookupString874()){
 				extraHeaders.Add(_v2);
-			}else if(_k3==StringDecoder.Iv()){
+			}else if(_k3==StringDecoder.LookupString875()){
 				aliases.Add(_v2);
-			}else if(_k3==StringDecoder.IW()){
+			}else if(_k3==StringDecoder.LookupString876()){
 				recursive=((_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString379() || _v2.ToLower()==StringDecoder.GetString377())?true:false);
 			}else if(_k3==StringDecoder.GetString380()){
 				enabled=((_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString379() || _v2.ToLower()==StringDecoder.GetString377())?true:false);
-			}else if(_k3==StringDecoder.Iw() || _k3==StringDecoder.IX()){
+			}else if(_k3==StringDecoder.LookupString877() || _k3==StringDecoder.LookupString878()){
 				string[] _s1=_v2.Split(new char[]{',',';'},StringSplitOptions.RemoveEmptyEntries);
 				if(_s1.Length<1){
 					return;
@@ -167,7 +167,7 @@ namespace App.Configuration{
 				foreach(var _s in _s1){
 					ignores.Add(_s.Trim());
 				}
-			}else if(_k3==StringDecoder.Ix() || _k3==StringDecoder.IY()){
+			}else if(_k3==StringDecoder.LookupString879() || _k3==StringDecoder.LookupString880()){
 				string[] _s1=_v2.Split(new char[]{',',';'},StringSplitOptions.RemoveEmptyEntries);
 				if(_s1.Length<1){
 					return;
@@ -175,14 +175,14 @@ namespace App.Configuration{
 				foreach(var _s in _s1){
 					roots.Add(_s.Trim());
 				}
-			}else if(_k3==StringDecoder.Iy() || _k3==StringDecoder.IZ()){
+			}else if(_k3==StringDecoder.LookupString881() || _k3==StringDecoder.LookupString882()){
 				includes=SplitList(_v2);
-			}else if(_k3==StringDecoder.Iz() || _k3==StringDecoder.iA()){
+			}else if(_k3==StringDecoder.LookupString883() || _k3==StringDecoder.LookupString884()){
 				if(string.IsNullOrEmpty(_v2) || _v2.Trim()==StringDecoder.GetString3()){
 					return;
 				}
 				label=_v2;
-			}else if(_k3==StringDecoder.ia() || _k3==StringDecoder.iB()){
+			}else if(_k3==StringDecoder.LookupString885() || _k3==StringDecoder.LookupString886()){
 				if(string.IsNullOrEmpty(_v2) || _v2.Trim()==StringDecoder.GetString3()){
 					return;
 				}
@@ -214,7 +214,7 @@ namespace App.Configuration{
 						}
 					}
 				}
-			}else if(_k3==StringDecoder.ib() || _k3==StringDecoder.iC()){
+			}else if(_k3==StringDecoder.LookupString887() || _k3==StringDecoder.LookupString888()){
 				if(string.IsNullOrEmpty(_v2) || _v2.Trim()==StringDecoder.GetString3()){
 					return;
 				}
@@ -225,12 +225,12 @@ namespace App.Configuration{
 					allowPartial=false;
 					return;
 				}
-			}else if(_k3==StringDecoder.ic() || _k3==StringDecoder.iD()){
+			}else if(_k3==StringDecoder.LookupString889() || _k3==StringDecoder.LookupString890()){
 				string[] _sn=ParseHostList(_v2);
 				if(_sn!=null){
 					hosts=_sn;
 				}
-			}else if(_k3==StringDecoder.id() || _k3==StringDecoder.iE()){
+			}else if(_k3==StringDecoder.LookupString891() || _k3==StringDecoder.LookupString892()){
 				excludes.Add(_v2);
 			}else if(_k3==StringDecoder.GetString381()){
 				if(_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString377() || _v2.ToLower()==StringDecoder.GetString379()){
@@ -240,25 +240,25 @@ namespace App.Configuration{
 				if(_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString377() || _v2.ToLower()==StringDecoder.GetString379()){
 					strict=true;
 				}
-			}else if(_k3==StringDecoder.ie()){
+			}else if(_k3==StringDecoder.LookupString893()){
 				this.primary=_v2;
-			}else if(_k3==StringDecoder.iF()){
+			}else if(_k3==StringDecoder.LookupString894()){
 				this.secondary=_v2;
-			}else if(_k3==StringDecoder.@if()){
+			}else if(_k3==StringDecoder.LookupString895()){
 				this.tertiary=_v2;
-			}else if(_k3==StringDecoder.iG()){
+			}else if(_k3==StringDecoder.LookupString896()){
 				this.quaternary=_v2;
-			}else if(_k3==StringDecoder.ig()){
+			}else if(_k3==StringDecoder.LookupString897()){
 				this.ParseCertificateSettings(_v2);
-			}else if(_k3==StringDecoder.iH()){
+			}else if(_k3==StringDecoder.LookupString898()){
 				this.AddRawEntries(_v2);
-			}else if(_k3==StringDecoder.ih() || _k3==StringDecoder.iI()){
+			}else if(_k3==StringDecoder.LookupString899() || _k3==StringDecoder.LookupString900()){
 				this.AddRoute(_v2);
-			}else if(_k3==StringDecoder.ii() || _k3==StringDecoder.iJ()){
+			}else if(_k3==StringDecoder.LookupString901() || _k3==StringDecoder.LookupString902()){
 				banner=_v2;
-			}else if(_k3==StringDecoder.ij()){
+			}else if(_k3==StringDecoder.LookupString903()){
 				this.AddHeaderLine(_v2);
-			}else if(_k3==StringDecoder.iK() || _k3==StringDecoder.ik() || _k3==StringDecoder.iL() || _k3==StringDecoder.il()){
+			}else if(_k3==StringDecoder.LookupString904() || _k3==StringDecoder.LookupString905() || _k3==StringDecoder.LookupString906() || _k3==StringDecoder.LookupString907()){
 				string[] _ap=_v2.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries);
 				List<int> _fm=new List<int>();
 				int _qq=0;
@@ -274,7 +274,7 @@ namespace App.Configuration{
 						ports=ports.Concat(_fm.ToArray()).ToArray();
 					}
 				}
-			}else if(_k3==StringDecoder.iM()){
+			}else if(_k3==StringDecoder.LookupString908()){
 				_v2=_v2.Trim(new char[]{'{','}','"','\''});
 				string[] _e_ab=_v2.Split(new char[]{';'});
 				foreach(var _s in _e_ab){
@@ -284,7 +284,7 @@ namespace App.Configuration{
 					}else{
 						string _sk=_s.Substring(0,_ei).Trim().ToLower();
 						string _sv=_s.Substring(_ei+1);
-						if(_sk==StringDecoder.dl() || _sk==StringDecoder.dM()){
+						if(_sk==StringDecoder.CachedText387() || _sk==StringDecoder.CachedText388()){
 							var _mm=new List<int>();
 							foreach(var _m in _sv.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries)){
 								int _n=0;
@@ -333,11 +333,11 @@ namespace App.Configuration{
 					continue;
 				}
 				string _sl=_sf.ToLower();
-				if(_sl==StringDecoder.io() || _sl==StringDecoder.iP()){
+				if(_sl==StringDecoder.LookupString913() || _sl==StringDecoder.LookupString914()){
 					primary=_se;
-				}else if(_sl==StringDecoder.ip() || _sl==StringDecoder.iQ()){
+				}else if(_sl==StringDecoder.LookupString915() || _sl==StringDecoder.LookupString916()){
 					secondary=_se;
-				}else if(_sl==StringDecoder.iq()){
+				}else if(_sl==StringDecoder.LookupString917()){
 					tertiary=_se;
 				}
 			}
@@ -360,10 +360,10 @@ namespace App.Configuration{
 			if(string.IsNullOrEmpty(_va) || string.IsNullOrEmpty(_vk)){
 				return;
 			}
-			if(string.Equals(_va,StringDecoder.iR(),StringComparison.OrdinalIgnoreCase)){
+			if(string.Equals(_va,StringDecoder.LookupString918(),StringComparison.OrdinalIgnoreCase)){
 				return;
 			}
-			_ok=string.Format(StringDecoder.ir(),_va,_vk);
+			_ok=string.Format(StringDecoder.LookupString919(),_va,_vk);
 			this.notices.Add(_ok);
 		}
 
@@ -386,10 +386,10 @@ namespace App.Configuration{
 			string _ek=StringDecoder.GetString3();
 			int _em=_fs[1].IndexOf(':');
 			_ek=_fs[1].Substring(0,_em);
-			if(string.Equals(_ek,StringDecoder.iS(),StringComparison.OrdinalIgnoreCase)){
+			if(string.Equals(_ek,StringDecoder.LookupString920(),StringComparison.OrdinalIgnoreCase)){
 				_ei=RouteKind.Local;
 			}else{
-				if(string.Equals(_ek,StringDecoder.@is(),StringComparison.OrdinalIgnoreCase)){
+				if(string.Equals(_ek,StringDecoder.LookupString921(),StringComparison.OrdinalIgnoreCase)){
 					_ei=RouteKind.Remote;
 				}
 			}

@@ -36,7 +36,7 @@ namespace App.Configuration
             {
                 RequestGuard.Penalize( channel.ReadMask() );
 
-                byte[] busyResponse = ResponseFactory.CreateServiceUnavailable( StringDecoder.GetString832() );
+                byte[] busyResponse = ResponseFactory.CreateServiceUnavailable( StringDecoder.LookupString832() );
                 Send( channel, busyResponse );
 
                 buffer.Free();
@@ -64,10 +64,10 @@ namespace App.Configuration
                 context.ResetHash();
                 if( ResourceLocator.Find( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.WriteMask() ) != null )
                 {
-                    string location = string.Format( StringDecoder.GetString833(), context.Protocol, context.Query );
+                    string location = string.Format( StringDecoder.LookupString833(), context.Protocol, context.Query );
                     if( !string.IsNullOrEmpty( context.Url ) )
                     {
-                        location += StringDecoder.GetString834() + context.Url;
+                        location += StringDecoder.LookupString834() + context.Url;
                     }
                     byte[] redirect = ResponseFactory.CreateRedirect( location );
                     Send( channel, redirect );
@@ -84,7 +84,7 @@ namespace App.Configuration
 
             if( filter == null )
             {
-                byte[] badRequest = ResponseFactory.CreateBadRequest( StringDecoder.GetString835() );
+                byte[] badRequest = ResponseFactory.CreateBadRequest( StringDecoder.LookupString835() );
                 Send( channel, badRequest );
                 
                 buffer.Free();
@@ -113,7 +113,7 @@ namespace App.Configuration
             byte [] cachedFile = filter.LoadCachedFile();
             if( cachedFile != null )
             {
-                byte [] cachedHeader = ResponseFactory.CreateHeaders( StringDecoder.GetString548(), (long) cachedFile.Length, StringDecoder.GetString3(), DateTime.UtcNow, buffer.released, false, null );
+                byte [] cachedHeader = ResponseFactory.CreateHeaders( StringDecoder.CachedText548(), (long) cachedFile.Length, StringDecoder.GetString3(), DateTime.UtcNow, buffer.released, false, null );
 
                 if( !SendExtensions.SendAsync( channel, cachedHeader, cachedFile, buffer, ConnectionManager.CreateCallback() ) )
                 {
@@ -239,7 +239,7 @@ namespace App.Configuration
 
                             new List<string>
                             {
-                                StringDecoder.GetString836() + hits
+                                StringDecoder.LookupString836() + hits
                             }
                         ),
 
@@ -265,7 +265,7 @@ namespace App.Configuration
             {
                 RequestGuard.Penalize( channel.ReadMask() );
 
-                byte [] notFound = ResponseFactory.CreateNotFound( StringDecoder.GetString837() );
+                byte [] notFound = ResponseFactory.CreateNotFound( StringDecoder.LookupString837() );
                 Send( channel, notFound );
 
                 buffer.Free();
@@ -289,7 +289,7 @@ namespace App.Configuration
                 string slashLocation = context.Query + StringDecoder.GetString16();
                 if( !string.IsNullOrEmpty( context.Url ) )
                 {
-                    slashLocation += StringDecoder.GetString834() + context.Url;
+                    slashLocation += StringDecoder.LookupString834() + context.Url;
                 }
 
                 byte [] slashResponse = ResponseFactory.CreateRedirect( slashLocation );
@@ -312,7 +312,7 @@ namespace App.Configuration
                     {
                         context.Path = configPath;
                         context.Cookie = directory;
-                        RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.GetString838(), context.Query );
+                        RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString838(), context.Query );
 
                         resolved = true;
                     }
@@ -320,7 +320,7 @@ namespace App.Configuration
             }
 
 			if( ( !resolved ) &&
-				( context.Path.ToLower() == StringDecoder.GetString839() ) )
+				( context.Path.ToLower() == StringDecoder.LookupString839() ) )
 			{
                 byte [] defaultPage = ResponseFactory.CreateDefaultPage();
                 Send( channel, defaultPage, 0, defaultPage.Length );
@@ -335,12 +335,12 @@ namespace App.Configuration
             string extension = PlatformNative.GetFileExtension( context.Cookie );
             string lowerExtension = extension.ToLower();
 
-			if( extension == StringDecoder.GetString656() )
+			if( extension == StringDecoder.CachedText656() )
 			{
 				string fileName = Path.GetFileName( context.Cookie );
-				if( ( string.Compare( fileName, StringDecoder.GetString840(), true ) == 0 ) ||
-					( string.Compare( fileName, StringDecoder.GetString841(), true ) == 0 ) ||
-					( string.Compare( fileName, StringDecoder.GetString842(), true ) == 0 ) )
+				if( ( string.Compare( fileName, StringDecoder.LookupString840(), true ) == 0 ) ||
+					( string.Compare( fileName, StringDecoder.LookupString841(), true ) == 0 ) ||
+					( string.Compare( fileName, StringDecoder.LookupString842(), true ) == 0 ) )
 				{
                     byte [] emptyResponse = ResponseFactory.CreateNotFound( string.Empty );
                     Send( channel, emptyResponse, 0, emptyResponse.Length );
@@ -371,7 +371,7 @@ namespace App.Configuration
 
 					handler.Process();
 
-                    if( context.Url == StringDecoder.GetString843() )
+                    if( context.Url == StringDecoder.LookupString843() )
                     {
                         ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
                     }
@@ -386,19 +386,19 @@ namespace App.Configuration
             }
             else
             {
-                if( filter.IsAllowed( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() ) ) )
+                if( filter.IsAllowed( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
                 {
                     RequestGuard.Penalize( channel.ReadMask() );
 
                     byte [] forbidden = ResponseFactory.CreateForbidden();
                     Send( channel, forbidden, 0, forbidden.Length );
 
-                    string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() );
-                    string message = StringDecoder.GetString844() + clientAddress + StringDecoder.GetString845();
-                    message += StringDecoder.GetString846() + context.Path + StringDecoder.GetString847() + context.Protocol;
+                    string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
+                    string message = StringDecoder.LookupString844() + clientAddress + StringDecoder.LookupString845();
+                    message += StringDecoder.LookupString846() + context.Path + StringDecoder.LookupString847() + context.Protocol;
                     if( !string.IsNullOrEmpty( forwardedFor ) )
                     {
-                        message += StringDecoder.GetString848() + forwardedFor;
+                        message += StringDecoder.LookupString848() + forwardedFor;
                     }
 
                     ServerHost.LogWarning( message );
@@ -412,10 +412,10 @@ namespace App.Configuration
 
                 ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
 
-				if( context.Id == StringDecoder.GetString849() )
+				if( context.Id == StringDecoder.LookupString849() )
 				{
 					if( ( context.Method == StringDecoder.GetString347() ) ||
-						( context.Method == StringDecoder.GetString850() ) )
+						( context.Method == StringDecoder.LookupString850() ) )
 					{
                         byte [] optionsResponse = ResponseFactory.CreateOptionsResponse( buffer.released );
                         Send( channel, optionsResponse );
@@ -433,7 +433,7 @@ namespace App.Configuration
 				{
 					mapped = filter.TryFindMapping( lowerExtension, ref route );
 					serveStatic = !string.IsNullOrEmpty( context.Cookie ) && !mapped && !filter.IsProtectedName( lowerExtension ) &&
-						( filter.Config().Ports() == null ) && string.Equals( context.Id, StringDecoder.GetString851() );
+						( filter.Config().Ports() == null ) && string.Equals( context.Id, StringDecoder.LookupString851() );
 				}
 
 				if( serveStatic )
@@ -450,7 +450,7 @@ namespace App.Configuration
 							context.Path,
 							context.Url,
 							context.Version,
-							RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString852() ),
+							RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString852() ),
 							context.ComputeKey(),
 							context.Flushed,
 							context.Closed && filter.IsActive2(),
@@ -506,7 +506,7 @@ namespace App.Configuration
 
                 if( !string.IsNullOrEmpty( context.Cookie ) )
                 {
-                    if( context.Id == StringDecoder.GetString853() )
+                    if( context.Id == StringDecoder.LookupString853() )
                     {
                         SendHeadResponse( channel, buffer, filter.PhysicalRootValue(), filter.SiteRootValue(), context.Path );
 
@@ -665,7 +665,7 @@ namespace App.Configuration
             }
 
             string fullPath = root + path;
-            fullPath = fullPath.Replace( StringDecoder.GetString812(), StringDecoder.GetString16() );
+            fullPath = fullPath.Replace( StringDecoder.LookupString812(), StringDecoder.GetString16() );
             fullPath = fullPath.Replace( StringDecoder.GetString13(), StringDecoder.GetString16() );
 
             char separator = Path.DirectorySeparatorChar;
@@ -695,15 +695,15 @@ namespace App.Configuration
                     extension = StringDecoder.GetString3();
                 }
 
-                headers.Append( StringDecoder.GetString513() );
-                headers.Append( StringDecoder.GetString854() + PlatformNative.GetPlatformName() + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.CachedText513() );
+                headers.Append( StringDecoder.LookupString854() + PlatformNative.GetPlatformName() + StringDecoder.GetString345() );
 
-                headers.Append( StringDecoder.GetString514() + DateTime.Now.ToUniversalTime().ToString( StringDecoder.GetString531() ) + StringDecoder.GetString345() );
-                headers.Append( StringDecoder.GetString517() + file.Length.ToString() + StringDecoder.GetString345() );
-                headers.Append( StringDecoder.GetString545() );
-                headers.Append( StringDecoder.GetString516() + ResponseFactory.GetMimeType( extension ) + StringDecoder.GetString345() );
-                headers.Append( StringDecoder.GetString519() + file.LastWriteTime.ToUniversalTime().ToString( StringDecoder.GetString531() ) + StringDecoder.GetString345() );
-                headers.Append( StringDecoder.GetString520() );
+                headers.Append( StringDecoder.CachedText514() + DateTime.Now.ToUniversalTime().ToString( StringDecoder.CachedText531() ) + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.CachedText517() + file.Length.ToString() + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.CachedText545() );
+                headers.Append( StringDecoder.CachedText516() + ResponseFactory.GetMimeType( extension ) + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.CachedText519() + file.LastWriteTime.ToUniversalTime().ToString( StringDecoder.CachedText531() ) + StringDecoder.GetString345() );
+                headers.Append( StringDecoder.CachedText520() );
 
                 headers.Append( StringDecoder.GetString345() );
 
@@ -725,7 +725,7 @@ namespace App.Configuration
             bool denied = false;
             try
             {
-                denied = filter.IsAllowed( context.Id, context.Path, context.Url, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() ) ) );
+                denied = filter.IsAllowed( context.Id, context.Path, context.Url, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) );
             }
             catch( System.Exception )
             {
@@ -736,18 +736,18 @@ namespace App.Configuration
             {
                 RequestGuard.Penalize( channel.ReadMask() );
 
-                string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() );
-                string message = StringDecoder.GetString844() + PlatformNative.UintToIPv4String( channel.ReadMask() ) + StringDecoder.GetString845();
-                message += StringDecoder.GetString855() + context.Path + StringDecoder.GetString847() + context.Protocol;
+                string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
+                string message = StringDecoder.LookupString844() + PlatformNative.UintToIPv4String( channel.ReadMask() ) + StringDecoder.LookupString845();
+                message += StringDecoder.LookupString855() + context.Path + StringDecoder.LookupString847() + context.Protocol;
 
                 if( context.Url != StringDecoder.GetString3() )
                 {
-                    message += StringDecoder.GetString856() + context.Url;
+                    message += StringDecoder.LookupString856() + context.Url;
                 }
 
                 if( !string.IsNullOrEmpty( forwardedFor ) )
                 {
-                    message += StringDecoder.GetString848() + forwardedFor;
+                    message += StringDecoder.LookupString848() + forwardedFor;
                 }
 
                 ServerHost.LogWarning( message );
@@ -766,18 +766,18 @@ namespace App.Configuration
             {
                 string clientAddress = PlatformNative.UintToIPv4String( channel.ReadMask() );
 
-                string forwardedChain = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString816() );
+                string forwardedChain = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
                 if( string.IsNullOrEmpty( forwardedChain ) )
                 {
                     forwardedChain = clientAddress;
                 }
                 else
                 {
-                    forwardedChain += StringDecoder.GetString857() + clientAddress;
+                    forwardedChain += StringDecoder.LookupString857() + clientAddress;
                 }
 
-                RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.GetString816(), forwardedChain );
-                RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.GetString817(), clientAddress );
+                RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString816(), forwardedChain );
+                RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString817(), clientAddress );
                 ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
 
                 RequestSession session = new RequestSession( filter.Config() );
@@ -798,14 +798,14 @@ namespace App.Configuration
 
         private static unsafe bool IsHotlinkRejected( IoChannel channel, PooledContext context, NativeBuffer buffer )
         {
-            string referer = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.GetString858() );
+            string referer = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString858() );
             if( !string.IsNullOrEmpty( context.Query ) )
             {
-                if( context.Query.EndsWith( StringDecoder.GetString859(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.GetString860(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.GetString861(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.GetString862(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.GetString863(), StringComparison.OrdinalIgnoreCase ) )
+                if( context.Query.EndsWith( StringDecoder.LookupString859(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.LookupString860(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.LookupString861(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.LookupString862(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.Query.EndsWith( StringDecoder.LookupString863(), StringComparison.OrdinalIgnoreCase ) )
                 {
                     if( string.IsNullOrEmpty( referer ) )
                     {
@@ -817,13 +817,13 @@ namespace App.Configuration
                     }
 
                     string queryString = context.Url;
-                    string token = StringDecoder.GetString864() + channel.ReadMask().ToString( StringDecoder.GetString14() );
+                    string token = StringDecoder.LookupString864() + channel.ReadMask().ToString( StringDecoder.GetString14() );
 
-                    if( string.IsNullOrEmpty( queryString ) || ( queryString.IndexOf( StringDecoder.GetString864() ) == -1 ) )
+                    if( string.IsNullOrEmpty( queryString ) || ( queryString.IndexOf( StringDecoder.LookupString864() ) == -1 ) )
                     {
-                        string signedQuery = token + StringDecoder.GetString865() + PlatformNative.GetUnixTimeSeconds().ToString( StringDecoder.GetString14() );
-                        byte[] signedRedirect = ResponseFactory.CreateRedirect( string.Format( StringDecoder.GetString866(), context.Protocol, ( context.Port == 80 ) ? StringDecoder.GetString3()
-                                                                            : StringDecoder.GetString809() + context.Port.ToString(), context.Query, signedQuery ) );
+                        string signedQuery = token + StringDecoder.LookupString865() + PlatformNative.GetUnixTimeSeconds().ToString( StringDecoder.GetString14() );
+                        byte[] signedRedirect = ResponseFactory.CreateRedirect( string.Format( StringDecoder.LookupString866(), context.Protocol, ( context.Port == 80 ) ? StringDecoder.GetString3()
+                                                                            : StringDecoder.LookupString809() + context.Port.ToString(), context.Query, signedQuery ) );
                         Send( channel, signedRedirect );
                         EndConnection( channel, buffer );
 
@@ -842,7 +842,7 @@ namespace App.Configuration
                     }
 
                     long issuedAt = 0;
-                    int timeIndex = queryString.IndexOf( StringDecoder.GetString867() );
+                    int timeIndex = queryString.IndexOf( StringDecoder.LookupString867() );
 
                     if( timeIndex != -1 )
                     {

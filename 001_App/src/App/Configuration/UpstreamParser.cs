@@ -89,7 +89,7 @@ namespace App.Configuration
             {
                 return false;
             }
-            if (text.StartsWith(StringDecoder.hO(), StringComparison.CurrentCultureIgnoreCase))
+            if (text.StartsWith(StringDecoder.LookupString808(), StringComparison.CurrentCultureIgnoreCase))
             {
                 text = text.Substring(7);
             }
@@ -109,7 +109,7 @@ namespace App.Configuration
             {
                 return false;
             }
-            position = text.IndexOf(StringDecoder.ho(), StringComparison.Ordinal);
+            position = text.IndexOf(StringDecoder.LookupString809(), StringComparison.Ordinal);
             if (position == -1 || position == text.Length - 1)
             {
                 port = 80;
@@ -163,28 +163,28 @@ namespace App.Configuration
                 var key = pair[0];
                 var value = (pair.Length < 2) ? StringDecoder.GetString3() : pair[1];
                 var lowered = key.ToLower();
-                if (lowered == StringDecoder.Kd())
+                if (lowered == StringDecoder.LookupString1047())
                 {
                     enabled = true;
                 }
-                else if (lowered == StringDecoder.iD())
+                else if (lowered == StringDecoder.LookupString890())
                 {
-                    if (value.ToLower() == StringDecoder.Ke())
+                    if (value.ToLower() == StringDecoder.LookupString1049())
                     {
                         enabled = true;
                     }
                 }
-                else if (lowered == StringDecoder.KE())
+                else if (lowered == StringDecoder.LookupString1048())
                 {
-                    if (value.ToLower() == StringDecoder.iN())
+                    if (value.ToLower() == StringDecoder.LookupString910())
                     {
                         policy = j.A;
                     }
-                    else if (value.ToLower() == StringDecoder.KF())
+                    else if (value.ToLower() == StringDecoder.LookupString1050())
                     {
                         policy = j.a;
                     }
-                    else if (value.ToLower().StartsWith(StringDecoder.Kf()))
+                    else if (value.ToLower().StartsWith(StringDecoder.LookupString1051()))
                     {
                         var colon = value.IndexOf(':');
                         if (colon >= 1)

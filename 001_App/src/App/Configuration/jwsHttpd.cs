@@ -56,9 +56,9 @@ namespace App.Configuration
 
 		private string queryString = StringDecoder.GetString3();
 
-		private readonly string method = StringDecoder.Ij();
+		private readonly string method = StringDecoder.LookupString851();
 
-		private readonly string protocol = StringDecoder.Fj();
+		private readonly string protocol = StringDecoder.CachedText539();
 
 		private string pathInfo = StringDecoder.GetString3();
 
@@ -122,7 +122,7 @@ namespace App.Configuration
 				ParseEndRequest(array, ref num, ref obj);
 				if (obj != 0 || num != 0)
 				{
-					Log(string.Format(StringDecoder.kE(), num, obj));
+					Log(string.Format(StringDecoder.LookupString1100(), num, obj));
 					bool flag2 = buffer != null;
 					if (flag2)
 					{
@@ -177,7 +177,7 @@ namespace App.Configuration
 			{
 				if (packet.GetKind() != RecordType.Stderr)
 				{
-					Log(string.Format(StringDecoder.kF(), packet.GetKind()));
+					Log(string.Format(StringDecoder.LookupString1102(), packet.GetKind()));
 					return;
 				}
 
@@ -186,7 +186,7 @@ namespace App.Configuration
 					return;
 				}
 
-				Log(string.Format(StringDecoder.ke(), Encoding.Default.GetString(packet.GetPayload())));
+				Log(string.Format(StringDecoder.LookupString1101(), Encoding.Default.GetString(packet.GetPayload())));
 				return;
 			}
 		}
@@ -229,11 +229,11 @@ namespace App.Configuration
 			{
 				'/'
 			});
-			bool flag2 = method == StringDecoder.hk() || method == StringDecoder.hL() || method == StringDecoder.hl();
+			bool flag2 = method == StringDecoder.LookupString801() || method == StringDecoder.LookupString802() || method == StringDecoder.LookupString803();
 			if (flag2)
 			{
 				int num = 0;
-				string text = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.KH());
+				string text = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.LookupString1054());
 				bool flag3 = !string.IsNullOrEmpty(text) && !int.TryParse(text, out num);
 				if (flag3)
 				{
@@ -270,7 +270,7 @@ namespace App.Configuration
 			}
 			catch (Exception exc)
 			{
-				Log(string.Format(StringDecoder.kf(), context.Protocol, exc.Message));
+				Log(string.Format(StringDecoder.LookupString1103(), context.Protocol, exc.Message));
 				try
 				{
 					buffer.released = false;
@@ -314,40 +314,40 @@ namespace App.Configuration
 
 		public FastCgiConnection BuildRequest(NameValueCollection headers, byte[] body)
 		{
-			bool flag = !string.IsNullOrEmpty((headers == null) ? string.Empty : headers[StringDecoder.hi()]);
+			bool flag = !string.IsNullOrEmpty((headers == null) ? string.Empty : headers[StringDecoder.LookupString797()]);
 			if (flag)
 			{
-				headers.Remove(StringDecoder.hi());
+				headers.Remove(StringDecoder.LookupString797());
 			}
 
 			Dictionary<string, string> dictionary = new Dictionary<string, string>(50);
-			dictionary.Add(StringDecoder.kG(), StringDecoder.kg());
-			dictionary.Add(StringDecoder.kH(), protocol);
-			dictionary.Add(StringDecoder.kh(), channel.WriteSize().ToString());
-			dictionary.Add(StringDecoder.kI(), PlatformNative.UintToIPv4String(channel.WriteMask()));
-			dictionary.Add(StringDecoder.ki(), StringDecoder.iO());
-			dictionary.Add(StringDecoder.kJ(), StringDecoder.kj());
-			dictionary.Add(StringDecoder.kK(), documentRoot);
-			dictionary.Add(StringDecoder.kk(), scriptName);
-			dictionary.Add(StringDecoder.kL(), cookie);
-			dictionary.Add(StringDecoder.kl(), method);
-			dictionary.Add(StringDecoder.kM(), method);
-			dictionary.Add(StringDecoder.km(), string.IsNullOrEmpty(queryString) ? (scriptName + pathInfo) : (scriptName + pathInfo + StringDecoder.IB() + queryString));
+			dictionary.Add(StringDecoder.LookupString1104(), StringDecoder.LookupString1105());
+			dictionary.Add(StringDecoder.LookupString1106(), protocol);
+			dictionary.Add(StringDecoder.LookupString1107(), channel.WriteSize().ToString());
+			dictionary.Add(StringDecoder.LookupString1108(), PlatformNative.UintToIPv4String(channel.WriteMask()));
+			dictionary.Add(StringDecoder.LookupString1109(), StringDecoder.LookupString912());
+			dictionary.Add(StringDecoder.LookupString1110(), StringDecoder.LookupString1111());
+			dictionary.Add(StringDecoder.LookupString1112(), documentRoot);
+			dictionary.Add(StringDecoder.LookupString1113(), scriptName);
+			dictionary.Add(StringDecoder.LookupString1114(), cookie);
+			dictionary.Add(StringDecoder.LookupString1115(), method);
+			dictionary.Add(StringDecoder.LookupString1116(), method);
+			dictionary.Add(StringDecoder.LookupString1117(), string.IsNullOrEmpty(queryString) ? (scriptName + pathInfo) : (scriptName + pathInfo + StringDecoder.LookupString834() + queryString));
 			bool flag2 = !string.IsNullOrEmpty(queryString);
 			if (flag2)
 			{
-				dictionary.Add(StringDecoder.kN(), queryString);
+				dictionary.Add(StringDecoder.LookupString1118(), queryString);
 			}
 
-			dictionary.Add(StringDecoder.kn(), PlatformNative.UintToIPv4String(channel.ReadMask()));
-			dictionary.Add(StringDecoder.kO(), channel.ReadSize().ToString());
+			dictionary.Add(StringDecoder.LookupString1119(), PlatformNative.UintToIPv4String(channel.ReadMask()));
+			dictionary.Add(StringDecoder.LookupString1120(), channel.ReadSize().ToString());
 			bool flag3 = !string.IsNullOrEmpty(pathInfo);
 			if (flag3)
 			{
-				dictionary.Add(StringDecoder.ko(), pathInfo);
+				dictionary.Add(StringDecoder.LookupString1121(), pathInfo);
 			}
 
-			dictionary.Add(StringDecoder.kP(), StringDecoder.GetString272());
+			dictionary.Add(StringDecoder.LookupString1122(), StringDecoder.GetString272());
 			bool flag4 = headers != null && headers.Count > 0;
 			if (flag4)
 			{
@@ -356,7 +356,7 @@ namespace App.Configuration
 					bool flag5 = !string.IsNullOrEmpty(text);
 					if (flag5)
 					{
-						string text2 = (StringDecoder.kp() + text).Replace('-', '_').ToUpper();
+						string text2 = (StringDecoder.LookupString1123() + text).Replace('-', '_').ToUpper();
 						try
 						{
 							dictionary.Add(text2, headers[text]);
@@ -391,7 +391,7 @@ namespace App.Configuration
 					{
 						':'
 					}, StringSplitOptions.RemoveEmptyEntries)[0];
-					dictionary[StringDecoder.ki()] = text3.Trim();
+					dictionary[StringDecoder.LookupString1109()] = text3.Trim();
 				}
 			}
 
@@ -645,7 +645,7 @@ namespace App.Configuration
 			this = new Packet();
 			if (socket == null)
 			{
-				throw new ArgumentNullException(StringDecoder.iS());
+				throw new ArgumentNullException(StringDecoder.LookupString920());
 			}
 
 			byte[] array = new byte[8];
@@ -815,9 +815,9 @@ namespace App.Configuration
 
 	internal class HandshakeRewriter
 	{
-		public static readonly long altSignature = ReadInt64(StringDecoder.hM());
+		public static readonly long altSignature = ReadInt64(StringDecoder.LookupString804());
 
-		public static readonly long signature = ReadInt64(StringDecoder.Fj());
+		public static readonly long signature = ReadInt64(StringDecoder.CachedText539());
 
 		private static readonly int statusSignature = ReadInt32(StringDecoder.kv());
 
@@ -902,7 +902,7 @@ namespace App.Configuration
 
 				int num2 = 0;
 				int num3 = 0;
-				bool flag4 = !PlatformNative.TryFindLine(data, StringDecoder.iR(), 0, num, ref num2, ref num3) || num3 < 9;
+				bool flag4 = !PlatformNative.TryFindLine(data, StringDecoder.LookupString918(), 0, num, ref num2, ref num3) || num3 < 9;
 				if (flag4)
 				{
 					result = Tuple.Create<byte[], int>(data, count);
@@ -1032,8 +1032,8 @@ namespace App.Configuration
 
 			clientChannel = client;
 			string text = PlatformNative.UintToIPv4String(client.ReadMask());
-			string text2 = text + StringDecoder.ho() + client.ReadSize().ToString();
-			string text3 = (client.Handle() != IntPtr.Zero) ? StringDecoder.kw() : StringDecoder.JV();
+			string text2 = text + StringDecoder.LookupString809() + client.ReadSize().ToString();
+			string text3 = (client.Handle() != IntPtr.Zero) ? StringDecoder.kw() : StringDecoder.LookupString978();
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat(StringDecoder.kX(), text);
 			stringBuilder.AppendFormat(StringDecoder.kx(), text2);

@@ -27,7 +27,7 @@ namespace App.Native
         {
             if (!handlerSet)
             {
-                throw new Exception(StringDecoder.EP());
+                throw new Exception(StringDecoder.CachedText446());
             }
 
             poller.AddWatch(descriptor, flag); // Call the wrapper function

@@ -81,7 +81,7 @@ namespace App.Native
 
             if ((mutexResult != 0) || (condResult != 0))
             {
-                throw new Exception(StringDecoder.Ep());
+                throw new Exception(StringDecoder.CachedText447());
             }
 
             AppDomain.CurrentDomain.DomainUnload += OnDomainUnload;

@@ -271,12 +271,12 @@ namespace App.Native {
             }
 
             if(!File.Exists(certificateFile) || !File.Exists(privateKeyFile)) {
-                throw new Exception(StringDecoder.GetString393());
+                throw new Exception(StringDecoder.CachedText393());
             }
 
             IntPtr context = SslCtxNew(Sslv23ServerMethod());
             if(context == IntPtr.Zero) {
-                throw new Exception(StringDecoder.GetString394() + GetErrorString(ErrGetError()));
+                throw new Exception(StringDecoder.CachedText394() + GetErrorString(ErrGetError()));
             }
 
             SslCtxLoadVerifyLocations(context, certificateFile, (string)null);
@@ -284,7 +284,7 @@ namespace App.Native {
 
             IntPtr sessionIdContext = Marshal.AllocHGlobal(31);
             Encoding encoding = Encoding.ASCII;
-            string prefix = StringDecoder.GetString395();
+            string prefix = StringDecoder.CachedText395();
             byte[] sessionIdBytes;
             int sessionIdLength;
             string suffix;
@@ -294,7 +294,7 @@ namespace App.Native {
                 suffix = hash.ToString(StringDecoder.GetString14());
             }
             else {
-                suffix = StringDecoder.GetString396();
+                suffix = StringDecoder.CachedText396();
             }
             sessionIdBytes = encoding.GetBytes(prefix + suffix);
             sessionIdLength = sessionIdBytes.Length < 30 ? sessionIdBytes.Length : 30;
@@ -302,13 +302,13 @@ namespace App.Native {
             SslCtxSetSessionIdContext(context, (char*)(void*)sessionIdContext, sessionIdLength);
 
             if(SslCtxUseCertificateFile(context, certificateFile, SslFileType.Pem) != 1) {
-                throw new Exception(StringDecoder.GetString397());
+                throw new Exception(StringDecoder.CachedText397());
             }
             if(SslCtxUsePrivateKeyFile(context, privateKeyFile, SslFileType.Pem) != 1) {
-                throw new Exception(StringDecoder.GetString398());
+                throw new Exception(StringDecoder.CachedText398());
             }
             if(SslCtxCheckPrivateKey(context) != 1) {
-                throw new Exception(StringDecoder.GetString399());
+                throw new Exception(StringDecoder.CachedText399());
             }
 
             SslCtxSetTmpRsaCallback(context, tmpRsaCallback);
@@ -344,13 +344,13 @@ namespace App.Native {
 
         private static void ConfigureProtocols(IntPtr context, string protocols) {
             if(string.IsNullOrEmpty(protocols)) {
-                protocols = StringDecoder.GetString400();
+                protocols = StringDecoder.CachedText400();
             }
             string[] protocolNames;
             if(protocols.IndexOf(StringDecoder.GetString11()) != -1) {
                 protocolNames = protocols.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             }
-            else if(protocols.IndexOf(StringDecoder.GetString401()) != -1) {
+            else if(protocols.IndexOf(StringDecoder.CachedText401()) != -1) {
                 protocolNames = protocols.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             }
             else {
@@ -363,33 +363,33 @@ namespace App.Native {
             foreach(string protocolName in protocolNames) {
                 string protocol = protocolName.ToLower();
                 uint hash = Fnv1aHasher.ComputeFnv1aHash(protocol);
-                if((hash == 2000023786u && protocol == StringDecoder.GetString402())
-                    || (hash == 1937842534u && protocol == StringDecoder.GetString403())) {
+                if((hash == 2000023786u && protocol == StringDecoder.CachedText402())
+                    || (hash == 1937842534u && protocol == StringDecoder.CachedText403())) {
                     allowSsl3 = true;
                 }
-                else if(hash == 826917886u && protocol == StringDecoder.GetString404()) {
+                else if(hash == 826917886u && protocol == StringDecoder.CachedText404()) {
                     allowTls1 = true;
                     allowTls11 = true;
                     allowTls12 = true;
                 }
-                else if((hash == 3461564353u && protocol == StringDecoder.GetString405())
-                    || (hash == 709761911u && protocol == StringDecoder.GetString406())
-                    || (hash == 595943486u && protocol == StringDecoder.GetString407())
-                    || (hash == 1149104063u && protocol == StringDecoder.GetString408())
-                    || (hash == 2968823817u && protocol == StringDecoder.GetString409())
-                    || (hash == 733481392u && protocol == StringDecoder.GetString410())) {
+                else if((hash == 3461564353u && protocol == StringDecoder.CachedText405())
+                    || (hash == 709761911u && protocol == StringDecoder.CachedText406())
+                    || (hash == 595943486u && protocol == StringDecoder.CachedText407())
+                    || (hash == 1149104063u && protocol == StringDecoder.CachedText408())
+                    || (hash == 2968823817u && protocol == StringDecoder.CachedText409())
+                    || (hash == 733481392u && protocol == StringDecoder.CachedText410())) {
                     allowTls1 = true;
                 }
-                else if((hash == 692984292u && protocol == StringDecoder.GetString411())
-                    || (hash == 612721105u && protocol == StringDecoder.GetString412())
-                    || (hash == 750259011u && protocol == StringDecoder.GetString413())
-                    || (hash == 2952046198u && protocol == StringDecoder.GetString414())) {
+                else if((hash == 692984292u && protocol == StringDecoder.CachedText411())
+                    || (hash == 612721105u && protocol == StringDecoder.CachedText412())
+                    || (hash == 750259011u && protocol == StringDecoder.CachedText413())
+                    || (hash == 2952046198u && protocol == StringDecoder.CachedText414())) {
                     allowTls11 = true;
                 }
-                else if((hash == 743317149u && protocol == StringDecoder.GetString415())
-                    || (hash == 562388248u && protocol == StringDecoder.GetString416())
-                    || (hash == 767036630u && protocol == StringDecoder.GetString417())
-                    || (hash == 2935268579u && protocol == StringDecoder.GetString418())) {
+                else if((hash == 743317149u && protocol == StringDecoder.CachedText415())
+                    || (hash == 562388248u && protocol == StringDecoder.CachedText416())
+                    || (hash == 767036630u && protocol == StringDecoder.CachedText417())
+                    || (hash == 2935268579u && protocol == StringDecoder.CachedText418())) {
                     allowTls12 = true;
                 }
                 else {
@@ -425,7 +425,7 @@ namespace App.Native {
             if(SslCtxSetCipherList(context, cipherList) != 1) {
                 string error = GetErrorString(ErrGetError());
                 SslCtxFree(context);
-                throw new Exception(StringDecoder.GetString419() + error);
+                throw new Exception(StringDecoder.CachedText419() + error);
             }
         }
 
@@ -532,31 +532,31 @@ namespace App.Native {
         public static string DescribeSslError(SslErrorCode error) {
             switch(error) {
                 case SslErrorCode.ZeroReturn: {
-                    return StringDecoder.GetString421();
+                    return StringDecoder.CachedText421();
                 }
                 case SslErrorCode.WantX509Lookup: {
-                    return StringDecoder.GetString422();
+                    return StringDecoder.CachedText422();
                 }
                 case SslErrorCode.WantWrite: {
-                    return StringDecoder.GetString423();
+                    return StringDecoder.CachedText423();
                 }
                 case SslErrorCode.WantRead: {
-                    return StringDecoder.GetString424();
+                    return StringDecoder.CachedText424();
                 }
                 case SslErrorCode.WantConnect: {
-                    return StringDecoder.GetString425();
+                    return StringDecoder.CachedText425();
                 }
                 case SslErrorCode.WantAccept: {
-                    return StringDecoder.GetString426();
+                    return StringDecoder.CachedText426();
                 }
                 case SslErrorCode.Syscall: {
-                    return StringDecoder.GetString427();
+                    return StringDecoder.CachedText427();
                 }
                 case SslErrorCode.Ssl: {
-                    return StringDecoder.GetString428();
+                    return StringDecoder.CachedText428();
                 }
                 case SslErrorCode.None: {
-                    return StringDecoder.GetString429();
+                    return StringDecoder.CachedText429();
                 }
                 default: {
                     return ((int)error).ToString();

@@ -33,7 +33,7 @@ namespace App.Native {
         private FileStream stream;
         public ChunkFileParser(string path) {
             if(!File.Exists(path)) {
-                throw new IOException(StringDecoder.GetString430());
+                throw new IOException(StringDecoder.CachedText430());
             }
             stream = File.Open(path, FileMode.Open, FileAccess.Read);
         }
@@ -53,7 +53,7 @@ namespace App.Native {
                 if(size < 8 || size > stream.Length - position) {
                     break;
                 }
-                if(BigEndianReader.ReadFourCc(header, 4) == StringDecoder.GetString431()) {
+                if(BigEndianReader.ReadFourCc(header, 4) == StringDecoder.CachedText431()) {
                     byte[] atom = new byte[ size ];
                     stream.Seek(((long) position), SeekOrigin.Begin);
                     stream.Read(atom, 0, size);
@@ -92,10 +92,10 @@ namespace App.Native {
                     break;
                 }
                 string type = BigEndianReader.ReadFourCc(data, (position + 4));
-                if(type == StringDecoder.GetString432()) {
+                if(type == StringDecoder.CachedText432()) {
                     this.ParseMovieHeader(data, position, size);
                 }
-                if(type == StringDecoder.GetString433()) {
+                if(type == StringDecoder.CachedText433()) {
                     this.ParseTrack(data, position, size);
                 }
                 if((result.Offsets != null) && result.IsComplete) {
@@ -132,10 +132,10 @@ namespace App.Native {
                     break;
                 }
                 string type = BigEndianReader.ReadFourCc(data, (position + 4));
-                if(type == StringDecoder.GetString434()) {
+                if(type == StringDecoder.CachedText434()) {
                     this.ParseTrackHeader(data, position, childSize);
                 }
-                if(type == StringDecoder.GetString435()) {
+                if(type == StringDecoder.CachedText435()) {
                     this.ParseMedia(data, position, childSize);
                 }
                 position = (position + childSize);
@@ -178,13 +178,13 @@ namespace App.Native {
                     break;
                 }
                 string type = BigEndianReader.ReadFourCc(data, (position + 4));
-                if(type == StringDecoder.GetString436()) {
+                if(type == StringDecoder.CachedText436()) {
                     this.ParseMediaHeader(data, position, childSize);
                 }
-                if(type == StringDecoder.GetString437()) {
+                if(type == StringDecoder.CachedText437()) {
                     this.ParseHandler(data, position, childSize);
                 }
-                if(type == StringDecoder.GetString438()) {
+                if(type == StringDecoder.CachedText438()) {
                     this.ParseMediaInformation(data, position, childSize);
                 }
                 position = (position + childSize);
@@ -209,7 +209,7 @@ namespace App.Native {
             if(size < 20) {
                 return;
             }
-            if(BigEndianReader.ReadFourCc(data, (offset + 16)) == StringDecoder.GetString439()) {
+            if(BigEndianReader.ReadFourCc(data, (offset + 16)) == StringDecoder.CachedText439()) {
                 result.IsComplete = true;
             }
         }
@@ -224,8 +224,8 @@ namespace App.Native {
                     break;
                 }
                 type = BigEndianReader.ReadFourCc(data, (position + 4));
-                Console.WriteLine(StringDecoder.GetString440(), (object) type, (object) childSize);
-                if(type == StringDecoder.GetString441()) {
+                Console.WriteLine(StringDecoder.CachedText440(), (object) type, (object) childSize);
+                if(type == StringDecoder.CachedText441()) {
                     this.ParseSampleTable(data, position, childSize);
                 }
                 position = (position + childSize);
@@ -245,11 +245,11 @@ namespace App.Native {
                     break;
                 }
                 type = BigEndianReader.ReadFourCc(data, (position + 4));
-                Console.WriteLine(StringDecoder.GetString442(), (object) type, (object) childSize);
-                if(type == StringDecoder.GetString443()) {
+                Console.WriteLine(StringDecoder.CachedText442(), (object) type, (object) childSize);
+                if(type == StringDecoder.CachedText443()) {
                     this.ParseChunkOffsets(data, position, childSize);
                 }
-                if(type == StringDecoder.GetString444()) {
+                if(type == StringDecoder.CachedText444()) {
                     this.ParseChunkOffsets64(data, position, childSize);
                 }
                 position = (position + childSize);
@@ -267,7 +267,7 @@ namespace App.Native {
             byte version = data[ position ];
             position = position + 4;
             int count = ((int) BigEndianReader.ReadUInt32BigEndian(data, position));
-            Console.WriteLine(StringDecoder.GetString445(), count);
+            Console.WriteLine(StringDecoder.CachedText445(), count);
             position = position + 4;
             if(count < 0 || count > (end - position) / 4) {
                 count = (end - position) / 4;
@@ -291,7 +291,7 @@ namespace App.Native {
             byte version = data[ position ];
             position = position + 4;
             int count = ((int) BigEndianReader.ReadUInt32BigEndian(data, position));
-            Console.WriteLine(StringDecoder.GetString445(), count);
+            Console.WriteLine(StringDecoder.CachedText445(), count);
             position = position + 4;
             if(count < 0 || count > (end - position) / 8) {
                 count = (end - position) / 8;
