@@ -74,11 +74,8 @@ namespace App.Native {
         [DllImport("libcrypto", EntryPoint = "RSA_generate_key", SetLastError = true)]
         public static extern unsafe IntPtr RsaGenerateKey(int bits, IntPtr exponent, void* callback, void* callbackArgument);
 
-        [DllImport(LibSsl, EntryPoint = "SSL_library_init", SetLastError = true)]
-        public static extern void SslLibraryInit();
-
-        [DllImport(LibSsl, EntryPoint = "SSL_load_error_strings", SetLastError = true)]
-        public static extern void SslLoadErrorStrings();
+        [DllImport(LibSsl, EntryPoint = "OPENSSL_init_ssl", SetLastError = true)]
+        public static extern int OpenSslInitSsl(ulong options, IntPtr settings);
 
         [DllImport(LibSsl, EntryPoint = "TLSv1_server_method", SetLastError = true)]
         public static extern IntPtr Tlsv1ServerMethod();
@@ -92,7 +89,7 @@ namespace App.Native {
         [DllImport(LibSsl, EntryPoint = "SSLv3_server_method", SetLastError = true)]
         public static extern IntPtr Sslv3ServerMethod();
 
-        [DllImport(LibSsl, EntryPoint = "SSLv23_server_method", SetLastError = true)]
+        [DllImport(LibSsl, EntryPoint = "TLS_server_method", SetLastError = true)]
         public static extern IntPtr Sslv23ServerMethod();
 
         [DllImport(LibSsl, EntryPoint = "SSL_CTX_new", SetLastError = true)]
@@ -231,6 +228,9 @@ namespace App.Native {
         [DllImport(LibSsl, EntryPoint = "SSL_CTX_callback_ctrl", SetLastError = true)]
         private static extern int SslCtxCallbackCtrl(IntPtr context, int command, IntPtr callback);
 
+        [DllImport(LibSsl, EntryPoint = "SSL_CTX_set_options", SetLastError = true)]
+        private static extern ulong SslCtxSetOptions(IntPtr context, ulong options);
+
         [DllImport(LibSsl, EntryPoint = "SSL_CTX_ctrl", SetLastError = true)]
         private static extern int SslCtxCtrl(IntPtr context, int command, int value, IntPtr argument);
 
@@ -246,8 +246,8 @@ namespace App.Native {
         [SuppressUnmanagedCodeSecurity]
         private static unsafe extern sbyte* SslGetServerName(IntPtr ssl, int type);
 
-        [DllImport(LibSsl, EntryPoint = "SSL_state", SetLastError = true)]
-        private static extern int SslState(IntPtr ssl);
+        [DllImport(LibSsl, EntryPoint = "SSL_is_init_finished", SetLastError = true)]
+        private static extern int SslIsInitFinished(IntPtr ssl);
 
         [DllImport(LibSsl, EntryPoint = "SSL_get_version", SetLastError = true)]
         [SuppressUnmanagedCodeSecurity]
@@ -260,8 +260,8 @@ namespace App.Native {
         #endregion
 
         static OpenSslNative() {
-            SslLibraryInit();
-            SslLoadErrorStrings();
+            // OPENSSL_INIT_LOAD_SSL_STRINGS | OPENSSL_INIT_LOAD_CRYPTO_STRINGS
+            OpenSslInitSsl(0x00200000 | 0x00000002, IntPtr.Zero);
         }
 
         public static unsafe IntPtr CreateServerContext(string certificateFile, string privateKeyFile, string protocols, string[] hostNames, string cipherList = null) {
@@ -311,7 +311,6 @@ namespace App.Native {
                 throw new Exception(StringDecoder.CachedText399());
             }
 
-            SslCtxSetTmpRsaCallback(context, tmpRsaCallback);
             SetServerNameCallback(context, serverNameCallback);
             ConfigureProtocols(context, protocols);
             ApplyCipherList(context, cipherList);
@@ -565,11 +564,11 @@ namespace App.Native {
         }
 
         public static int SetOptions(IntPtr context, int options) {
-            return SslCtxCtrl(context, 32, options, IntPtr.Zero);
+            return (int)SslCtxSetOptions(context, (uint)options);
         }
 
         public static int SetOptionsFlags(IntPtr context, int options) {
-            return SslCtxCtrl(context, 32, options, IntPtr.Zero);
+            return (int)SslCtxSetOptions(context, (uint)options);
         }
 
         private static int SetServerNameCallback(IntPtr context, Func<IntPtr, IntPtr, IntPtr, SniResult> callback) {
@@ -581,7 +580,7 @@ namespace App.Native {
         }
 
         internal static bool IsHandshakeComplete(IntPtr ssl) {
-            return SslState(ssl) == 3;
+            return SslIsInitFinished(ssl) == 1;
         }
     }
 }
