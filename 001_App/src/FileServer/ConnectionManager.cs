@@ -50,7 +50,7 @@ namespace FileServer
             shuttingDown = false;
             Stopped = false;
             Clock.AddTimer(OnTimer);
-            Clock.AddTimer(IpFilter.Refresh);
+            Clock.AddTimer(HitTracker.Decay);
         }
 
         public static void Stop()
@@ -117,7 +117,7 @@ namespace FileServer
         {
             SetBytesReceived(GetBytesSent());
 
-            if (IpFilter.IsBlocked(e))
+            if (HitTracker.IsHot(e))
             {
                 Diagnostics2.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
                 PosixApi.SetNoDelay(c, true);

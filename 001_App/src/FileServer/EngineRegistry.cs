@@ -35,7 +35,7 @@ namespace FileServer
         {
             RequestFilter host = FindHost(siteName);
             if (host == null) { return null; }
-            return host.Engine();
+            return host.Engine;
         }
         /// <summary>
         /// Matches names without regard to case and skips null entries.
@@ -46,7 +46,7 @@ namespace FileServer
             {
                 if (hosts[i] == null) { continue; }
                 RequestFilter host = (RequestFilter)hosts[i];
-                if (host.AppNameValue().ToLower() == siteName.ToLower()) { return host; }
+                if (host.AppNameValue.ToLower() == siteName.ToLower()) { return host; }
             }
             return null;
 
@@ -56,7 +56,7 @@ namespace FileServer
             for (int i = 0; i < hosts.Count; i++)
             {
                 RequestFilter host = (RequestFilter)hosts[i];
-                if (host.AppNameValue().ToLower() == siteName.ToLower()) { return true; }
+                if (host.AppNameValue.ToLower() == siteName.ToLower()) { return true; }
             }
             return false;
 
@@ -66,7 +66,7 @@ namespace FileServer
         /// </summary>
         public static void Add(RequestFilter host)
         {
-            if (Contains(host.AppNameValue())) { return; }
+            if (Contains(host.AppNameValue)) { return; }
             hosts.Add(host);
             ClearCache();
             SetEngineCount(EngineCount() + 1);
@@ -105,7 +105,7 @@ namespace FileServer
             {
                 RequestFilter host = (RequestFilter)hosts[i];
                 if (host == null) { continue; }
-                host.Engine();
+                _ = host.Engine;
             }
             hosts.Clear();
 

@@ -55,14 +55,14 @@ namespace FileServer {
                     if (item.Context != null) {
                         item.Context.Release();
                     }
-                    Diagnostics2.c(string.Format(StringDecoder.CachedText467(), Environment.NewLine, exception, handler.AppNameValue()));
+                    Diagnostics2.c(string.Format(StringDecoder.CachedText467(), Environment.NewLine, exception, handler.AppNameValue));
                     return;
                 }
             }
             PooledContext context = item.Context;
             IoChannel transport = item.Transport;
             NativeBuffer buffer = item.Buffer;
-            int handle = Diagnostics2.ws.Register(transport, buffer, handler.AppNameValue(), handler.PhysicalRootValue(), context.ComputeKey());
+            int handle = Diagnostics2.ws.Register(transport, buffer, handler.AppNameValue, handler.PhysicalRootValue, context.ComputeKey());
             if (handle < 0) {
                 ConnectionManager.SendErrorMessage(transport, StringDecoder.CachedText468());
                 buffer.Free();
@@ -91,8 +91,8 @@ namespace FileServer {
                     }
                 }
             } catch (AppDomainUnloadedException) {
-                Diagnostics2.A(handler.AppNameValue(), handler.HostKey(), null);
-                AppDomainUnloadedException exception2 = new AppDomainUnloadedException(StringDecoder.CachedText469() + handler.AppNameValue());
+                Diagnostics2.A(handler.AppNameValue, handler.HostKey, null);
+                AppDomainUnloadedException exception2 = new AppDomainUnloadedException(StringDecoder.CachedText469() + handler.AppNameValue);
                 ConnectionManager.SendErrorReport(transport, exception2);
                 Diagnostics2.ws.Close(handle, false);
             } catch (ThreadAbortException) {

@@ -97,7 +97,7 @@ namespace FileServer
         private static readonly object siteLock = new object();
         private static readonly object engineLock = new object();
         /// <summary>
-        /// Keyed by site name. LoadSite adds an entry only for sites whose config.Enabled() is
+        /// Keyed by site name. LoadSite adds an entry only for sites whose config.Enabled is
         /// false, so AppendLog drops lines for every other site.
         /// </summary>
         private static Dictionary<string, PageBuffer> logBuffers = new Dictionary<string, PageBuffer>();
@@ -328,7 +328,7 @@ namespace FileServer
                 if (EngineRegistry.Contains(siteName)) { return; }
                 SiteConfig config = new SiteConfig(configFile);
                 EngineRegistry.Add(new RequestFilter(config));
-                if (!config.Enabled())
+                if (!config.Enabled)
                 {
                     if (!logBuffers.ContainsKey(siteName))
                     {
@@ -357,14 +357,14 @@ namespace FileServer
 
                 RequestFilter host = EngineRegistry.FindHost(siteName);
                 if (host == null) { return; }
-                if (host.Engine() != null)
+                if (host.Engine != null)
                 {
-                    host.Engine().UnloadAspxHost();
+                    host.Engine.UnloadAspxHost();
                 }
-                for (int i = 0; (host.Engine() != null) && (i < 50); i++) { Thread.Sleep(100); }
-                if (host.Engine() != null)
+                for (int i = 0; (host.Engine != null) && (i < 50); i++) { Thread.Sleep(100); }
+                if (host.Engine != null)
                 {
-                    host.Engine((jxHost.IAspxEngine)null);
+                    host.Engine = (jxHost.IAspxEngine)null;
                     helper.CloseSessions(siteName);
                 }
                 EngineRegistry.Remove(siteName);
@@ -386,25 +386,25 @@ namespace FileServer
         {
             lock (engineLock)
             {
-                if (host.Engine() != null) // host只建立1次，如果之前加载过，这里就不再加载
+                if (host.Engine != null) // host只建立1次，如果之前加载过，这里就不再加载
                 {
                     return;
                 }
 
                 try
                 {
-                    jxHost.IAspxEngine engine = jxAspx.Aspx.CreateAspxEngine(host.AppNameValue(), host.SiteRootValue(), host.PhysicalRootValue(), broker);
+                    jxHost.IAspxEngine engine = jxAspx.Aspx.CreateAspxEngine(host.AppNameValue, host.SiteRootValue, host.PhysicalRootValue, broker);
 
                     engine.SetTimeAddress((long)Clock.TimeAddress());
-                    engine.OwinInit(host.Config().Banner());
-                    host.Engine(engine);
+                    engine.OwinInit(host.Config.Banner);
+                    host.Engine = engine;
 
-                    Log(string.Format(StringDecoder.CachedText498(), host.AppNameValue()));
+                    Log(string.Format(StringDecoder.CachedText498(), host.AppNameValue));
                 }
                 catch (Exception error)
                 {
-                    Log(string.Format(StringDecoder.CachedText499(), host.AppNameValue(), System.Environment.NewLine, error.Message));
-                    host.Engine((jxHost.IAspxEngine)null);
+                    Log(string.Format(StringDecoder.CachedText499(), host.AppNameValue, System.Environment.NewLine, error.Message));
+                    host.Engine = (jxHost.IAspxEngine)null;
                     throw error;
                 }
             }
@@ -422,18 +422,18 @@ namespace FileServer
             for (int i = 0; i < hostList.Count; i++)
             {
                 RequestFilter host = (RequestFilter)hostList[i];
-                if (host.Engine() != null)
+                if (host.Engine != null)
                 {
                     try
                     {
                         lock (engineLock)
                         {
-                            host.Engine().UnloadAspxHost();
+                            host.Engine.UnloadAspxHost();
                         }
                     }
                     catch { }
-                    for (int j = 0; (j < 50) && (host.Engine() != null); j++) { Thread.Sleep(20); }
-                    host.Engine((jxHost.IAspxEngine)null);
+                    for (int j = 0; (j < 50) && (host.Engine != null); j++) { Thread.Sleep(20); }
+                    host.Engine = (jxHost.IAspxEngine)null;
                 }
             }
         }
@@ -457,11 +457,11 @@ namespace FileServer
                     return;
                 }
                 RequestFilter host = EngineRegistry.FindHost(siteName);
-                if (host == null || host.Engine() == null) { helper.CloseSessions(siteName); return; }
+                if (host == null || host.Engine == null) { helper.CloseSessions(siteName); return; }
 
-                host.Engine((jxHost.IAspxEngine)null);
+                host.Engine = (jxHost.IAspxEngine)null;
                 host.AddPendingHandles(handles);
-                host.HostKey();
+                _ = host.HostKey;
 
                 Log(string.Format(StringDecoder.CachedText500(), siteName));
             }

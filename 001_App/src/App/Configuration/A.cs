@@ -492,7 +492,7 @@ namespace App.Configuration
             }
             catch (Exception)
             {
-                byte[] error = ResponseFactory.BuildErrorResponse(uri);
+                byte[] error = ResponseFactory.CreateErrorResponse(uri);
                 connection.released = false;
                 if (!SendExtensions.SendAsync(connectionData, error, connection, v_cb))
                 {
@@ -518,7 +518,7 @@ namespace App.Configuration
                     if (!string.IsNullOrEmpty(compressed_path) && File.Exists(compressed_path))
                     {
                         long fileLengthC = new FileInfo(compressed_path).Length;
-                        byte[] headerC = ResponseFactory.BuildHeader(ResponseFactory.GetMimeType(StringDecoder.GetString68()), fileLengthC, StringDecoder.GetString3(), DateTime.Now, keep_alive, true, null);
+                        byte[] headerC = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(StringDecoder.GetString68()), fileLengthC, StringDecoder.GetString3(), DateTime.Now, keep_alive, true, null);
                         int fhc = Syscall.open(compressed_path, OpenFlags.O_RDONLY);
                         if (fhc < 0)
                         {
@@ -561,7 +561,7 @@ namespace App.Configuration
                     length = bytes.Length;
                 }
 
-                byte[] header = ResponseFactory.BuildHeader(ResponseFactory.GetMimeType(StringDecoder.GetString68()), length, StringDecoder.GetString3(), DateTime.Now, keep_alive, compress, null);
+                byte[] header = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(StringDecoder.GetString68()), length, StringDecoder.GetString3(), DateTime.Now, keep_alive, compress, null);
                 if (compress)
                 {
                     resb = PlatformNative.ConcatBytes(header, zb);
@@ -624,7 +624,7 @@ namespace App.Configuration
             
             byte[] resb = PlatformNative.ConcatBytes(Encoding.ASCII.GetBytes(
                 string.Format(StringDecoder.LookupString942(),
-                ResponseFactory.ServerName,
+                ResponseFactory.ServerHeader,
                 bytes.Length,
                 reply_type,
                 DateTime.UtcNow.ToString(StringDecoder.CachedText531()),

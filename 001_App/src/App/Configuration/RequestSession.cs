@@ -99,7 +99,7 @@ namespace App.Configuration
             // store references on objects & streams
             clSock = s;
 
-            if (context.Query.Length < parent.BasePath().Length)
+            if (context.Query.Length < parent.BasePath.Length)
             {
 
                 s.Release();
@@ -311,7 +311,7 @@ namespace App.Configuration
             {
                 HTTPRD = true;
 
-                byte[] data = global::FileServer.ResponseFactory.C();
+                byte[] data = global::FileServer.ResponseFactory.CreateErrorResponse();
                 readerSrc.Enqueue(data);
             }
 
@@ -497,7 +497,7 @@ namespace App.Configuration
                 clStm.released = false;
                 HTTPMALFORMED = true;
 
-                byte[] inserr = global::FileServer.ResponseFactory.C();
+                byte[] inserr = global::FileServer.ResponseFactory.CreateErrorResponse();
                 readerSrc.Enqueue(inserr);
                 readerSrc.Flush();
 

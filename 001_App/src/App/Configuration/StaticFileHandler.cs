@@ -34,7 +34,7 @@ namespace App.Configuration
 
             if( ServerHost.GetMaxConnectionsPerAddress() > 0 && HandleTable.CountByAddress( channel.ReadMask() ) > ServerHost.GetMaxConnectionsPerAddress() )
             {
-                RequestGuard.Penalize( channel.ReadMask() );
+                HitTracker.Hit( channel.ReadMask() );
 
                 byte[] busyResponse = ResponseFactory.CreateServiceUnavailable( StringDecoder.LookupString832() );
                 Send( channel, busyResponse );
@@ -56,13 +56,13 @@ namespace App.Configuration
                 context.Port = channel.WriteSize();
             }
 
-            RequestFilter filter = ResourceLocator.Find( context.ComputeKey(), context.Protocol, context.Method, (int) channel.WriteSize(), (long) channel.WriteMask() );
+            RequestFilter filter = EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, (int) channel.WriteSize(), (long) channel.WriteMask() );
             if( ( filter == null ) && ( channel.Handle() == IntPtr.Zero ) )
             {
                 int originalPort = context.Port;
                 context.Port = 443;
                 context.ResetHash();
-                if( ResourceLocator.Find( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.WriteMask() ) != null )
+                if( EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.WriteMask() ) != null )
                 {
                     string location = string.Format( StringDecoder.LookupString833(), context.Protocol, context.Query );
                     if( !string.IsNullOrEmpty( context.Url ) )
@@ -104,7 +104,7 @@ namespace App.Configuration
             }
 
             string clientAddress = PlatformNative.UintToIPv4String( channel.ReadMask() );
-            buffer.released = context.Secure && filter.Config().AllowPartial();
+            buffer.released = context.Secure && filter.Config.AllowPartial;
             if( !buffer.released )
             {
                 context.Secure = false;
@@ -125,8 +125,8 @@ namespace App.Configuration
                 return;
 			}
 
-			if( ( filter.SiteRootValue().Length == ( context.Method.Length + 1 ) ) &&
-				( filter.SiteRootValue() == ( context.Method + StringDecoder.GetString16() ) ) )
+			if( ( filter.SiteRootValue.Length == ( context.Method.Length + 1 ) ) &&
+				( filter.SiteRootValue == ( context.Method + StringDecoder.GetString16() ) ) )
 			{
                 byte [] slashRedirect = ResponseFactory.CreateRedirect( context.Method + StringDecoder.GetString16() );
                 Send( channel, slashRedirect, 0, slashRedirect.Length );
@@ -138,7 +138,7 @@ namespace App.Configuration
                 return;
 			}
 
-			if( filter.IsOutsideRanges( (long) channel.ReadMask() ) || RequestGuard.IsBlocked( channel.ReadMask() ) )
+			if( filter.IsOutsideRanges( (long) channel.ReadMask() ) || HitTracker.IsHot( channel.ReadMask() ) )
 			{
 				Send( channel, ResponseFactory.CreateForbidden() );
 
@@ -168,7 +168,7 @@ namespace App.Configuration
                     else
                     {
                         bool useCompressed = false;
-                        if( context.Closed && filter.IsActive2() && ( cached.CompressedContent != null ) )
+                        if( context.Closed && filter.IsActive2 && ( cached.CompressedContent != null ) )
                         {
                             useCompressed = true;
                         }
@@ -186,7 +186,7 @@ namespace App.Configuration
                                     cached.LastModified,
                                     context.Secure,
                                     useCompressed,
-                                    filter.Config().Notices()
+                                    filter.Config.Notices
                                 );
                         }
                         else
@@ -195,7 +195,7 @@ namespace App.Configuration
                                 (
                                     cached.Header,
                                     context.Secure,
-                                    filter.Config().Notices()
+                                    filter.Config.Notices
                                 );
                         }
 
@@ -208,7 +208,7 @@ namespace App.Configuration
                         }
                     }
 
-                    ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    ServerHost.LogAccess( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
                     context.Release();
 
                     return;
@@ -253,7 +253,7 @@ namespace App.Configuration
                         channel.Release();
                     }
 
-                    ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    ServerHost.LogAccess( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
                     context.Release();
 
                     return;
@@ -263,7 +263,7 @@ namespace App.Configuration
             filter.Rewrite( ref context );
             if( filter.IsBypassed( context.Path ) )
             {
-                RequestGuard.Penalize( channel.ReadMask() );
+                HitTracker.Hit( channel.ReadMask() );
 
                 byte [] notFound = ResponseFactory.CreateNotFound( StringDecoder.LookupString837() );
                 Send( channel, notFound );
@@ -304,7 +304,7 @@ namespace App.Configuration
 
             if( !resolved )
             {
-                string configPath = filter.ConfigPath();
+                string configPath = filter.ConfigPath;
                 if( !string.IsNullOrEmpty( configPath ) )
                 {
                     string directory = filter.GetConfigDirectory( context.Path );
@@ -373,7 +373,7 @@ namespace App.Configuration
 
                     if( context.Url == StringDecoder.LookupString843() )
                     {
-                        ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                        ServerHost.LogAccess( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
                     }
 
                     context.Release();
@@ -388,7 +388,7 @@ namespace App.Configuration
             {
                 if( filter.IsAllowed( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
                 {
-                    RequestGuard.Penalize( channel.ReadMask() );
+                    HitTracker.Hit( channel.ReadMask() );
 
                     byte [] forbidden = ResponseFactory.CreateForbidden();
                     Send( channel, forbidden, 0, forbidden.Length );
@@ -410,7 +410,7 @@ namespace App.Configuration
                     return;
                 }
 
-                ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                ServerHost.LogAccess( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
 
 				if( context.Id == StringDecoder.LookupString849() )
 				{
@@ -433,7 +433,7 @@ namespace App.Configuration
 				{
 					mapped = filter.TryFindMapping( lowerExtension, ref route );
 					serveStatic = !string.IsNullOrEmpty( context.Cookie ) && !mapped && !filter.IsProtectedName( lowerExtension ) &&
-						( filter.Config().Ports() == null ) && string.Equals( context.Id, StringDecoder.LookupString851() );
+						( filter.Config.Ports == null ) && string.Equals( context.Id, StringDecoder.LookupString851() );
 				}
 
 				if( serveStatic )
@@ -453,10 +453,10 @@ namespace App.Configuration
 							RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString852() ),
 							context.ComputeKey(),
 							context.Flushed,
-							context.Closed && filter.IsActive2(),
+							context.Closed && filter.IsActive2,
 							context.Secure,
 							context.Timestamp,
-							filter.Config().Notices()
+							filter.Config.Notices
                         );
 
 						context.Release();
@@ -473,18 +473,18 @@ namespace App.Configuration
 					return;
 				}
 
-                if( ( filter.Config().Ports() != null ) && ( filter.Config().Ports().Length > 0 ) )
+                if( ( filter.Config.Ports != null ) && ( filter.Config.Ports.Length > 0 ) )
                 {
                     try
                     {
-                        RelaySession relay = new RelaySession( filter.Config().Ports() );
+                        RelaySession relay = new RelaySession( filter.Config.Ports );
                         byte [] payload = RecordBuffer.ReadAll( buffer.GetHandle() );
 
                         relay.Start( channel, payload );
                     }
                     catch
                     {
-                        byte [] failure = ResponseFactory.CreateServerError();
+                        byte [] failure = ResponseFactory.CreateErrorResponse();
 
                         if( !SendExtensions.SendAsync( channel, failure, null, new CompletionCallback(
                                 ( IoChannel target, object state, bool completed ) =>
@@ -508,7 +508,7 @@ namespace App.Configuration
                 {
                     if( context.Id == StringDecoder.LookupString853() )
                     {
-                        SendHeadResponse( channel, buffer, filter.PhysicalRootValue(), filter.SiteRootValue(), context.Path );
+                        SendHeadResponse( channel, buffer, filter.PhysicalRootValue, filter.SiteRootValue, context.Path );
 
                         buffer.Free();
                         channel.Release();
@@ -546,13 +546,13 @@ namespace App.Configuration
                                 }
                             }
 
-                            RequestDispatcher.Dispatch( channel, buffer, context, filter.PhysicalRootValue(), proxy );
+                            RequestDispatcher.Dispatch( channel, buffer, context, filter.PhysicalRootValue, proxy );
                         }
                         catch( System.Exception )
                         {
                             if( channel.Descriptor() > 0 || channel.IsOpen() )
                             {
-                                byte [] proxyFailure = ResponseFactory.CreateServerError();
+                                byte [] proxyFailure = ResponseFactory.CreateErrorResponse();
 
                                 if( !SendExtensions.SendAsync( channel, proxyFailure, null, new CompletionCallback(
                                         ( IoChannel target, object state, bool completed ) =>
@@ -734,7 +734,7 @@ namespace App.Configuration
 
             if( denied )
             {
-                RequestGuard.Penalize( channel.ReadMask() );
+                HitTracker.Hit( channel.ReadMask() );
 
                 string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
                 string message = StringDecoder.LookupString844() + PlatformNative.UintToIPv4String( channel.ReadMask() ) + StringDecoder.LookupString845();
@@ -778,9 +778,9 @@ namespace App.Configuration
 
                 RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString816(), forwardedChain );
                 RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString817(), clientAddress );
-                ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                ServerHost.LogAccess( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
 
-                RequestSession session = new RequestSession( filter.Config() );
+                RequestSession session = new RequestSession( filter.Config );
                 session.BeginRequest( channel, buffer, context, rule );
             }
             catch( System.Exception )

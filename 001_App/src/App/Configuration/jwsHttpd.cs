@@ -131,7 +131,7 @@ namespace App.Configuration
 
 					if (!responseStream.IsHeadersParsed() && !responseStream.IsFinished())
 					{
-						responseStream.Write(ResponseFactory.C());
+						responseStream.Write(ResponseFactory.CreateErrorResponse());
 					}
 
 					responseStream.Close();
@@ -277,7 +277,7 @@ namespace App.Configuration
 					bool flag7 = responseStream == null;
 					if (flag7)
 					{
-						bool flag8 = !SendExtensions.SendAsync(channel, ResponseFactory.C(), null, new CompletionCallback(OnSendCompleted));
+						bool flag8 = !SendExtensions.SendAsync(channel, ResponseFactory.CreateErrorResponse(), null, new CompletionCallback(OnSendCompleted));
 						if (flag8)
 						{
 							Release();
