@@ -146,7 +146,7 @@ namespace FileServer
 
                 if (!hasRange && etag == etagToMatch)
                 {
-                    byte[] notModified = ResponseFactory.NotModified(etag, lastModified, keepAlive, 128 - buffer.ReservedBytes);
+                    byte[] notModified = ResponseFactory.CreateNotModified(etag, lastModified, keepAlive, 128 - buffer.ReservedBytes);
                     buffer.released = keepAlive;
 
                     if (!SendExtensions.SendAsync(channel, notModified, buffer, ConnectionManager.CreateCallback()))
@@ -157,7 +157,7 @@ namespace FileServer
                 }
                 else if (Path.GetFileName(filePath)[0] == '.')
                 {
-                    byte[] forbidden = ResponseFactory.Forbidden(filePath);
+                    byte[] forbidden = ResponseFactory.CreateForbidden();
                     buffer.released = false;
 
                     if (!SendExtensions.SendAsync(channel, forbidden, buffer, ConnectionManager.CreateCallback()))
@@ -391,13 +391,13 @@ namespace FileServer
 
                 if (compressed)
                 {
-                    byte[] gzipHeader = ResponseFactory.OkHeader(ResponseFactory.GetMimeType(extension), content.Length, etag, lastModified, keepAlive, true, extraHeaders);
+                    byte[] gzipHeader = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(extension), content.Length, etag, lastModified, keepAlive, true, extraHeaders);
                     SendBytes(content, 0, content.Length, gzipHeader);
                     return;
                 }
             }
 
-            byte[] okHeader = ResponseFactory.OkHeader(ResponseFactory.GetMimeType(extension), length, etag, lastModified, keepAlive, false, extraHeaders);
+            byte[] okHeader = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(extension), length, etag, lastModified, keepAlive, false, extraHeaders);
             SendFileRange(path, 0L, length, okHeader);
         }
 
@@ -506,7 +506,7 @@ namespace FileServer
                 }
             }
 
-            byte[] okHeader = ResponseFactory.OkHeader(ResponseFactory.GetMimeType(extension), payload.Length, etag, lastModified, keepAlive, compress, extraHeaders);
+            byte[] okHeader = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(extension), payload.Length, etag, lastModified, keepAlive, compress, extraHeaders);
             SendBytes(payload, 0, payload.Length, okHeader);
         }
 
@@ -548,6 +548,13 @@ namespace FileServer
                 keepAlive ? StringDecoder.KeepAliveValue() : StringDecoder.CloseValue()
             });
             return Encoding.ASCII.GetBytes(header);
+        }
+
+        private sealed class CacheEntry
+        {
+            public byte[] Data;
+            public long Timestamp;
+            public int Key;
         }
     }
 }
