@@ -415,7 +415,7 @@ namespace FileServer
                 byte[] content = File.ReadAllBytes(path);
                 buffer.released = keepAlive;
 
-                if (!SendExtensions.SendAsync(channel, header, 0, header.Length, content, 0, content.Length, buffer, ConnectionManager.CreateCallback()))
+                if (!SendExtensions.SendAsync(channel, header, 0, header.Length, content, (int)offset, (int)count, buffer, ConnectionManager.CreateCallback()))
                 {
                     buffer.Free();
                     channel.Release();
