@@ -32,7 +32,7 @@ namespace FileServer
         {
             lock (cache)
             {
-                long now = PlatformNative.GetUnixTimeMillisPrecise();
+                long now = PlatformNative.GetUnixTimeMillis();
 
                 for (int i = 0; i < cacheCount; i++)
                 {

@@ -32,7 +32,7 @@ namespace FileServer
                     return null;
                 }
 
-                if (PlatformNative.GetUnixTimeMillisPrecise() - cached.StoredAt > ExpiryMillis)
+                if (PlatformNative.GetUnixTimeMillis() - cached.StoredAt > ExpiryMillis)
                 {
                     Remove(key, cached);
                     return null;
@@ -49,7 +49,7 @@ namespace FileServer
         /// </summary>
         public static void RegisterHit(int key, string path, byte[] content, string requestPath)
         {
-            long now = PlatformNative.GetUnixTimeMillisPrecise();
+            long now = PlatformNative.GetUnixTimeMillis();
 
             lock (entries)
             {
@@ -147,7 +147,7 @@ namespace FileServer
         /// </summary>
         public static void Cleanup()
         {
-            long now = PlatformNative.GetUnixTimeMillisPrecise();
+            long now = PlatformNative.GetUnixTimeMillis();
 
             lock (entries)
             {
