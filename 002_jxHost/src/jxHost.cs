@@ -6,7 +6,7 @@ namespace jxHost
 	public static class AspxFuncs
 	{
 		// 请求代理
-		private static A.A _broker;
+		private static AspxRequestBroker _broker;
 		
 		// 本地回调的信道，宿主要监听 DLL 事件时
 		public delegate void HostUnloadCallback(string siteName);
@@ -20,7 +20,7 @@ namespace jxHost
 		/// <summary>  
 		/// 初始化请求代理
 		/// </summary>  
-		public static void InitRequestBorker(HostUnloadCallback cbHostUnload, WriteSysLogCallback cbWriteSyslog)
+		public static void InitRequestBorker(jxHost.HostUnloadCallback cbHostUnload, jxHost.WriteSysLogCallback cbWriteSyslog)
 		{
 			// Only the first call creates the broker; later calls return here and their callbacks
 			// are ignored.
@@ -29,7 +29,7 @@ namespace jxHost
 				return;
 			}
 
-			_broker = new A.A(cbHostUnload, cbWriteSyslog);
+			_broker = new AspxRequestBroker(cbHostUnload, cbWriteSyslog, null);
 		}
 
 		/// <summary>  
@@ -62,8 +62,8 @@ namespace jxHost
 		{
 			// The engine receives the same shared broker, so all sites share one worker registry;
 			// the cast throws InvalidCastException unless the broker implements
-			// I_AspxRequestBroker.
-			return jxAspx.Aspx.NewAspEngine(siteName, vPath, pPath, (jxAspx.I_AspxRequestBroker)_broker);
+			// IAspxRequestBroker.
+			return jxAspx.Aspx.CreateAspxEngine(siteName, vPath, pPath, (IAspxRequestBroker)_broker);
 		}
 
 	}
