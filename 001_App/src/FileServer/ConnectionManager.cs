@@ -119,7 +119,7 @@ namespace FileServer
 
             if (IpFilter.IsBlocked(e))
             {
-                Diagnostics2.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
+                ServerHost.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
                 PosixApi.SetNoDelay(c, true);
                 if (PosixApi.SetNonBlocking(c, false) < 0)
                 {
@@ -144,7 +144,7 @@ namespace FileServer
                 PosixApi.Close(c);
                 if (Clock.GetConnectionCount() > MaxConnections)
                 {
-                    Diagnostics2.SetOverloaded(true);
+                    ServerHost.IsDebug(true);
                 }
 
                 return;
@@ -199,7 +199,7 @@ namespace FileServer
                 {
                     PosixApi.Shutdown(c, 2);
                     PosixApi.Close(c);
-                    Diagnostics2.Log(StringDecoder.LookupString823() + aa);
+                    ServerHost.Log(StringDecoder.LookupString823() + aa);
                 }
             }
         }
@@ -293,7 +293,7 @@ namespace FileServer
         private static void OnTimer(object c)
         {
             SetBytesSent(Clock.GetTime());
-            Diagnostics2.Check();
+            ServerHost.Tick();
         }
     }
 }

@@ -86,13 +86,13 @@ namespace FileServer
 							System.Threading.Thread.Sleep (50);
 							continue;
 						}
-						Diagnostics2.Warning (StringDecoder.TooManyOpenFiles ());
-						Diagnostics2.Warning (StringDecoder.OpenFilesLabel () + Clock.OpenDescriptorCount ().ToString ());
-						Diagnostics2.Flush (true);
+						ServerHost.Log (StringDecoder.TooManyOpenFiles ());
+						ServerHost.Log (StringDecoder.OpenFilesLabel () + Clock.OpenDescriptorCount ().ToString ());
+						ServerHost.Flush ();
 						t_wait = 0;
 						break;
 					}
-					Diagnostics2.Flush (true);
+					ServerHost.Flush ();
 					break;
 				}
 

@@ -41,7 +41,7 @@ namespace FileServer {
             }
             if (handler.Engine == null) {
                 try {
-                    Diagnostics2.A(handler);
+                    ServerHost.CreateEngine(handler);
                 } catch (Exception exception) {
                     if (exception is ThreadAbortException) {
                         Thread.ResetAbort();
@@ -55,14 +55,14 @@ namespace FileServer {
                     if (item.Context != null) {
                         item.Context.Release();
                     }
-                    Diagnostics2.c(string.Format(StringDecoder.CachedText467(), Environment.NewLine, exception, handler.AppNameValue()));
+                    ServerHost.Log(string.Format(StringDecoder.CachedText467(), Environment.NewLine, exception, handler.AppNameValue()));
                     return;
                 }
             }
             PooledContext context = item.Context;
             IoChannel transport = item.Transport;
             NativeBuffer buffer = item.Buffer;
-            int handle = Diagnostics2.ws.Register(transport, buffer, handler.AppNameValue(), handler.PhysicalRootValue(), context.ComputeKey());
+            int handle = ServerHost.helper.Register(transport, buffer, handler.AppNameValue(), handler.PhysicalRootValue(), context.ComputeKey());
             if (handle < 0) {
                 ConnectionManager.SendErrorMessage(transport, StringDecoder.CachedText468());
                 buffer.Free();
@@ -86,29 +86,29 @@ namespace FileServer {
                     } catch {
                         int queued = RecordBuffer.ReadStatusKind((byte*) pendingHandle);
                         if (queued > 0) {
-                            Diagnostics2.ws.Close(queued, false);
+                            ServerHost.helper.Close(queued, false);
                         }
                     }
                 }
             } catch (AppDomainUnloadedException) {
-                Diagnostics2.A(handler.AppNameValue(), handler.HostKey(), null);
+                ServerHost.RebindEngine(handler.AppNameValue(), handler.HostKey(), null);
                 AppDomainUnloadedException exception2 = new AppDomainUnloadedException(StringDecoder.CachedText469() + handler.AppNameValue());
                 ConnectionManager.SendErrorReport(transport, exception2);
-                Diagnostics2.ws.Close(handle, false);
+                ServerHost.helper.Close(handle, false);
             } catch (ThreadAbortException) {
                 Thread.ResetAbort();
                 ConnectionManager.SendErrorMessage(transport, StringDecoder.CachedText470());
-                Diagnostics2.ws.Close(handle, false);
+                ServerHost.helper.Close(handle, false);
             } catch (Exception exception3) {
                 ConnectionManager.SendErrorReport(transport, exception3);
-                Diagnostics2.ws.Close(handle, false);
+                ServerHost.helper.Close(handle, false);
             } finally {
                 context.Release();
                 if ((pending != null) && (pending.Count > 0)) {
                     foreach (nint pendingHandle in pending) {
                         int queued = RecordBuffer.ReadStatusKind((byte*) pendingHandle);
                         if (queued >= 1) {
-                            Diagnostics2.ws.Close(queued, false);
+                            ServerHost.helper.Close(queued, false);
                         }
                     }
                 }

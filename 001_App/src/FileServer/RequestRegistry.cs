@@ -24,7 +24,7 @@ namespace FileServer {
         private int RegisterLocked(IoChannel transport, NativeBuffer buffer, string key, string physicalRoot, int index) {
             int slotIndex = transport.Descriptor() % MaxSlots;
             if (this.slots[slotIndex] != null) {
-                Diagnostics2.c(string.Format(StringDecoder.CachedText460(), transport.Descriptor()));
+                ServerHost.Log(string.Format(StringDecoder.CachedText460(), transport.Descriptor()));
                 return -1;
             }
             this.sequence++;
@@ -82,7 +82,7 @@ namespace FileServer {
             try {
                 RequestSlot slot = this.Find(handle);
                 if (slot == null) {
-                    Diagnostics2.c(string.Format(StringDecoder.CachedText461(), handle));
+                    ServerHost.Log(string.Format(StringDecoder.CachedText461(), handle));
                     return;
                 }
                 this.Remove(handle);
@@ -97,7 +97,7 @@ namespace FileServer {
                 return;
             }
             string key = slot.Key;
-            Diagnostics2.c(string.Format(StringDecoder.CachedText462(), key, Environment.NewLine, message));
+            ServerHost.Log(string.Format(StringDecoder.CachedText462(), key, Environment.NewLine, message));
         }
 
         private static void FlushToCache(int key, ResponseBuffer response) {

@@ -155,13 +155,13 @@ namespace App.Configuration {
                     break;
                 }
                 if (packet.GetSessionId() != session.GetSessionId()) {
-                    ServerHost.LogError(string.Format(StringDecoder.GetSessionMismatchFormat(), session.GetSessionId(), packet.GetSessionId()));
+                    ServerHost.Log(string.Format(StringDecoder.GetSessionMismatchFormat(), session.GetSessionId(), packet.GetSessionId()));
                     continue;
                 }
                 try {
                     session.HandleResponse(this, packet);
                 } catch (Exception ex) {
-                    ServerHost.LogError(string.Format(StringDecoder.GetResponseErrorFormat(), ex));
+                    ServerHost.Log(string.Format(StringDecoder.GetResponseErrorFormat(), ex));
                     Close();
                     return;
                 }

@@ -75,7 +75,7 @@ namespace App.Configuration {
                 if (item.Handler != null) {
                     item.Handler.Release();
                 }
-                ServerHost.LogError(StringDecoder.GetThreadStartFailedMessage() + ex);
+                ServerHost.Log(StringDecoder.GetThreadStartFailedMessage() + ex);
                 if (ex is ThreadAbortException) {
                     Thread.ResetAbort();
                 }
@@ -88,7 +88,7 @@ namespace App.Configuration {
                 try {
                     item.Handler.Initialize(item.connection, item.context, item.stream, item.scriptPath);
                 } catch (Exception ex) {
-                    ServerHost.LogError(StringDecoder.GetRequestFailedMessage() + ex.Message);
+                    ServerHost.Log(StringDecoder.GetRequestFailedMessage() + ex.Message);
                     SendError(item, StringDecoder.GetString3());
                     if (ex is ThreadAbortException) {
                         Thread.ResetAbort();

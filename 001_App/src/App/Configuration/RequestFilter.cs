@@ -408,7 +408,7 @@ namespace App.Configuration
 				}
 				catch (Exception ex)
 				{
-					ServerHost.c(StringDecoder.LookupString976() + l.FileName + StringDecoder.LookupString977() + ex.Message);
+					ServerHost.Log(StringDecoder.LookupString976() + l.FileName + StringDecoder.LookupString977() + ex.Message);
 				}
 			}
 			this.RebuildExtensions();

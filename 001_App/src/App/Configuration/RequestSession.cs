@@ -762,7 +762,7 @@ namespace App.Configuration
 
         public void LogMessage(string msg)
         {
-            global::FileServer.ServerHost.c(msg);
+            global::FileServer.ServerHost.Log(msg);
         }
     }
 }

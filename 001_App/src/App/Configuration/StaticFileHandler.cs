@@ -32,7 +32,7 @@ namespace App.Configuration
         {
             IoChannel channel = buffer.GetTransport();
 
-            if( ServerHost.GetMaxConnectionsPerAddress() > 0 && HandleTable.CountByAddress( channel.ReadMask() ) > ServerHost.GetMaxConnectionsPerAddress() )
+            if( ServerHost.MaxRequests() > 0 && HandleTable.CountByAddress( channel.ReadMask() ) > ServerHost.MaxRequests() )
             {
                 RequestGuard.Penalize( channel.ReadMask() );
 
@@ -208,7 +208,7 @@ namespace App.Configuration
                         }
                     }
 
-                    ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    ServerHost.LogError( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
                     context.Release();
 
                     return;
@@ -253,7 +253,7 @@ namespace App.Configuration
                         channel.Release();
                     }
 
-                    ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    ServerHost.LogError( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
                     context.Release();
 
                     return;
@@ -373,7 +373,7 @@ namespace App.Configuration
 
                     if( context.Url == StringDecoder.LookupString843() )
                     {
-                        ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                        ServerHost.LogError( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
                     }
 
                     context.Release();
@@ -401,7 +401,7 @@ namespace App.Configuration
                         message += StringDecoder.LookupString848() + forwardedFor;
                     }
 
-                    ServerHost.LogWarning( message );
+                    ServerHost.Log( message );
 
                     buffer.Free();
                     channel.Release();
@@ -410,7 +410,7 @@ namespace App.Configuration
                     return;
                 }
 
-                ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                ServerHost.LogError( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
 
 				if( context.Id == StringDecoder.LookupString849() )
 				{
@@ -750,7 +750,7 @@ namespace App.Configuration
                     message += StringDecoder.LookupString848() + forwardedFor;
                 }
 
-                ServerHost.LogWarning( message );
+                ServerHost.Log( message );
 
                 byte [] forbidden = ResponseFactory.CreateForbidden();
                 Send( channel, forbidden );
@@ -778,7 +778,7 @@ namespace App.Configuration
 
                 RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString816(), forwardedChain );
                 RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString817(), clientAddress );
-                ServerHost.LogAccess( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                ServerHost.LogError( filter.AppNameValue(), clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
 
                 RequestSession session = new RequestSession( filter.Config() );
                 session.BeginRequest( channel, buffer, context, rule );

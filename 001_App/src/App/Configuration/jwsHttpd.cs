@@ -602,7 +602,7 @@ namespace App.Configuration
 
 		private static void Log(string message)
 		{
-			ServerHost.c(message);
+			ServerHost.Log(message);
 		}
 
 		private void OnSendCompleted(IoChannel sender, object userState, bool success)
