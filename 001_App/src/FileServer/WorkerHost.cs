@@ -21,7 +21,7 @@ namespace FileServer
 
         internal static void Log(string c)
         {
-            Diagnostics2.c(c);
+            ServerHost.Log(c);
         }
 
         public static void Main(string[] c)
@@ -44,8 +44,8 @@ namespace FileServer
                 }
             }
             companionPid = int.Parse(c[1]);
-            Diagnostics2.A(Syscall.getppid(), companionPid, list);
-            if (!Diagnostics2.A(StringDecoder.GetString3()))
+            ServerHost.Initialize(Syscall.getppid(), companionPid, list);
+            if (!ServerHost.Start(StringDecoder.GetString3()))
             {
                 return;
             }
@@ -73,8 +73,8 @@ namespace FileServer
             }
             if (crashed)
             {
-                Diagnostics2.C();
-                ProcessCleanup.A();
+                ServerHost.Stop();
+                ProcessCleanup.Run();
             }
             else
             {
@@ -98,18 +98,18 @@ namespace FileServer
                 catch
                 {
                 }
-                ProcessCleanup.A();
+                ProcessCleanup.Run();
                 Syscall._exit(0);
             }
         }
 
         private static void Shutdown()
         {
-            if (Diagnostics2.a())
+            if (ServerHost.IsRunning())
             {
                 try
                 {
-                    Diagnostics2.b(forcedStop);
+                    ServerHost.Shutdown(forcedStop);
                 }
                 catch (ThreadAbortException)
                 {
@@ -162,7 +162,7 @@ namespace FileServer
                         PosixApi.a(companionPid, 2);
                         PosixApi.A(companionPid);
                     }
-                    ProcessCleanup.A();
+                    ProcessCleanup.Run();
                     Environment.Exit(0);
                 }
             }
@@ -194,7 +194,7 @@ namespace FileServer
             {
                 stopRequested = true;
             }
-            if (!Diagnostics2.a())
+            if (!ServerHost.IsRunning())
             {
                 stopRequested = true;
             }
