@@ -24,7 +24,7 @@ namespace FileServer {
             this.completion = onCompleted;
             this.handle = source.Handle();
             if (source.Handle() != IntPtr.Zero) {
-                this.OnReadable(source, IoResult.None, null);
+                this.OnReadable(source, IoResult.Neutral, null);
             } else if (!this.ScheduleRead()) {
                 this.completion.BeginInvoke(-1, null, this.state, null, null);
                 this.completion = null;
@@ -35,7 +35,7 @@ namespace FileServer {
 
         private void OnReadable(IoChannel source, IoResult result, object tag) {
             if (!this.finished) {
-                if ((result == IoResult.None) || (result == IoResult.Closed)) {
+                if ((result == IoResult.Neutral) || (result == IoResult.Reverse)) {
                     if (!this.finished) {
                         this.finished = true;
                         this.completion.Invoke(0, null, this.state);
@@ -46,9 +46,9 @@ namespace FileServer {
                     int error = 0;
                     int read = 0;
                     if (this.handle == IntPtr.Zero) {
-                        read = PosixApi.A(this.channel.Descriptor(), this.buffer, this.offset, this.remaining, ref error);
+                        read = PosixApi.Read(this.channel.Descriptor(), this.buffer, this.offset, this.remaining, ref error);
                     } else {
-                        read = PosixApi.a(this.handle, this.buffer, this.offset, this.remaining);
+                        read = PosixApi.Read(this.handle, this.buffer, this.offset, this.remaining);
                     }
                     if ((read < 0) || ((this.handle == IntPtr.Zero) && (read == 0))) {
                         this.finished = true;

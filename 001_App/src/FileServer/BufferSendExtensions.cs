@@ -63,7 +63,7 @@ namespace FileServer
 		{
 			CallbackState callbk = (CallbackState) Param;
 
-			if (Event == IoResult.Closed)
+			if (Event == IoResult.Reverse)
 			{
 				if (callbk.Callback != null)
 				{
@@ -73,7 +73,7 @@ namespace FileServer
 				Channel.Release ();
 				return;
 			}
-			if (Event != IoResult.Readable || !Channel.IsOpen ())
+			if (Event != IoResult.Low || !Channel.IsOpen ())
 			{
 				if (callbk.Callback != null)
 				{

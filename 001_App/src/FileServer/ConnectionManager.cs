@@ -40,17 +40,17 @@ namespace FileServer
 
         public static void Start(List<ServerDefaults.RequestSlot> c)
         {
-            Clock.SetAcceptHandler(OnAccept);
+            Clock.SetHandler(OnAccept);
 
             foreach (ServerDefaults.RequestSlot d in c)
             {
-                Clock.AddListener(d.Id, d.InUse);
+                Clock.AddWatch(d.Id, d.InUse);
             }
 
             shuttingDown = false;
             Stopped = false;
-            Clock.AddTimer(OnTimer);
-            Clock.AddTimer(IpFilter.Refresh);
+            Clock.AddTickCallback(OnTimer);
+            Clock.AddTickCallback(IpFilter.Refresh);
         }
 
         public static void Stop()
@@ -107,7 +107,7 @@ namespace FileServer
             PosixApi.GetNonBlocking(d.Descriptor(), ref g);
             if (g)
             {
-                PosixApi.SetNonBlocking(d.Descriptor(), false);
+                PosixApi.SetBlocking(d.Descriptor(), false);
             }
 
             RequestProcessor.Process(c);
@@ -121,7 +121,7 @@ namespace FileServer
             {
                 Diagnostics2.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
                 PosixApi.SetNoDelay(c, true);
-                if (PosixApi.SetNonBlocking(c, false) < 0)
+                if (PosixApi.SetBlocking(c, false) < 0)
                 {
                     PosixApi.Shutdown(c, 2);
                     PosixApi.Close(c);
@@ -130,7 +130,7 @@ namespace FileServer
 
                 var s = new byte[8000];
                 var t = 0;
-                PosixApi.Receive(c, s, 0, s.Length, ref t);
+                PosixApi.Read(c, s, 0, s.Length, ref t);
                 var u = ResponseFactory.CreateForbidden();
                 PosixApi.Send(c, u, 0, u.Length);
                 PosixApi.Shutdown(c, 0);
@@ -138,11 +138,11 @@ namespace FileServer
                 return;
             }
 
-            if (shuttingDown || Stopped || (Clock.GetConnectionCount() > MaxConnections))
+            if (shuttingDown || Stopped || (Clock.ActiveHandles > MaxConnections))
             {
                 PosixApi.Shutdown(c, 2);
                 PosixApi.Close(c);
-                if (Clock.GetConnectionCount() > MaxConnections)
+                if (Clock.ActiveHandles > MaxConnections)
                 {
                     Diagnostics2.SetOverloaded(true);
                 }
@@ -160,24 +160,24 @@ namespace FileServer
                 {
                     var pending = new PendingRequest(delegate(PendingRequest p)
                     {
-                        if (p.GetHandle() == IntPtr.Zero)
+                        if (p.SslHandle == IntPtr.Zero)
                         {
                             return;
                         }
 
-                        clientSocket = new IoChannel(p.Socket, p.GetHandle(), p.Address, p.Port);
+                        clientSocket = new IoChannel(p.Descriptor, p.SslHandle, p.RemoteAddress, p.RemotePort);
                         clientContext = new NativeBuffer(clientSocket);
                         RequestProcessor.Process(clientContext);
                     });
 
-                    pending.Socket = c;
-                    pending.Address = e;
-                    pending.Port = g;
-                    pending.Start();
+                    pending.Descriptor = c;
+                    pending.RemoteAddress = e;
+                    pending.RemotePort = g;
+                    pending.Accept();
                     return;
                 }
 
-                PosixApi.SetNonBlocking(c, false);
+                PosixApi.SetBlocking(c, false);
                 PosixApi.SetSendTimeout(c, 9000);
                 PosixApi.SetReceiveTimeout(c, 12000);
                 clientSocket = new IoChannel(c, IntPtr.Zero, e, g);
@@ -292,7 +292,7 @@ namespace FileServer
 
         private static void OnTimer(object c)
         {
-            SetBytesSent(Clock.GetTime());
+            SetBytesSent(Clock.Seconds);
             Diagnostics2.Check();
         }
     }

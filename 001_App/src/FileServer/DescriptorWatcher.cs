@@ -49,14 +49,14 @@ namespace FileServer
 			Errno _err;
 			do
 			{
-				if (PosixApi.SetNonBlocking (_0, true) >= 0)
+				if (PosixApi.SetBlocking (_0, true) >= 0)
 				{
 					break;
 				}
 				_err = Mono.Unix.Native.Stdlib.GetLastError ();
 			}
 			while (Errno.EAGAIN == _err || Errno.EINTR == _err || Errno.EWOULDBLOCK == _err);
-			Clock.WatchedDescriptors.Add (_0);
+			Clock.ReservedDescriptors.Add (_0);
 			Socket = PosixApi.GetSocketOption (Handle, 3) > 0;
 		}
 		#endregion
@@ -87,7 +87,7 @@ namespace FileServer
 							continue;
 						}
 						Diagnostics2.Warning (StringDecoder.TooManyOpenFiles ());
-						Diagnostics2.Warning (StringDecoder.OpenFilesLabel () + Clock.OpenDescriptorCount ().ToString ());
+						Diagnostics2.Warning (StringDecoder.OpenFilesLabel () + Clock.ActiveHandles.ToString ());
 						Diagnostics2.Flush (true);
 						t_wait = 0;
 						break;
@@ -100,7 +100,7 @@ namespace FileServer
 				{
 					do
 					{}
-					while (PosixApi.SetNonBlocking (status, false) == -1 & Mono.Unix.Native.Stdlib.GetLastError () == Errno.EINTR);
+					while (PosixApi.SetBlocking (status, false) == -1 & Mono.Unix.Native.Stdlib.GetLastError () == Errno.EINTR);
 
 					byte* pAddr = (byte*) (void*) TheBlockPtr;
 					ushort nPort = *(ushort*) (pAddr + 0x02);
@@ -108,7 +108,7 @@ namespace FileServer
 					uint nAddr = *(uint*) (pAddr + 0x04);
 					nAddr = PosixApi.NetworkToHostLong (nAddr);
 
-					System.Threading.Interlocked.Exchange (ref UsageSpin, Clock.NowSeconds ());
+					System.Threading.Interlocked.Exchange (ref UsageSpin, Clock.Seconds);
 
 					EventWait (status, CheckErrno, nAddr, nPort, Socket);
 				}
@@ -129,7 +129,7 @@ namespace FileServer
 					t_wait = 0;
 				}
 			}
-			UsageSpin = Clock.NowSeconds ();
+			UsageSpin = Clock.Seconds;
 		}
 		#endregion
 
@@ -157,7 +157,7 @@ namespace FileServer
 		/// <summary> Задача выполняется длительное время, возможно, засела. </summary>
 		public bool IsIdle ()
 		{
-			long _timdif = Clock.NowSeconds () - System.Threading.Interlocked.Read (ref UsageSpin);
+			long _timdif = Clock.Seconds - System.Threading.Interlocked.Read (ref UsageSpin);
 			if (_timdif > 15 && _timdif < 864000)
 			{
 				return true;

@@ -113,7 +113,7 @@ namespace FileServer
 
 
         private static readonly Dictionary<int, CacheEntry> cache = new Dictionary<int, CacheEntry>();
-        private static long lastPurge = Clock.Milliseconds() / 1000;
+        private static long lastPurge = Clock.Milliseconds / 1000;
         /// <summary>
         /// Host names longer than 92 characters, or matching the rejection pattern, return null.
         /// The highest score wins and must be at least 1. Ties go to the later host because of
@@ -163,7 +163,7 @@ namespace FileServer
 
 
             CacheEntry entry = new CacheEntry();
-            entry.Key = key; entry.Host = best; entry.Timestamp = Clock.Milliseconds() / 1000;
+            entry.Key = key; entry.Host = best; entry.Timestamp = Clock.Milliseconds / 1000;
 
             // Tries 200 times, 1 ms apart, to store the entry. If the lock is never obtained, the
             // result is still returned, just uncached.
@@ -188,7 +188,7 @@ namespace FileServer
             if (cache.Keys.Count < 1) { return; }
             if (Interlocked.CompareExchange(ref cacheLock, 1, 0) == 1) { return; }
 
-            long now = Clock.Milliseconds() / 1000;
+            long now = Clock.Milliseconds / 1000;
             lastPurge = now;
             int maxAge = 300;
             int[] keys = new int[cache.Keys.Count];

@@ -401,7 +401,7 @@ namespace FileServer
             SendFileRange(path, 0L, length, okHeader);
         }
 
-        private void SendFileRange(string path, long offset, long count, byte[] header)
+        private unsafe void SendFileRange(string path, long offset, long count, byte[] header)
         {
             if (responded)
             {
@@ -425,7 +425,11 @@ namespace FileServer
             }
 
             MonoIOError ioError;
-            IntPtr handle = MonoIO.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, FileOptions.SequentialScan, out ioError);
+            IntPtr handle;
+            fixed (char* name = path)
+            {
+                handle = MonoIO.Open(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, FileOptions.SequentialScan, out ioError);
+            }
 
             if (ioError != MonoIOError.ERROR_SUCCESS)
             {

@@ -192,7 +192,7 @@ namespace FileServer
 			{
 				try
 				{
-					HandleTable.Release (HandMem);
+					HandleTable.Unregister (HandMem);
 				}
 				catch
 				{}
@@ -247,7 +247,7 @@ namespace FileServer
 					OpenSslNative.FreeSession (Handle ());
 				}
 				SetHandle (IntPtr.Zero);
-				SyscallHandles.Close (Descriptor ());
+				SyscallHandles.CloseDescriptor (Descriptor ());
 				SetDescriptor (0);
 			}
 		}
@@ -271,12 +271,12 @@ namespace FileServer
 			{
 				if (HandMem != 0)
 				{
-					HandleTable.Release (HandMem);
+					HandleTable.Unregister (HandMem);
 				}
 				HandMem = 0;
 				if (Descriptor () != 0)
 				{
-					SyscallHandles.Close (Descriptor ());
+					SyscallHandles.CloseDescriptor (Descriptor ());
 				}
 				SetDescriptor (0);
 			}
@@ -346,13 +346,13 @@ namespace FileServer
 		/// <summary> Обработка события ввода/вывода. </summary>
 		private void OnCompleted (IoResult _Event)
 		{
-			if (_Event == IoResult.Closed)
+			if (_Event == IoResult.Reverse)
 			{
 				SetOpen (false);
 			}
 			if (!IsOpen ())
 			{
-				_Event = IoResult.Closed;
+				_Event = IoResult.Reverse;
 			}
 			ReadCallback _callbk = PendingWork;
 			object _params = Params;

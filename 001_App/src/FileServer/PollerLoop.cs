@@ -42,7 +42,7 @@ namespace FileServer
 		}
 
 		/// <summary> Последнее время проверки просроченных ожиданий. </summary>
-		private long TaskTimeAtOld = Clock.NowMillis ();
+		private long TaskTimeAtOld = Clock.Milliseconds;
 
 		/// <summary> Список потоков, принимающих подключения. </summary>
 		private readonly IList<DescriptorWatcher> WaitTaskRead = new List<DescriptorWatcher> ();
@@ -51,7 +51,7 @@ namespace FileServer
 		private readonly TimeWheel TaskCloseHandleBase = new TimeWheel ();
 
 		/// <summary> Последняя проверка бездействия потоков. </summary>
-		private long TaskTimeSpinOld = Clock.NowSeconds ();
+		private long TaskTimeSpinOld = Clock.Seconds;
 
 		#region Constructor
 
@@ -73,8 +73,8 @@ namespace FileServer
 			WaitTaskRead0 = new PendingSlot [nSlots];
 
 			new Thread (thread) { IsBackground = true, Priority = ThreadPriority.Highest }.Start (0);
-			Clock.AddTimer (new WaitCallback (TaskRunTimer));
-			Clock.AddTimer (new WaitCallback (TaskCheckSpin));
+			Clock.AddTickCallback (new WaitCallback (TaskRunTimer));
+			Clock.AddTickCallback (new WaitCallback (TaskCheckSpin));
 		}
 		#endregion
 		#region Destructor
@@ -103,9 +103,9 @@ namespace FileServer
 				int status;
 				fixed (EpollEvent* ptrevs = _avo)
 				{
-					TaskTimeAt = 0;
+					lastPollReturn = 0;
 					status = deleg_3.Invoke (epoll_h, ptrevs, 256, -1);
-					TaskTimeAt = Clock.NowSeconds ();
+					lastPollReturn = Clock.Seconds;
 				}
 				if (status < 0)
 				{
@@ -138,13 +138,13 @@ namespace FileServer
 						{
 							case EventFlags.Readable:
 							case EventFlags.Readable | EventFlags.OneShot:
-								fn (_data, IoResult.Readable);
+								fn (_data, IoResult.Low);
 								break;
 							case EventFlags.Priority:
-								fn (_data, IoResult.Writable);
+								fn (_data, IoResult.High);
 								break;
 							default:
-								fn (_data, IoResult.Closed);
+								fn (_data, IoResult.Reverse);
 								break;
 						}
 					}
@@ -159,8 +159,37 @@ namespace FileServer
 		internal override void AddWatch (int Handle, bool Event)
 		{
 			DescriptorWatcher _task = new DescriptorWatcher (Handle, Event);
-			_task.Start (AcceptHandler);
+			_task.Start (handler);
 			WaitTaskRead.Add (_task);
+		}
+
+		/// <summary> Ждать однократного события дескриптора. </summary>
+		/// <remarks> Слот снимается событием или, через 30 с, в <see cref="TaskRunTimer"/>. </remarks>
+		internal override unsafe bool Watch (int Handle, IoResult Event, IoCallback Callback)
+		{
+			if (Handle < 3 || Handle >= WaitTaskRead0.Length)
+			{
+				return false;
+			}
+			PendingSlot _slot = new PendingSlot ();
+			_slot.descriptor = Handle;
+			_slot.callback = Callback;
+			_slot.token = TaskCloseHandleBase.Schedule (Handle, 30);
+			WaitTaskRead0 [Handle] = _slot;
+			Interlocked.Increment (ref TaskCloseHandleLock);
+			EpollEvent _ev = new EpollEvent ();
+			_ev.Events = Event == IoResult.High ? EventsWrite : EventsRead;
+			_ev.Data.Descriptor = Handle;
+			if (deleg_2.Invoke (epoll_h, ControlOp.Modify, Handle, &_ev) == 0 || deleg_2.Invoke (epoll_h, ControlOp.Add, Handle, &_ev) == 0)
+			{
+				return true;
+			}
+			if (Interlocked.Exchange<PendingSlot> (ref WaitTaskRead0 [Handle], null) != null)
+			{
+				TaskCloseHandleBase.Cancel (_slot.token, Handle);
+				Interlocked.Decrement (ref TaskCloseHandleLock);
+			}
+			return false;
 		}
 
 		/// <summary> Ручное освобождение ресурсов. </summary>
@@ -200,7 +229,7 @@ namespace FileServer
 			{
 				return;
 			}
-			long _timenow = Clock.NowMillis ();
+			long _timenow = Clock.Milliseconds;
 			if (_timenow - TaskTimeAtOld < 1000)
 			{
 				return;
@@ -228,11 +257,11 @@ namespace FileServer
 			{
 				return;
 			}
-			if (Clock.NowSeconds () - TaskTimeSpinOld < 2)
+			if (Clock.Seconds - TaskTimeSpinOld < 2)
 			{
 				return;
 			}
-			TaskTimeSpinOld = Clock.NowSeconds ();
+			TaskTimeSpinOld = Clock.Seconds;
 
 			foreach (DescriptorWatcher _task in WaitTaskRead)
 			{
@@ -257,7 +286,7 @@ namespace FileServer
 			TaskCloseHandleBase.Cancel (_callbk.token, Handle);
 			Interlocked.Decrement (ref TaskCloseHandleLock);
 			_callbk.result = Event;
-			Dispatcher.Post (new WaitCallback (_call), _callbk);
+			NativeThreadPool.QueueWorkItem (new WaitCallback (_call), _callbk);
 		}
 		/// <summary> Слот, выполняемый в потоке пула. </summary>
 		private static void _call (object Param)
@@ -304,7 +333,7 @@ namespace FileServer
 			public int descriptor;
 			public IoCallback callback;
 			public int token;
-			public IoResult result = IoResult.Closed;
+			public IoResult result = IoResult.Reverse;
 		}
 
 		/// <summary> Событие, с точки зрения библиотеки «epoll». </summary>

@@ -9,7 +9,7 @@ namespace FileServer {
         private const int MaxCacheBytes = 0x8000000;
         private static readonly Dictionary<int, Entry> entries = new Dictionary<int, Entry>();
         private static readonly ReaderWriterLockSlim entriesLock = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
-        private static long lastCleanup = (Clock.D() / 0x3e8L);
+        private static long lastCleanup = (Clock.Milliseconds / 0x3e8L);
         private static int cleaning;
 
         public static int GetTotalBytes() {
@@ -30,7 +30,7 @@ namespace FileServer {
                         if (!entries.ContainsKey(key)) {
                             Entry item = new Entry();
                             item.Data = data;
-                            item.StoredAt = Clock.D();
+                            item.StoredAt = Clock.Milliseconds;
                             item.TtlSeconds = ttl;
                             item.Path = path;
                             entries.Add(key, item);
@@ -54,7 +54,7 @@ namespace FileServer {
                 if (!entries.TryGetValue(key, out local)) {
                     return null;
                 }
-                long num = local.TtlSeconds - ((Clock.D() - local.StoredAt) / 0x3e8L);
+                long num = local.TtlSeconds - ((Clock.Milliseconds - local.StoredAt) / 0x3e8L);
                 if (num < 2L) {
                     if (num < 1L) {
                         flag = true;
@@ -80,7 +80,7 @@ namespace FileServer {
                     if (!(entries.Keys.Count < 1)) {
                         int[] array = new int[entries.Keys.Count];
                         entries.Keys.CopyTo(array, 0);
-                        long num = Clock.D();
+                        long num = Clock.Milliseconds;
                         foreach (int num2 in array) {
                             Entry local = entries[num2];
                             if ((num - local.StoredAt) >= ((long) (local.TtlSeconds * 0x3e8))) {

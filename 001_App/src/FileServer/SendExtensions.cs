@@ -157,7 +157,7 @@ namespace FileServer
 		private static void CallbackOffer (IoChannel Channel, IoResult Event, object Param)
 		{
 			SendState _task = (SendState) Param;
-			if (Event != IoResult.Writable || !Channel.IsOpen ())
+			if (Event != IoResult.High || !Channel.IsOpen ())
 			{
 				if (_task.Callback != null)
 				{

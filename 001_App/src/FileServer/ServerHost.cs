@@ -210,9 +210,9 @@ namespace FileServer
         public static bool Start(string userName) // web服务器启动运行
         {
             if (IsRunning()) { return true; }
-            Clock.Watch(controlFd, new IoCallback(OnControlMessage));
+            Clock.WatchRead(controlFd, new IoCallback(OnControlMessage));
             SiteConfigReader reader = new SiteConfigReader(configDirectory);
-            if (reader.Count() < 1) { PosixApi.ShutdownSocket(controlFd, 2); PosixApi.CloseSocket(controlFd); controlFd = 0; throw new Exception(StringDecoder.CachedText494()); }
+            if (reader.Count() < 1) { PosixApi.Shutdown(controlFd, 2); PosixApi.Close(controlFd); controlFd = 0; throw new Exception(StringDecoder.CachedText494()); }
             EngineRegistry.DisposeAll();
             for (int i = 0; i < reader.Count(); i++)
             {
@@ -254,26 +254,26 @@ namespace FileServer
                 if (IsStopping()) { return; }
                 SetStopping(true);
 
-                Clock.Shutdown();
+                Clock.DisposeWatchers();
                 try
                 {
                     if (waitForWorkers)
                     {
                         // Waits 1 s, then checks up to 120 times at 990 ms intervals. That allows
-                        // roughly 120 s in all for Clock.PendingCount to drop below 1.
+                        // roughly 120 s in all for Clock.ActiveHandles to drop below 1.
                         Thread.Sleep(1000);
                         for (int i = 0; i < 120; i++)
                         {
                             Thread.Sleep(990);
-                            if (Clock.PendingCount() < 1) { break; }
+                            if (Clock.ActiveHandles < 1) { break; }
                         }
                     }
 
                     // The control socket is closed before connections and engines are torn down.
                     if (controlFd != 0)
                     {
-                        PosixApi.ShutdownSocket(controlFd, 2);
-                        PosixApi.CloseSocket(controlFd);
+                        PosixApi.Shutdown(controlFd, 2);
+                        PosixApi.Close(controlFd);
                         controlFd = 0;
                     }
 
@@ -395,7 +395,7 @@ namespace FileServer
                 {
                     jxHost.IAspxEngine engine = jxAspx.Aspx.CreateAspxEngine(host.AppNameValue(), host.SiteRootValue(), host.PhysicalRootValue(), broker);
 
-                    engine.SetTimeAddress((long)Clock.TimeAddress());
+                    engine.SetTimeAddress((long)Clock.Counter);
                     engine.OwinInit(host.Config().Banner());
                     host.Engine(engine);
 
@@ -548,7 +548,7 @@ namespace FileServer
 
             // The watch is registered again after every callback. If that fails, the worker stops.
             if (result == IoResult.Reverse) { WorkerHost.RequestStop(); return; }
-            if (!Clock.Watch(controlFd, new IoCallback(OnControlMessage))) { WorkerHost.RequestStop(); }
+            if (!Clock.WatchRead(controlFd, new IoCallback(OnControlMessage))) { WorkerHost.RequestStop(); }
 
         }
         /// <summary>
@@ -635,7 +635,7 @@ namespace FileServer
 
             string line = string.Format(StringDecoder.CachedText503(), method, client, status, shownPath, message);
             // Prefixes a Clock.Now timestamp and ends the line with a newline.
-            line = string.Format(StringDecoder.CachedText504(), Clock.Now().ToString(StringDecoder.CachedText505()), line, System.Environment.NewLine);
+            line = string.Format(StringDecoder.CachedText504(), Clock.Now.ToString(StringDecoder.CachedText505()), line, System.Environment.NewLine);
             AppendLog(siteName, line);
         }
         /// <summary>

@@ -40,8 +40,8 @@ namespace FileServer
         [SpecialName]
         public static string Uptime()
         {
-            // Formats the difference between Clock.NowSeconds() and Program.WorkerTimeout.
-            return FormatDuration(Clock.NowSeconds() - Program.WorkerTimeout);
+            // Formats the difference between Clock.Seconds and Program.WorkerTimeout.
+            return FormatDuration(Clock.Seconds - Program.WorkerTimeout);
         }
 
         public static string FormatDuration(long e)

@@ -159,8 +159,8 @@ namespace FileServer
                 {
                     if (companionPid != 0)
                     {
-                        PosixApi.a(companionPid, 2);
-                        PosixApi.A(companionPid);
+                        PosixApi.Shutdown(companionPid, 2);
+                        PosixApi.Close(companionPid);
                     }
                     ProcessCleanup.A();
                     Environment.Exit(0);

@@ -150,8 +150,8 @@ namespace App.Configuration
             }
             catch (Exception ex)
             {
-                PosixApi.a(socktouse, 2);
-                PosixApi.A(socktouse);
+                PosixApi.Shutdown(socktouse, 2);
+                PosixApi.Close(socktouse);
                 throw new Exception(StringDecoder.LookupString1065() + Environment.NewLine + ex.ToString());
             }
 

@@ -22,7 +22,7 @@ namespace App.Configuration
 				var ipcache = entries [ip];
 				
 				
-				if (Clock.D() - ipcache.Timestamp > 15000L)
+				if (Clock.Milliseconds - ipcache.Timestamp > 15000L)
 				{
 					entries.Remove (ip);
 					return null;
@@ -47,7 +47,7 @@ namespace App.Configuration
 
                 CacheEntry newIpCache = default(CacheEntry);
                 newIpCache.Address = ipval;
-                newIpCache.Timestamp = Clock.D();
+                newIpCache.Timestamp = Clock.Milliseconds;
                 entries[ip] = newIpCache;
 			}
 		}

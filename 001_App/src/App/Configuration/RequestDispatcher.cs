@@ -50,7 +50,7 @@ namespace App.Configuration {
             }
             queue.Enqueue(item);
             signal.Set();
-            long now = Clock.GetSeconds();
+            long now = Clock.Seconds;
             if (workerCount >= maxWorkers || (now - lastSpawn < 600 && workerCount >= PlatformNative.GetProcessorCount())) {
                 return;
             }

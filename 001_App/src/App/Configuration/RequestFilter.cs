@@ -1260,11 +1260,11 @@ namespace App.Configuration
 
 		public byte[] LoadCachedFile()
 		{
-			if (Clock.D() - this.cachedFileTime < 1000L)
+			if (Clock.Milliseconds - this.cachedFileTime < 1000L)
 			{
 				return this.cachedFileBytes;
 			}
-			this.cachedFileTime = Clock.D();
+			this.cachedFileTime = Clock.Milliseconds;
 			object obj = this.cachedFileLock;
 			lock (obj)
 			{

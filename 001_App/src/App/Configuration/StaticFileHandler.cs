@@ -32,7 +32,7 @@ namespace App.Configuration
         {
             IoChannel channel = buffer.GetTransport();
 
-            if( ServerHost.GetMaxConnectionsPerAddress() > 0 && HandleTable.CountByAddress( channel.ReadMask() ) > ServerHost.GetMaxConnectionsPerAddress() )
+            if( ServerHost.GetMaxConnectionsPerAddress() > 0 && HandleTable.CountFor( channel.ReadMask() ) > ServerHost.GetMaxConnectionsPerAddress() )
             {
                 RequestGuard.Penalize( channel.ReadMask() );
 

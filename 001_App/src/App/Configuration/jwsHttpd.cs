@@ -478,11 +478,11 @@ namespace App.Configuration
 							bool flag19 = channel.Handle() == IntPtr.Zero;
 							if (flag19)
 							{
-								num2 = PosixApi.A(channel.Descriptor(), array2, 0, num3, ref num);
+								num2 = PosixApi.Read(channel.Descriptor(), array2, 0, num3, ref num);
 							}
 							else
 							{
-								num2 = PosixApi.a(channel.Handle(), array2, 0, num3);
+								num2 = PosixApi.Read(channel.Handle(), array2, 0, num3);
 							}
 
 							bool flag20 = num2 < 0;
@@ -981,7 +981,7 @@ namespace App.Configuration
 
 		private bool injectPending;
 
-		private long lastActivity = Clock.d();
+		private long lastActivity = Clock.Seconds;
 
 		private bool awaitingResponse;
 
@@ -1008,7 +1008,7 @@ namespace App.Configuration
 				bool flag3 = num >= 1;
 				if (flag3)
 				{
-					PosixApi.a(num, true);
+					PosixApi.SetNoDelay(num, true);
 					break;
 				}
 			}
@@ -1099,7 +1099,7 @@ namespace App.Configuration
 		private void OnClientRead(IoChannel channel, int count, object state)
 		{
 			awaitingResponse = true;
-			bool flag = count == -1 || closed || backendChannel == null || clientChannel == null || (count == 0 && Clock.d() - lastActivity > 120L);
+			bool flag = count == -1 || closed || backendChannel == null || clientChannel == null || (count == 0 && Clock.Seconds - lastActivity > 120L);
 			if (flag)
 			{
 				closed = true;
@@ -1125,7 +1125,7 @@ namespace App.Configuration
 				}
 				else
 				{
-					lastActivity = Clock.d();
+					lastActivity = Clock.Seconds;
 					bool flag4 = injectPending && rewriteEnabled;
 					if (flag4)
 					{
@@ -1164,7 +1164,7 @@ namespace App.Configuration
 		private void OnBackendRead(IoChannel channel, int count, object state)
 		{
 			injectPending = true;
-			bool flag = count == -1 || clientChannel == null || backendChannel == null || closed || (count == 0 && Clock.d() - lastActivity > 120L);
+			bool flag = count == -1 || clientChannel == null || backendChannel == null || closed || (count == 0 && Clock.Seconds - lastActivity > 120L);
 			if (flag)
 			{
 				closed = true;
@@ -1190,7 +1190,7 @@ namespace App.Configuration
 				}
 				else
 				{
-					lastActivity = Clock.d();
+					lastActivity = Clock.Seconds;
 					bool flag4 = awaitingResponse && rewriteEnabled;
 					if (flag4)
 					{

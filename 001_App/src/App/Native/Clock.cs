@@ -99,6 +99,13 @@ namespace App.Native
             }
         }
 
+        private static unsafe void C()
+        {
+            milliseconds = PlatformNative.GetMillisSinceYearOne();
+            now = DateTime.Now;
+            *counter = milliseconds;
+        }
+
         private static void Tick()
         {
             C();
@@ -184,13 +191,13 @@ namespace App.Native
         public static bool WatchRead(int descriptor, IoCallback callback)
         {
             if (poller == null) return false;
-            return poller.Watch(descriptor, IoResult.A, callback);
+            return poller.Watch(descriptor, IoResult.Low, callback);
         }
 
         public static bool WatchWrite(int descriptor, IoCallback callback)
         {
             if (poller == null) return false;
-            return poller.Watch(descriptor, IoResult.a, callback);
+            return poller.Watch(descriptor, IoResult.High, callback);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace App.Native
                 if (entry != null)
                 {
                     A(descriptor);
-                    entry.Result = IoResult.B;
+                    entry.Result = IoResult.Timeout;
                     NativeThreadPool.QueueWorkItem(new WaitCallback(Dispatch), entry);
                 }
             }
@@ -154,25 +154,44 @@ namespace App.Native
                         {
                             if ((ev.Flags & 32768) == 32768)
                             {
-                                entry.Result = IoResult.b;
+                                entry.Result = IoResult.Reverse;
                             }
                             else if (ev.Filter == -1)
                             {
-                                entry.Result = IoResult.A;
+                                entry.Result = IoResult.Low;
                             }
                             else if (ev.Filter == -2)
                             {
-                                entry.Result = IoResult.a;
+                                entry.Result = IoResult.High;
                             }
                             else
                             {
-                                entry.Result = IoResult.b;
+                                entry.Result = IoResult.Reverse;
                             }
                             NativeThreadPool.QueueWorkItem(new WaitCallback(Dispatch), entry);
                         }
                     }
                 }
             }
+        }
+
+        private unsafe bool A(int descriptor, IoResult kind)
+        {
+            var change = new KEvent
+            {
+                Ident = (UIntPtr)(uint)descriptor,
+                Filter = (short)(kind == IoResult.High ? FilterType.Write : FilterType.Read),
+                Flags = (ushort)(EventFlags.Add | EventFlags.OneShot)
+            };
+            return kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null) >= 0;
+        }
+
+        private unsafe void A(int descriptor)
+        {
+            var change = new KEvent { Ident = (UIntPtr)(uint)descriptor, Filter = (short)FilterType.Read, Flags = (ushort)EventFlags.Delete };
+            kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null);
+            change.Filter = (short)FilterType.Write;
+            kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null);
         }
 
         private PendingEntry Take(int descriptor)
@@ -212,7 +231,7 @@ namespace App.Native
         {
             public readonly long Created = Clock.Milliseconds;
             public IoCallback Callback;
-            public IoResult Result = IoResult.b;
+            public IoResult Result = IoResult.Reverse;
         }
 
         private enum FilterType : short

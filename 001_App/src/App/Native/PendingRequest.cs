@@ -44,7 +44,7 @@ namespace App.Native
                 return;
             }
 
-            PosixApi.b(Descriptor, false);
+            PosixApi.SetBlocking(Descriptor, false);
 
             if (!Clock.WatchRead(Descriptor, new IoCallback(OnHandshakeEvent)))
             {
@@ -59,7 +59,7 @@ namespace App.Native
         private void OnHandshakeEvent(IoResult result)
         {
             int num;
-            if ((result == IoResult.b) || (result == 0))
+            if ((result == IoResult.Reverse) || (result == 0))
             {
                 Close();
             }
@@ -114,8 +114,8 @@ namespace App.Native
 
         private void Close()
         {
-            PosixApi.a(Descriptor, 2);
-            PosixApi.A(Descriptor);
+            PosixApi.Shutdown(Descriptor, 2);
+            PosixApi.Close(Descriptor);
             if (SslHandle != IntPtr.Zero)
             {
                 OpenSslNative.FreeSession(SslHandle);

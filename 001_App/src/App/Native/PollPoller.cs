@@ -43,6 +43,7 @@ namespace App.Native
                 }
                 if (active < 1)
                 {
+                    lastPollReturn = 0L;
                     Thread.Sleep(25);
                 }
                 else
@@ -75,8 +76,8 @@ namespace App.Native
                                 if (pending[key] == null)
                                 {
                                     this.RemoveAt(k);
-                                    PosixApi.a(key, 2);
-                                    PosixApi.A(key);
+                                    PosixApi.Shutdown(key, 2);
+                                    PosixApi.Close(key);
 
                                 }
                                 else
@@ -85,7 +86,7 @@ namespace App.Native
                                     {
                                         this.RemoveAt(k);
                                         local = this.Take(key);
-                                        local.Result = IoResult.B;
+                                        local.Result = IoResult.Timeout;
                                         NativeThreadPool.QueueWorkItem(new WaitCallback(Dispatch), local);
                                     }
                                 }
@@ -96,22 +97,22 @@ namespace App.Native
                                 this.RemoveAt(k);
                                 if (local == null)
                                 {
-                                    PosixApi.a(key, 2);
-                                    PosixApi.A(key);
+                                    PosixApi.Shutdown(key, 2);
+                                    PosixApi.Close(key);
                                 }
                                 else
                                 {
                                     if (((elem.revents & PollEvents.POLLIN) == PollEvents.POLLIN) || ((elem.revents & PollEvents.POLLRDNORM) == PollEvents.POLLRDNORM))
                                     {
-                                        local.Result = IoResult.A;
+                                        local.Result = IoResult.Low;
                                     }
                                     else if ((elem.revents & PollEvents.POLLOUT) == PollEvents.POLLOUT)
                                     {
-                                        local.Result = IoResult.a;
+                                        local.Result = IoResult.High;
                                     }
                                     else
                                     {
-                                        local.Result = IoResult.b;
+                                        local.Result = IoResult.Reverse;
                                     }
                                     NativeThreadPool.QueueWorkItem(new WaitCallback(Dispatch), local);
                                 }
@@ -183,11 +184,11 @@ namespace App.Native
                 if (!pending.Keys.Contains(descriptor)) pending.Add(descriptor, entry);
             }
             PollEvents events = ReadEvents;
-            if (kind == IoResult.a)
+            if (kind == IoResult.High)
             {
                 events = WriteEvents;
             }
-            else if ((kind == 0) || (kind == IoResult.b))
+            else if ((kind == 0) || (kind == IoResult.Reverse))
             {
                 return false;
             }
@@ -251,7 +252,7 @@ namespace App.Native
         {
             public readonly long Created = Clock.Milliseconds;
             public IoCallback Callback;
-            public IoResult Result = IoResult.b;
+            public IoResult Result = IoResult.Reverse;
         }
     }
 }

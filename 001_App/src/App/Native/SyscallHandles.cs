@@ -52,12 +52,12 @@ namespace App.Native
             var fds = new[] { pollFd };
             int result = Mono.Unix.Native.Syscall.poll(fds, timeout: 0);
 
-            PosixApi.a(descriptor, result < 1 ? 2 : 1);
+            PosixApi.Shutdown(descriptor, result < 1 ? 2 : 1);
 
 
             if ((Interlocked.CompareExchange(ref workerCount, 0, -1)) > maxWorkers)
             {
-                if (PosixApi.A(descriptor) == -1 && Mono.Unix.Native.Stdlib.GetLastError() == Mono.Unix.Native.Errno.EINTR)
+                if (PosixApi.Close(descriptor) == -1 && Mono.Unix.Native.Stdlib.GetLastError() == Mono.Unix.Native.Errno.EINTR)
                 {
                     lock (pendingLock)
                     {
@@ -123,7 +123,7 @@ namespace App.Native
                 {
                     foreach (int descriptor in batch)
                     {
-                        if (PosixApi.A(descriptor) == -1 && Mono.Unix.Native.Stdlib.GetLastError() == Mono.Unix.Native.Errno.EINTR)
+                        if (PosixApi.Close(descriptor) == -1 && Mono.Unix.Native.Stdlib.GetLastError() == Mono.Unix.Native.Errno.EINTR)
                         {
                             lock (pendingLock)
                             {

@@ -519,6 +519,11 @@ namespace App.Native
         [DllImport("__Internal", EntryPoint = "__errno_location", SetLastError = true)]
         private unsafe static extern Errno* GetErrnoLocation();
 
+        public unsafe static Errno GetLastError()
+        {
+            return *GetErrnoLocation();
+        }
+
         public static nint Open(string libraryNames)
         {
             if (string.IsNullOrEmpty(libraryNames))

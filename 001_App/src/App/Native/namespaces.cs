@@ -13,6 +13,7 @@ namespace App.Native {
 		High = 2,
 		Neutral = 0,
 		Reverse = -1,
+		Timeout = 3,
 	}
 
 	public delegate void IoCallback(IoResult result);

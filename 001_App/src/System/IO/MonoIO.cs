@@ -12,9 +12,10 @@ namespace System.IO
 	{
 		/// <summary>
 		/// Failure comes back through the MonoIOError out parameter rather than as an exception.
+		/// Mono 6.8 binds this call for a char* name only (a string one throws MissingMethodException).
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		public extern static IntPtr Open(string filename, FileMode mode, FileAccess access, FileShare share, FileOptions options, out MonoIOError error);
+		public extern static unsafe IntPtr Open(char* filename, FileMode mode, FileAccess access, FileShare share, FileOptions options, out MonoIOError error);
 
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		public extern static bool Close(IntPtr handle, out MonoIOError error);
