@@ -146,7 +146,7 @@ namespace FileServer
 
                 if (!hasRange && etag == etagToMatch)
                 {
-                    byte[] notModified = ResponseFactory.NotModified(etag, lastModified, keepAlive, 128 - buffer.ReservedBytes);
+                    byte[] notModified = ResponseFactory.CreateNotModified(etag, lastModified, keepAlive, 128 - buffer.ReservedBytes);
                     buffer.released = keepAlive;
 
                     if (!SendExtensions.SendAsync(channel, notModified, buffer, ConnectionManager.CreateCallback()))
@@ -157,7 +157,7 @@ namespace FileServer
                 }
                 else if (Path.GetFileName(filePath)[0] == '.')
                 {
-                    byte[] forbidden = ResponseFactory.Forbidden(filePath);
+                    byte[] forbidden = ResponseFactory.CreateForbidden();
                     buffer.released = false;
 
                     if (!SendExtensions.SendAsync(channel, forbidden, buffer, ConnectionManager.CreateCallback()))
@@ -391,17 +391,17 @@ namespace FileServer
 
                 if (compressed)
                 {
-                    byte[] gzipHeader = ResponseFactory.OkHeader(ResponseFactory.GetMimeType(extension), content.Length, etag, lastModified, keepAlive, true, extraHeaders);
+                    byte[] gzipHeader = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(extension), content.Length, etag, lastModified, keepAlive, true, extraHeaders);
                     SendBytes(content, 0, content.Length, gzipHeader);
                     return;
                 }
             }
 
-            byte[] okHeader = ResponseFactory.OkHeader(ResponseFactory.GetMimeType(extension), length, etag, lastModified, keepAlive, false, extraHeaders);
+            byte[] okHeader = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(extension), length, etag, lastModified, keepAlive, false, extraHeaders);
             SendFileRange(path, 0L, length, okHeader);
         }
 
-        private void SendFileRange(string path, long offset, long count, byte[] header)
+        private unsafe void SendFileRange(string path, long offset, long count, byte[] header)
         {
             if (responded)
             {
@@ -415,7 +415,7 @@ namespace FileServer
                 byte[] content = File.ReadAllBytes(path);
                 buffer.released = keepAlive;
 
-                if (!SendExtensions.SendAsync(channel, header, 0, header.Length, content, 0, content.Length, buffer, ConnectionManager.CreateCallback()))
+                if (!SendExtensions.SendAsync(channel, header, 0, header.Length, content, (int)offset, (int)count, buffer, ConnectionManager.CreateCallback()))
                 {
                     buffer.Free();
                     channel.Release();
@@ -425,7 +425,11 @@ namespace FileServer
             }
 
             MonoIOError ioError;
-            IntPtr handle = MonoIO.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, FileOptions.SequentialScan, out ioError);
+            IntPtr handle;
+            fixed (char* name = path)
+            {
+                handle = MonoIO.Open(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, FileOptions.SequentialScan, out ioError);
+            }
 
             if (ioError != MonoIOError.ERROR_SUCCESS)
             {
@@ -506,7 +510,7 @@ namespace FileServer
                 }
             }
 
-            byte[] okHeader = ResponseFactory.OkHeader(ResponseFactory.GetMimeType(extension), payload.Length, etag, lastModified, keepAlive, compress, extraHeaders);
+            byte[] okHeader = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(extension), payload.Length, etag, lastModified, keepAlive, compress, extraHeaders);
             SendBytes(payload, 0, payload.Length, okHeader);
         }
 
@@ -548,6 +552,13 @@ namespace FileServer
                 keepAlive ? StringDecoder.KeepAliveValue() : StringDecoder.CloseValue()
             });
             return Encoding.ASCII.GetBytes(header);
+        }
+
+        private sealed class CacheEntry
+        {
+            public byte[] Data;
+            public long Timestamp;
+            public int Key;
         }
     }
 }
