@@ -32,7 +32,7 @@ namespace App.Configuration
         {
             IoChannel channel = buffer.GetTransport();
 
-            if( ServerHost.MaxRequests() > 0 && HandleTable.CountByAddress( channel.ReadMask() ) > ServerHost.MaxRequests() )
+            if( ServerHost.MaxRequests() > 0 && HandleTable.CountFor( channel.ReadMask() ) > ServerHost.MaxRequests() )
             {
                 HitTracker.Hit( channel.ReadMask() );
 
