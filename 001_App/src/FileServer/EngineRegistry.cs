@@ -35,7 +35,7 @@ namespace FileServer
         {
             RequestFilter host = FindHost(siteName);
             if (host == null) { return null; }
-            return host.Engine();
+            return host.Engine;
         }
         /// <summary>
         /// Matches names without regard to case and skips null entries.
@@ -46,7 +46,7 @@ namespace FileServer
             {
                 if (hosts[i] == null) { continue; }
                 RequestFilter host = (RequestFilter)hosts[i];
-                if (host.AppNameValue().ToLower() == siteName.ToLower()) { return host; }
+                if (host.AppNameValue.ToLower() == siteName.ToLower()) { return host; }
             }
             return null;
 
@@ -56,7 +56,7 @@ namespace FileServer
             for (int i = 0; i < hosts.Count; i++)
             {
                 RequestFilter host = (RequestFilter)hosts[i];
-                if (host.AppNameValue().ToLower() == siteName.ToLower()) { return true; }
+                if (host.AppNameValue.ToLower() == siteName.ToLower()) { return true; }
             }
             return false;
 
@@ -66,7 +66,7 @@ namespace FileServer
         /// </summary>
         public static void Add(RequestFilter host)
         {
-            if (Contains(host.AppNameValue())) { return; }
+            if (Contains(host.AppNameValue)) { return; }
             hosts.Add(host);
             ClearCache();
             SetEngineCount(EngineCount() + 1);
@@ -105,7 +105,7 @@ namespace FileServer
             {
                 RequestFilter host = (RequestFilter)hosts[i];
                 if (host == null) { continue; }
-                host.Engine();
+                _ = host.Engine;
             }
             hosts.Clear();
 
@@ -113,7 +113,7 @@ namespace FileServer
 
 
         private static readonly Dictionary<int, CacheEntry> cache = new Dictionary<int, CacheEntry>();
-        private static long lastPurge = Clock.Milliseconds() / 1000;
+        private static long lastPurge = Clock.Milliseconds / 1000;
         /// <summary>
         /// Host names longer than 92 characters, or matching the rejection pattern, return null.
         /// The highest score wins and must be at least 1. Ties go to the later host because of
@@ -163,7 +163,7 @@ namespace FileServer
 
 
             CacheEntry entry = new CacheEntry();
-            entry.Key = key; entry.Host = best; entry.Timestamp = Clock.Milliseconds() / 1000;
+            entry.Key = key; entry.Host = best; entry.Timestamp = Clock.Milliseconds / 1000;
 
             // Tries 200 times, 1 ms apart, to store the entry. If the lock is never obtained, the
             // result is still returned, just uncached.
@@ -188,7 +188,7 @@ namespace FileServer
             if (cache.Keys.Count < 1) { return; }
             if (Interlocked.CompareExchange(ref cacheLock, 1, 0) == 1) { return; }
 
-            long now = Clock.Milliseconds() / 1000;
+            long now = Clock.Milliseconds / 1000;
             lastPurge = now;
             int maxAge = 300;
             int[] keys = new int[cache.Keys.Count];
