@@ -408,7 +408,7 @@ namespace App.Configuration
 				}
 				catch (Exception ex)
 				{
-					ServerHost.c(StringDecoder.LookupString976() + l.FileName + StringDecoder.LookupString977() + ex.Message);
+					ServerHost.Log(StringDecoder.LookupString976() + l.FileName + StringDecoder.LookupString977() + ex.Message);
 				}
 			}
 			this.RebuildExtensions();
@@ -1260,11 +1260,11 @@ namespace App.Configuration
 
 		public byte[] LoadCachedFile()
 		{
-			if (Clock.D() - this.cachedFileTime < 1000L)
+			if (Clock.Milliseconds - this.cachedFileTime < 1000L)
 			{
 				return this.cachedFileBytes;
 			}
-			this.cachedFileTime = Clock.D();
+			this.cachedFileTime = Clock.Milliseconds;
 			object obj = this.cachedFileLock;
 			lock (obj)
 			{
