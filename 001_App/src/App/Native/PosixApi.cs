@@ -95,7 +95,7 @@ namespace App.Native
         public static int a(string ip, int port, int timeoutMs)
         {
             IPAddress address;
-            if (!IPAddress.TryParse(ip, out address))
+            if (!IPAddress.TryParse(ip, out address) || address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
             {
                 return -1;
             }
