@@ -117,6 +117,8 @@ namespace jxAspx
 		private IAspxRequestBroker broker;
 		// Records handed in and not yet ended: they go back through HostUnload if the domain unloads first.
 		private readonly List<IntPtr> pending = new List<IntPtr>();
+		// Set once the unload has handed the pending records back: later records are refused.
+		private bool unloading;
 
 		public override object InitializeLifetimeService()
 		{
@@ -136,6 +138,10 @@ namespace jxAspx
 			RecordWorkerRequest request = new RecordWorkerRequest(this, record);
 			lock(pending)
 			{
+				if(unloading)
+				{
+					throw new AppDomainUnloadedException();
+				}
 				pending.Add((IntPtr)record);
 			}
 			try
@@ -153,12 +159,25 @@ namespace jxAspx
 			}
 		}
 
+		// False once the unload has handed the record back: the server serves it again, so this
+		// domain neither answers on it nor closes it.
+		internal bool Owns(long record)
+		{
+			lock(pending)
+			{
+				return pending.Contains((IntPtr)record);
+			}
+		}
+
 		// EndOfRequest of a record's request: the record is the server's again.
 		internal void End(long record, int token, bool keepAlive)
 		{
 			lock(pending)
 			{
-				pending.Remove((IntPtr)record);
+				if(!pending.Remove((IntPtr)record))
+				{
+					return;
+				}
 			}
 			broker.Close(token, keepAlive);
 		}
@@ -173,7 +192,9 @@ namespace jxAspx
 			List<IntPtr> handles;
 			lock(pending)
 			{
+				unloading = true;
 				handles = new List<IntPtr>(pending);
+				pending.Clear();
 			}
 			try
 			{

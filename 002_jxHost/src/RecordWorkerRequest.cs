@@ -226,6 +226,10 @@ namespace jxAspx
 		// The head goes out with the first flush, before any body bytes.
 		public override void FlushResponse(bool finalFlush)
 		{
+			if(!host.Owns(record))
+			{
+				return;
+			}
 			if(!headSent)
 			{
 				headSent = true;
