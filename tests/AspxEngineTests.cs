@@ -93,7 +93,7 @@ namespace Tests
 		[Fact]
 		public void PageIsRenderedOnTheRecordsDescriptorAndCloseReachesTheHelper() {
 			Assert.Equal(8192, engine.MaxRequestLength);
-			Assert.Equal(new object[] { ".page" }, engine.AspxExtFromWebconfig.ToArray());
+			Assert.Equal(new object[] { "page" }, engine.AspxExtFromWebconfig.ToArray());
 			WriteRecord("GET /old.aspx HTTP/1.1\r\nHost: localhost\r\nX-Test: abc\r\n\r\n", "GET /default.aspx?name=World HTTP/1.1", 0x10005, 0, true);
 			ProcessFunction()((long)record);
 			string reply = Reply();

@@ -58,7 +58,8 @@ namespace jxAspx
 			processPointer = Marshal.GetFunctionPointerForDelegate(process);
 		}
 
-		// maxRequestLength (KB) and the extensions of the "*.ext" handler paths.
+		// maxRequestLength (KB) and the extensions of the "*.ext" handler paths, lower case and
+		// without the dot, the form RequestFilter compares file extensions in.
 		private void ReadWebConfig(string path)
 		{
 			if(!File.Exists(path))
@@ -74,10 +75,10 @@ namespace jxAspx
 			}
 			foreach(XmlElement handler in config.SelectNodes("/configuration/system.web/httpHandlers/add"))
 			{
-				string handlerPath = handler.GetAttribute("path");
-				if(handlerPath.StartsWith("*.") && !AspxExtFromWebconfig.Contains(handlerPath.Substring(1)))
+				string handlerPath = handler.GetAttribute("path").ToLower();
+				if(handlerPath.StartsWith("*.") && !AspxExtFromWebconfig.Contains(handlerPath.Substring(2)))
 				{
-					AspxExtFromWebconfig.Add(handlerPath.Substring(1));
+					AspxExtFromWebconfig.Add(handlerPath.Substring(2));
 				}
 			}
 		}
