@@ -24,7 +24,7 @@ namespace FileServer {
             this.completion = onCompleted;
             this.handle = source.Handle();
             if (source.Handle() != IntPtr.Zero) {
-                this.OnReadable(source, IoResult.Neutral, null);
+                this.OnReadable(source, IoResult.Low, null);
             } else if (!this.ScheduleRead()) {
                 this.completion.BeginInvoke(-1, null, this.state, null, null);
                 this.completion = null;
