@@ -14,7 +14,7 @@ namespace jxHost
 		int HostKey { get; }
 		// Native pointer to a void (long record) function that serves one request record.
 		IntPtr GetAspProcessFunction();
-		// Page extensions the site's web.config maps to handlers (".ext").
+		// Page extensions the site's web.config maps to handlers ("ext": lower case, no dot).
 		ArrayList AspxExtFromWebconfig { get; }
 		// httpRuntime maxRequestLength of the site's web.config, in KB.
 		int MaxRequestLength { get; }
