@@ -8,6 +8,7 @@ using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using App.Native;
 using Mono.Unix.Native;
 using Xunit;
@@ -25,7 +26,7 @@ namespace Tests
         private readonly ushort port;
         private readonly IntPtr context;
         private readonly ManualResetEventSlim accepted = new ManualResetEventSlim();
-        private PendingRequest session;
+        internal PendingRequest session;
         private bool completeOnAccept;
 
         public TlsTests()
@@ -77,17 +78,23 @@ namespace Tests
             return client;
         }
 
+        // A client's TLS stream on a loopback connection whose server side (session) has finished its handshake.
+        internal SslStream ConnectTls()
+        {
+            var certificate = new X509Certificate2(Path.Combine(dir, "cert.pem"));
+            var tls = new SslStream(ConnectAndAccept().GetStream(), false, (s, cert, chain, errors) => cert.GetCertHashString() == certificate.GetCertHashString());
+            tls.AuthenticateAsClient("localhost", null, SslProtocols.Tls12, false);
+            Assert.True(accepted.Wait(10000));
+            return tls;
+        }
+
         [Fact]
         public void HandshakesAndCarriesDataThroughTheSession()
         {
             // options go through SSL_CTX_set_options, which returns the options now set
             Assert.NotEqual(0, OpenSslNative.SetOptions(context, 0x04000000) & 0x04000000);
-            var certificate = new X509Certificate2(Path.Combine(dir, "cert.pem"));
-            using (TcpClient client = ConnectAndAccept())
-            using (var tls = new SslStream(client.GetStream(), false, (s, cert, chain, errors) => cert.GetCertHashString() == certificate.GetCertHashString()))
+            using (SslStream tls = ConnectTls())
             {
-                tls.AuthenticateAsClient("localhost", null, SslProtocols.Tls12, false);
-                Assert.True(accepted.Wait(10000));
                 Assert.True(completeOnAccept);
                 IntPtr ssl = session.SslHandle;
 
@@ -121,6 +128,53 @@ namespace Tests
                 OpenSslNative.FreeSession(ssl);
                 Syscall.close(session.Descriptor);
             }
+        }
+
+        [Fact]
+        public async Task SendsALargeFileWholeToAClientThatReadsLate()
+        {
+            // as CreateServerContext sets it: each TLS SendFile try reads into a new array
+            OpenSslNative.SetMode(context, 2);
+            byte[] data = new byte[4 << 20];
+            new Random(7).NextBytes(data);
+            string path = Path.Combine(dir, "large.bin");
+            File.WriteAllBytes(path, data);
+            int file = Syscall.open(path, Mono.Unix.Native.OpenFlags.O_RDONLY);
+            using (SslStream tls = ConnectTls())
+            {
+                byte[] received = new byte[data.Length];
+                int total = 0;
+                Task reader = null;
+                long offset = 0;
+                for (long remaining = data.Length; remaining > 0;)
+                {
+                    int sent = PosixApi.SendFile(session.SslHandle, file, ref offset, remaining);
+                    Assert.NotEqual(-1, sent);
+                    remaining -= sent;
+                    if (sent == 0)
+                    {
+                        // the socket buffers are full: the client starts reading, and the retry waits for room as SendExtensions's BeginWrite does
+                        if (reader == null)
+                        {
+                            reader = Task.Run(() =>
+                            {
+                                for (int count = 1; total < received.Length && count > 0; total += count)
+                                {
+                                    count = tls.Read(received, total, received.Length - total);
+                                }
+                            });
+                        }
+                        Assert.Equal(1, Syscall.poll(new[] { new Pollfd { fd = session.Descriptor, events = PollEvents.POLLOUT } }, 10000));
+                    }
+                }
+                Assert.NotNull(reader);
+                Assert.Same(reader, await Task.WhenAny(reader, Task.Delay(10000)));
+                Assert.Equal(data, received);
+                Assert.Equal(data.Length, offset);
+                OpenSslNative.FreeSession(session.SslHandle);
+                Syscall.close(session.Descriptor);
+            }
+            Syscall.close(file);
         }
 
         [Fact]

@@ -278,6 +278,8 @@ namespace App.Native {
             if(context == IntPtr.Zero) {
                 throw new Exception(StringDecoder.CachedText394() + GetErrorString(ErrGetError()));
             }
+            // SSL_MODE_ACCEPT_MOVING_WRITE_BUFFER: PosixApi's TLS writes retry from arrays that may have moved.
+            SetMode(context, 2);
 
             SslCtxLoadVerifyLocations(context, certificateFile, (string)null);
             SslCtxSetVerifyDepth(context, 10);
@@ -565,6 +567,11 @@ namespace App.Native {
 
         public static int SetOptions(IntPtr context, int options) {
             return (int)SslCtxSetOptions(context, (uint)options);
+        }
+
+        /// <summary> SSL_CTX_set_mode, the macro over SSL_CTX_ctrl's SSL_CTRL_MODE (33); returns the modes now set. </summary>
+        public static int SetMode(IntPtr context, int mode) {
+            return SslCtxCtrl(context, 33, mode, IntPtr.Zero);
         }
 
         public static int SetOptionsFlags(IntPtr context, int options) {
