@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Linq;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.IO;
@@ -318,6 +319,7 @@ namespace App.Native {
             ApplyCipherList(context, cipherList);
 
             if(hostNames != null) {
+                var replaced = new HashSet<IntPtr>();
                 foreach(string host in hostNames) {
                     if(!string.IsNullOrEmpty(host)) {
                         if(!contexts.ContainsKey(host)) {
@@ -326,7 +328,7 @@ namespace App.Native {
                         else {
                             IntPtr previous = contexts[host];
                             bool wasDefault = previous == lastContext;
-                            if(previous != context) {
+                            if(previous != context && replaced.Add(previous)) {
                                 FreeContext(previous);
                             }
                             contexts[host] = context;
