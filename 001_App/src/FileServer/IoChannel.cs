@@ -70,7 +70,7 @@ namespace FileServer
 
 
 		/// <summary> Сессия шифрования. </summary>
-		private void SetHandle (IntPtr _Value)
+		internal void SetHandle (IntPtr _Value)
 		{
 			HandOrg = _Value;
 		}

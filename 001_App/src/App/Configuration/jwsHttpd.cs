@@ -1266,6 +1266,8 @@ namespace App.Configuration
 				{
 					clientChannel.Release();
 					clientChannel = null;
+					// The client's release freed the TLS session that the duplicate shares.
+					queue.Channel().SetHandle(IntPtr.Zero);
 				}
 
 				queue.Channel().Release();
