@@ -170,6 +170,12 @@ namespace jxAspx
 			}
 		}
 
+		// A cacheable response, handed on before its request ends.
+		internal void AddCacheData(int token, int seconds, byte[] data)
+		{
+			broker.AddCacheData(token, seconds, data);
+		}
+
 		// EndOfRequest of a record's request: the record is the server's again.
 		internal void End(long record, int token, bool keepAlive)
 		{

@@ -36,6 +36,7 @@ namespace jxHost
 	{
 		void Close(int token, bool keepAlive);
 		void WriteSiteLog(int token, string log);
+		void AddCacheData(int token, int seconds, byte[] data);
 		void HostUnload(string site, int hostKey, List<IntPtr> handles);
 		void WriteSysLog(string msg);
 	}
@@ -88,6 +89,20 @@ namespace jxHost
 			if(worker != null)
 			{
 				worker.WriteSiteLog(log);
+			}
+		}
+
+		public void AddCacheData(int token, int seconds, byte[] data)
+		{
+			if(helper != null)
+			{
+				helper.AddCacheData(token, seconds, data);
+				return;
+			}
+			BaseAspxWorker worker = Worker(token);
+			if(worker != null)
+			{
+				worker.AddCacheData(seconds, data);
 			}
 		}
 

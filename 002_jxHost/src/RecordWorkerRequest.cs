@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Hosting;
 using Mono.Unix.Native;
 
 namespace jxAspx
 {
-	// One request record as System.Web's worker request, answered on the record's descriptor.
+	// One request record as System.Web's worker request, answered on the record's descriptor, or
+	// through its TLS session when it has one (the session stays the server's: it is neither shut
+	// down nor freed here).
 	// The record (the server's RecordBuffer): shorts at 0/2/4 = length of the data, length of its
 	// request line, length of its header lines; at 512 the token, descriptor, TLS session, local
 	// and remote address (host order), local and remote port, keep-alive requests left and the
@@ -17,11 +21,24 @@ namespace jxAspx
 	internal sealed unsafe class RecordWorkerRequest : SimpleWorkerRequest
 	{
 		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+		// What System.Web sends for <%@ OutputCache Duration="N" %>: the server may cache the response N seconds.
+		private static readonly Regex PublicMaxAge = new Regex(@"^public,\s*max-age=(\d+)$", RegexOptions.IgnoreCase);
+
+		// Debian's soname: the server's dllmap for "libssl" covers its own assembly, not this one in a site's domain.
+		[DllImport("libssl.so.3")]
+		private static extern int SSL_read(IntPtr ssl, byte* buffer, int count);
+
+		[DllImport("libssl.so.3")]
+		private static extern int SSL_write(IntPtr ssl, byte* buffer, int count);
+
+		[DllImport("libssl.so.3")]
+		private static extern int SSL_get_error(IntPtr ssl, int result);
 
 		private readonly AspxHost host;
 		private readonly long record;
 		internal readonly int Token;
 		private readonly int descriptor;
+		private readonly IntPtr session;
 		private readonly uint localAddress;
 		private readonly uint remoteAddress;
 		private readonly int localPort;
@@ -36,6 +53,9 @@ namespace jxAspx
 		private readonly MemoryStream output = new MemoryStream();
 		private bool headSent;
 		private bool ended;
+		// Seconds of a cacheable response, and its bytes (head and body) as they went out.
+		private int cacheSeconds;
+		private MemoryStream cached;
 
 		internal RecordWorkerRequest(AspxHost host, long record) : this(host, record, RequestLine((byte*)record))
 		{
@@ -50,10 +70,7 @@ namespace jxAspx
 			byte* meta = data + 512;
 			Token = *(int*)meta;
 			descriptor = *(int*)(meta + 4);
-			if(*(long*)(meta + 8) != 0)
-			{
-				throw new NotSupportedException("The ASP.NET engine does not answer on TLS sessions.");
-			}
+			session = (IntPtr)(*(long*)(meta + 8));
 			localAddress = *(uint*)(meta + 16);
 			remoteAddress = *(uint*)(meta + 20);
 			localPort = *(int*)(meta + 24);
@@ -168,8 +185,8 @@ namespace jxAspx
 			{
 				while(true)
 				{
-					long count = Syscall.recv(descriptor, p, (ulong)size, 0);
-					if(count >= 0 || !Wait(PollEvents.POLLIN))
+					long count = session != IntPtr.Zero ? SSL_read(session, p, size) : Syscall.recv(descriptor, p, (ulong)size, 0);
+					if(count > 0 || !Wait(count, PollEvents.POLLIN))
 					{
 						return (int)Math.Max(count, 0);
 					}
@@ -189,6 +206,12 @@ namespace jxAspx
 
 		public override void SendUnknownResponseHeader(string name, string value)
 		{
+			Match maxAge = PublicMaxAge.Match(value);
+			if(maxAge.Success && string.Equals(name, "Cache-Control", StringComparison.OrdinalIgnoreCase))
+			{
+				cacheSeconds = int.Parse(maxAge.Groups[1].Value);
+				cached = new MemoryStream();
+			}
 			head.Append(name).Append(": ").Append(value).Append("\r\n");
 		}
 
@@ -235,8 +258,16 @@ namespace jxAspx
 				headSent = true;
 				byte[] headBytes = Latin1.GetBytes(head.Append("\r\n").ToString());
 				Send(headBytes, headBytes.Length);
+				if(cached != null)
+				{
+					cached.Write(headBytes, 0, headBytes.Length);
+				}
 			}
 			Send(output.GetBuffer(), (int)output.Length);
+			if(cached != null)
+			{
+				output.WriteTo(cached);
+			}
 			output.SetLength(0);
 		}
 
@@ -253,6 +284,19 @@ namespace jxAspx
 			}
 			ended = true;
 			FlushResponse(true);
+			if(host.Owns(record))
+			{
+				// The body is taken: a zeroed header (its first 64 bytes) keeps the server from
+				// reading it as the start of the next request on a kept connection.
+				for(int i = 0; i < 8; i++)
+				{
+					((long*)record)[i] = 0;
+				}
+				if(cached != null)
+				{
+					host.AddCacheData(Token, cacheSeconds, cached.ToArray());
+				}
+			}
 			host.End(record, Token, keepAlive);
 		}
 
@@ -262,12 +306,12 @@ namespace jxAspx
 			{
 				for(int sent = 0; sent < length;)
 				{
-					long count = Syscall.send(descriptor, p + sent, (ulong)(length - sent), MessageFlags.MSG_NOSIGNAL);
+					long count = session != IntPtr.Zero ? SSL_write(session, p + sent, length - sent) : Syscall.send(descriptor, p + sent, (ulong)(length - sent), MessageFlags.MSG_NOSIGNAL);
 					if(count > 0)
 					{
 						sent += (int)count;
 					}
-					else if(!Wait(PollEvents.POLLOUT))
+					else if(!Wait(count, PollEvents.POLLOUT))
 					{
 						// The peer is gone: the connection is not kept.
 						keepAlive = false;
@@ -277,13 +321,27 @@ namespace jxAspx
 			}
 		}
 
-		// The descriptor may be non-blocking: on EAGAIN wait up to 30 s for it; false on any other error.
-		private bool Wait(PollEvents events)
+		// The descriptor may be non-blocking: after a failed call that would block (EAGAIN; on TLS,
+		// SSL_get_error's want read 2 or want write 3) wait up to 30 s for it, and the caller retries
+		// with the same pointer and length; false on an end or any other error.
+		private bool Wait(long result, PollEvents events)
 		{
-			Errno error = Stdlib.GetLastError();
-			if(error != Errno.EAGAIN && error != Errno.EINTR)
+			if(session != IntPtr.Zero)
 			{
-				return false;
+				int error = SSL_get_error(session, (int)result);
+				if(error != 2 && error != 3)
+				{
+					return false;
+				}
+				events = error == 2 ? PollEvents.POLLIN : PollEvents.POLLOUT;
+			}
+			else
+			{
+				Errno error = Stdlib.GetLastError();
+				if(result == 0 || (error != Errno.EAGAIN && error != Errno.EINTR))
+				{
+					return false;
+				}
 			}
 			Pollfd[] wait = { new Pollfd { fd = descriptor, events = events } };
 			return Syscall.poll(wait, 30000) > 0;
