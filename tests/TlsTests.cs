@@ -131,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task SendsALargeFileWholeToAClientThatReadsLate()
+        public void SendsALargeFileWholeToAClientThatReadsLate()
         {
             // as CreateServerContext sets it: each TLS SendFile try reads into a new array
             OpenSslNative.SetMode(context, 2);
@@ -164,11 +164,17 @@ namespace Tests
                                 }
                             });
                         }
-                        Assert.Equal(1, Syscall.poll(new[] { new Pollfd { fd = session.Descriptor, events = PollEvents.POLLOUT } }, 10000));
+                        int ready;
+                        do
+                        {
+                            ready = Syscall.poll(new[] { new Pollfd { fd = session.Descriptor, events = PollEvents.POLLOUT } }, 10000);
+                        }
+                        while (ready < 0 && Stdlib.GetLastError() == Errno.EINTR);
+                        Assert.Equal(1, ready);
                     }
                 }
                 Assert.NotNull(reader);
-                Assert.Same(reader, await Task.WhenAny(reader, Task.Delay(10000)));
+                Assert.True(SpinWait.SpinUntil(() => reader.IsCompleted, 10000));
                 Assert.Equal(data, received);
                 Assert.Equal(data.Length, offset);
                 OpenSslNative.FreeSession(session.SslHandle);
