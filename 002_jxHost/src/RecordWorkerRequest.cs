@@ -344,7 +344,12 @@ namespace jxAspx
 				}
 			}
 			Pollfd[] wait = { new Pollfd { fd = descriptor, events = events } };
-			return Syscall.poll(wait, 30000) > 0;
+			int ready;
+			// A signal (the runtime's own, for its collector) ends poll with EINTR: wait again.
+			while((ready = Syscall.poll(wait, 30000)) < 0 && Stdlib.GetLastError() == Errno.EINTR)
+			{
+			}
+			return ready > 0;
 		}
 	}
 }
