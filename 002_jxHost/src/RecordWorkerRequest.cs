@@ -206,8 +206,8 @@ namespace jxAspx
 
 		public override void SendUnknownResponseHeader(string name, string value)
 		{
-			Match maxAge = PublicMaxAge.Match(value);
-			if(maxAge.Success && string.Equals(name, "Cache-Control", StringComparison.OrdinalIgnoreCase))
+			Match maxAge = string.Equals(name, "Cache-Control", StringComparison.OrdinalIgnoreCase) ? PublicMaxAge.Match(value) : Match.Empty;
+			if(maxAge.Success)
 			{
 				cacheSeconds = int.Parse(maxAge.Groups[1].Value);
 				cached = new MemoryStream();
