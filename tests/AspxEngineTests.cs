@@ -41,7 +41,7 @@ namespace Tests
 			Directory.CreateDirectory(site);
 			File.WriteAllText(Path.Combine(site, "web.config"), "<configuration><system.web><httpRuntime maxRequestLength=\"8192\"/>"
 				+ "<httpHandlers><add verb=\"*\" path=\"*.page\" type=\"System.Web.UI.PageHandlerFactory\"/></httpHandlers></system.web></configuration>");
-			File.WriteAllText(Path.Combine(site, "default.aspx"), "<%@ Page Language=\"C#\" %>[<%= Request.HttpMethod %> <%= Request.QueryString[\"name\"] %>"
+			File.WriteAllText(Path.Combine(site, "default.aspx"), "<%@ Page Language=\"C#\" %><%= Request.Url %>[<%= Request.HttpMethod %> <%= Request.QueryString[\"name\"] %>"
 				+ " <%= Request.Headers[\"X-Test\"] %> <%= Request.UserHostAddress %> <%= Request.Form[\"text\"] %>]");
 			AspxRequestBroker broker = new AspxRequestBroker((name, key, handles) => { unloads.Add((name, key, handles)); unloaded.Set(); }, null, helper);
 			engine = Aspx.CreateAspxEngine("site1", "/", site, broker);
@@ -103,8 +103,8 @@ namespace Tests
 			ProcessFunction()((long)record);
 			string reply = Reply();
 			Assert.StartsWith("HTTP/1.1 200 OK\r\n", reply);
-			Assert.Contains("\r\nContent-Length: 26\r\n", reply);
-			Assert.EndsWith("\r\n\r\n[GET World abc 127.0.0.2 ]", reply);
+			Assert.Contains("\r\nContent-Length: 71\r\n", reply);
+			Assert.EndsWith("\r\n\r\nhttp://localhost:8080/default.aspx?name=World[GET World abc 127.0.0.2 ]", reply);
 			Assert.Equal(new[] { (0x10005, true) }, helper.Closed);
 		}
 
@@ -116,7 +116,7 @@ namespace Tests
 				Assert.Equal(4, Syscall.send(pair[1], p, 4, 0));
 			}
 			ProcessFunction()((long)record);
-			Assert.EndsWith("[POST   127.0.0.2 long]", Reply());
+			Assert.EndsWith("\r\n\r\nhttp://127.0.0.1:8080/default.aspx[POST   127.0.0.2 long]", Reply());
 			Assert.Equal(new[] { (7, true) }, helper.Closed);
 			// The kept connection's next request starts afresh: RecordBuffer.TrimConsumed finds no data.
 			Assert.Equal(new byte[64], Enumerable.Range(0, 64).Select(i => Marshal.ReadByte(record, i)).ToArray());
@@ -128,7 +128,7 @@ namespace Tests
 			using (var tlsTests = new TlsTests())
 			using (SslStream client = tlsTests.ConnectTls()) {
 				client.ReadTimeout = 10000;
-				WriteRecord("POST /default.aspx HTTP/1.0\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: 9\r\n\r\ntext=", "POST /default.aspx HTTP/1.0", 8, false, tlsTests.session);
+				WriteRecord("POST /default.aspx HTTP/1.0\r\nHost: secure.test\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: 9\r\n\r\ntext=", "POST /default.aspx HTTP/1.0", 8, false, tlsTests.session);
 				client.Write(Encoding.ASCII.GetBytes("tls!"), 0, 4);
 				ProcessFunction()((long)record);
 				Assert.True(helper.ClosedEvent.Wait(30000));
@@ -138,7 +138,7 @@ namespace Tests
 					Assert.True((count = client.Read(buffer, 0, buffer.Length)) > 0);
 				}
 				Assert.StartsWith("HTTP/1.0 200 OK\r\n", reply.ToString());
-				Assert.EndsWith("[POST   127.0.0.2 tls!]", reply.ToString());
+				Assert.EndsWith("\r\n\r\nhttps://secure.test:8080/default.aspx[POST   127.0.0.2 tls!]", reply.ToString());
 				Assert.Equal(new[] { (8, false) }, helper.Closed);
 				OpenSslNative.FreeSession(tlsTests.session.SslHandle);
 				Syscall.close(tlsTests.session.Descriptor);

@@ -149,6 +149,19 @@ namespace jxAspx
 		public override string GetRemoteAddress() { return Address(remoteAddress); }
 		public override int GetRemotePort() { return remotePort; }
 		public override string GetKnownRequestHeader(int index) { return known[index]; }
+		public override bool IsSecure() { return session != IntPtr.Zero; }
+
+		// Request.Url's host: the Host header's name without its port, else the local address.
+		public override string GetServerName()
+		{
+			string name = known[HeaderHost];
+			if(string.IsNullOrEmpty(name))
+			{
+				return GetLocalAddress();
+			}
+			int colon = name.LastIndexOf(':');
+			return colon > name.LastIndexOf(']') ? name.Substring(0, colon) : name;
+		}
 
 		public override string GetUnknownRequestHeader(string name)
 		{
