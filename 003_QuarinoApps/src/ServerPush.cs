@@ -129,7 +129,7 @@ namespace Quarino.Apps
 				txrx.Send(b);
 			}
 			catch {
-				;
+				throw;
 			}
 		}
 		public bool AddClient(int channel, int uid) {
@@ -201,6 +201,7 @@ namespace Quarino.Apps
 				return s;
 			}
 			catch {
+				s.Close();
 				return null;
 			}
         }
