@@ -123,9 +123,9 @@ namespace FileServer
             }
 
             // Back up so that an end of headers split across two reads is found
-            if (d < 6)
+            if (l > 0)
             {
-                int t = 6 - d;
+                int t = Math.Min(l, 3);
                 l -= t;
                 d += t;
             }
