@@ -80,9 +80,13 @@ namespace FileServer
 				TaskOffer.Enqueue (_offer);
 			}
 
-			if (Interlocked.CompareExchange (ref SendLevel, 1, 0) == 1)
+			// Под той же блокировкой, что и сброс флага в OnSent: иначе фрагмент останется в очереди без передачи.
+			lock (TaskOffer)
 			{
-				return true;
+				if (Interlocked.CompareExchange (ref SendLevel, 1, 0) == 1)
+				{
+					return true;
+				}
 			}
 
 			PendingSegment _packet1;
@@ -229,14 +233,17 @@ namespace FileServer
 				SetClosed (true);
 			}
 			PendingSegment _packet1;
-			if (IsClosed () || !TaskOffer.TryDequeue (out _packet1))
+			lock (TaskOffer)
 			{
-				Interlocked.Exchange (ref SendLevel, 0);
-				if (Interlocked.CompareExchange (ref TaskCompletedLimit, 0, -1) == 1 && WorkCompleted != null)
+				if (IsClosed () || !TaskOffer.TryDequeue (out _packet1))
 				{
-					NotifyCompleted (false);
+					Interlocked.Exchange (ref SendLevel, 0);
+					if (Interlocked.CompareExchange (ref TaskCompletedLimit, 0, -1) == 1 && WorkCompleted != null)
+					{
+						NotifyCompleted (false);
+					}
+					return;
 				}
-				return;
 			}
 			PendingSegment _packet2 = default (PendingSegment);
 			TaskOffer.TryDequeue (out _packet2);
