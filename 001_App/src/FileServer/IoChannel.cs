@@ -143,7 +143,7 @@ namespace FileServer
 		public IoChannel (int _Handle, IntPtr _Session, uint _IpAddress, ushort _Port)
 		{
 			Prepare (_Handle, _Session, _IpAddress, _Port);
-			HandMem = HandleTable.Register (_IpAddress);
+			HandMem = HandleTable.Register (ReadMask ());
 		}
 		private void Prepare (int _0, IntPtr _1, uint _IpAddr, ushort _Port)
 		{
