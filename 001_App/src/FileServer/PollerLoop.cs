@@ -240,7 +240,7 @@ namespace FileServer
 			{
 				if (Handle >= 3)
 				{
-					deleg_2.Invoke (epoll_h, ControlOp.Modify, Handle, null);
+					deleg_2.Invoke (epoll_h, ControlOp.Delete, Handle, null);
 					fn (Handle, IoResult.Timeout);
 				}
 			}
