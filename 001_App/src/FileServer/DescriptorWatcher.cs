@@ -33,6 +33,7 @@ namespace FileServer
 		#region HandleWrap
 
 		/// <summary> Буфер адреса подключившегося. </summary>
+		/// <remarks> Освобождает его поток приёма по выходе, а если поток не запускался - Dispose. </remarks>
 		private readonly IntPtr TheBlockPtr = IntPtr.Zero;
 		/// <summary> Размер буфера адреса. </summary>
 		private int TheBlockLen = PosixApi.GetSockaddrSize ();
@@ -130,6 +131,7 @@ namespace FileServer
 				}
 			}
 			UsageSpin = Clock.Seconds;
+			System.Runtime.InteropServices.Marshal.FreeHGlobal (TheBlockPtr);
 		}
 		#endregion
 
@@ -213,6 +215,10 @@ namespace FileServer
 			if (Handle != 0)
 			{
 				Stop ();
+			}
+			if (EventWait == null)
+			{
+				System.Runtime.InteropServices.Marshal.FreeHGlobal (TheBlockPtr);
 			}
 		}
 
