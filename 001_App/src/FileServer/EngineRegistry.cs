@@ -105,9 +105,11 @@ namespace FileServer
             {
                 RequestFilter host = (RequestFilter)hosts[i];
                 if (host == null) { continue; }
-                _ = host.Engine;
+                if (host.Engine != null) { host.Engine.UnloadAspxHost(); }
             }
             hosts.Clear();
+            ClearCache();
+            SetEngineCount(0);
 
         }
 
