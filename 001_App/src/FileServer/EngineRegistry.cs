@@ -151,10 +151,12 @@ namespace FileServer
             if (EngineCount() == 0) { return null; }
             if (EngineCount() == 1) { return hosts[0] as RequestFilter; }
 
-            if (Interlocked.CompareExchange(ref cacheLock, 0, 0) == 1) { return FindBestHost(hostName, path, port, address); }
+            if (Interlocked.CompareExchange(ref cacheLock, 1, 0) == 1) { return FindBestHost(hostName, path, port, address); }
 
 
-            if (cache.TryGetValue(key, out CacheEntry cached))
+            bool found = cache.TryGetValue(key, out CacheEntry cached);
+            Interlocked.Exchange(ref cacheLock, 0);
+            if (found)
             {
                 return cached.Host;
             }
