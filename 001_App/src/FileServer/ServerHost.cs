@@ -648,10 +648,10 @@ namespace FileServer
         {
             if (string.IsNullOrEmpty(text)) { return; }
             if (string.IsNullOrEmpty(siteName)) { return; }
-            if (!logBuffers.ContainsKey(siteName)) { return; }
-            PageBuffer buffer = logBuffers[siteName];
+            PageBuffer buffer;
+            lock (siteLock) { if (!logBuffers.TryGetValue(siteName, out buffer)) { return; } }
             // Locks the site's own PageBuffer, so different sites do not contend with each other.
-            lock (logBuffers[siteName])
+            lock (buffer)
             {
                 byte[] bytes = Encoding.Default.GetBytes(text);
                 if ((bytes.Length + buffer.UsedBytes >= buffer.Data.Length) || (((PlatformNative.GetUnixTimeMillis() - buffer.LastFlushTicks) > 30000) && (buffer.UsedBytes > 10)))
