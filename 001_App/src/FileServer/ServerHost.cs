@@ -596,17 +596,17 @@ namespace FileServer
                 do
                 {
                     count = Syscall.write(controlFd, packetPtr, (ulong)(packet.Length));
-                    // Any write that does not send all 16 bytes is logged with its count and stops
-                    // the worker.
-                    if ((count == 0) || (count != packet.Length))
-                    {
-                        Log(string.Format(StringDecoder.CachedText501(), count));
-                        WorkerHost.RequestStop();
-                        return;
-                    }
                     if (count >= 0) { break; }
                     error = Stdlib.GetLastError();
                 } while ((error == Errno.EAGAIN) || (error == Errno.EINTR));
+                // EAGAIN and EINTR are retried above. Any other write that does not send all 16
+                // bytes is logged with its count and stops the worker.
+                if ((count == 0) || (count != packet.Length))
+                {
+                    Log(string.Format(StringDecoder.CachedText501(), count));
+                    WorkerHost.RequestStop();
+                    return;
+                }
             }
 
         }
