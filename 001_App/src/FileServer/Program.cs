@@ -76,6 +76,7 @@ namespace FileServer
                 catch (Exception ex)
                 {
                     WorkerHost.Log(Environment.NewLine + StringDecoder.WorkerFailed() + Environment.NewLine + ex.ToString());
+                    ProcessCleanup.Run();
                     Environment.Exit(1);
                 }
                 finally
