@@ -194,6 +194,7 @@ namespace FileServer
                 if (clientSocket != null)
                 {
                     clientSocket.Release();
+                    ServerHost.Log(StringDecoder.LookupString823() + aa);
                 }
                 else
                 {
