@@ -596,17 +596,17 @@ namespace FileServer
                 do
                 {
                     count = Syscall.write(controlFd, packetPtr, (ulong)(packet.Length));
-                    // Any write that does not send all 16 bytes is logged with its count and stops
-                    // the worker.
-                    if ((count == 0) || (count != packet.Length))
-                    {
-                        Log(string.Format(StringDecoder.CachedText501(), count));
-                        WorkerHost.RequestStop();
-                        return;
-                    }
                     if (count >= 0) { break; }
                     error = Stdlib.GetLastError();
                 } while ((error == Errno.EAGAIN) || (error == Errno.EINTR));
+                // EAGAIN and EINTR are retried above. Any other write that does not send all 16
+                // bytes is logged with its count and stops the worker.
+                if ((count == 0) || (count != packet.Length))
+                {
+                    Log(string.Format(StringDecoder.CachedText501(), count));
+                    WorkerHost.RequestStop();
+                    return;
+                }
             }
 
         }
@@ -648,10 +648,10 @@ namespace FileServer
         {
             if (string.IsNullOrEmpty(text)) { return; }
             if (string.IsNullOrEmpty(siteName)) { return; }
-            if (!logBuffers.ContainsKey(siteName)) { return; }
-            PageBuffer buffer = logBuffers[siteName];
+            PageBuffer buffer;
+            lock (siteLock) { if (!logBuffers.TryGetValue(siteName, out buffer)) { return; } }
             // Locks the site's own PageBuffer, so different sites do not contend with each other.
-            lock (logBuffers[siteName])
+            lock (buffer)
             {
                 byte[] bytes = Encoding.Default.GetBytes(text);
                 if ((bytes.Length + buffer.UsedBytes >= buffer.Data.Length) || (((PlatformNative.GetUnixTimeMillis() - buffer.LastFlushTicks) > 30000) && (buffer.UsedBytes > 10)))
