@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using App.Native;
 using FileServer;
@@ -8,7 +9,8 @@ using Xunit;
 namespace Tests
 {
     // The hot-file cache as FileResponder fills it (RegisterHit with no content) and
-    // StaticFileHandler reads it (FindCached), and as ServerHost's timer empties it (Cleanup).
+    // StaticFileHandler reads it (FindCached), and as ServerHost's timer empties it (Cleanup);
+    // and FileResponder's own 5 s cache of small files (GetCachedFile).
     public class FileCacheTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "filecache-" + Guid.NewGuid().ToString("N"));
@@ -90,6 +92,16 @@ namespace Tests
             old.StoredAt += 5001;
             Assert.Null(FileUtilities.FindCached(202));
             Assert.NotNull(FileUtilities.FindCached(203));
+        }
+
+        [Fact]
+        public void SmallFileCacheGivesEachFileUnderOneKeyItsOwnContent()
+        {
+            MethodInfo get = typeof(FileResponder).GetMethod("GetCachedFile", BindingFlags.NonPublic | BindingFlags.Static);
+            string one = Write("one.txt", 100);
+            string two = Write("two.txt", 200);
+            Assert.Equal(File.ReadAllBytes(one), (byte[])get.Invoke(null, new object[] { 301, one }));
+            Assert.Equal(File.ReadAllBytes(two), (byte[])get.Invoke(null, new object[] { 301, two }));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace FileServer
                             cacheCount--;
                             i--;
                         }
-                        else if (cache[i].Key == key)
+                        else if (cache[i].Key == key && cache[i].Path == path)
                         {
                             return cache[i].Data;
                         }
@@ -64,7 +64,8 @@ namespace FileServer
                     cache[cacheCount] = new CacheEntry {
                         Data = data,
                         Timestamp = now,
-                        Key = key
+                        Key = key,
+                        Path = path
                     };
                     cacheCount++;
                     return data;
@@ -559,6 +560,7 @@ namespace FileServer
             public byte[] Data;
             public long Timestamp;
             public int Key;
+            public string Path;
         }
     }
 }
