@@ -453,7 +453,7 @@ namespace FileServer
 
             buffer.released = keepAlive;
 
-            if (!SendExtensions.SendAsync(channel, header, 0, header.Length, fd, (int)offset, (int)count, buffer, ConnectionManager.CreateCallback()))
+            if (!SendExtensions.SendAsync(channel, header, 0, header.Length, fd, offset, count, buffer, ConnectionManager.CreateCallback()))
             {
                 channel.Release();
                 buffer.Free();

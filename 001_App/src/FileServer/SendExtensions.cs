@@ -14,7 +14,7 @@ namespace FileServer
 		#region SendAsync
 
 		/// <summary> Передать массив, затем часть файла. </summary>
-		public static bool SendAsync (this IoChannel _0, byte [] _1, int _2, int _3, int _4, int _5, int _6, object _7, CompletionCallback _8)
+		public static bool SendAsync (this IoChannel _0, byte [] _1, int _2, int _3, int _4, long _5, long _6, object _7, CompletionCallback _8)
 		{
 			SendState _task = new SendState ();
 			_task.Target = _0;
@@ -26,7 +26,12 @@ namespace FileServer
 			_task.ControlRemaining = _6;
 			_task.State = _7;
 			_task.Callback = _8;
-			return _0.BeginWrite (new ReadCallback (CallbackOffer), _task);
+			if (!_0.BeginWrite (new ReadCallback (CallbackOffer), _task))
+			{
+				SocketStop (_4);
+				return false;
+			}
+			return true;
 		}
 
 
@@ -159,6 +164,7 @@ namespace FileServer
 			SendState _task = (SendState) Param;
 			if (Event != IoResult.High || !Channel.IsOpen ())
 			{
+				SocketStop (_task.ControlLength);
 				if (_task.Callback != null)
 				{
 					_task.Callback (_task.Target, _task.State, true);
@@ -196,6 +202,7 @@ namespace FileServer
 				}
 				if (count < 0)
 				{
+					SocketStop (_0.ControlLength);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
@@ -206,6 +213,7 @@ namespace FileServer
 				{
 					if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
 					{
+						SocketStop (_0.ControlLength);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
@@ -239,6 +247,7 @@ namespace FileServer
 				}
 				if (_error == -1)
 				{
+					SocketStop (_0.ControlLength);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
@@ -248,6 +257,7 @@ namespace FileServer
 				{
 					if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
 					{
+						SocketStop (_0.ControlLength);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
