@@ -191,19 +191,19 @@ namespace FileServer
 
         private unsafe void ServeStream(string extension)
         {
-            int start = 0;
-            int end = 0;
+            long start = 0;
+            long end = 0;
 
             if (string.IsNullOrEmpty(queryString) == false)
             {
                 foreach (string pair in queryString.Split(new char[]{'&'}))
                 {
-                    if (pair.StartsWith(StringDecoder.StartParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out start))
+                    if (pair.StartsWith(StringDecoder.StartParam(), StringComparison.OrdinalIgnoreCase) && !long.TryParse(pair.Substring(6), out start))
                     {
                         start = 0;
                     }
 
-                    if (pair.StartsWith(StringDecoder.EndParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out end))
+                    if (pair.StartsWith(StringDecoder.EndParam(), StringComparison.OrdinalIgnoreCase) && !long.TryParse(pair.Substring(6), out end))
                     {
                         end = 0;
                     }
@@ -226,10 +226,10 @@ namespace FileServer
 
             if (end <= start + 24 || end > size - 1L)
             {
-                end = (int)size - 1;
+                end = size - 1;
             }
 
-            int length = end - start + 1;
+            long length = end - start + 1;
             int fd = Syscall.open(filePath, OpenFlags.O_RDONLY);
 
             if (fd <= 0)
@@ -254,11 +254,12 @@ namespace FileServer
                 }
 
                 length += 13;
+                header = BuildStreamHeader(extension, length, keepAlive);
                 int chunk = 8192;
 
                 if (end - start + 1 < chunk)
                 {
-                    chunk = end - start + 1;
+                    chunk = (int)(end - start + 1);
                 }
 
                 Array.Resize<byte>(ref body, chunk + 13);
@@ -298,7 +299,7 @@ namespace FileServer
 
                 if (end - start + 1 < chunk)
                 {
-                    chunk = end - start + 1;
+                    chunk = (int)(end - start + 1);
                 }
 
                 body = new byte[chunk];
@@ -532,7 +533,7 @@ namespace FileServer
             }
         }
 
-        private byte[] BuildStreamHeader(string extension, int length, bool keepAlive)
+        private byte[] BuildStreamHeader(string extension, long length, bool keepAlive)
         {
             string contentType = StringDecoder.StreamContentType();
             extension = extension.ToLower();
