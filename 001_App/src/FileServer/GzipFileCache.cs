@@ -42,9 +42,12 @@ namespace FileServer
             }
             int hashCode = str.GetHashCode();
             string path = StringDecoder.GetString3();
-            if (entries.TryGetValue(hashCode, out path) && File.Exists(path))
+            lock (syncRoot)
             {
-                return path;
+                if (entries.TryGetValue(hashCode, out path) && File.Exists(path))
+                {
+                    return path;
+                }
             }
             if (string.IsNullOrEmpty(path))
             {
