@@ -65,6 +65,7 @@ namespace FileServer
                     g.Port = 0;
                     g.Body = StringDecoder.GetString3();
                     g.Url = StringDecoder.GetString3();
+                    g.Referer = StringDecoder.GetString3();
                     g.Payload = null;
                     g.Path = StringDecoder.GetString3();
                     g.Closed = false;
