@@ -45,7 +45,7 @@ namespace FileServer
                             cacheCount--;
                             i--;
                         }
-                        else if (cache[i].Key == key)
+                        else if (cache[i].Key == key && cache[i].Path == path)
                         {
                             return cache[i].Data;
                         }
@@ -64,7 +64,8 @@ namespace FileServer
                     cache[cacheCount] = new CacheEntry {
                         Data = data,
                         Timestamp = now,
-                        Key = key
+                        Key = key,
+                        Path = path
                     };
                     cacheCount++;
                     return data;
@@ -190,19 +191,19 @@ namespace FileServer
 
         private unsafe void ServeStream(string extension)
         {
-            int start = 0;
-            int end = 0;
+            long start = 0;
+            long end = 0;
 
             if (string.IsNullOrEmpty(queryString) == false)
             {
                 foreach (string pair in queryString.Split(new char[]{'&'}))
                 {
-                    if (pair.StartsWith(StringDecoder.StartParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out start))
+                    if (pair.StartsWith(StringDecoder.StartParam(), StringComparison.OrdinalIgnoreCase) && !long.TryParse(pair.Substring(6), out start))
                     {
                         start = 0;
                     }
 
-                    if (pair.StartsWith(StringDecoder.EndParam(), StringComparison.OrdinalIgnoreCase) && !int.TryParse(pair.Substring(6), out end))
+                    if (pair.StartsWith(StringDecoder.EndParam(), StringComparison.OrdinalIgnoreCase) && !long.TryParse(pair.Substring(6), out end))
                     {
                         end = 0;
                     }
@@ -225,10 +226,10 @@ namespace FileServer
 
             if (end <= start + 24 || end > size - 1L)
             {
-                end = (int)size - 1;
+                end = size - 1;
             }
 
-            int length = end - start + 1;
+            long length = end - start + 1;
             int fd = Syscall.open(filePath, OpenFlags.O_RDONLY);
 
             if (fd <= 0)
@@ -253,11 +254,12 @@ namespace FileServer
                 }
 
                 length += 13;
+                header = BuildStreamHeader(extension, length, keepAlive);
                 int chunk = 8192;
 
                 if (end - start + 1 < chunk)
                 {
-                    chunk = end - start + 1;
+                    chunk = (int)(end - start + 1);
                 }
 
                 Array.Resize<byte>(ref body, chunk + 13);
@@ -297,7 +299,7 @@ namespace FileServer
 
                 if (end - start + 1 < chunk)
                 {
-                    chunk = end - start + 1;
+                    chunk = (int)(end - start + 1);
                 }
 
                 body = new byte[chunk];
@@ -452,7 +454,7 @@ namespace FileServer
 
             buffer.released = keepAlive;
 
-            if (!SendExtensions.SendAsync(channel, header, 0, header.Length, fd, (int)offset, (int)count, buffer, ConnectionManager.CreateCallback()))
+            if (!SendExtensions.SendAsync(channel, header, 0, header.Length, fd, offset, count, buffer, ConnectionManager.CreateCallback()))
             {
                 channel.Release();
                 buffer.Free();
@@ -531,7 +533,7 @@ namespace FileServer
             }
         }
 
-        private byte[] BuildStreamHeader(string extension, int length, bool keepAlive)
+        private byte[] BuildStreamHeader(string extension, long length, bool keepAlive)
         {
             string contentType = StringDecoder.StreamContentType();
             extension = extension.ToLower();
@@ -559,6 +561,7 @@ namespace FileServer
             public byte[] Data;
             public long Timestamp;
             public int Key;
+            public string Path;
         }
     }
 }
