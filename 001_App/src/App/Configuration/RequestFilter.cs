@@ -753,7 +753,7 @@ namespace App.Configuration
 				{
 					return false;
 				}
-				if (File.Exists(text2))
+				if (text2.StartsWith(this.PhysicalRootValue, StringComparison.Ordinal) && File.Exists(text2))
 				{
 					l.Cookie = text2;
 					l.Path = text3;
