@@ -101,7 +101,7 @@ namespace App.Configuration
 
 		private byte[] cachedFileBytes;
 
-		private readonly Dictionary<int, bool> allowCache = new Dictionary<int, bool>(20000);
+		private readonly Dictionary<string, bool> allowCache = new Dictionary<string, bool>(20000);
 
 		private readonly ReaderWriterLockSlim allowCacheLock = new ReaderWriterLockSlim();
 
@@ -1042,7 +1042,7 @@ namespace App.Configuration
 
 		public bool IsAllowed(string l, string m, string q, string w)
 		{
-			int hashCode = string.Format(StringDecoder.LookupString987(), l, m, q, w).GetHashCode();
+			string hashCode = string.Format(StringDecoder.LookupString987(), l, m, q, w);
 			this.allowCacheLock.EnterReadLock();
 			bool result;
 			if (this.allowCache.TryGetValue(hashCode, out result))
