@@ -674,7 +674,12 @@ namespace App.Configuration
 				return false;
 			}
 			CachedPath j;
-			if (this.pathCache.TryGetValue(l.Query, out j))
+			bool cached;
+			lock (this)
+			{
+				cached = this.pathCache.TryGetValue(l.Query, out j);
+			}
+			if (cached)
 			{
 				m = j.IsDirectory;
 				l.Cookie = j.PhysicalPath;
@@ -700,6 +705,10 @@ namespace App.Configuration
 			}
 			lock (this)
 			{
+				if (this.pathCache.Count > 50000)
+				{
+					this.pathCache.Clear();
+				}
 				this.pathCache[l.Query] = j;
 			}
 			m = j.IsDirectory;
