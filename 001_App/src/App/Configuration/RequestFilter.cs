@@ -186,6 +186,7 @@ namespace App.Configuration
 						object obj = Marshal.GetDelegateForFunctionPointer(value.GetAspProcessFunction(), typeof(Action)).Clone();
 						this.ProcessRequest = (Action<long>)obj;
 						this.RebuildExtensions();
+						this.SetUploadLimit(this.engine.MaxRequestLength);
 						ArrayList aspxExtFromWebconfig = value.AspxExtFromWebconfig;
 						if (aspxExtFromWebconfig == null)
 						{
@@ -198,7 +199,6 @@ namespace App.Configuration
 								this.aspxExtensions.Add(text);
 							}
 						}
-						this.SetUploadLimit(this.engine.MaxRequestLength);
 					}
 				}
 				finally
