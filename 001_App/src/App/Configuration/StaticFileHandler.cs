@@ -422,6 +422,7 @@ namespace App.Configuration
 
                         buffer.Free();
                         channel.Release();
+                        context.Release();
 
                         return;
 					}
