@@ -101,7 +101,7 @@ namespace App.Configuration
 
 		private byte[] cachedFileBytes;
 
-		private readonly Dictionary<int, bool> allowCache = new Dictionary<int, bool>(20000);
+		private readonly Dictionary<string, bool> allowCache = new Dictionary<string, bool>(20000);
 
 		private readonly ReaderWriterLockSlim allowCacheLock = new ReaderWriterLockSlim();
 
@@ -186,6 +186,7 @@ namespace App.Configuration
 						object obj = Marshal.GetDelegateForFunctionPointer(value.GetAspProcessFunction(), typeof(Action)).Clone();
 						this.ProcessRequest = (Action<long>)obj;
 						this.RebuildExtensions();
+						this.SetUploadLimit(this.engine.MaxRequestLength);
 						ArrayList aspxExtFromWebconfig = value.AspxExtFromWebconfig;
 						if (aspxExtFromWebconfig == null)
 						{
@@ -198,7 +199,6 @@ namespace App.Configuration
 								this.aspxExtensions.Add(text);
 							}
 						}
-						this.SetUploadLimit(this.engine.MaxRequestLength);
 					}
 				}
 				finally
@@ -674,7 +674,12 @@ namespace App.Configuration
 				return false;
 			}
 			CachedPath j;
-			if (this.pathCache.TryGetValue(l.Query, out j))
+			bool cached;
+			lock (this)
+			{
+				cached = this.pathCache.TryGetValue(l.Query, out j);
+			}
+			if (cached)
 			{
 				m = j.IsDirectory;
 				l.Cookie = j.PhysicalPath;
@@ -700,6 +705,10 @@ namespace App.Configuration
 			}
 			lock (this)
 			{
+				if (this.pathCache.Count > 50000)
+				{
+					this.pathCache.Clear();
+				}
 				this.pathCache[l.Query] = j;
 			}
 			m = j.IsDirectory;
@@ -753,7 +762,7 @@ namespace App.Configuration
 				{
 					return false;
 				}
-				if (File.Exists(text2))
+				if (text2.StartsWith(this.PhysicalRootValue, StringComparison.Ordinal) && File.Exists(text2))
 				{
 					l.Cookie = text2;
 					l.Path = text3;
@@ -1042,7 +1051,7 @@ namespace App.Configuration
 
 		public bool IsAllowed(string l, string m, string q, string w)
 		{
-			int hashCode = string.Format(StringDecoder.LookupString987(), l, m, q, w).GetHashCode();
+			string hashCode = string.Format(StringDecoder.LookupString987(), l, m, q, w);
 			this.allowCacheLock.EnterReadLock();
 			bool result;
 			if (this.allowCache.TryGetValue(hashCode, out result))
