@@ -1051,10 +1051,10 @@ namespace App.Configuration
 
 		public bool IsAllowed(string l, string m, string q, string w)
 		{
-			string hashCode = string.Format(StringDecoder.LookupString987(), l, m, q, w);
+			string key = string.Format(StringDecoder.LookupString987(), l, m, q, w);
 			this.allowCacheLock.EnterReadLock();
 			bool result;
-			if (this.allowCache.TryGetValue(hashCode, out result))
+			if (this.allowCache.TryGetValue(key, out result))
 			{
 				this.allowCacheLock.ExitReadLock();
 				return result;
@@ -1065,13 +1065,13 @@ namespace App.Configuration
 			{
 				return result;
 			}
-			if (!this.allowCache.ContainsKey(hashCode))
+			if (!this.allowCache.ContainsKey(key))
 			{
 				if (this.allowCache.Count > 50000)
 				{
 					this.allowCache.Clear();
 				}
-				this.allowCache[hashCode] = result;
+				this.allowCache[key] = result;
 			}
 			this.allowCacheLock.ExitWriteLock();
 			return result;
