@@ -80,13 +80,10 @@ namespace App.Configuration
         public static void Daemonize(string workingDirectory, ChildWorkDelegate childWork, object state)
         {
             shutdownRequested = true;
-            // A parent id of 1 means the process already belongs to init, so it exits with 0
-            // instead of detaching again.
-            if (Syscall.getppid() == 1)
-            {
-                Environment.Exit(0);
-            }
-            int num = Daemonizer.Fork();
+            // A parent id of 1 means the process already belongs to init or a service manager, so
+            // it skips both forks instead of detaching again, and still runs the caller's work.
+            bool detached = Syscall.getppid() == 1;
+            int num = detached ? 0 : Daemonizer.Fork();
             if (num < 0)
             {
                 throw new Exception(StringDecoder.GetString1164());
@@ -100,7 +97,7 @@ namespace App.Configuration
             // second fork leaves a grandchild that is not a session leader, so it can't acquire
             // one.
             Syscall.setsid();
-            num = Daemonizer.Fork();
+            num = detached ? 0 : Daemonizer.Fork();
             if (num < 0)
             {
                 Stdlib.exit(-1);
