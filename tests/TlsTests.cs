@@ -131,6 +131,21 @@ namespace Tests
         }
 
         [Fact]
+        public void WantStateOfAHandshakeWaitingForTheClientIsRead()
+        {
+            int server, client;
+            Assert.Equal(0, Syscall.socketpair(UnixAddressFamily.AF_UNIX, UnixSocketType.SOCK_STREAM, 0, out server, out client));
+            PosixApi.SetBlocking(server, false);
+            IntPtr ssl = OpenSslNative.SslNew(context);
+            Assert.Equal(1, OpenSslNative.SslSetFd(ssl, server));
+            Assert.Equal(-1, OpenSslNative.SslAccept(ssl));
+            Assert.Equal(OpenSslNative.SslWantState.Read, OpenSslNative.SslWant(ssl));
+            OpenSslNative.SslFree(ssl);
+            Syscall.close(server);
+            Syscall.close(client);
+        }
+
+        [Fact]
         public void SendsALargeFileWholeToAClientThatReadsLate()
         {
             // as CreateServerContext sets it: each TLS SendFile try reads into a new array

@@ -181,8 +181,8 @@ namespace App.Native {
 
         public enum SslWantState : int {
             Nothing = 1,
-            Read = 2,
-            Write = 3,
+            Write = 2,
+            Read = 3,
             Lookup = 4
         }
 
@@ -319,7 +319,6 @@ namespace App.Native {
             ApplyCipherList(context, cipherList);
 
             if(hostNames != null) {
-                var replaced = new HashSet<IntPtr>();
                 foreach(string host in hostNames) {
                     if(!string.IsNullOrEmpty(host)) {
                         if(!contexts.ContainsKey(host)) {
@@ -328,10 +327,11 @@ namespace App.Native {
                         else {
                             IntPtr previous = contexts[host];
                             bool wasDefault = previous == lastContext;
-                            if(previous != context && replaced.Add(previous)) {
+                            contexts[host] = context;
+                            // freed once no host maps to it any more, so not while it serves hosts outside this list
+                            if(previous != context && !contexts.Values.Contains(previous)) {
                                 FreeContext(previous);
                             }
-                            contexts[host] = context;
                             if(wasDefault) {
                                 lastContext = context;
                             }
