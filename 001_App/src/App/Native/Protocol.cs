@@ -160,12 +160,19 @@ namespace App.Native {
             }
 
             private ChunkDecoder.DecodResult DecodeChunk(byte[] buf, int offset, int length) {
-                int mid = 0;
+                int mid = -1;
                 for (int n = 0; n < (length > 6 ? 7 : length) && n + 1 < length; n++) {
                     if (buf[offset + n] == 13 && buf[offset + n + 1] == 10) {
                         mid = n;
                         break;
                     }
+                }
+
+                // Size line not yet whole: the buffer ends before its CRLF, or right after a whole chunk
+                if (mid < 0 && length < 8) {
+                    return new ChunkDecoder.DecodResult() {
+                        Info = ChunkDecoder.DecodState.WaitNext
+                    };
                 }
 
                 // Err decode
