@@ -197,12 +197,17 @@ namespace App.Native {
             if(size < 28) {
                 return;
             }
+            // version 1 has 64-bit creation, modification and duration fields
+            bool wide = data[ offset + 8 ] == 1;
+            if(wide && size < 40) {
+                return;
+            }
             int position = (offset + 12);
-            position = (position + 4);
-            position = (position + 4);
+            position = (position + (wide ? 8 : 4));
+            position = (position + (wide ? 8 : 4));
             int timeScale = ((int) BigEndianReader.ReadUInt32BigEndian(data, position));
             position = (position + 4);
-            int duration = ((int) BigEndianReader.ReadUInt32BigEndian(data, position));
+            long duration = wide ? ((long) BigEndianReader.ReadUInt64BigEndian(data, position)) : BigEndianReader.ReadUInt32BigEndian(data, position);
             result.DurationMs = ((int) (((float) duration / ((float) timeScale)) * 1000f));
         }
         private void ParseHandler(byte[] data, int offset, int size) {
@@ -272,9 +277,9 @@ namespace App.Native {
             if(count < 0 || count > (end - position) / 4) {
                 count = (end - position) / 4;
             }
-            result.Offsets = new int[ count ];
+            result.Offsets = new long[ count ];
             for(int index = 0; index < count; index++) {
-                int chunkOffset = ((int) BigEndianReader.ReadUInt32BigEndian(data, position));
+                uint chunkOffset = BigEndianReader.ReadUInt32BigEndian(data, position);
                 result.Offsets[ index ] = chunkOffset;
                 position = position + 4;
                 if(position >= end) {
@@ -296,11 +301,11 @@ namespace App.Native {
             if(count < 0 || count > (end - position) / 8) {
                 count = (end - position) / 8;
             }
-            result.Offsets = new int[ count ];
+            result.Offsets = new long[ count ];
             for(int index = 0; index < count; index++) {
                 ulong chunkOffset = BigEndianReader.ReadUInt64BigEndian(data, position);
                 Console.WriteLine(chunkOffset);
-                result.Offsets[ index ] = ((int) chunkOffset);
+                result.Offsets[ index ] = ((long) chunkOffset);
                 position = position + 8;
                 if(position >= end) {
                     break;
@@ -311,7 +316,7 @@ namespace App.Native {
             public byte[] Payload;
             public bool IsComplete;
             public long DurationMs;
-            public int[] Offsets;
+            public long[] Offsets;
             public ParseResult() {
             }
         }
