@@ -619,7 +619,7 @@ namespace App.Configuration
 		private byte[] payload;
 		private int payloadOffset;
 		private ushort payloadLength;
-		private static byte[] paddingBuffer = new byte[16];
+		private static byte[] paddingBuffer = new byte[255];
 
 		/// <summary>
 		/// The largest record size: header, maximal payload and maximal padding.
