@@ -73,7 +73,11 @@ namespace App.Native
                             PendingEntry local;
                             if ((elem.revents == 0) && idleCheck)
                             {
-                                if (pending[key] == null)
+                                lock (this.pending)
+                                {
+                                    this.pending.TryGetValue(key, out local);
+                                }
+                                if (local == null)
                                 {
                                     this.RemoveAt(k);
                                     PosixApi.Shutdown(key, 2);
@@ -82,7 +86,7 @@ namespace App.Native
                                 }
                                 else
                                 {
-                                    if ((lastIdleCheck - pending[key].Created) >= 30000L)
+                                    if ((lastIdleCheck - local.Created) >= 30000L)
                                     {
                                         this.RemoveAt(k);
                                         local = this.Take(key);
@@ -201,6 +205,14 @@ namespace App.Native
 
             lock (descriptors)
             {
+                if (count >= MaxDescriptors)
+                {
+                    lock (this.pending)
+                    {
+                        this.pending.Remove(descriptor);
+                    }
+                    return false;
+                }
                 descriptors[count] = elem;
                 count++;
             }
@@ -240,12 +252,15 @@ namespace App.Native
 
         private PendingEntry Take(int descriptor)
         {
-            if (!pending.TryGetValue(descriptor, out PendingEntry local))
+            lock (this.pending)
             {
-                return null;
+                if (!pending.TryGetValue(descriptor, out PendingEntry local))
+                {
+                    return null;
+                }
+                this.pending.Remove(descriptor);
+                return local;
             }
-            this.pending.Remove(descriptor);
-            return local;
         }
 
         private class PendingEntry
