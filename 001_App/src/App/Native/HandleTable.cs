@@ -24,11 +24,11 @@ namespace App.Native
             {
                 return freeIds.Dequeue();
             }
-            lastId = (short)(lastId + 1);
-            if (lastId > 0x4e1f)
+            if (lastId >= 0x4e1f)
             {
                 return -1;
             }
+            lastId = (short)(lastId + 1);
             return lastId;
         }
 
