@@ -120,7 +120,8 @@ namespace App.Native
             {
                 lock (tickCallbacks)
                 {
-                    bool poolStalled = NativeThreadPool.IsStalled(), pollerStalled = poller.IsStalled;
+                    PollerBase current = poller;
+                    bool poolStalled = NativeThreadPool.IsStalled(), pollerStalled = (current != null) && current.IsStalled;
 
                     if (poolStalled | pollerStalled)
                     {
