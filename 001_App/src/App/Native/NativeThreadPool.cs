@@ -95,9 +95,19 @@ namespace App.Native
             }
             shuttingDown = true;
 
+            pthread_mutex_lock(mutex);
             if (condition != IntPtr.Zero)
             {
                 pthread_cond_broadcast(condition);
+            }
+            pthread_mutex_unlock(mutex);
+            for (int i = 0; (i < 500) && (Interlocked.CompareExchange(ref threadCount, 0, -1) > 0); i++)
+            {
+                Thread.Sleep(10);
+            }
+            if (Interlocked.CompareExchange(ref threadCount, 0, -1) > 0)
+            {
+                return;
             }
             pthread_cond_destroy(condition);
             pthread_mutex_destroy(mutex);
@@ -136,7 +146,7 @@ namespace App.Native
         public static void QueueWorkItem(WaitCallback callback, object state)
         {
             int threads;
-            if (callback == null)
+            if ((callback == null) || shuttingDown)
             {
                 return;
             }
@@ -209,7 +219,10 @@ namespace App.Native
                 if (Interlocked.CompareExchange(ref queuedCount, 0, -1) < 1)
                 {
                     Interlocked.Increment(ref idleCount);
-                    pthread_cond_wait(condition, mutex);
+                    if (!shuttingDown)
+                    {
+                        pthread_cond_wait(condition, mutex);
+                    }
                     Interlocked.Decrement(ref idleCount);
 
                     if (shuttingDown)
