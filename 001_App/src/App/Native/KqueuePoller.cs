@@ -49,12 +49,15 @@ namespace App.Native
             }
             lastSweep = Clock.Milliseconds;
             var expired = new List<int>();
-            foreach (int descriptor in pending.Keys)
+            lock (pending)
             {
-                PendingEntry entry = pending[descriptor];
-                if ((lastSweep - entry.Created) >= 30000L)
+                foreach (int descriptor in pending.Keys)
                 {
-                    expired.Add(descriptor);
+                    PendingEntry entry = pending[descriptor];
+                    if ((lastSweep - entry.Created) >= 30000L)
+                    {
+                        expired.Add(descriptor);
+                    }
                 }
             }
             if (expired.Count < 1)
@@ -108,6 +111,7 @@ namespace App.Native
             {
                 return;
             }
+            Syscall.close(queueDescriptor);
             queueDescriptor = 0;
 
             DisposeWatchers();
