@@ -20,7 +20,13 @@ namespace Tests
                 Assert.True(poller.Watch(a, IoResult.Low, result => { }));
                 Assert.True(poller.Watch(a, IoResult.High, result => { }));
                 var peer = new[] { new Pollfd { fd = b, events = PollEvents.POLLIN } };
-                Assert.Equal(1, Syscall.poll(peer, 5000));
+                int ready;
+                do
+                {
+                    ready = Syscall.poll(peer, 5000);
+                }
+                while (ready < 0 && Stdlib.GetLastError() == Errno.EINTR);
+                Assert.Equal(1, ready);
                 Assert.Equal(0L, (long)Syscall.recv(b, new byte[1], 1, MessageFlags.MSG_DONTWAIT));
             }
             finally
