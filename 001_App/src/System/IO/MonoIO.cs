@@ -1,6 +1,6 @@
 /*
  * Declares file, pipe, handle and lock operations on raw IntPtr handles, whose bodies the Mono
- * runtime supplies, as InternalCall marks.
+ * runtime supplies, as InternalCall marks, and the error code and file status record they use.
  */
 using System;
 using System.Runtime.CompilerServices;
@@ -38,5 +38,22 @@ namespace System.IO
 
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		public extern static void Unlock(IntPtr handle, long position, long length, out MonoIOError error);
+	}
+
+	internal enum MonoIOError
+	{
+		/// <summary>
+		/// Being zero, a default MonoIOError equals ERROR_SUCCESS.
+		/// </summary>
+		ERROR_SUCCESS = 0
+	}
+	internal struct MonoIOStat
+	{
+		public string Name;
+		public FileAttributes Attributes;
+		public long Length;
+		public long CreationTime;
+		public long LastAccessTime;
+		public long LastWriteTime;
 	}
 }

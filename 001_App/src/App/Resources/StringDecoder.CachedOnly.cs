@@ -1,8 +1,9 @@
 /*
- * Accessors for hidden strings that callers name but the table in StringDecoder.cs, .2.cs and
- * .3.cs does not define: slots past the table's end (1124..1141, 1164..1166) and slots with no
- * known position in the byte table. The project holds neither their bytes nor their spans, so
- * each reads its own CachedStrings slot alone and never calls DecodeString.
+ * Accessors for hidden strings that callers name but the table in StringDecoder.cs,
+ * StringDecoder.CachedText.cs and StringDecoder.LookupString.cs does not define: slots past the
+ * table's end (1124..1141, 1164..1166) and slots with no known position in the byte table. The
+ * project holds neither their bytes nor their spans, so each reads its own CachedStrings slot
+ * alone and never calls DecodeString.
  */
 namespace App.Resources
 {
