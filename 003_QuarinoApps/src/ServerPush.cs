@@ -23,7 +23,7 @@ namespace Quarino.Apps
 			var s = e.Length - 2;
 			e[0] = (byte)((s >> 8) & 0xFF);
 			e[1] = (byte)((s) & 0xFF);
-			e[2] = (byte)3;
+			e[2] = 3;
 			// Bytes 4 to 7 stay zero here, so the channel is zero and only the uid in bytes 8 to
 			// 11 addresses the message.
 			e[3] = 0;
@@ -56,7 +56,7 @@ namespace Quarino.Apps
 			var s = e.Length - 2;
 			e[0] = (byte)((s >> 8) & 0xFF);
 			e[1] = (byte)((s) & 0xFF);
-			e[2] = (byte)3;
+			e[2] = 3;
 			e[3] = 0;
 			e[4] = (byte)((channel >> 24) & 0xFF);
 			e[5] = (byte)((channel >> 16) & 0xFF);
@@ -88,8 +88,7 @@ namespace Quarino.Apps
 				txrx.Receive(b);
 				// The count is read from bytes 2 to 5 of the reply, big endian, reusing the
 				// request buffer.
-				var n = (b[2] << 24) + (b[3] << 16) + (b[4] << 8) + (b[5]);
-				return n;
+				return (b[2] << 24) + (b[3] << 16) + (b[4] << 8) + (b[5]);
 			}
 			catch {
 				return -1;
