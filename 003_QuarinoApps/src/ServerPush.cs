@@ -124,12 +124,7 @@ namespace Quarino.Apps
 			b[5] = (byte)((uid >> 16) & 0xFF);
 			b[6] = (byte)((uid >> 8) & 0xFF);
 			b[7] = (byte)((uid) & 0xFF);
-			try {
-				txrx.Send(b);
-			}
-			catch {
-				throw;
-			}
+			txrx.Send(b);
 		}
 		public bool AddClient(int channel, int uid) {
 			if (uid == 0) return false;
