@@ -133,7 +133,7 @@ namespace jxHost
 		}
 
 		// Registers a worker and returns its id.
-		public int j(BaseAspxWorker worker)
+		public int RegisterWorker(BaseAspxWorker worker)
 		{
 			lock(workers)
 			{
@@ -144,7 +144,7 @@ namespace jxHost
 		}
 
 		// Unregisters one worker.
-		public void j(int id)
+		public void UnregisterWorker(int id)
 		{
 			lock(workers)
 			{
@@ -153,7 +153,7 @@ namespace jxHost
 		}
 
 		// Unregisters every worker.
-		public void j()
+		public void UnregisterAllWorkers()
 		{
 			lock(workers)
 			{
@@ -162,7 +162,7 @@ namespace jxHost
 		}
 
 		// Count of registered workers.
-		public int a()
+		public int CountWorkers()
 		{
 			lock(workers)
 			{

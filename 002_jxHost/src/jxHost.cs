@@ -39,21 +39,21 @@ namespace jxHost
 		{
 			// Every member below reads _broker, so InitRequestBorker must run first or the call
 			// throws NullReferenceException.
-			_broker.j(id);
+			_broker.UnregisterWorker(id);
 		}
 		public static void UnregsterAllWorker()
 		{
-			_broker.j();
+			_broker.UnregisterAllWorkers();
 		}
 		public static int RegWorker(BaseAspxWorker worker)
 		{
-			return _broker.j(worker);
+			return _broker.RegisterWorker(worker);
 		}
 		
 		/// <summary>  
 		/// 已注册的 worker 数量
 		/// </summary>  
-		public static int WorkerCount { get { return _broker.a(); } }
+		public static int WorkerCount { get { return _broker.CountWorkers(); } }
 
 		/// <summary>  
 		/// 创建网站的 Aspx 引擎
