@@ -60,10 +60,8 @@ namespace jxHost
 		/// </summary>  
 		public static jxAspx.AspxEngine CreateAspxEngine(string siteName, string vPath, string pPath)
 		{
-			// The engine receives the same shared broker, so all sites share one worker registry;
-			// the cast throws InvalidCastException unless the broker implements
-			// IAspxRequestBroker.
-			return jxAspx.Aspx.CreateAspxEngine(siteName, vPath, pPath, (IAspxRequestBroker)_broker);
+			// The engine receives the same shared broker, so all sites share one worker registry.
+			return jxAspx.Aspx.CreateAspxEngine(siteName, vPath, pPath, _broker);
 		}
 
 	}
