@@ -100,7 +100,7 @@ namespace jxAspx
 				}
 			}
 			preloaded = new byte[Math.Max(0, length - lineLength - headerLength)];
-			System.Runtime.InteropServices.Marshal.Copy((IntPtr)(data + 2048 + lineLength + headerLength), preloaded, 0, preloaded.Length);
+			Marshal.Copy((IntPtr)(data + 2048 + lineLength + headerLength), preloaded, 0, preloaded.Length);
 		}
 
 		// Method, target and version: the rewritten line at 640 if the server wrote one, else the data's first line.
