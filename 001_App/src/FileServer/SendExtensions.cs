@@ -26,9 +26,9 @@ namespace FileServer
 			_task.ControlRemaining = _6;
 			_task.State = _7;
 			_task.Callback = _8;
-			if (!_0.BeginWrite (new ReadCallback (CallbackOffer), _task))
+			if (!_0.BeginWrite (new ReadCallback (OnWriteReady), _task))
 			{
-				SocketStop (_4);
+				CloseFile (_4);
 				return false;
 			}
 			return true;
@@ -143,7 +143,7 @@ namespace FileServer
 			_task.SecondRemaining = _6;
 			_task.State = _7;
 			_task.Callback = _8;
-			return _0.BeginWrite (new ReadCallback (CallbackOffer), _task);
+			return _0.BeginWrite (new ReadCallback (OnWriteReady), _task);
 		}
 		#endregion
 
@@ -159,12 +159,12 @@ namespace FileServer
 
 
 		/// <summary> Обработчик готовности файла к записи. </summary>
-		private static void CallbackOffer (IoChannel Channel, IoResult Event, object Param)
+		private static void OnWriteReady (IoChannel Channel, IoResult Event, object Param)
 		{
 			SendState _task = (SendState) Param;
 			if (Event != IoResult.High || !Channel.IsOpen ())
 			{
-				SocketStop (_task.ControlLength);
+				CloseFile (_task.ControlLength);
 				if (_task.Callback != null)
 				{
 					_task.Callback (_task.Target, _task.State, true);
@@ -176,16 +176,16 @@ namespace FileServer
 				}
 				return;
 			}
-			Try_broken (_task);
+			ContinueSend (_task);
 		}
 
 
 		/// <summary> Продолжить передачу: первая часть, вторая часть, затем файл. </summary>
-		private static void Try_broken (SendState _0)
+		private static void ContinueSend (SendState _0)
 		{
 			if (_0.Remaining > 0 && _0.SecondRemaining > 0)
 			{
-				Offer_kabel (_0);
+				SendBothParts (_0);
 				return;
 			}
 
@@ -202,7 +202,7 @@ namespace FileServer
 				}
 				if (count < 0)
 				{
-					SocketStop (_0.ControlLength);
+					CloseFile (_0.ControlLength);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
@@ -211,9 +211,9 @@ namespace FileServer
 
 				if (_0.Remaining > 0)
 				{
-					if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
+					if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 					{
-						SocketStop (_0.ControlLength);
+						CloseFile (_0.ControlLength);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
@@ -230,7 +230,7 @@ namespace FileServer
 				_0.SecondRemaining = 0;
 				_0.SecondOffset = 0;
 
-				Try_broken (_0);
+				ContinueSend (_0);
 				return;
 			}
 
@@ -247,7 +247,7 @@ namespace FileServer
 				}
 				if (_error == -1)
 				{
-					SocketStop (_0.ControlLength);
+					CloseFile (_0.ControlLength);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
@@ -255,14 +255,14 @@ namespace FileServer
 
 				if (_0.ControlRemaining > 0)
 				{
-					if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
+					if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 					{
-						SocketStop (_0.ControlLength);
+						CloseFile (_0.ControlLength);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
 				}
-				SocketStop (_0.ControlLength);
+				CloseFile (_0.ControlLength);
 				_0.ControlLength = 0;
 				_0.ControlRemaining = 0;
 			}
@@ -271,7 +271,7 @@ namespace FileServer
 
 
 		/// <summary> Передать обе части одним вызовом. </summary>
-		private static void Offer_kabel (SendState _0)
+		private static void SendBothParts (SendState _0)
 		{
 			int _next = _0.Remaining + _0.SecondRemaining;
 			if (_next == 0)
@@ -281,7 +281,7 @@ namespace FileServer
 					_0.Callback (_0.Target, _0.State, false);
 					return;
 				}
-				Try_broken (_0);
+				ContinueSend (_0);
 				return;
 			}
 
@@ -304,7 +304,7 @@ namespace FileServer
 				_0.Callback (_0.Target, _0.State, false);
 				return;
 			}
-			if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
+			if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 			{
 				_0.Callback (_0.Target, _0.State, true);
 			}
@@ -312,7 +312,7 @@ namespace FileServer
 
 
 		/// <summary> Закрыть переданный файл. </summary>
-		private static void SocketStop (int _0)
+		private static void CloseFile (int _0)
 		{
 			if (_0 < 3)
 			{
