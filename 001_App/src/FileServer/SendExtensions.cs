@@ -21,9 +21,9 @@ namespace FileServer
 			_task.Buffer = _1;
 			_task.Remaining = _3;
 			_task.Offset = _2;
-			_task.ControlLength = _4;
-			_task.ControlOffset = _5;
-			_task.ControlRemaining = _6;
+			_task.FileDescriptor = _4;
+			_task.FileOffset = _5;
+			_task.FileRemaining = _6;
 			_task.State = _7;
 			_task.Callback = _8;
 			if (!_0.BeginWrite (new ReadCallback (OnWriteReady), _task))
@@ -164,7 +164,7 @@ namespace FileServer
 			SendState _task = (SendState) Param;
 			if (Event != IoResult.High || !Channel.IsOpen ())
 			{
-				CloseFile (_task.ControlLength);
+				CloseFile (_task.FileDescriptor);
 				if (_task.Callback != null)
 				{
 					_task.Callback (_task.Target, _task.State, true);
@@ -202,7 +202,7 @@ namespace FileServer
 				}
 				if (count < 0)
 				{
-					CloseFile (_0.ControlLength);
+					CloseFile (_0.FileDescriptor);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
@@ -213,7 +213,7 @@ namespace FileServer
 				{
 					if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 					{
-						CloseFile (_0.ControlLength);
+						CloseFile (_0.FileDescriptor);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
@@ -234,37 +234,37 @@ namespace FileServer
 				return;
 			}
 
-			if (_0.ControlLength > 0 || _0.ControlRemaining > 0)
+			if (_0.FileDescriptor > 0 || _0.FileRemaining > 0)
 			{
 				int _error = 0;
 				if (_0.Target.Handle () != IntPtr.Zero)
 				{
-					_error = PosixApi.SendFile (_0.Target.Handle (), _0.ControlLength, ref _0.ControlOffset, _0.ControlRemaining);
+					_error = PosixApi.SendFile (_0.Target.Handle (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
 				else
 				{
-					_error = PosixApi.SendFile (_0.Target.Descriptor (), _0.ControlLength, ref _0.ControlOffset, _0.ControlRemaining);
+					_error = PosixApi.SendFile (_0.Target.Descriptor (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
 				if (_error == -1)
 				{
-					CloseFile (_0.ControlLength);
+					CloseFile (_0.FileDescriptor);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
-				_0.ControlRemaining -= _error;
+				_0.FileRemaining -= _error;
 
-				if (_0.ControlRemaining > 0)
+				if (_0.FileRemaining > 0)
 				{
 					if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 					{
-						CloseFile (_0.ControlLength);
+						CloseFile (_0.FileDescriptor);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
 				}
-				CloseFile (_0.ControlLength);
-				_0.ControlLength = 0;
-				_0.ControlRemaining = 0;
+				CloseFile (_0.FileDescriptor);
+				_0.FileDescriptor = 0;
+				_0.FileRemaining = 0;
 			}
 			_0.Callback (_0.Target, _0.State, false);
 		}
@@ -276,7 +276,7 @@ namespace FileServer
 			int _next = _0.Remaining + _0.SecondRemaining;
 			if (_next == 0)
 			{
-				if (_0.ControlRemaining == 0)
+				if (_0.FileRemaining == 0)
 				{
 					_0.Callback (_0.Target, _0.State, false);
 					return;
@@ -299,7 +299,7 @@ namespace FileServer
 				_0.Callback (_0.Target, _0.State, true);
 				return;
 			}
-			if (count == _next && _0.ControlRemaining < 1)
+			if (count == _next && _0.FileRemaining < 1)
 			{
 				_0.Callback (_0.Target, _0.State, false);
 				return;
@@ -350,9 +350,9 @@ namespace FileServer
 			public byte [] SecondBuffer;
 			public int SecondRemaining;
 			public int SecondOffset;
-			public int ControlLength;
-			public long ControlRemaining;
-			public long ControlOffset;
+			public int FileDescriptor;
+			public long FileRemaining;
+			public long FileOffset;
 			public CompletionCallback Callback;
 			public object State;
 		}
