@@ -9,26 +9,26 @@ namespace FileServer
 	internal sealed class WriteQueue
 	{
 		/// <summary> Запрошено завершение очереди. </summary>
-		private int TaskCompletedLimit;
+		private int FlushRequested;
 		/// <summary> Вызывается по завершению очереди. </summary>
-		private Action<WriteQueue> WorkCompleted;
+		private Action<WriteQueue> CompletedCallback;
 		/// <summary> Идёт передача. </summary>
-		private int SendLevel;
+		private int Sending;
 		/// <summary> Завершение уже сообщено. </summary>
-		private int TaskCompletedTask;
+		private int CompletionNotified;
 		/// <summary> Файл, в который идёт запись. </summary>
 		private IoChannel Handle;
 		/// <summary> Передача прервана. </summary>
 		private bool Closed;
 		/// <summary> Потокобезопасная очередь данных. </summary>
-		private readonly ConcurrentQueue<PendingSegment> TaskOffer = new ConcurrentQueue<PendingSegment> ();
+		private readonly ConcurrentQueue<PendingSegment> Segments = new ConcurrentQueue<PendingSegment> ();
 		#region Constructor / Destructor
 
 		/// <summary> Конструктор. </summary>
 		public WriteQueue (IoChannel _0, Action<WriteQueue> _1)
 		{
 			SetChannel (_0);
-			WorkCompleted = _1;
+			CompletedCallback = _1;
 		}
 
 
@@ -36,7 +36,7 @@ namespace FileServer
 		~WriteQueue ()
 		{
 			SetChannel (null);
-			WorkCompleted = null;
+			CompletedCallback = null;
 		}
 		#endregion
 
@@ -59,7 +59,7 @@ namespace FileServer
 		/// <summary> Поставить в очередь данные из двух фрагментов. </summary>
 		public bool Enqueue (byte [] _0, int _1, int _2, byte [] _3, int _4, int _5)
 		{
-			if (IsClosed () || Interlocked.CompareExchange (ref TaskCompletedLimit, 0, -1) == 1 || !Channel ().IsOpen ())
+			if (IsClosed () || Interlocked.CompareExchange (ref FlushRequested, 0, -1) == 1 || !Channel ().IsOpen ())
 			{
 				return false;
 			}
@@ -69,7 +69,7 @@ namespace FileServer
 				_offer.Data = _0;
 				_offer.Offset = _1;
 				_offer.Length = _2;
-				TaskOffer.Enqueue (_offer);
+				Segments.Enqueue (_offer);
 			}
 			if (_3 != null && _5 > 0)
 			{
@@ -77,27 +77,27 @@ namespace FileServer
 				_offer.Data = _3;
 				_offer.Offset = _4;
 				_offer.Length = _5;
-				TaskOffer.Enqueue (_offer);
+				Segments.Enqueue (_offer);
 			}
 
 			// Под той же блокировкой, что и сброс флага в OnSent: иначе фрагмент останется в очереди без передачи.
-			lock (TaskOffer)
+			lock (Segments)
 			{
-				if (Interlocked.CompareExchange (ref SendLevel, 1, 0) == 1)
+				if (Interlocked.CompareExchange (ref Sending, 1, 0) == 1)
 				{
 					return true;
 				}
 			}
 
 			PendingSegment _packet1;
-			if (!TaskOffer.TryDequeue (out _packet1))
+			if (!Segments.TryDequeue (out _packet1))
 			{
-				Interlocked.Exchange (ref SendLevel, 0);
+				Interlocked.Exchange (ref Sending, 0);
 				return true;
 			}
 
 			PendingSegment _packet2 = default (PendingSegment);
-			TaskOffer.TryDequeue (out _packet2);
+			Segments.TryDequeue (out _packet2);
 
 			try
 			{
@@ -109,7 +109,7 @@ namespace FileServer
 			}
 			catch
 			{
-				Interlocked.Exchange (ref SendLevel, 0);
+				Interlocked.Exchange (ref Sending, 0);
 				SetClosed (true);
 				return false;
 			}
@@ -119,27 +119,27 @@ namespace FileServer
 		/// <summary> Завершить очередь, передав оставшееся. </summary>
 		public void Flush ()
 		{
-			if (Interlocked.CompareExchange (ref TaskCompletedLimit, 1, 0) == 1)
+			if (Interlocked.CompareExchange (ref FlushRequested, 1, 0) == 1)
 			{
 				return;
 			}
 
-			if (Interlocked.CompareExchange (ref SendLevel, 1, 0) == 1)
+			if (Interlocked.CompareExchange (ref Sending, 1, 0) == 1)
 			{
 				return;
 			}
 
-			if (Channel () == null || !Channel ().IsOpen () || IsClosed () || TaskOffer.Count < 1)
+			if (Channel () == null || !Channel ().IsOpen () || IsClosed () || Segments.Count < 1)
 			{
-				Interlocked.Exchange (ref SendLevel, 0);
+				Interlocked.Exchange (ref Sending, 0);
 				NotifyCompleted (true);
 				return;
 			}
 
 			PendingSegment _packet1;
-			if (!TaskOffer.TryDequeue (out _packet1))
+			if (!Segments.TryDequeue (out _packet1))
 			{
-				Interlocked.Exchange (ref SendLevel, 0);
+				Interlocked.Exchange (ref Sending, 0);
 				return;
 			}
 
@@ -153,16 +153,16 @@ namespace FileServer
 			catch
 			{
 				SetClosed (true);
-				Interlocked.Exchange (ref SendLevel, 0);
+				Interlocked.Exchange (ref Sending, 0);
 				NotifyCompleted (true);
 			}
 		}
 
 
 		/// <summary> Идёт передача? </summary>
-		public bool TryClaimSend ()
+		public bool IsSending ()
 		{
-			return Interlocked.CompareExchange (ref SendLevel, 0, -1) == 1;
+			return Interlocked.CompareExchange (ref Sending, 0, -1) == 1;
 		}
 
 
@@ -199,11 +199,11 @@ namespace FileServer
 		/// <summary> Сообщить о завершении очереди, однократно. </summary>
 		private void NotifyCompleted (bool _Async)
 		{
-			if (Interlocked.CompareExchange (ref TaskCompletedTask, 1, 0) == 1)
+			if (Interlocked.CompareExchange (ref CompletionNotified, 1, 0) == 1)
 			{
 				return;
 			}
-			if (WorkCompleted == null)
+			if (CompletedCallback == null)
 			{
 				return;
 			}
@@ -211,11 +211,11 @@ namespace FileServer
 			{
 				if (_Async)
 				{
-					WorkCompleted.BeginInvoke (this, null, null);
+					CompletedCallback.BeginInvoke (this, null, null);
 				}
 				else
 				{
-					WorkCompleted (this);
+					CompletedCallback (this);
 				}
 			}
 			catch
@@ -233,12 +233,12 @@ namespace FileServer
 				SetClosed (true);
 			}
 			PendingSegment _packet1;
-			lock (TaskOffer)
+			lock (Segments)
 			{
-				if (IsClosed () || !TaskOffer.TryDequeue (out _packet1))
+				if (IsClosed () || !Segments.TryDequeue (out _packet1))
 				{
-					Interlocked.Exchange (ref SendLevel, 0);
-					if (Interlocked.CompareExchange (ref TaskCompletedLimit, 0, -1) == 1 && WorkCompleted != null)
+					Interlocked.Exchange (ref Sending, 0);
+					if (Interlocked.CompareExchange (ref FlushRequested, 0, -1) == 1 && CompletedCallback != null)
 					{
 						NotifyCompleted (false);
 					}
@@ -246,7 +246,7 @@ namespace FileServer
 				}
 			}
 			PendingSegment _packet2 = default (PendingSegment);
-			TaskOffer.TryDequeue (out _packet2);
+			Segments.TryDequeue (out _packet2);
 			try
 			{
 				if (!SendExtensions.SendAsync (this.Channel (), _packet1.Data, _packet1.Offset, _packet1.Length, _packet2.Data, _packet2.Offset, _packet2.Length, null, new CompletionCallback (OnSent)))
@@ -256,9 +256,9 @@ namespace FileServer
 			}
 			catch
 			{
-				Interlocked.Exchange (ref SendLevel, 0);
+				Interlocked.Exchange (ref Sending, 0);
 				SetClosed (true);
-				if (Interlocked.CompareExchange (ref TaskCompletedLimit, 0, -1) == 1 && WorkCompleted != null)
+				if (Interlocked.CompareExchange (ref FlushRequested, 0, -1) == 1 && CompletedCallback != null)
 				{
 					NotifyCompleted (false);
 				}
