@@ -95,7 +95,7 @@ namespace FileServer
             var e = RecordBuffer.TrimConsumed(c.GetHandle());
             if (e >= 18)
             {
-                e = PlatformNative.FindHeaderEndPtr(c.GetHandle() + 2048, e, false);
+                e = PlatformNative.FindHeaderEndPtr(c.GetHandle() + RecordBuffer.DataOffset, e, false);
                 if (e > 0)
                 {
                     RequestProcessor.ProcessRequest(c, e);

@@ -12,7 +12,7 @@ namespace FileServer
     {
         private const int MaxCachedSize = 98304;
         private const int CacheSlots = 8;
-        private static readonly CacheEntry[] cache = new CacheEntry[8];
+        private static readonly CacheEntry[] cache = new CacheEntry[CacheSlots];
         private static int cacheCount = 0;
         private NativeBuffer buffer;
         private string filePath = StringDecoder.DefaultText();
@@ -167,7 +167,7 @@ namespace FileServer
                         buffer.Free();
                     }
                 }
-                else if (size > 8L && size <= 98304L)
+                else if (size > 8L && size <= MaxCachedSize)
                 {
                     byte[] cached = GetCachedFile(siteId, filePath);
                     

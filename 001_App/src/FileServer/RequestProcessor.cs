@@ -130,7 +130,7 @@ namespace FileServer
                 d += t;
             }
 
-            var m = PlatformNative.FindHeaderEndPtr(g.GetHandle() + 2048 + l, d, false);
+            var m = PlatformNative.FindHeaderEndPtr(g.GetHandle() + DataOffset + l, d, false);
             if (m == 0)
             {
                 // End of headers not found yet, need to receive more data
@@ -157,8 +157,8 @@ namespace FileServer
         private static unsafe void BeginReceive(NativeBuffer c)
         {
             var d = RecordBuffer.ReadTotalLength(c.GetHandle());
-            var e = 6144 - d;
-            nint g = (IntPtr)(c.GetHandle() + 2048 + d);
+            var e = BufferCapacity - d;
+            nint g = (IntPtr)(c.GetHandle() + DataOffset + d);
             if (BufferSendExtensions.SendPointerWithCallback(c.GetTransport(), g, 0, e, c, OnDataReceived))
             {
                 return;
@@ -176,7 +176,7 @@ namespace FileServer
         {
             var m = 0;
             var s = 0;
-            byte[] t = PlatformNative.ReadLineBytes(d + 2048, e, ref m);
+            byte[] t = PlatformNative.ReadLineBytes(d + DataOffset, e, ref m);
             if (t == null)
             {
                 throw new Exception(StringDecoder.LookupString798());
@@ -209,7 +209,7 @@ namespace FileServer
             // header lines are only read when more than 8 bytes follow
             if (u > 8)
             {
-                var aj = d + 2048 + m;
+                var aj = d + DataOffset + m;
                 var ak = u;
                 var al = 0;
                 var am = 0;
@@ -448,7 +448,7 @@ namespace FileServer
 
         private static unsafe bool StartsWithKnownMethod(NativeBuffer c)
         {
-            byte d = c.GetHandle()[2048];
+            byte d = c.GetHandle()[DataOffset];
 
             if (d > 99)
             {
