@@ -267,7 +267,7 @@ namespace FileServer
                 int read;
                 fixed(byte* ptr = body)
                 {
-                    Syscall.lseek(fd, (long)start, SeekFlags.SEEK_SET);
+                    Syscall.lseek(fd, start, SeekFlags.SEEK_SET);
                     read = (int)Syscall.read(fd, (void*)(ptr + 13), (ulong)chunk);
                 }
 
@@ -307,7 +307,7 @@ namespace FileServer
                 int read;
                 fixed(byte* ptr = body)
                 {
-                    Syscall.lseek(fd, (long)start, SeekFlags.SEEK_SET);
+                    Syscall.lseek(fd, start, SeekFlags.SEEK_SET);
                     read = (int)Syscall.read(fd, (void*)ptr, (ulong)chunk);
                 }
 

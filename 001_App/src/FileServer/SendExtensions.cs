@@ -55,7 +55,7 @@ namespace FileServer
 				return true;
 			}
 			_wait.Completion = new TaskCompletionSource<bool> ();
-			if (!SendAsync (_0, _1, _2, _3, (byte []) null, 0, 0, null, new CompletionCallback (_wait.Signal)))
+			if (!SendAsync (_0, _1, _2, _3, null, 0, 0, null, new CompletionCallback (_wait.Signal)))
 			{
 				return false;
 			}
@@ -74,21 +74,21 @@ namespace FileServer
 		/// <summary> Передать массив. </summary>
 		public static bool SendAsync (this IoChannel _0, byte [] _1, CompletionCallback _2)
 		{
-			return SendAsync (_0, _1, 0, _1.Length, (byte []) null, 0, 0, null, _2);
+			return SendAsync (_0, _1, 0, _1.Length, null, 0, 0, null, _2);
 		}
 
 
 		/// <summary> Передать массив. </summary>
 		public static bool SendAsync (this IoChannel _0, byte [] _1, object _2, CompletionCallback _3)
 		{
-			return SendAsync (_0, _1, 0, _1.Length, (byte []) null, 0, 0, _2, _3);
+			return SendAsync (_0, _1, 0, _1.Length, null, 0, 0, _2, _3);
 		}
 
 
 		/// <summary> Передать часть массива. </summary>
 		public static bool SendAsync (this IoChannel _0, byte [] _1, int _2, int _3, object _4, CompletionCallback _5)
 		{
-			return SendAsync (_0, _1, _2, _3, (byte []) null, 0, 0, _4, _5);
+			return SendAsync (_0, _1, _2, _3, null, 0, 0, _4, _5);
 		}
 
 

@@ -364,7 +364,7 @@ namespace FileServer
                 for (int i = 0; (host.Engine != null) && (i < 50); i++) { Thread.Sleep(100); }
                 if (host.Engine != null)
                 {
-                    host.Engine = (jxHost.IAspxEngine)null;
+                    host.Engine = null;
                     helper.CloseSessions(siteName);
                 }
                 EngineRegistry.Remove(siteName);
@@ -404,7 +404,7 @@ namespace FileServer
                 catch (Exception error)
                 {
                     Log(string.Format(StringDecoder.CachedText499(), host.AppNameValue, System.Environment.NewLine, error.Message));
-                    host.Engine = (jxHost.IAspxEngine)null;
+                    host.Engine = null;
                     throw error;
                 }
             }
@@ -433,7 +433,7 @@ namespace FileServer
                     }
                     catch { }
                     for (int j = 0; (j < 50) && (host.Engine != null); j++) { Thread.Sleep(20); }
-                    host.Engine = (jxHost.IAspxEngine)null;
+                    host.Engine = null;
                 }
             }
         }
@@ -459,7 +459,7 @@ namespace FileServer
                 RequestFilter host = EngineRegistry.FindHost(siteName);
                 if (host == null || host.Engine == null) { helper.CloseSessions(siteName); return; }
 
-                host.Engine = (jxHost.IAspxEngine)null;
+                host.Engine = null;
                 host.AddPendingHandles(handles);
                 _ = host.HostKey;
 
