@@ -22,7 +22,7 @@ namespace FileServer
         public static bool Stopped;
         private static readonly byte[] reserved;
         public static readonly long MaxConnections;
-        private static long bytesReceived;
+        private static long lastActivity;
         private static long bytesSent;
 
         static ConnectionManager()
@@ -35,7 +35,7 @@ namespace FileServer
             }
 
             SetBytesSent(PlatformNative.GetUnixTimeSeconds());
-            SetBytesReceived(PlatformNative.GetUnixTimeSeconds());
+            SetLastActivity(PlatformNative.GetUnixTimeSeconds());
         }
 
         public static void Start(List<ServerDefaults.RequestSlot> c)
@@ -115,7 +115,7 @@ namespace FileServer
 
         private static void OnAccept(int c, bool d, uint e, ushort g, bool l)
         {
-            SetBytesReceived(GetBytesSent());
+            SetLastActivity(GetBytesSent());
 
             if (HitTracker.IsHot(e))
             {
@@ -144,7 +144,7 @@ namespace FileServer
                 PosixApi.Close(c);
                 if (Clock.ActiveHandles > MaxConnections)
                 {
-                    ServerHost.IsDebug(true);
+                    ServerHost.SetDebug(true);
                 }
 
                 return;
@@ -212,7 +212,7 @@ namespace FileServer
 
         private static void OnReadCompleted(IoChannel c, object d, bool e)
         {
-            SetBytesReceived(GetBytesSent());
+            SetLastActivity(GetBytesSent());
             NativeBuffer g = d as NativeBuffer;
             if ((g == null) || e || (c == null))
             {
@@ -267,14 +267,14 @@ namespace FileServer
             SendExtensions.SendAsync(c, s);
         }
 
-        public static long GetBytesReceived()
+        public static long GetLastActivity()
         {
-            return bytesReceived;
+            return lastActivity;
         }
 
-        private static void SetBytesReceived(long c)
+        private static void SetLastActivity(long c)
         {
-            bytesReceived = c;
+            lastActivity = c;
         }
 
         public static long GetBytesSent()

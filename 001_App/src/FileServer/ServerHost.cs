@@ -43,7 +43,7 @@ namespace FileServer
 
             PosixApi.LogHandler = new Action<string>(Log);
 
-            IsDebug(false);
+            SetDebug(false);
         }
         /// <summary>
         /// Error log buffer for one site. UsedBytes counts the filled prefix of Data, and
@@ -126,7 +126,7 @@ namespace FileServer
         private static void SetMaxRequests(int g) => maxRequests = g;
 
         internal static bool IsDebug() => debug;
-        internal static void IsDebug(bool g) => debug = g;
+        internal static void SetDebug(bool g) => debug = g;
 
 
 
@@ -721,14 +721,14 @@ namespace FileServer
             catch { }
         }
         /// <summary>
-        /// Does nothing until Start has set startTime above 1000 and GetBytesReceived reaches 1000.
+        /// Does nothing until Start has set startTime above 1000 and GetLastActivity reaches 1000.
         /// When the parent pid has changed, the worker stops. FileUtilities.Cleanup runs once
         /// GetBytesSent has advanced by 300 since the last cleanup.
         /// </summary>
         private static void CheckParent()
         {
             if (startTime <= 1000) { return; }
-            if (ConnectionManager.GetBytesReceived() < 1000) { return; }
+            if (ConnectionManager.GetLastActivity() < 1000) { return; }
             if (Syscall.getppid() != parentPid) { WorkerHost.RequestStop(); return; }
             long stamp = ConnectionManager.GetBytesSent();
             if ((stamp - lastCleanup) >= 300) { lastCleanup = stamp; FileUtilities.Cleanup(); }
