@@ -236,22 +236,22 @@ namespace FileServer
 
 			if (_0.FileDescriptor > 0 || _0.FileRemaining > 0)
 			{
-				int _error = 0;
+				int sent = 0;
 				if (_0.Target.Handle () != IntPtr.Zero)
 				{
-					_error = PosixApi.SendFile (_0.Target.Handle (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
+					sent = PosixApi.SendFile (_0.Target.Handle (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
 				else
 				{
-					_error = PosixApi.SendFile (_0.Target.Descriptor (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
+					sent = PosixApi.SendFile (_0.Target.Descriptor (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
-				if (_error == -1)
+				if (sent == -1)
 				{
 					CloseFile (_0.FileDescriptor);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
-				_0.FileRemaining -= _error;
+				_0.FileRemaining -= sent;
 
 				if (_0.FileRemaining > 0)
 				{
