@@ -41,9 +41,9 @@ namespace FileServer
 
             try
             {
-                bool g = false;
-                ParseRequest(e, c.GetHandle(), d, c.ReservedBytes, ref g);
-                if (g)
+                bool expectsContinue = false;
+                ParseRequest(e, c.GetHandle(), d, c.ReservedBytes, ref expectsContinue);
+                if (expectsContinue)
                 {
                     SendContinue(c.GetTransport());
                     RecordBuffer.RemoveNamedValue(c.GetHandle(), StringDecoder.LookupString797());
@@ -172,7 +172,7 @@ namespace FileServer
         /// Parses the request line and the headers
         /// </summary>
         /// <param name="c"> context to fill </param>
-        private static unsafe void ParseRequest(PooledContext c, byte* d, int e, int g, ref bool l)
+        private static unsafe void ParseRequest(PooledContext c, byte* d, int e, int g, ref bool expectsContinue)
         {
             var m = 0;
             var s = 0;
@@ -268,7 +268,7 @@ namespace FileServer
                                     continue;
                                 }
 
-                                l = true;
+                                expectsContinue = true;
 
                                 continue;
                             case 8:
