@@ -131,16 +131,16 @@ namespace FileServer
 
 
         /// <summary>
-        /// Must run before Start. It stores g as the parent pid, l as the control descriptor and m
-        /// as the slot list. It makes the control socket non-blocking, so reads there return EAGAIN
-        /// instead of waiting. It then parses the settings file that lies in the executable's
-        /// directory.
+        /// Must run before Start. It stores parentId as the parent pid, controlDescriptor as the
+        /// control descriptor and slots as the slot list. It makes the control socket non-blocking,
+        /// so reads there return EAGAIN instead of waiting. It then parses the settings file that
+        /// lies in the executable's directory.
         /// </summary>
-        public static void Initialize(int g, int l, object m)
+        public static void Initialize(int parentId, int controlDescriptor, object slots)
         {
-            parentPid = g;
-            modules = (List<ServerDefaults.RequestSlot>)m;
-            controlFd = l;
+            parentPid = parentId;
+            modules = (List<ServerDefaults.RequestSlot>)slots;
+            controlFd = controlDescriptor;
 
             PosixApi.SetBlocking(controlFd, false);
             SetStopping(false);
