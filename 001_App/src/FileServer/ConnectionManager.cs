@@ -113,13 +113,13 @@ namespace FileServer
             RequestProcessor.Process(c);
         }
 
-        private static void OnAccept(int c, bool d, uint e, ushort g, bool l)
+        private static void OnAccept(int c, bool isTls, uint address, ushort port, bool l)
         {
             SetLastActivity(GetBytesSent());
 
-            if (HitTracker.IsHot(e))
+            if (HitTracker.IsHot(address))
             {
-                ServerHost.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
+                ServerHost.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(address)));
                 PosixApi.SetNoDelay(c, true);
                 if (PosixApi.SetBlocking(c, false) < 0)
                 {
@@ -156,7 +156,7 @@ namespace FileServer
             try
             {
                 PosixApi.SetNoDelay(c, true);
-                if (d)
+                if (isTls)
                 {
                     var pending = new PendingRequest(delegate(PendingRequest p)
                     {
@@ -171,8 +171,8 @@ namespace FileServer
                     });
 
                     pending.Descriptor = c;
-                    pending.RemoteAddress = e;
-                    pending.RemotePort = g;
+                    pending.RemoteAddress = address;
+                    pending.RemotePort = port;
                     pending.Accept();
                     return;
                 }
@@ -180,7 +180,7 @@ namespace FileServer
                 PosixApi.SetBlocking(c, false);
                 PosixApi.SetSendTimeout(c, 9000);
                 PosixApi.SetReceiveTimeout(c, 12000);
-                clientSocket = new IoChannel(c, IntPtr.Zero, e, g);
+                clientSocket = new IoChannel(c, IntPtr.Zero, address, port);
                 clientContext = new NativeBuffer(clientSocket);
                 RequestProcessor.Process(clientContext);
             }
