@@ -131,7 +131,7 @@ namespace FileServer
             string extension = PlatformNative.GetFileExtension(filePath);
             string lowerExtension = extension.ToLower();
 
-            if (lowerExtension == StringDecoder.StreamExtension() || lowerExtension.ToLower() == StringDecoder.AltStreamExtension())
+            if (lowerExtension == StringDecoder.StreamExtension() || lowerExtension == StringDecoder.AltStreamExtension())
             {
                 ServeStream(lowerExtension);
             }
@@ -495,7 +495,7 @@ namespace FileServer
                 return;
             }
 
-            bool compress = allowCompression && allowCompression && FileUtilities.IsCompressible(extension);
+            bool compress = allowCompression && FileUtilities.IsCompressible(extension);
             compress &= content.Length >= 512;
             byte[] payload = content;
 
