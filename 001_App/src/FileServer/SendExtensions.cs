@@ -106,31 +106,31 @@ namespace FileServer
 			}
 			if (_3 + _6 <= 65536)
 			{
-				byte [] _want = new byte [_3 + _6];
+				byte [] combined = new byte [_3 + _6];
 				if (_3 > 0)
 				{
-					Buffer.BlockCopy (_1, _2, _want, 0, _3);
+					Buffer.BlockCopy (_1, _2, combined, 0, _3);
 				}
 				if (_6 > 0)
 				{
-					Buffer.BlockCopy (_4, _5, _want, _3, _6);
+					Buffer.BlockCopy (_4, _5, combined, _3, _6);
 				}
 				_4 = null;
 				_5 = 0;
 				_6 = 0;
-				int k = SendAction (_0, _want, 0, _want.Length);
-				if (k < 0)
+				int written = SendAction (_0, combined, 0, combined.Length);
+				if (written < 0)
 				{
 					return false;
 				}
-				if (k >= _want.Length)
+				if (written >= combined.Length)
 				{
 					_8 (_0, _7, false);
 					return true;
 				}
-				_1 = _want;
-				_2 = k;
-				_3 = _1.Length - k;
+				_1 = combined;
+				_2 = written;
+				_3 = _1.Length - written;
 			}
 
 			SendState _task = new SendState ();
@@ -273,8 +273,8 @@ namespace FileServer
 		/// <summary> Передать обе части одним вызовом. </summary>
 		private static void SendBothParts (SendState _0)
 		{
-			int _next = _0.Remaining + _0.SecondRemaining;
-			if (_next == 0)
+			int total = _0.Remaining + _0.SecondRemaining;
+			if (total == 0)
 			{
 				if (_0.FileRemaining == 0)
 				{
@@ -299,7 +299,7 @@ namespace FileServer
 				_0.Callback (_0.Target, _0.State, true);
 				return;
 			}
-			if (count == _next && _0.FileRemaining < 1)
+			if (count == total && _0.FileRemaining < 1)
 			{
 				_0.Callback (_0.Target, _0.State, false);
 				return;
