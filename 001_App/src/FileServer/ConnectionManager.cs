@@ -38,13 +38,13 @@ namespace FileServer
             SetLastActivity(PlatformNative.GetUnixTimeSeconds());
         }
 
-        public static void Start(List<ServerDefaults.RequestSlot> c)
+        public static void Start(List<ServerDefaults.RequestSlot> slots)
         {
             Clock.SetHandler(OnAccept);
 
-            foreach (ServerDefaults.RequestSlot d in c)
+            foreach (ServerDefaults.RequestSlot slot in slots)
             {
-                Clock.AddWatch(d.Id, d.InUse);
+                Clock.AddWatch(slot.Id, slot.InUse);
             }
 
             shuttingDown = false;

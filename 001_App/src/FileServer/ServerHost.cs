@@ -116,17 +116,17 @@ namespace FileServer
 
 
         public static bool IsStopping() => stopping;
-        private static void SetStopping(bool g) => stopping = g;
+        private static void SetStopping(bool value) => stopping = value;
 
 
         public static bool IsRunning() => running;
-        private static void SetRunning(bool g) => running = g;
+        private static void SetRunning(bool value) => running = value;
 
         internal static int MaxRequests() => maxRequests;
-        private static void SetMaxRequests(int g) => maxRequests = g;
+        private static void SetMaxRequests(int value) => maxRequests = value;
 
         internal static bool IsDebug() => debug;
-        internal static void SetDebug(bool g) => debug = g;
+        internal static void SetDebug(bool value) => debug = value;
 
 
 
