@@ -22,7 +22,7 @@ namespace FileServer
         public static bool Stopped;
         private static readonly byte[] reserved;
         public static readonly long MaxConnections;
-        private static long bytesReceived;
+        private static long lastActivity;
         private static long bytesSent;
 
         static ConnectionManager()
@@ -35,16 +35,16 @@ namespace FileServer
             }
 
             SetBytesSent(PlatformNative.GetUnixTimeSeconds());
-            SetBytesReceived(PlatformNative.GetUnixTimeSeconds());
+            SetLastActivity(PlatformNative.GetUnixTimeSeconds());
         }
 
-        public static void Start(List<ServerDefaults.RequestSlot> c)
+        public static void Start(List<ServerDefaults.RequestSlot> slots)
         {
             Clock.SetHandler(OnAccept);
 
-            foreach (ServerDefaults.RequestSlot d in c)
+            foreach (ServerDefaults.RequestSlot slot in slots)
             {
-                Clock.AddWatch(d.Id, d.InUse);
+                Clock.AddWatch(slot.Id, slot.InUse);
             }
 
             shuttingDown = false;
@@ -95,7 +95,7 @@ namespace FileServer
             var e = RecordBuffer.TrimConsumed(c.GetHandle());
             if (e >= 18)
             {
-                e = PlatformNative.FindHeaderEndPtr(c.GetHandle() + 2048, e, false);
+                e = PlatformNative.FindHeaderEndPtr(c.GetHandle() + RecordBuffer.DataOffset, e, false);
                 if (e > 0)
                 {
                     RequestProcessor.ProcessRequest(c, e);
@@ -113,13 +113,13 @@ namespace FileServer
             RequestProcessor.Process(c);
         }
 
-        private static void OnAccept(int c, bool d, uint e, ushort g, bool l)
+        private static void OnAccept(int c, bool isTls, uint address, ushort port, bool l)
         {
-            SetBytesReceived(GetBytesSent());
+            SetLastActivity(GetBytesSent());
 
-            if (HitTracker.IsHot(e))
+            if (HitTracker.IsHot(address))
             {
-                ServerHost.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(e)));
+                ServerHost.Log(string.Format(StringDecoder.LookupString822(), PlatformNative.UintToIPv4String(address)));
                 PosixApi.SetNoDelay(c, true);
                 if (PosixApi.SetBlocking(c, false) < 0)
                 {
@@ -144,7 +144,7 @@ namespace FileServer
                 PosixApi.Close(c);
                 if (Clock.ActiveHandles > MaxConnections)
                 {
-                    ServerHost.IsDebug(true);
+                    ServerHost.SetDebug(true);
                 }
 
                 return;
@@ -156,7 +156,7 @@ namespace FileServer
             try
             {
                 PosixApi.SetNoDelay(c, true);
-                if (d)
+                if (isTls)
                 {
                     var pending = new PendingRequest(delegate(PendingRequest p)
                     {
@@ -171,8 +171,8 @@ namespace FileServer
                     });
 
                     pending.Descriptor = c;
-                    pending.RemoteAddress = e;
-                    pending.RemotePort = g;
+                    pending.RemoteAddress = address;
+                    pending.RemotePort = port;
                     pending.Accept();
                     return;
                 }
@@ -180,7 +180,7 @@ namespace FileServer
                 PosixApi.SetBlocking(c, false);
                 PosixApi.SetSendTimeout(c, 9000);
                 PosixApi.SetReceiveTimeout(c, 12000);
-                clientSocket = new IoChannel(c, IntPtr.Zero, e, g);
+                clientSocket = new IoChannel(c, IntPtr.Zero, address, port);
                 clientContext = new NativeBuffer(clientSocket);
                 RequestProcessor.Process(clientContext);
             }
@@ -212,7 +212,7 @@ namespace FileServer
 
         private static void OnReadCompleted(IoChannel c, object d, bool e)
         {
-            SetBytesReceived(GetBytesSent());
+            SetLastActivity(GetBytesSent());
             NativeBuffer g = d as NativeBuffer;
             if ((g == null) || e || (c == null))
             {
@@ -267,14 +267,14 @@ namespace FileServer
             SendExtensions.SendAsync(c, s);
         }
 
-        public static long GetBytesReceived()
+        public static long GetLastActivity()
         {
-            return bytesReceived;
+            return lastActivity;
         }
 
-        private static void SetBytesReceived(long c)
+        private static void SetLastActivity(long c)
         {
-            bytesReceived = c;
+            lastActivity = c;
         }
 
         public static long GetBytesSent()

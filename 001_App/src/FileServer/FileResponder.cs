@@ -12,7 +12,7 @@ namespace FileServer
     {
         private const int MaxCachedSize = 98304;
         private const int CacheSlots = 8;
-        private static readonly CacheEntry[] cache = new CacheEntry[8];
+        private static readonly CacheEntry[] cache = new CacheEntry[CacheSlots];
         private static int cacheCount = 0;
         private NativeBuffer buffer;
         private string filePath = StringDecoder.DefaultText();
@@ -131,7 +131,7 @@ namespace FileServer
             string extension = PlatformNative.GetFileExtension(filePath);
             string lowerExtension = extension.ToLower();
 
-            if (lowerExtension == StringDecoder.StreamExtension() || lowerExtension.ToLower() == StringDecoder.AltStreamExtension())
+            if (lowerExtension == StringDecoder.StreamExtension() || lowerExtension == StringDecoder.AltStreamExtension())
             {
                 ServeStream(lowerExtension);
             }
@@ -167,7 +167,7 @@ namespace FileServer
                         buffer.Free();
                     }
                 }
-                else if (size > 8L && size <= 98304L)
+                else if (size > 8L && size <= MaxCachedSize)
                 {
                     byte[] cached = GetCachedFile(siteId, filePath);
                     
@@ -267,7 +267,7 @@ namespace FileServer
                 int read;
                 fixed(byte* ptr = body)
                 {
-                    Syscall.lseek(fd, (long)start, SeekFlags.SEEK_SET);
+                    Syscall.lseek(fd, start, SeekFlags.SEEK_SET);
                     read = (int)Syscall.read(fd, (void*)(ptr + 13), (ulong)chunk);
                 }
 
@@ -307,7 +307,7 @@ namespace FileServer
                 int read;
                 fixed(byte* ptr = body)
                 {
-                    Syscall.lseek(fd, (long)start, SeekFlags.SEEK_SET);
+                    Syscall.lseek(fd, start, SeekFlags.SEEK_SET);
                     read = (int)Syscall.read(fd, (void*)ptr, (ulong)chunk);
                 }
 
@@ -495,7 +495,7 @@ namespace FileServer
                 return;
             }
 
-            bool compress = allowCompression && allowCompression && FileUtilities.IsCompressible(extension);
+            bool compress = allowCompression && FileUtilities.IsCompressible(extension);
             compress &= content.Length >= 512;
             byte[] payload = content;
 

@@ -21,14 +21,14 @@ namespace FileServer
 			_task.Buffer = _1;
 			_task.Remaining = _3;
 			_task.Offset = _2;
-			_task.ControlLength = _4;
-			_task.ControlOffset = _5;
-			_task.ControlRemaining = _6;
+			_task.FileDescriptor = _4;
+			_task.FileOffset = _5;
+			_task.FileRemaining = _6;
 			_task.State = _7;
 			_task.Callback = _8;
-			if (!_0.BeginWrite (new ReadCallback (CallbackOffer), _task))
+			if (!_0.BeginWrite (new ReadCallback (OnWriteReady), _task))
 			{
-				SocketStop (_4);
+				CloseFile (_4);
 				return false;
 			}
 			return true;
@@ -55,7 +55,7 @@ namespace FileServer
 				return true;
 			}
 			_wait.Completion = new TaskCompletionSource<bool> ();
-			if (!SendAsync (_0, _1, _2, _3, (byte []) null, 0, 0, null, new CompletionCallback (_wait.Signal)))
+			if (!SendAsync (_0, _1, _2, _3, null, 0, 0, null, new CompletionCallback (_wait.Signal)))
 			{
 				return false;
 			}
@@ -74,21 +74,21 @@ namespace FileServer
 		/// <summary> Передать массив. </summary>
 		public static bool SendAsync (this IoChannel _0, byte [] _1, CompletionCallback _2)
 		{
-			return SendAsync (_0, _1, 0, _1.Length, (byte []) null, 0, 0, null, _2);
+			return SendAsync (_0, _1, 0, _1.Length, null, 0, 0, null, _2);
 		}
 
 
 		/// <summary> Передать массив. </summary>
 		public static bool SendAsync (this IoChannel _0, byte [] _1, object _2, CompletionCallback _3)
 		{
-			return SendAsync (_0, _1, 0, _1.Length, (byte []) null, 0, 0, _2, _3);
+			return SendAsync (_0, _1, 0, _1.Length, null, 0, 0, _2, _3);
 		}
 
 
 		/// <summary> Передать часть массива. </summary>
 		public static bool SendAsync (this IoChannel _0, byte [] _1, int _2, int _3, object _4, CompletionCallback _5)
 		{
-			return SendAsync (_0, _1, _2, _3, (byte []) null, 0, 0, _4, _5);
+			return SendAsync (_0, _1, _2, _3, null, 0, 0, _4, _5);
 		}
 
 
@@ -106,31 +106,31 @@ namespace FileServer
 			}
 			if (_3 + _6 <= 65536)
 			{
-				byte [] _want = new byte [_3 + _6];
+				byte [] combined = new byte [_3 + _6];
 				if (_3 > 0)
 				{
-					Buffer.BlockCopy (_1, _2, _want, 0, _3);
+					Buffer.BlockCopy (_1, _2, combined, 0, _3);
 				}
 				if (_6 > 0)
 				{
-					Buffer.BlockCopy (_4, _5, _want, _3, _6);
+					Buffer.BlockCopy (_4, _5, combined, _3, _6);
 				}
 				_4 = null;
 				_5 = 0;
 				_6 = 0;
-				int k = SendAction (_0, _want, 0, _want.Length);
-				if (k < 0)
+				int written = SendAction (_0, combined, 0, combined.Length);
+				if (written < 0)
 				{
 					return false;
 				}
-				if (k >= _want.Length)
+				if (written >= combined.Length)
 				{
 					_8 (_0, _7, false);
 					return true;
 				}
-				_1 = _want;
-				_2 = k;
-				_3 = _1.Length - k;
+				_1 = combined;
+				_2 = written;
+				_3 = _1.Length - written;
 			}
 
 			SendState _task = new SendState ();
@@ -143,7 +143,7 @@ namespace FileServer
 			_task.SecondRemaining = _6;
 			_task.State = _7;
 			_task.Callback = _8;
-			return _0.BeginWrite (new ReadCallback (CallbackOffer), _task);
+			return _0.BeginWrite (new ReadCallback (OnWriteReady), _task);
 		}
 		#endregion
 
@@ -159,12 +159,12 @@ namespace FileServer
 
 
 		/// <summary> Обработчик готовности файла к записи. </summary>
-		private static void CallbackOffer (IoChannel Channel, IoResult Event, object Param)
+		private static void OnWriteReady (IoChannel Channel, IoResult Event, object Param)
 		{
 			SendState _task = (SendState) Param;
 			if (Event != IoResult.High || !Channel.IsOpen ())
 			{
-				SocketStop (_task.ControlLength);
+				CloseFile (_task.FileDescriptor);
 				if (_task.Callback != null)
 				{
 					_task.Callback (_task.Target, _task.State, true);
@@ -176,16 +176,16 @@ namespace FileServer
 				}
 				return;
 			}
-			Try_broken (_task);
+			ContinueSend (_task);
 		}
 
 
 		/// <summary> Продолжить передачу: первая часть, вторая часть, затем файл. </summary>
-		private static void Try_broken (SendState _0)
+		private static void ContinueSend (SendState _0)
 		{
 			if (_0.Remaining > 0 && _0.SecondRemaining > 0)
 			{
-				Offer_kabel (_0);
+				SendBothParts (_0);
 				return;
 			}
 
@@ -202,7 +202,7 @@ namespace FileServer
 				}
 				if (count < 0)
 				{
-					SocketStop (_0.ControlLength);
+					CloseFile (_0.FileDescriptor);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
@@ -211,9 +211,9 @@ namespace FileServer
 
 				if (_0.Remaining > 0)
 				{
-					if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
+					if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 					{
-						SocketStop (_0.ControlLength);
+						CloseFile (_0.FileDescriptor);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
@@ -230,58 +230,58 @@ namespace FileServer
 				_0.SecondRemaining = 0;
 				_0.SecondOffset = 0;
 
-				Try_broken (_0);
+				ContinueSend (_0);
 				return;
 			}
 
-			if (_0.ControlLength > 0 || _0.ControlRemaining > 0)
+			if (_0.FileDescriptor > 0 || _0.FileRemaining > 0)
 			{
-				int _error = 0;
+				int sent = 0;
 				if (_0.Target.Handle () != IntPtr.Zero)
 				{
-					_error = PosixApi.SendFile (_0.Target.Handle (), _0.ControlLength, ref _0.ControlOffset, _0.ControlRemaining);
+					sent = PosixApi.SendFile (_0.Target.Handle (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
 				else
 				{
-					_error = PosixApi.SendFile (_0.Target.Descriptor (), _0.ControlLength, ref _0.ControlOffset, _0.ControlRemaining);
+					sent = PosixApi.SendFile (_0.Target.Descriptor (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
-				if (_error == -1)
+				if (sent == -1)
 				{
-					SocketStop (_0.ControlLength);
+					CloseFile (_0.FileDescriptor);
 					_0.Callback (_0.Target, _0.State, true);
 					return;
 				}
-				_0.ControlRemaining -= _error;
+				_0.FileRemaining -= sent;
 
-				if (_0.ControlRemaining > 0)
+				if (_0.FileRemaining > 0)
 				{
-					if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
+					if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 					{
-						SocketStop (_0.ControlLength);
+						CloseFile (_0.FileDescriptor);
 						_0.Callback (_0.Target, _0.State, true);
 					}
 					return;
 				}
-				SocketStop (_0.ControlLength);
-				_0.ControlLength = 0;
-				_0.ControlRemaining = 0;
+				CloseFile (_0.FileDescriptor);
+				_0.FileDescriptor = 0;
+				_0.FileRemaining = 0;
 			}
 			_0.Callback (_0.Target, _0.State, false);
 		}
 
 
 		/// <summary> Передать обе части одним вызовом. </summary>
-		private static void Offer_kabel (SendState _0)
+		private static void SendBothParts (SendState _0)
 		{
-			int _next = _0.Remaining + _0.SecondRemaining;
-			if (_next == 0)
+			int total = _0.Remaining + _0.SecondRemaining;
+			if (total == 0)
 			{
-				if (_0.ControlRemaining == 0)
+				if (_0.FileRemaining == 0)
 				{
 					_0.Callback (_0.Target, _0.State, false);
 					return;
 				}
-				Try_broken (_0);
+				ContinueSend (_0);
 				return;
 			}
 
@@ -299,12 +299,12 @@ namespace FileServer
 				_0.Callback (_0.Target, _0.State, true);
 				return;
 			}
-			if (count == _next && _0.ControlRemaining < 1)
+			if (count == total && _0.FileRemaining < 1)
 			{
 				_0.Callback (_0.Target, _0.State, false);
 				return;
 			}
-			if (!_0.Target.BeginWrite (new ReadCallback (CallbackOffer), _0))
+			if (!_0.Target.BeginWrite (new ReadCallback (OnWriteReady), _0))
 			{
 				_0.Callback (_0.Target, _0.State, true);
 			}
@@ -312,7 +312,7 @@ namespace FileServer
 
 
 		/// <summary> Закрыть переданный файл. </summary>
-		private static void SocketStop (int _0)
+		private static void CloseFile (int _0)
 		{
 			if (_0 < 3)
 			{
@@ -350,9 +350,9 @@ namespace FileServer
 			public byte [] SecondBuffer;
 			public int SecondRemaining;
 			public int SecondOffset;
-			public int ControlLength;
-			public long ControlRemaining;
-			public long ControlOffset;
+			public int FileDescriptor;
+			public long FileRemaining;
+			public long FileOffset;
 			public CompletionCallback Callback;
 			public object State;
 		}

@@ -43,7 +43,7 @@ namespace FileServer
 
             PosixApi.LogHandler = new Action<string>(Log);
 
-            IsDebug(false);
+            SetDebug(false);
         }
         /// <summary>
         /// Error log buffer for one site. UsedBytes counts the filled prefix of Data, and
@@ -116,31 +116,31 @@ namespace FileServer
 
 
         public static bool IsStopping() => stopping;
-        private static void SetStopping(bool g) => stopping = g;
+        private static void SetStopping(bool value) => stopping = value;
 
 
         public static bool IsRunning() => running;
-        private static void SetRunning(bool g) => running = g;
+        private static void SetRunning(bool value) => running = value;
 
         internal static int MaxRequests() => maxRequests;
-        private static void SetMaxRequests(int g) => maxRequests = g;
+        private static void SetMaxRequests(int value) => maxRequests = value;
 
         internal static bool IsDebug() => debug;
-        internal static void IsDebug(bool g) => debug = g;
+        internal static void SetDebug(bool value) => debug = value;
 
 
 
         /// <summary>
-        /// Must run before Start. It stores g as the parent pid, l as the control descriptor and m
-        /// as the slot list. It makes the control socket non-blocking, so reads there return EAGAIN
-        /// instead of waiting. It then parses the settings file that lies in the executable's
-        /// directory.
+        /// Must run before Start. It stores parentId as the parent pid, controlDescriptor as the
+        /// control descriptor and slots as the slot list. It makes the control socket non-blocking,
+        /// so reads there return EAGAIN instead of waiting. It then parses the settings file that
+        /// lies in the executable's directory.
         /// </summary>
-        public static void Initialize(int g, int l, object m)
+        public static void Initialize(int parentId, int controlDescriptor, object slots)
         {
-            parentPid = g;
-            modules = (List<ServerDefaults.RequestSlot>)m;
-            controlFd = l;
+            parentPid = parentId;
+            modules = (List<ServerDefaults.RequestSlot>)slots;
+            controlFd = controlDescriptor;
 
             PosixApi.SetBlocking(controlFd, false);
             SetStopping(false);
@@ -364,7 +364,7 @@ namespace FileServer
                 for (int i = 0; (host.Engine != null) && (i < 50); i++) { Thread.Sleep(100); }
                 if (host.Engine != null)
                 {
-                    host.Engine = (jxHost.IAspxEngine)null;
+                    host.Engine = null;
                     helper.CloseSessions(siteName);
                 }
                 EngineRegistry.Remove(siteName);
@@ -404,7 +404,7 @@ namespace FileServer
                 catch (Exception error)
                 {
                     Log(string.Format(StringDecoder.CachedText499(), host.AppNameValue, System.Environment.NewLine, error.Message));
-                    host.Engine = (jxHost.IAspxEngine)null;
+                    host.Engine = null;
                     throw error;
                 }
             }
@@ -433,7 +433,7 @@ namespace FileServer
                     }
                     catch { }
                     for (int j = 0; (j < 50) && (host.Engine != null); j++) { Thread.Sleep(20); }
-                    host.Engine = (jxHost.IAspxEngine)null;
+                    host.Engine = null;
                 }
             }
         }
@@ -459,7 +459,7 @@ namespace FileServer
                 RequestFilter host = EngineRegistry.FindHost(siteName);
                 if (host == null || host.Engine == null) { helper.CloseSessions(siteName); return; }
 
-                host.Engine = (jxHost.IAspxEngine)null;
+                host.Engine = null;
                 host.AddPendingHandles(handles);
                 _ = host.HostKey;
 
@@ -721,14 +721,14 @@ namespace FileServer
             catch { }
         }
         /// <summary>
-        /// Does nothing until Start has set startTime above 1000 and GetBytesReceived reaches 1000.
+        /// Does nothing until Start has set startTime above 1000 and GetLastActivity reaches 1000.
         /// When the parent pid has changed, the worker stops. FileUtilities.Cleanup runs once
         /// GetBytesSent has advanced by 300 since the last cleanup.
         /// </summary>
         private static void CheckParent()
         {
             if (startTime <= 1000) { return; }
-            if (ConnectionManager.GetBytesReceived() < 1000) { return; }
+            if (ConnectionManager.GetLastActivity() < 1000) { return; }
             if (Syscall.getppid() != parentPid) { WorkerHost.RequestStop(); return; }
             long stamp = ConnectionManager.GetBytesSent();
             if ((stamp - lastCleanup) >= 300) { lastCleanup = stamp; FileUtilities.Cleanup(); }
