@@ -11,48 +11,48 @@ namespace FileServer
 		#region SendWithCallback
 
 		/// <summary> Чтение в массив. </summary>
-		public static bool SendWithCallback (this IoChannel _0, byte [] _1, int _2, int _3, object _4, Action<IoChannel, int, object> _5)
+		public static bool SendWithCallback (this IoChannel channel, byte [] buffer, int offset, int length, object state, Action<IoChannel, int, object> callback)
 		{
 			CallbackState callbk = new CallbackState ();
-			callbk.Buffer = _1;
-			callbk.Callback = _5;
-			callbk.Offset = _2;
-			callbk.Length = _3;
-			callbk.Target = _0;
-			callbk.State = _4;
-			if (_0.Handle () != IntPtr.Zero)
+			callbk.Buffer = buffer;
+			callbk.Callback = callback;
+			callbk.Offset = offset;
+			callbk.Length = length;
+			callbk.Target = channel;
+			callbk.State = state;
+			if (channel.Handle () != IntPtr.Zero)
 			{
-				int count = PosixApi.Read (_0.Handle (), callbk.Buffer, _2, _3);
+				int count = PosixApi.Read (channel.Handle (), callbk.Buffer, offset, length);
 				if (count != 0)
 				{
-					_5.BeginInvoke (_0, count, _4, null, null);
+					callback.BeginInvoke (channel, count, state, null, null);
 					return true;
 				}
 			}
-			return _0.BeginRead (new ReadCallback (CallbackRead), callbk);
+			return channel.BeginRead (new ReadCallback (CallbackRead), callbk);
 		}
 
 
 		/// <summary> Чтение в неуправляемую память. </summary>
-		public static unsafe bool SendPointerWithCallback (this IoChannel _0, IntPtr _1, int _2, int _3, object _4, Action<IoChannel, int, object> _5)
+		public static unsafe bool SendPointerWithCallback (this IoChannel channel, IntPtr pointer, int offset, int length, object state, Action<IoChannel, int, object> callback)
 		{
 			CallbackState callbk = new CallbackState ();
-			callbk.Target = _0;
-			callbk.Pointer = _1;
-			callbk.Offset = _2;
-			callbk.Length = _3;
-			callbk.State = _4;
-			callbk.Callback = _5;
-			if (_0.Handle () != IntPtr.Zero)
+			callbk.Target = channel;
+			callbk.Pointer = pointer;
+			callbk.Offset = offset;
+			callbk.Length = length;
+			callbk.State = state;
+			callbk.Callback = callback;
+			if (channel.Handle () != IntPtr.Zero)
 			{
-				int count = PosixApi.Read (_0.Handle (), (byte*) (void*) callbk.Pointer, _2, _3);
+				int count = PosixApi.Read (channel.Handle (), (byte*) (void*) callbk.Pointer, offset, length);
 				if (count != 0)
 				{
-					_5.BeginInvoke (_0, count, _4, null, null);
+					callback.BeginInvoke (channel, count, state, null, null);
 					return true;
 				}
 			}
-			return _0.BeginRead (new ReadCallback (CallbackRead), callbk);
+			return channel.BeginRead (new ReadCallback (CallbackRead), callbk);
 		}
 		#endregion
 
