@@ -14,21 +14,21 @@ namespace FileServer
     {
         private static int parentPid;
         private static bool crashed;
-        private static int companionPid;
+        private static int controlFd;
         private static volatile bool stopRequested = false;
         private static int stopAttempts;
         private static bool forcedStop;
 
-        internal static void Log(string c)
+        internal static void Log(string message)
         {
-            ServerHost.Log(c);
+            ServerHost.Log(message);
         }
 
-        public static void Main(string[] c)
+        public static void Main(string[] args)
         {
             parentPid = Syscall.getppid();
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(WorkerHost.OnUnhandledException);
-            string[] strArray = c[0].Split(new char[] { '-' });
+            string[] strArray = args[0].Split(new char[] { '-' });
             List<ServerDefaults.RequestSlot> list = new List<ServerDefaults.RequestSlot>();
             foreach (string str in strArray)
             {
@@ -43,8 +43,8 @@ namespace FileServer
                     }
                 }
             }
-            companionPid = int.Parse(c[1]);
-            ServerHost.Initialize(Syscall.getppid(), companionPid, list);
+            controlFd = int.Parse(args[1]);
+            ServerHost.Initialize(Syscall.getppid(), controlFd, list);
             if (!ServerHost.Start(StringDecoder.GetString3()))
             {
                 return;
@@ -56,16 +56,16 @@ namespace FileServer
                 PlatformNative.SetSignalHandler(15, OnSignal);
                 PlatformNative.SetSignalHandler(10, OnSignal);
                 PlatformNative.SetSignalHandler(12, OnSignal);
-                int num = 0;
+                int ticks = 0;
                 while (!stopRequested)
                 {
                     Thread.Sleep(400);
-                    if (num >= 8)
+                    if (ticks >= 8)
                     {
-                        num = 0;
+                        ticks = 0;
                         OnSignal(0);
                     }
-                    num++;
+                    ticks++;
                 }
             }
             catch
@@ -139,28 +139,28 @@ namespace FileServer
             }
         }
     
-        private static void OnUnhandledException(object c, UnhandledExceptionEventArgs d)
+        private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             StringBuilder builder = new StringBuilder();
-            Exception exceptionObject = (Exception) d.ExceptionObject;
+            Exception exceptionObject = (Exception) e.ExceptionObject;
             builder.AppendLine();
             builder.AppendLine(StringDecoder.CachedText473());
             builder.AppendLine(StringDecoder.CachedText474() + exceptionObject.Message);
             builder.AppendLine(StringDecoder.CachedText475() + exceptionObject.GetType().Name);
-            builder.AppendLine(StringDecoder.CachedText476() + d.IsTerminating.ToString());
+            builder.AppendLine(StringDecoder.CachedText476() + e.IsTerminating.ToString());
             builder.AppendLine();
             builder.AppendLine(exceptionObject.ToString());
             builder.AppendLine();
             Log(builder.ToString());
-            if (d.IsTerminating)
+            if (e.IsTerminating)
             {
                 crashed = true;
                 if (Syscall.kill(Syscall.getpid(), Signum.SIGUSR1) != 0)
                 {
-                    if (companionPid != 0)
+                    if (controlFd != 0)
                     {
-                        PosixApi.Shutdown(companionPid, 2);
-                        PosixApi.Close(companionPid);
+                        PosixApi.Shutdown(controlFd, 2);
+                        PosixApi.Close(controlFd);
                     }
                     ProcessCleanup.Run();
                     Environment.Exit(0);
@@ -168,9 +168,9 @@ namespace FileServer
             }
         }
 
-        private static void OnSignal(int c)
+        private static void OnSignal(int signal)
         {
-            switch ((Signum) c)
+            switch ((Signum) signal)
             {
                 case Signum.SIGUSR1:
                     stopRequested = true;
