@@ -120,8 +120,7 @@ namespace FileServer
 
         public static void RequestStop()
         {
-            int num;
-            if ((num = stopAttempts++) >= 3)
+            if (stopAttempts++ >= 3)
             {
                 Environment.Exit(0);
             }
