@@ -44,26 +44,26 @@ namespace FileServer
             return FormatDuration(Clock.Seconds - Program.WorkerTimeout);
         }
 
-        public static string FormatDuration(long e)
+        public static string FormatDuration(long totalSeconds)
         {
-            var LRet = 0;
-            var LRet_0 = 0;
-            var LRet_1 = 0;
-            var LRet_2 = 0;
+            var days = 0;
+            var hours = 0;
+            var minutes = 0;
+            var seconds = 0;
             // Each unit's whole part is truncated, and the fraction is carried into the next
             // smaller unit: 129600 seconds is 1.5 days, giving 1 day, 12 hours, 0 minutes and 0
             // seconds.
-            var LRet_3 = (double)e / (double)86400;
-            LRet = (int)LRet_3;
-            var LRet_4 = (((LRet_3 - (double)LRet) * (double)24))
+            var exactDays = (double)totalSeconds / (double)86400;
+            days = (int)exactDays;
+            var exactHours = (((exactDays - (double)days) * (double)24))
             ;
-            LRet_0 = (int)LRet_4;
-            var LRet_5 = (((LRet_4 - (double)LRet_0) * (double)60));
-            LRet_1 = (int)LRet_5;
-            LRet_2 = (int)((LRet_5 - (double)LRet_1) * (double)60);
+            hours = (int)exactHours;
+            var exactMinutes = (((exactHours - (double)hours) * (double)60));
+            minutes = (int)exactMinutes;
+            seconds = (int)((exactMinutes - (double)minutes) * (double)60);
             // The same format string is applied to hours, minutes and seconds, but not to days.
-            return string.Format(StringDecoder.CachedText482(), LRet, LRet_0.ToString(StringDecoder.CachedText483()), LRet_1.ToString(StringDecoder.CachedText483()),
-                          LRet_2.ToString(StringDecoder.CachedText483()));
+            return string.Format(StringDecoder.CachedText482(), days, hours.ToString(StringDecoder.CachedText483()), minutes.ToString(StringDecoder.CachedText483()),
+                          seconds.ToString(StringDecoder.CachedText483()));
         }
     }
 }
