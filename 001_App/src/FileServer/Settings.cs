@@ -2,7 +2,6 @@
  * Holds the server's fixed limits and timings, sizes the worker pool from the processor count, and
  * formats a number of seconds as days, hours, minutes and seconds.
  */
-using System.Runtime.CompilerServices;
 using App.Native;
 using App.Resources;
 
@@ -37,7 +36,6 @@ namespace FileServer
             WorkerPoolSize = 24 + (PlatformNative.GetProcessorCount() > 8 ? 8 : PlatformNative.GetProcessorCount()) * 4;
         }
 
-        [SpecialName]
         public static string Uptime()
         {
             // Formats the difference between Clock.Seconds and Program.WorkerTimeout.
