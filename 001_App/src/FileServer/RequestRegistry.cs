@@ -104,17 +104,17 @@ namespace FileServer {
             if (response.Ttl != 0) {
                 if (response.Data.Length >= 100) {
                     byte[] source = response.Data;
-                    int num = PlatformNative.FindHeaderEnd(source, false);
-                    if ((num > 0) && ((source.Length - num) > 0x20)) {
-                        string str = PlatformNative.ExtractHeader(source, StringDecoder.CachedText463(), 0, num);
-                        bool flag = false;
-                        string str2 = PlatformNative.ExtractHeader(source, StringDecoder.CachedText464(), 0, num);
-                        if (!string.IsNullOrEmpty(str2) && (str2.ToUpper() == StringDecoder.CachedText465())) {
-                            flag = true;
+                    int headerEnd = PlatformNative.FindHeaderEnd(source, false);
+                    if ((headerEnd > 0) && ((source.Length - headerEnd) > 0x20)) {
+                        string contentType = PlatformNative.ExtractHeader(source, StringDecoder.CachedText463(), 0, headerEnd);
+                        bool gzipped = false;
+                        string encoding = PlatformNative.ExtractHeader(source, StringDecoder.CachedText464(), 0, headerEnd);
+                        if (!string.IsNullOrEmpty(encoding) && (encoding.ToUpper() == StringDecoder.CachedText465())) {
+                            gzipped = true;
                         }
-                        byte[] buffer = new byte[source.Length - num];
-                        System.Buffer.BlockCopy(source, num, buffer, 0, buffer.Length);
-                        if (flag) {
+                        byte[] buffer = new byte[source.Length - headerEnd];
+                        System.Buffer.BlockCopy(source, headerEnd, buffer, 0, buffer.Length);
+                        if (gzipped) {
                             try {
                                 buffer = PlatformNative.GzipDecompress(buffer);
                             } catch {
@@ -122,7 +122,7 @@ namespace FileServer {
                             }
                         }
                         if (buffer != null) {
-                            ResponseCache.Store(key, str, buffer, response.Ttl);
+                            ResponseCache.Store(key, contentType, buffer, response.Ttl);
                         }
                     }
                 }
