@@ -20,7 +20,7 @@ namespace FileServer {
             totalBytes = value;
         }
 
-        public static void Store(int key, string path, byte[] data, int ttl) {
+        public static void Store(int key, string contentType, byte[] data, int ttl) {
             if (ttl >= 2) {
                 if (GetTotalBytes() >= MaxCacheBytes) {
                     ThreadPool.QueueUserWorkItem(new WaitCallback(Cleanup));
@@ -32,7 +32,7 @@ namespace FileServer {
                             item.Data = data;
                             item.StoredAt = Clock.Milliseconds;
                             item.TtlSeconds = ttl;
-                            item.Path = path;
+                            item.ContentType = contentType;
                             entries.Add(key, item);
                             SetTotalBytes(GetTotalBytes() + data.Length);
                         }
@@ -46,7 +46,7 @@ namespace FileServer {
             }
         }
 
-        public static byte[] Fetch(int key, ref string path, ref long storedAt, ref int secondsLeft) {
+        public static byte[] Fetch(int key, ref string contentType, ref long storedAt, ref int secondsLeft) {
             bool flag = false;
             entriesLock.EnterReadLock();
             try {
@@ -61,7 +61,7 @@ namespace FileServer {
                     }
                     return null;
                 }
-                path = local.Path;
+                contentType = local.ContentType;
                 storedAt = local.StoredAt / 0x3e8L;
                 secondsLeft = (int) num;
                 return local.Data;
@@ -104,7 +104,7 @@ namespace FileServer {
             public byte[] Data;
             public int TtlSeconds;
             public long StoredAt;
-            public string Path;
+            public string ContentType;
         }
     }
 }
