@@ -47,27 +47,27 @@ namespace FileServer {
         }
 
         public static byte[] Fetch(int key, ref string contentType, ref long storedAt, ref int secondsLeft) {
-            bool flag = false;
+            bool expired = false;
             entriesLock.EnterReadLock();
             try {
                 Entry local;
                 if (!entries.TryGetValue(key, out local)) {
                     return null;
                 }
-                long num = local.TtlSeconds - ((Clock.Milliseconds - local.StoredAt) / 0x3e8L);
-                if (num < 2L) {
-                    if (num < 1L) {
-                        flag = true;
+                long remaining = local.TtlSeconds - ((Clock.Milliseconds - local.StoredAt) / 0x3e8L);
+                if (remaining < 2L) {
+                    if (remaining < 1L) {
+                        expired = true;
                     }
                     return null;
                 }
                 contentType = local.ContentType;
                 storedAt = local.StoredAt / 0x3e8L;
-                secondsLeft = (int) num;
+                secondsLeft = (int) remaining;
                 return local.Data;
             } finally {
                 entriesLock.ExitReadLock();
-                if (flag) {
+                if (expired) {
                     ThreadPool.QueueUserWorkItem(new WaitCallback(Cleanup));
                 }
             }
@@ -78,14 +78,14 @@ namespace FileServer {
                 entriesLock.EnterWriteLock();
                 try {
                     if (!(entries.Keys.Count < 1)) {
-                        int[] array = new int[entries.Keys.Count];
-                        entries.Keys.CopyTo(array, 0);
-                        long num = Clock.Milliseconds;
-                        foreach (int num2 in array) {
-                            Entry local = entries[num2];
-                            if ((num - local.StoredAt) >= ((long) (local.TtlSeconds * 0x3e8))) {
+                        int[] keys = new int[entries.Keys.Count];
+                        entries.Keys.CopyTo(keys, 0);
+                        long now = Clock.Milliseconds;
+                        foreach (int key in keys) {
+                            Entry local = entries[key];
+                            if ((now - local.StoredAt) >= ((long) (local.TtlSeconds * 0x3e8))) {
                                 int length = local.Data.Length;
-                                if (entries.Remove(num2)) {
+                                if (entries.Remove(key)) {
                                     SetTotalBytes(GetTotalBytes() - length);
                                 }
                             }
