@@ -53,8 +53,8 @@ namespace FileServer
                     return;
                 }
 
-                var Dictionary = HitTracker.scores;
-                if (Dictionary.Count < 1)
+                var table = HitTracker.scores;
+                if (table.Count < 1)
                 {
                     return;
                 }
@@ -69,9 +69,9 @@ namespace FileServer
                 lastDecay = now;
                 // Walks a copy of the keys, because removing or updating entries while enumerating
                 // the dictionary itself would throw.
-                foreach (var key in new List<uint>(Dictionary.Keys))
+                foreach (var key in new List<uint>(table.Keys))
                 {
-                    var value = Dictionary[key];
+                    var value = table[key];
                     value -= 2;
                     if (value < 0)
                     {
@@ -81,11 +81,11 @@ namespace FileServer
                     // Removing zeroed entries keeps the dictionary holding only active addresses.
                     if (value == 0)
                     {
-                        Dictionary.Remove(key);
+                        table.Remove(key);
                     }
                     else
                     {
-                        Dictionary[key] = value;
+                        table[key] = value;
                     }
                 }
             }
