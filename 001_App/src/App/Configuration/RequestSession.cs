@@ -35,7 +35,7 @@ namespace App.Configuration
         private readonly SiteConfig parent;
 
         // count of response body bytes still to be forwarded, -1 if unknown
-        private int zaLocalSpoofTimeout = -1;
+        private int bytesToForward = -1;
 
         // source http stream from web browser
         private global::FileServer.NativeBuffer clStm;
@@ -420,10 +420,10 @@ namespace App.Configuration
 
                 bodyBytes = null;
 
-                return zaLocalSpoofTimeout;
+                return bytesToForward;
             }
 
-            if (zaLocalSpoofTimeout == 0)
+            if (bytesToForward == 0)
             {
                 return 0;
             }
@@ -435,16 +435,16 @@ namespace App.Configuration
                 throw new Exception(StringDecoder.LookupString1056());
             }
             bool queued = readerSrc.Enqueue(ba, 0, br);
-            if (queued && zaLocalSpoofTimeout != -1)
+            if (queued && bytesToForward != -1)
             {
-                zaLocalSpoofTimeout -= br;
+                bytesToForward -= br;
 
-                if (zaLocalSpoofTimeout < 0)
+                if (bytesToForward < 0)
                 {
-                    zaLocalSpoofTimeout = 0;
+                    bytesToForward = 0;
                 }
 
-                if (zaLocalSpoofTimeout == 0)
+                if (bytesToForward == 0)
                 {
                     readerSrc.Flush();
                 }
@@ -459,7 +459,7 @@ namespace App.Configuration
             if (lastChunk)
             {
                 readerSrc.Flush();
-                zaLocalSpoofTimeout = 0;
+                bytesToForward = 0;
             }
 
             if (!queued)
@@ -467,7 +467,7 @@ namespace App.Configuration
                 return 0;
             }
 
-            return this.zaLocalSpoofTimeout;
+            return this.bytesToForward;
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace App.Configuration
                 readerSrc.Enqueue(inserr);
                 readerSrc.Flush();
 
-                zaLocalSpoofTimeout = -100;
+                bytesToForward = -100;
                 return;
             }
 
@@ -569,7 +569,7 @@ namespace App.Configuration
                     if (string.Compare(hval[0].Trim(), StringDecoder.LookupString1059(), true) == 0)
                     {
                         chunked = true;
-                        zaLocalSpoofTimeout = -1;
+                        bytesToForward = -1;
                         coll.Remove(StringDecoder.LookupString1054());
                     }
                     else
@@ -592,7 +592,7 @@ namespace App.Configuration
                     else
                     {
                         // a valid length tells how much body data is left to forward
-                        zaLocalSpoofTimeout = content_len;
+                        bytesToForward = content_len;
                     }
                 }
                 else
@@ -607,8 +607,8 @@ namespace App.Configuration
             }
 
             // fix up headers
-            var andManettes = PlatformNative.GetPlatformName();
-            coll[StringDecoder.LookupString918()] = string.Format(StringDecoder.LookupString824(), StringDecoder.CachedText508(), StringDecoder.CachedText509(), andManettes);
+            var platformName = PlatformNative.GetPlatformName();
+            coll[StringDecoder.LookupString918()] = string.Format(StringDecoder.LookupString824(), StringDecoder.CachedText508(), StringDecoder.CachedText509(), platformName);
             coll[StringDecoder.LookupString1060()] = StringDecoder.CachedText508();
             var hostVal = coll[StringDecoder.GetString375()];
             if (!string.IsNullOrEmpty(hostVal) && !proxyClientObj.GetPersistent())
@@ -646,14 +646,14 @@ namespace App.Configuration
             // serialize out again
             body = PlatformNative.SerializeHeaders(coll, headers);
 
-            if (zaLocalSpoofTimeout != -1)
+            if (bytesToForward != -1)
             {
                 var localBodyLen = cachedBodyBytes != null ? cachedBodyBytes.Length : 0;
-                zaLocalSpoofTimeout -= localBodyLen;
+                bytesToForward -= localBodyLen;
 
-                if (zaLocalSpoofTimeout < 0)
+                if (bytesToForward < 0)
                 {
-                    zaLocalSpoofTimeout = 0;
+                    bytesToForward = 0;
                 }
             }
 
@@ -666,17 +666,17 @@ namespace App.Configuration
             {
 
                 clStm.released = false;
-                zaLocalSpoofTimeout = 0;
+                bytesToForward = 0;
                 HTTPMALFORMED = true;
                 return;
             }
 
             if (chunked && cachedBodyBytes != null && IsChunkTerminator(cachedBodyBytes))
             {
-                zaLocalSpoofTimeout = 0;
+                bytesToForward = 0;
             }
 
-            if (zaLocalSpoofTimeout == 0)
+            if (bytesToForward == 0)
             {
                 readerSrc.Flush();
             }
