@@ -24,12 +24,10 @@ namespace App.Configuration {
             protocol = protocolVersion;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsHeadersParsed() {
             return headersParsed;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsFinished() {
             return writeQueue.IsClosed();
         }
