@@ -21,7 +21,7 @@ namespace App.Configuration
         {
             this.seenHashes = new HashSet<int>();
             this.recentHashes = new int[8];
-            this.buffer = new T[32000];
+            this.buffer = new T[Capacity];
         }
 
         /// <summary>
@@ -32,8 +32,7 @@ namespace App.Configuration
         public bool ContainsHash(T item)
         {
             int objectHashCode = item.GetHashCode();
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (this.seenHashes.Contains(objectHashCode))
                 {

@@ -378,7 +378,7 @@ namespace App.Configuration
                 {
                     foreach (var item in node.ChildNodes)
                     {
-                        XmlElement xeHeader = (XmlElement)(XmlNode)item;
+                        XmlElement xeHeader = (XmlElement)item;
                         if (xeHeader.Attributes.Count >= 1)
                         {
                             string key = xeHeader.Attributes[StringDecoder.LookupString930()].Value;
@@ -421,7 +421,7 @@ namespace App.Configuration
                 {
                     foreach (var item in node.ChildNodes)
                     {
-                        XmlElement xeHeader = (XmlElement)(XmlNode)item;
+                        XmlElement xeHeader = (XmlElement)item;
                         if (xeHeader.Attributes.Count >= 1)
                         {
                             string key = xeHeader.Attributes[StringDecoder.LookupString930()].Value;
