@@ -461,18 +461,18 @@ namespace App.Configuration
         long length = 0;
         string reply_type = StringDecoder.GetString3();
 
-        public CacheRequestHandler(IoChannel c, NativeBuffer d, string r, string u, string q, bool x, bool y)
+        public CacheRequestHandler(IoChannel channel, NativeBuffer buffer, string path, string requestUri, string query, bool gzip, bool keepAlive)
         {
-            request = r;
-            connection = d;
-            qry = q;
-            compress = x;
-            keep_alive = y;
-            uri = u;
-            connectionData = c;
+            request = path;
+            connection = buffer;
+            qry = query;
+            compress = gzip;
+            keep_alive = keepAlive;
+            uri = requestUri;
+            connectionData = channel;
         }
 
-        void v_cb(IoChannel sender, object session, bool faulted)
+        void OnSent(IoChannel sender, object session, bool faulted)
         {
             NativeBuffer connection = (NativeBuffer)session;
             if (connection.released && !faulted)
@@ -494,7 +494,7 @@ namespace App.Configuration
             {
                 byte[] error = ResponseFactory.CreateErrorResponse(uri);
                 connection.released = false;
-                if (!SendExtensions.SendAsync(connectionData, error, connection, v_cb))
+                if (!SendExtensions.SendAsync(connectionData, error, connection, OnSent))
                 {
                     connection.Free();
                     connectionData.Release();
@@ -525,7 +525,7 @@ namespace App.Configuration
                             throw new IOException();
                         }
                         connection.released = keep_alive;
-                        if (!SendExtensions.SendAsync(connectionData, headerC, 0, headerC.Length, fhc, 0, (int)fileLengthC, connection, v_cb))
+                        if (!SendExtensions.SendAsync(connectionData, headerC, 0, headerC.Length, fhc, 0, (int)fileLengthC, connection, OnSent))
                         {
                             connection.Free();
                             connectionData.Release();
@@ -536,14 +536,14 @@ namespace App.Configuration
                 }
 
                 byte[] bytes = File.ReadAllBytes(path);
-                byte[] zb = null;
+                byte[] zipped = null;
                 byte[] resb = null;
 
                 if (compress)
                 {
                     try
                     {
-                        zb = PlatformNative.GzipCompress(bytes);
+                        zipped = PlatformNative.GzipCompress(bytes);
                     }
                     catch
                     {
@@ -554,7 +554,7 @@ namespace App.Configuration
                 int length = 0;
                 if (compress)
                 {
-                    length = zb.Length;
+                    length = zipped.Length;
                 }
                 else
                 {
@@ -564,7 +564,7 @@ namespace App.Configuration
                 byte[] header = ResponseFactory.CreateHeaders(ResponseFactory.GetMimeType(StringDecoder.GetString68()), length, StringDecoder.GetString3(), DateTime.Now, keep_alive, compress, null);
                 if (compress)
                 {
-                    resb = PlatformNative.ConcatBytes(header, zb);
+                    resb = PlatformNative.ConcatBytes(header, zipped);
                 }
                 else
                 {
@@ -572,7 +572,7 @@ namespace App.Configuration
                 }
 
                 connection.released = keep_alive;
-                if (!SendExtensions.SendAsync(connectionData, resb, connection, v_cb))
+                if (!SendExtensions.SendAsync(connectionData, resb, connection, OnSent))
                 {
                     connectionData.Release();
                     connection.Free();
@@ -598,15 +598,15 @@ namespace App.Configuration
             {
                 if (reply_type == StringDecoder.LookupString933())
                 {
-                    PageEntry m = ResourceCache.GetPageEntry(request, var_or_method_number);
-                    path = m.Path;
-                    offset = m.Flags;
+                    PageEntry page = ResourceCache.GetPageEntry(request, var_or_method_number);
+                    path = page.Path;
+                    offset = page.Flags;
                 }
                 else if (reply_type == StringDecoder.LookupString940())
                 {
-                    BlobEntry v = ResourceCache.GetBlobEntry(request, var_or_method_number);
-                    path = v.Path;
-                    offset = v.Flags;
+                    BlobEntry blob = ResourceCache.GetBlobEntry(request, var_or_method_number);
+                    path = blob.Path;
+                    offset = blob.Flags;
                 }
             }
             catch
@@ -632,7 +632,7 @@ namespace App.Configuration
                 )
                 ), bytes);
             connection.released = keep_alive;
-            if (!SendExtensions.SendAsync(connectionData, resb, 0, resb.Length, connection, v_cb))
+            if (!SendExtensions.SendAsync(connectionData, resb, 0, resb.Length, connection, OnSent))
             {
                 connection.Free();
                 connectionData.Release();
