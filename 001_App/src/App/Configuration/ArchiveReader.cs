@@ -29,16 +29,16 @@ namespace App.Configuration{
 		/// <summary>
 		/// 打开一个文件缓存
 		/// </summary>
-		/// <param name="c">要使用的文件</param>
-		public ArchiveReader(string c){
-			System.IO.FileInfo _v=new System.IO.FileInfo(c);
-			if(!_v.Exists){
+		/// <param name="path">要使用的文件</param>
+		public ArchiveReader(string path){
+			System.IO.FileInfo info=new System.IO.FileInfo(path);
+			if(!info.Exists){
 				throw new Exception(StringDecoder.LookupString922());
 			}
-			long _v1=_v.Length;
-			long _v2=_v.LastWriteTime.ToFileTime();
-			this.Fingerprint=ResourceCache.HashStamp(_v1,_v2);
-			this.stream=new FileStream(c,FileMode.Open,FileAccess.Read);
+			long length=info.Length;
+			long time=info.LastWriteTime.ToFileTime();
+			this.Fingerprint=ResourceCache.HashStamp(length,time);
+			this.stream=new FileStream(path,FileMode.Open,FileAccess.Read);
 			this.LoadIndex();
 		}
 		public void Dispose(){
@@ -50,7 +50,7 @@ namespace App.Configuration{
 			Dispose(false);
 		}
 		private bool disposed;
-		private void Dispose(bool c){
+		private void Dispose(bool disposing){
 			if(disposed){
 				return;
 			}
@@ -157,84 +157,84 @@ namespace App.Configuration{
 		/// <summary>
 		/// search file inside index
 		/// </summary>
-		private DataSpan FindSpan(int c,long i){
-			if(indexes[c]==null){
+		private DataSpan FindSpan(int slot,long key){
+			if(indexes[slot]==null){
 				return null;
 			}
-			int _cp=-1;
-			for(int ii=0;ii < indexes[c].Length;ii++){
-				if(indexes[c][ii].Key > i){
+			int entry=-1;
+			for(int ii=0;ii < indexes[slot].Length;ii++){
+				if(indexes[slot][ii].Key > key){
 					break;
 				}
-				_cp=ii;
+				entry=ii;
 			}
-			if(_cp < 0){
+			if(entry < 0){
 				return null;
 			}
-			long _ps=indexes[c][_cp].Offset;
-			if(_ps < 10L || _ps > stream.Length-10L){
+			long start=indexes[slot][entry].Offset;
+			if(start < 10L || start > stream.Length-10L){
 				return null;
 			}
 			FileStream _cpp=stream;
-			int _cpo=0;
-			byte[] _cpi=new byte[4];
-			_cpp.Position=_ps;
-			_cpp.Read(_cpi,0,4);
-			_cpo=(int)ReadUInt32(_cpi,0);
-			_cpp.Read(_cpi,0,4);
-			if(Encoding.ASCII.GetString(_cpi).ToLower() != StringDecoder.LookupString925()){
+			int headLength=0;
+			byte[] word=new byte[4];
+			_cpp.Position=start;
+			_cpp.Read(word,0,4);
+			headLength=(int)ReadUInt32(word,0);
+			_cpp.Read(word,0,4);
+			if(Encoding.ASCII.GetString(word).ToLower() != StringDecoder.LookupString925()){
 				return null;
 			}
-			long _cph=_ps+_cpo;
-			if(_cpo < 0 || _cph > stream.Length-8L){
+			long nextChunk=start+headLength;
+			if(headLength < 0 || nextChunk > stream.Length-8L){
 				return null;
 			}
-			_cpp.Position=_cph;
-			_cpp.Read(_cpi,0,4);
-			long _cpk=ReadUInt32(_cpi,0);
-			_cpp.Read(_cpi,0,4);
-			if(Encoding.ASCII.GetString(_cpi) != StringDecoder.LookupString926()){
+			_cpp.Position=nextChunk;
+			_cpp.Read(word,0,4);
+			long length=ReadUInt32(word,0);
+			_cpp.Read(word,0,4);
+			if(Encoding.ASCII.GetString(word) != StringDecoder.LookupString926()){
 				return null;
 			}
-			_cpk += _cpo;
-			if(_cpk > int.MaxValue || _cpk > stream.Length-_ps){
+			length += headLength;
+			if(length > int.MaxValue || length > stream.Length-start){
 				return null;
 			}
 			return new DataSpan(){
-				Offset=_ps,
-				Length=_cpk,
+				Offset=start,
+				Length=length,
 			};
 		}
 
-		public byte[] ReadChunk(int c,long i){
-			if(c < 0 || c >= _cache_files){
+		public byte[] ReadChunk(int slot,long key){
+			if(slot < 0 || slot >= _cache_files){
 				return null;
 			}
-			if(indexes[c] == null){
+			if(indexes[slot] == null){
 				return null;
 			}
-			if(maxIndex < c){
+			if(maxIndex < slot){
 				return null;
 			}
-			if(spans[c] == null){
-				spans[c]=new Dictionary<long,DataSpan>();
+			if(spans[slot] == null){
+				spans[slot]=new Dictionary<long,DataSpan>();
 			}
 			lock (syncRoot) {
-				DataSpan _ce;
-				if(!spans[c].TryGetValue(i, out _ce)){
-					_ce = this.FindSpan(c, i);
-					if(_ce==null){
+				DataSpan span;
+				if(!spans[slot].TryGetValue(key, out span)){
+					span = this.FindSpan(slot, key);
+					if(span==null){
 						return null;
 					}
-					spans[c].Add(i, _ce);
+					spans[slot].Add(key, span);
 				}
-				if(_ce==null){
+				if(span==null){
 					return null;
 				}
-				stream.Position = _ce.Offset;
-				byte[] _sa = new byte[_ce.Length];
-				stream.Read(_sa, 0, (int)_ce.Length);
-				return _sa;
+				stream.Position = span.Offset;
+				byte[] data = new byte[span.Length];
+				stream.Read(data, 0, (int)span.Length);
+				return data;
 			}
 		}
 
