@@ -175,13 +175,12 @@ namespace App.Configuration{
 			if(start < 10L || start > stream.Length-10L){
 				return null;
 			}
-			FileStream _cpp=stream;
 			int headLength=0;
 			byte[] word=new byte[4];
-			_cpp.Position=start;
-			_cpp.Read(word,0,4);
+			stream.Position=start;
+			stream.Read(word,0,4);
 			headLength=(int)ReadUInt32(word,0);
-			_cpp.Read(word,0,4);
+			stream.Read(word,0,4);
 			if(Encoding.ASCII.GetString(word).ToLower() != StringDecoder.LookupString925()){
 				return null;
 			}
@@ -189,10 +188,10 @@ namespace App.Configuration{
 			if(headLength < 0 || nextChunk > stream.Length-8L){
 				return null;
 			}
-			_cpp.Position=nextChunk;
-			_cpp.Read(word,0,4);
+			stream.Position=nextChunk;
+			stream.Read(word,0,4);
 			long length=ReadUInt32(word,0);
-			_cpp.Read(word,0,4);
+			stream.Read(word,0,4);
 			if(Encoding.ASCII.GetString(word) != StringDecoder.LookupString926()){
 				return null;
 			}
@@ -243,7 +242,7 @@ namespace App.Configuration{
 		/// </summary>
 		private static UInt16 ReadUInt16(byte[] c, int i){
 			byte[] _v=new byte[2];
-			Buffer.BlockCopy(c, (int)i, _v, 0, 2);
+			Buffer.BlockCopy(c, i, _v, 0, 2);
 			byte _v1 = _v[0];
 			_v[0]= _v[1];
 			_v[1] = _v1;
@@ -253,14 +252,14 @@ namespace App.Configuration{
 		/// big to little
 		/// </summary>
 		private static uint ReadUInt32(byte[] c, int i){
-			return (uint)(c[(int)i] << 24 | c[(int)i+1] << 16 | c[(int)i+2] << 8 | c[(int)i+3]);
+			return (uint)(c[i] << 24 | c[i+1] << 16 | c[i+2] << 8 | c[i+3]);
 		}
 
 		/// <summary>
 		/// big to little
 		/// </summary>
 		private static ulong ReadUInt64(byte[] c, int i){
-			return (ulong)((ulong)ReadUInt32(c, (int)i) << 32 | (ulong)ReadUInt32(c, (int)i + 4));
+			return (ulong)ReadUInt32(c, i) << 32 | (ulong)ReadUInt32(c, i + 4);
 		}
 	}
 }
