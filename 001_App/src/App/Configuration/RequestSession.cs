@@ -44,7 +44,7 @@ namespace App.Configuration
         // connection to the upstream server
         private Connector proxyClientObj;
         // write queue towards the web browser
-        private global::FileServer.WriteQueue readerSrc;
+        private global::FileServer.WriteQueue writeQueue;
 
         // indicates that the response headers have been processed
         private bool HTTPRD;
@@ -67,9 +67,9 @@ namespace App.Configuration
         /// <summary>
         /// Default constructor
         /// </summary>
-        public RequestSession(SiteConfig p)
+        public RequestSession(SiteConfig site)
         {
-            parent = p;
+            parent = site;
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace App.Configuration
                 else
                 {
 
-                    readerSrc = new global::FileServer.WriteQueue(s, OnQueueDrained);
+                    writeQueue = new global::FileServer.WriteQueue(s, OnQueueDrained);
 
                     clStm = t;
 
@@ -129,7 +129,7 @@ namespace App.Configuration
                     }
 
                     var coll = RecordBuffer.ReadParams(t.GetHandle());
-                    byte[] ra = null;
+                    byte[] bodyStart = null;
                     int server_num = -1;
 
                     if (!String.IsNullOrEmpty(config.Label) && config.Policy == j.B && coll.AllKeys.Contains(config.Label))
@@ -167,7 +167,7 @@ namespace App.Configuration
                     // Read request bodies completely before connecting
                     if (context.reusable || context.Id == StringDecoder.LookupString802() || context.Id == StringDecoder.LookupString803())
                     {
-                        ra = RecordBuffer.ReadRemainder(t.GetHandle());
+                        bodyStart = RecordBuffer.ReadRemainder(t.GetHandle());
                         RecordBuffer.ClearHeader(t.GetHandle());
 
                         int len;
@@ -185,7 +185,7 @@ namespace App.Configuration
                             return;
                         }
 
-                        var curlen = (ra == null) ? 0 : ra.Length;
+                        var curlen = (bodyStart == null) ? 0 : bodyStart.Length;
 
                         if (curlen < len)
                         {
@@ -198,7 +198,7 @@ namespace App.Configuration
                                 Endpoint = config,
                                 Headers = coll,
                                 StatusLine = ipremote,
-                                HeaderBytes = ra,
+                                HeaderBytes = bodyStart,
                                 EndpointIndex = server_num
                             };
 
@@ -217,7 +217,7 @@ namespace App.Configuration
                         {
                             throw new NullReferenceException(StringDecoder.LookupString1055());
                         }
-                        proxyClientObj.Send(context.Id, context.Path, context.Payload, context.Referer, coll, ra, ipremote);
+                        proxyClientObj.Send(context.Id, context.Path, context.Payload, context.Referer, coll, bodyStart, ipremote);
                     }
                     catch (Exception)
                     {
@@ -297,7 +297,7 @@ namespace App.Configuration
                 ProcessResponseHeaders();
             }
 
-            readerSrc.Flush();
+            writeQueue.Flush();
 
         }
 
@@ -307,17 +307,17 @@ namespace App.Configuration
             {
                 return;
             }
-            if (!HTTPRD && readerSrc != null)
+            if (!HTTPRD && writeQueue != null)
             {
                 HTTPRD = true;
 
                 byte[] data = global::FileServer.ResponseFactory.CreateErrorResponse();
-                readerSrc.Enqueue(data);
+                writeQueue.Enqueue(data);
             }
 
-            if (readerSrc != null)
+            if (writeQueue != null)
             {
-                readerSrc.Flush();
+                writeQueue.Flush();
             }
         }
 
@@ -378,7 +378,7 @@ namespace App.Configuration
         /// </summary>
         public int WriteBody(byte[] ba, int br)
         {
-            if (clean || readerSrc == null)
+            if (clean || writeQueue == null)
             {
                 return 0;
             }
@@ -430,11 +430,11 @@ namespace App.Configuration
 
             bool lastChunk = chunked && IsChunkTerminator(ba);
 
-            if (readerSrc == null)
+            if (writeQueue == null)
             {
                 throw new Exception(StringDecoder.LookupString1056());
             }
-            bool queued = readerSrc.Enqueue(ba, 0, br);
+            bool queued = writeQueue.Enqueue(ba, 0, br);
             if (queued && bytesToForward != -1)
             {
                 bytesToForward -= br;
@@ -446,11 +446,11 @@ namespace App.Configuration
 
                 if (bytesToForward == 0)
                 {
-                    readerSrc.Flush();
+                    writeQueue.Flush();
                 }
             }
 
-            if (!queued || (readerSrc != null && readerSrc.IsClosed()))
+            if (!queued || (writeQueue != null && writeQueue.IsClosed()))
             {
                 clStm.released = false;
                 Cleanup(true);
@@ -458,7 +458,7 @@ namespace App.Configuration
 
             if (lastChunk)
             {
-                readerSrc.Flush();
+                writeQueue.Flush();
                 bytesToForward = 0;
             }
 
@@ -498,8 +498,8 @@ namespace App.Configuration
                 HTTPMALFORMED = true;
 
                 byte[] inserr = global::FileServer.ResponseFactory.CreateErrorResponse();
-                readerSrc.Enqueue(inserr);
-                readerSrc.Flush();
+                writeQueue.Enqueue(inserr);
+                writeQueue.Flush();
 
                 bytesToForward = -100;
                 return;
@@ -657,12 +657,12 @@ namespace App.Configuration
                 }
             }
 
-            if (readerSrc == null)
+            if (writeQueue == null)
             {
                 throw new Exception(StringDecoder.LookupString1063());
             }
 
-            if (!readerSrc.Enqueue(body, 0, body.Length, cachedBodyBytes, 0, cachedBodyBytes != null ? cachedBodyBytes.Length : 0) || readerSrc.IsClosed())
+            if (!writeQueue.Enqueue(body, 0, body.Length, cachedBodyBytes, 0, cachedBodyBytes != null ? cachedBodyBytes.Length : 0) || writeQueue.IsClosed())
             {
 
                 clStm.released = false;
@@ -678,7 +678,7 @@ namespace App.Configuration
 
             if (bytesToForward == 0)
             {
-                readerSrc.Flush();
+                writeQueue.Flush();
             }
 
         }
@@ -696,7 +696,7 @@ namespace App.Configuration
 
             clean = true;
 
-            if (readerSrc != null && !force)
+            if (writeQueue != null && !force)
             {
                 // not signalled for closing yet
                 if (!HTTPRD && !HTTPMALFORMED)
@@ -706,11 +706,11 @@ namespace App.Configuration
 
                 try
                 {
-                    readerSrc.Flush();
+                    writeQueue.Flush();
                 }
                 catch { }
 
-                if (readerSrc != null && readerSrc.IsClosed())
+                if (writeQueue != null && writeQueue.IsClosed())
                 {
                     force = true;
                 }
@@ -740,7 +740,7 @@ namespace App.Configuration
             }
             clStm = null;
             clSock = null;
-            readerSrc = null;
+            writeQueue = null;
 
         }
 
