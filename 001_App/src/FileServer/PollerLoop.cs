@@ -18,7 +18,7 @@ namespace FileServer
 	internal sealed class PollerLoop : PollerBase
 	{
 		/// <summary> Файл «epoll». </summary>
-		private int epoll_h;
+		private int EpollHandle;
 
 		/// <summary> Маска событий ожидания чтения. </summary>
 		private const uint EventsRead = 3221233665u;
@@ -27,14 +27,14 @@ namespace FileServer
 		private const uint EventsWrite = 3221233668u;
 
 		/// <summary> Ожидающие обработчики, по номеру дескриптора. </summary>
-		private readonly PendingSlot [] WaitTaskRead0;
+		private readonly PendingSlot [] PendingSlots;
 
 		/// <summary> Число ожидающих обработчиков. </summary>
-		private volatile int TaskCloseHandleLock;
+		private volatile int PendingCount;
 
-		private static CreateCall deleg_1;
-		private static ControlCall deleg_2;
-		private static WaitCall deleg_3;
+		private static CreateCall EpollCreate;
+		private static ControlCall EpollControl;
+		private static WaitCall EpollWait;
 
 		static PollerLoop ()
 		{
@@ -42,16 +42,16 @@ namespace FileServer
 		}
 
 		/// <summary> Последнее время проверки просроченных ожиданий. </summary>
-		private long TaskTimeAtOld = Clock.Milliseconds;
+		private long LastTimeoutCheck = Clock.Milliseconds;
 
 		/// <summary> Список потоков, принимающих подключения. </summary>
 		private readonly IList<DescriptorWatcher> WaitTaskRead = new List<DescriptorWatcher> ();
 
 		/// <summary> Сроки ожидания дескрипторов. </summary>
-		private readonly TimeWheel TaskCloseHandleBase = new TimeWheel ();
+		private readonly TimeWheel Timeouts = new TimeWheel ();
 
 		/// <summary> Последняя проверка бездействия потоков. </summary>
-		private long TaskTimeSpinOld = Clock.Seconds;
+		private long LastBusyCheck = Clock.Seconds;
 
 		#region Constructor
 
@@ -60,8 +60,8 @@ namespace FileServer
 		/// <remarks> Создать «epoll» и запустить поток ожидания. </remarks>
 		public PollerLoop ()
 		{
-			epoll_h = deleg_1.Invoke (5120);
-			if (epoll_h < 1)
+			EpollHandle = EpollCreate.Invoke (5120);
+			if (EpollHandle < 1)
 			{
 				throw (new Exception (StringDecoder.EpollCreateFailed ()));
 			}
@@ -70,11 +70,11 @@ namespace FileServer
 			{
 				nSlots = 65535;
 			}
-			WaitTaskRead0 = new PendingSlot [nSlots];
+			PendingSlots = new PendingSlot [nSlots];
 
 			new Thread (thread) { IsBackground = true, Priority = ThreadPriority.Highest }.Start (0);
-			Clock.AddTickCallback (new WaitCallback (TaskRunTimer));
-			Clock.AddTickCallback (new WaitCallback (TaskCheckSpin));
+			Clock.AddTickCallback (new WaitCallback (ExpireTimeouts));
+			Clock.AddTickCallback (new WaitCallback (CheckBusyWatchers));
 		}
 		#endregion
 		#region Destructor
@@ -98,18 +98,18 @@ namespace FileServer
 		private unsafe void thread (object Param)
 		{
 			EpollEvent [] _avo = new EpollEvent [256];
-			while (epoll_h != 0)
+			while (EpollHandle != 0)
 			{
 				int status;
 				fixed (EpollEvent* ptrevs = _avo)
 				{
 					lastPollReturn = 0;
-					status = deleg_3.Invoke (epoll_h, ptrevs, 256, -1);
+					status = EpollWait.Invoke (EpollHandle, ptrevs, 256, -1);
 					lastPollReturn = Clock.Seconds;
 				}
 				if (status < 0)
 				{
-					if (epoll_h == 0)
+					if (EpollHandle == 0)
 					{
 						break;
 					}
@@ -138,13 +138,13 @@ namespace FileServer
 						{
 							case EventFlags.Readable:
 							case EventFlags.Readable | EventFlags.OneShot:
-								fn (_data, IoResult.Low);
+								Dispatch (_data, IoResult.Low);
 								break;
 							case EventFlags.Priority:
-								fn (_data, IoResult.High);
+								Dispatch (_data, IoResult.High);
 								break;
 							default:
-								fn (_data, IoResult.Reverse);
+								Dispatch (_data, IoResult.Reverse);
 								break;
 						}
 					}
@@ -164,30 +164,30 @@ namespace FileServer
 		}
 
 		/// <summary> Ждать однократного события дескриптора. </summary>
-		/// <remarks> Слот снимается событием или, через 30 с, в <see cref="TaskRunTimer"/>. </remarks>
+		/// <remarks> Слот снимается событием или, через 30 с, в <see cref="ExpireTimeouts"/>. </remarks>
 		internal override unsafe bool Watch (int Handle, IoResult Event, IoCallback Callback)
 		{
-			if (Handle < 3 || Handle >= WaitTaskRead0.Length)
+			if (Handle < 3 || Handle >= PendingSlots.Length)
 			{
 				return false;
 			}
 			PendingSlot _slot = new PendingSlot ();
 			_slot.descriptor = Handle;
 			_slot.callback = Callback;
-			_slot.token = TaskCloseHandleBase.Schedule (Handle, 30);
-			WaitTaskRead0 [Handle] = _slot;
-			Interlocked.Increment (ref TaskCloseHandleLock);
+			_slot.token = Timeouts.Schedule (Handle, 30);
+			PendingSlots [Handle] = _slot;
+			Interlocked.Increment (ref PendingCount);
 			EpollEvent _ev = new EpollEvent ();
 			_ev.Events = Event == IoResult.High ? EventsWrite : EventsRead;
 			_ev.Data.Descriptor = Handle;
-			if (deleg_2.Invoke (epoll_h, ControlOp.Modify, Handle, &_ev) == 0 || deleg_2.Invoke (epoll_h, ControlOp.Add, Handle, &_ev) == 0)
+			if (EpollControl.Invoke (EpollHandle, ControlOp.Modify, Handle, &_ev) == 0 || EpollControl.Invoke (EpollHandle, ControlOp.Add, Handle, &_ev) == 0)
 			{
 				return true;
 			}
-			if (Interlocked.Exchange<PendingSlot> (ref WaitTaskRead0 [Handle], null) != null)
+			if (Interlocked.Exchange<PendingSlot> (ref PendingSlots [Handle], null) != null)
 			{
-				TaskCloseHandleBase.Cancel (_slot.token, Handle);
-				Interlocked.Decrement (ref TaskCloseHandleLock);
+				Timeouts.Cancel (_slot.token, Handle);
+				Interlocked.Decrement (ref PendingCount);
 			}
 			return false;
 		}
@@ -195,10 +195,10 @@ namespace FileServer
 		/// <summary> Ручное освобождение ресурсов. </summary>
 		internal override void Close ()
 		{
-			if (epoll_h != 0)
+			if (EpollHandle != 0)
 			{
-				Mono.Unix.Native.Syscall.close (epoll_h);
-				epoll_h = 0;
+				Mono.Unix.Native.Syscall.close (EpollHandle);
+				EpollHandle = 0;
 			}
 			DisposeWatchers ();
 		}
@@ -219,29 +219,29 @@ namespace FileServer
 			WaitTaskRead.Clear ();
 		}
 		#endregion
-		#region TaskRunTimer / TaskCheckSpin
+		#region ExpireTimeouts / CheckBusyWatchers
 
 		/// <summary> Регулярные действия 1 раз в секунду. </summary>
 		/// <remarks> Снять с ожидания дескрипторы, у которых истёк срок. </remarks>
-		private unsafe void TaskRunTimer (object Param)
+		private unsafe void ExpireTimeouts (object Param)
 		{
-			if (TaskCloseHandleLock < 1)
+			if (PendingCount < 1)
 			{
 				return;
 			}
 			long _timenow = Clock.Milliseconds;
-			if (_timenow - TaskTimeAtOld < 1000)
+			if (_timenow - LastTimeoutCheck < 1000)
 			{
 				return;
 			}
-			TaskTimeAtOld = _timenow;
+			LastTimeoutCheck = _timenow;
 
-			foreach (int Handle in TaskCloseHandleBase.Tick ())
+			foreach (int Handle in Timeouts.Tick ())
 			{
 				if (Handle >= 3)
 				{
-					deleg_2.Invoke (epoll_h, ControlOp.Delete, Handle, null);
-					fn (Handle, IoResult.Timeout);
+					EpollControl.Invoke (EpollHandle, ControlOp.Delete, Handle, null);
+					Dispatch (Handle, IoResult.Timeout);
 				}
 			}
 		}
@@ -251,17 +251,17 @@ namespace FileServer
 		/// <remarks>
 		/// Проверка потоков <see cref="DescriptorWatcher"/>, слишком долго занятых обработкой подключения.
 		/// </remarks>
-		private void TaskCheckSpin (object Param)
+		private void CheckBusyWatchers (object Param)
 		{
 			if (WaitTaskRead.Count < 1)
 			{
 				return;
 			}
-			if (Clock.Seconds - TaskTimeSpinOld < 2)
+			if (Clock.Seconds - LastBusyCheck < 2)
 			{
 				return;
 			}
-			TaskTimeSpinOld = Clock.Seconds;
+			LastBusyCheck = Clock.Seconds;
 
 			foreach (DescriptorWatcher _task in WaitTaskRead)
 			{
@@ -276,20 +276,20 @@ namespace FileServer
 		#region Callback
 
 		/// <summary> Передать событие ожидающему обработчику дескриптора. </summary>
-		private void fn (int Handle, IoResult Event)
+		private void Dispatch (int Handle, IoResult Event)
 		{
-			PendingSlot _callbk = Interlocked.Exchange<PendingSlot> (ref WaitTaskRead0 [Handle], null);
+			PendingSlot _callbk = Interlocked.Exchange<PendingSlot> (ref PendingSlots [Handle], null);
 			if (_callbk == null)
 			{
 				return;
 			}
-			TaskCloseHandleBase.Cancel (_callbk.token, Handle);
-			Interlocked.Decrement (ref TaskCloseHandleLock);
+			Timeouts.Cancel (_callbk.token, Handle);
+			Interlocked.Decrement (ref PendingCount);
 			_callbk.result = Event;
-			NativeThreadPool.QueueWorkItem (new WaitCallback (_call), _callbk);
+			NativeThreadPool.QueueWorkItem (new WaitCallback (RunSlot), _callbk);
 		}
 		/// <summary> Слот, выполняемый в потоке пула. </summary>
-		private static void _call (object Param)
+		private static void RunSlot (object Param)
 		{
 			PendingSlot c = Param as PendingSlot;
 			if (c == null)
@@ -315,10 +315,10 @@ namespace FileServer
 		/// <summary> Загрузка внешних функций. </summary>
 		private static void Load ()
 		{
-			deleg_1 = NativeLibrary.LoadFunction<CreateCall> (StringDecoder.LibraryName (), StringDecoder.CreateFunctionName ());
-			deleg_2 = NativeLibrary.LoadFunction<ControlCall> (StringDecoder.LibraryName (), StringDecoder.ControlFunctionName ());
-			deleg_3 = NativeLibrary.LoadFunction<WaitCall> (StringDecoder.LibraryName (), StringDecoder.WaitFunctionName ());
-			if (deleg_3 == null || deleg_2 == null || deleg_1 == null)
+			EpollCreate = NativeLibrary.LoadFunction<CreateCall> (StringDecoder.LibraryName (), StringDecoder.CreateFunctionName ());
+			EpollControl = NativeLibrary.LoadFunction<ControlCall> (StringDecoder.LibraryName (), StringDecoder.ControlFunctionName ());
+			EpollWait = NativeLibrary.LoadFunction<WaitCall> (StringDecoder.LibraryName (), StringDecoder.WaitFunctionName ());
+			if (EpollWait == null || EpollControl == null || EpollCreate == null)
 			{
 				throw (new Exception (StringDecoder.LoadFailed ()));
 			}
