@@ -59,7 +59,7 @@ namespace App.Native
 
             if (PlatformNative.IsMono())
             {
-                if (PosixApi.ajj == 1)
+                if (PosixApi.PollerKind == 1)
                 {
                     poller = new PollerLoop();
                 }
@@ -82,7 +82,7 @@ namespace App.Native
 
             counter = (long*)(void*)Marshal.AllocHGlobal(8);
 
-            C();
+            UpdateTime();
 
             new Thread(RunTimer)
             {
@@ -99,7 +99,7 @@ namespace App.Native
             }
         }
 
-        private static unsafe void C()
+        private static unsafe void UpdateTime()
         {
             milliseconds = PlatformNative.GetMillisSinceYearOne();
             now = DateTime.Now;
@@ -108,7 +108,7 @@ namespace App.Native
 
         private static void Tick()
         {
-            C();
+            UpdateTime();
 
             if (Interlocked.CompareExchange(ref checkRunning, 1, 0) != 0) return;
             NativeThreadPool.QueueWorkItem(RunChecks, null);

@@ -69,7 +69,7 @@ namespace App.Native
                 PendingEntry entry = Take(descriptor);
                 if (entry != null)
                 {
-                    A(descriptor);
+                    RemoveFilters(descriptor);
                     entry.Result = IoResult.Timeout;
                     NativeThreadPool.QueueWorkItem(new WaitCallback(Dispatch), entry);
                 }
@@ -95,7 +95,7 @@ namespace App.Native
             {
                 pending.Add(descriptor, entry);
 
-                if (A(descriptor, kind))
+                if (AddFilter(descriptor, kind))
                 {
                     return true;
                 }
@@ -179,7 +179,7 @@ namespace App.Native
             }
         }
 
-        private unsafe bool A(int descriptor, IoResult kind)
+        private unsafe bool AddFilter(int descriptor, IoResult kind)
         {
             var change = new KEvent
             {
@@ -190,7 +190,7 @@ namespace App.Native
             return kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null) >= 0;
         }
 
-        private unsafe void A(int descriptor)
+        private unsafe void RemoveFilters(int descriptor)
         {
             var change = new KEvent { Ident = (UIntPtr)(uint)descriptor, Filter = (short)FilterType.Read, Flags = (ushort)EventFlags.Delete };
             kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null);

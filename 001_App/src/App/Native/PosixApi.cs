@@ -14,7 +14,7 @@ namespace App.Native
     internal static class PosixApi
     {
         /// <summary> 1 selects the epoll poller (Clock). </summary>
-        public static int ajj;
+        public static int PollerKind;
 
         public static Action<string> LogHandler;
 
@@ -62,7 +62,7 @@ namespace App.Native
         }
 
         /// <summary> SO_LINGER. </summary>
-        public static int A(int descriptor, bool on, int seconds)
+        public static int SetLinger(int descriptor, bool on, int seconds)
         {
             return Syscall.setsockopt(descriptor, UnixSocketProtocol.SOL_SOCKET, UnixSocketOptionName.SO_LINGER, new Linger { l_onoff = on ? 1 : 0, l_linger = seconds });
         }

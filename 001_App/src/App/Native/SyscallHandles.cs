@@ -40,7 +40,7 @@ namespace App.Native
         {
             if (Clock.ReservedDescriptors != null && Clock.ReservedDescriptors.Contains(descriptor)) return;
 
-            PosixApi.A(descriptor, true, 5);
+            PosixApi.SetLinger(descriptor, true, 5);
 
             var pollFd = new Mono.Unix.Native.Pollfd
             {
