@@ -15,28 +15,28 @@ namespace FileServer
 		/// <summary> Файл сокета, если он действителен. </summary>
 		private int Handle;
 		/// <summary> Признак, передаваемый обработчику подключения. </summary>
-		private readonly bool CheckErrno;
+		private readonly bool Secure;
 		/// <summary> Поток приёма подключений. </summary>
 		private System.Threading.Thread Thread;
 		/// <summary> Признак работы потока. </summary>
-		private bool ThreadValid;
+		private bool Running;
 		/// <summary> Этот файл - сокет? </summary>
 		private readonly bool Socket;
 		/// <summary> Число попыток при исчерпании файловых дескрипторов. </summary>
-		private int t_wait;
+		private int AcceptRetries;
 		/// <summary> Обработчик принятого подключения. </summary>
 		private ReadHandler EventWait;
 		/// <summary> Время начала обработки текущего подключения. </summary>
-		private long UsageSpin;
+		private long BusySince;
 		/// <summary> Выполнено уничтожение? </summary>
-		private bool ManualDone;
+		private bool Disposed;
 		#region HandleWrap
 
 		/// <summary> Буфер адреса подключившегося. </summary>
 		/// <remarks> Освобождает его поток приёма по выходе, а если поток не запускался - Dispose. </remarks>
-		private readonly IntPtr TheBlockPtr = IntPtr.Zero;
+		private readonly IntPtr AddressBuffer = IntPtr.Zero;
 		/// <summary> Размер буфера адреса. </summary>
-		private int TheBlockLen = PosixApi.GetSockaddrSize ();
+		private int AddressLength = PosixApi.GetSockaddrSize ();
 		#endregion
 
 		#region Constructor
@@ -44,9 +44,9 @@ namespace FileServer
 		/// <summary> Конструктор. </summary>
 		public DescriptorWatcher (int _0, bool _1)
 		{
-			TheBlockPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal (TheBlockLen);
+			AddressBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal (AddressLength);
 			Handle = _0;
-			CheckErrno = _1;
+			Secure = _1;
 			Errno _err;
 			do
 			{
@@ -67,11 +67,11 @@ namespace FileServer
 		/// <summary> Поток задачи. </summary>
 		private unsafe void Run ()
 		{
-			while (ThreadValid)
+			while (Running)
 			{
-				int s_acpt = TheBlockLen;
-				*(long*) (void*) TheBlockPtr = 0;
-				int status = PosixApi.Accept (Handle, (void*) TheBlockPtr, &s_acpt);
+				int s_acpt = AddressLength;
+				*(long*) (void*) AddressBuffer = 0;
+				int status = PosixApi.Accept (Handle, (void*) AddressBuffer, &s_acpt);
 
 				if (status < 0)
 				{
@@ -82,7 +82,7 @@ namespace FileServer
 					}
 					if (Errno.EMFILE == _er)
 					{
-						if (t_wait++ < 60)
+						if (AcceptRetries++ < 60)
 						{
 							System.Threading.Thread.Sleep (50);
 							continue;
@@ -90,7 +90,7 @@ namespace FileServer
 						ServerHost.Log (StringDecoder.TooManyOpenFiles ());
 						ServerHost.Log (StringDecoder.OpenFilesLabel () + Clock.ActiveHandles.ToString ());
 						ServerHost.Flush ();
-						t_wait = 0;
+						AcceptRetries = 0;
 						break;
 					}
 					ServerHost.Flush ();
@@ -103,15 +103,15 @@ namespace FileServer
 					{}
 					while (PosixApi.SetBlocking (status, false) == -1 & Mono.Unix.Native.Stdlib.GetLastError () == Errno.EINTR);
 
-					byte* pAddr = (byte*) (void*) TheBlockPtr;
+					byte* pAddr = (byte*) (void*) AddressBuffer;
 					ushort nPort = *(ushort*) (pAddr + 0x02);
 					nPort = PosixApi.NetworkToHostShort (nPort);
 					uint nAddr = *(uint*) (pAddr + 0x04);
 					nAddr = PosixApi.NetworkToHostLong (nAddr);
 
-					System.Threading.Interlocked.Exchange (ref UsageSpin, Clock.Seconds);
+					System.Threading.Interlocked.Exchange (ref BusySince, Clock.Seconds);
 
-					EventWait (status, CheckErrno, nAddr, nPort, Socket);
+					EventWait (status, Secure, nAddr, nPort, Socket);
 				}
 				catch (ThreadAbortException)
 				{
@@ -126,12 +126,12 @@ namespace FileServer
 				}
 				finally
 				{
-					System.Threading.Interlocked.Exchange (ref UsageSpin, 0);
-					t_wait = 0;
+					System.Threading.Interlocked.Exchange (ref BusySince, 0);
+					AcceptRetries = 0;
 				}
 			}
-			UsageSpin = Clock.Seconds;
-			System.Runtime.InteropServices.Marshal.FreeHGlobal (TheBlockPtr);
+			BusySince = Clock.Seconds;
+			System.Runtime.InteropServices.Marshal.FreeHGlobal (AddressBuffer);
 		}
 		#endregion
 
@@ -144,11 +144,11 @@ namespace FileServer
 			{
 				throw (new System.Net.Sockets.SocketException (10038));
 			}
-			if (ThreadValid)
+			if (Running)
 			{
 				throw (new Exception (StringDecoder.AlreadyStarted ()));
 			}
-			ThreadValid = true;
+			Running = true;
 			EventWait = _0;
 			System.Threading.Thread _thd = new System.Threading.Thread (Run) { IsBackground = true, Priority = ThreadPriority.Highest };
 			_thd.Start ();
@@ -157,9 +157,9 @@ namespace FileServer
 
 
 		/// <summary> Задача выполняется длительное время, возможно, засела. </summary>
-		public bool IsIdle ()
+		public bool IsStuck ()
 		{
-			long _timdif = Clock.Seconds - System.Threading.Interlocked.Read (ref UsageSpin);
+			long _timdif = Clock.Seconds - System.Threading.Interlocked.Read (ref BusySince);
 			if (_timdif > 15 && _timdif < 864000)
 			{
 				return true;
@@ -171,8 +171,8 @@ namespace FileServer
 		/// <summary> Остановить задачу. </summary>
 		public void Stop ()
 		{
-			ThreadValid = false;
-			UsageSpin = 0;
+			Running = false;
+			BusySince = 0;
 			lock (this)
 			{
 				if (Thread == null)
@@ -207,18 +207,18 @@ namespace FileServer
 		/// <summary> Выполнить уничтожение. </summary>
 		private void Dispose (bool _)
 		{
-			if (ManualDone)
+			if (Disposed)
 			{
 				return;
 			}
-			ManualDone = true;
+			Disposed = true;
 			if (Handle != 0)
 			{
 				Stop ();
 			}
 			if (EventWait == null)
 			{
-				System.Runtime.InteropServices.Marshal.FreeHGlobal (TheBlockPtr);
+				System.Runtime.InteropServices.Marshal.FreeHGlobal (AddressBuffer);
 			}
 		}
 

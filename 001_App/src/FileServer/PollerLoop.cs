@@ -265,7 +265,7 @@ namespace FileServer
 
 			foreach (DescriptorWatcher _task in WaitTaskRead)
 			{
-				if (_task != null && _task.IsIdle ())
+				if (_task != null && _task.IsStuck ())
 				{
 					WorkerHost.RequestStop ();
 				}
