@@ -17,19 +17,19 @@ namespace FileServer
 		/// <summary> Слот, вызываемый по событию ввода/вывода. </summary>
 		private IoCallback CompleteCallback;
 		/// <summary> Регистрация в таблице дескрипторов. </summary>
-		private int HandMem;
+		private int Registration;
 		/// <summary> Файл действителен? </summary>
 		private bool IsValid;
 		/// <summary> Номер файлового дескриптора. </summary>
-		private int Hand;
+		private int DescriptorNumber;
 		/// <summary> Сессия шифрования, если она есть. </summary>
-		private IntPtr HandOrg;
+		private IntPtr SslSession;
 		/// <summary> Адрес удалённой стороны. </summary>
-		private uint IpOrg;
+		private uint IpRemote;
 		/// <summary> Адрес локальной стороны. </summary>
 		private uint IpLocal;
 		/// <summary> Порт удалённой стороны. </summary>
-		private ushort PortOrg;
+		private ushort PortRemote;
 		/// <summary> Порт локальной стороны. </summary>
 		private ushort PortLocal;
 		#region File management member functions
@@ -51,42 +51,42 @@ namespace FileServer
 		/// <summary> Номер файлового дескриптора. </summary>
 		public int Descriptor ()
 		{
-			return Hand;
+			return DescriptorNumber;
 		}
 
 
 		/// <summary> Номер файлового дескриптора. </summary>
 		private void SetDescriptor (int _Value)
 		{
-			Hand = _Value;
+			DescriptorNumber = _Value;
 		}
 
 
 		/// <summary> Сессия шифрования. </summary>
 		public IntPtr Handle ()
 		{
-			return HandOrg;
+			return SslSession;
 		}
 
 
 		/// <summary> Сессия шифрования. </summary>
 		internal void SetHandle (IntPtr _Value)
 		{
-			HandOrg = _Value;
+			SslSession = _Value;
 		}
 
 
 		/// <summary> IP-адрес вызывающего. </summary>
 		public uint ReadMask ()
 		{
-			return IpOrg;
+			return IpRemote;
 		}
 
 
 		/// <summary> IP-адрес вызывающего. </summary>
-		private void SetReadMask (uint _Value)
+		private void SetRemoteAddress (uint _Value)
 		{
-			IpOrg = _Value;
+			IpRemote = _Value;
 		}
 
 
@@ -98,7 +98,7 @@ namespace FileServer
 
 
 		/// <summary> Локальный IP-адрес. </summary>
-		private void SetWriteMask (uint _Value)
+		private void SetLocalAddress (uint _Value)
 		{
 			IpLocal = _Value;
 		}
@@ -107,14 +107,14 @@ namespace FileServer
 		/// <summary> Порт вызывающего. </summary>
 		public ushort ReadSize ()
 		{
-			return PortOrg;
+			return PortRemote;
 		}
 
 
 		/// <summary> Порт вызывающего. </summary>
-		private void SetReadSize (ushort _Value)
+		private void SetRemotePort (ushort _Value)
 		{
-			PortOrg = _Value;
+			PortRemote = _Value;
 		}
 
 
@@ -126,7 +126,7 @@ namespace FileServer
 
 
 		/// <summary> Локальный порт. </summary>
-		private void SetWriteSize (ushort _Value)
+		private void SetLocalPort (ushort _Value)
 		{
 			PortLocal = _Value;
 		}
@@ -143,7 +143,7 @@ namespace FileServer
 		public IoChannel (int _Handle, IntPtr _Session, uint _IpAddress, ushort _Port)
 		{
 			Prepare (_Handle, _Session, _IpAddress, _Port);
-			HandMem = HandleTable.Register (ReadMask ());
+			Registration = HandleTable.Register (ReadMask ());
 		}
 		private void Prepare (int _0, IntPtr _1, uint _IpAddr, ushort _Port)
 		{
@@ -168,10 +168,10 @@ namespace FileServer
 				ip_temp = _IpAddr;
 				pt_temp = _Port;
 			}
-			SetReadMask (ip_temp);
-			SetWriteMask (ip_local);
-			SetReadSize (pt_temp);
-			SetWriteSize (pt_local);
+			SetRemoteAddress (ip_temp);
+			SetLocalAddress (ip_local);
+			SetRemotePort (pt_temp);
+			SetLocalPort (pt_local);
 			SetDescriptor (_0);
 			SetHandle (_1);
 			CompleteCallback = new IoCallback (OnCompleted);
@@ -188,15 +188,15 @@ namespace FileServer
 				catch (Exception)
 				{}
 			}
-			if (HandMem != 0)
+			if (Registration != 0)
 			{
 				try
 				{
-					HandleTable.Unregister (HandMem);
+					HandleTable.Unregister (Registration);
 				}
 				catch
 				{}
-				HandMem = 0;
+				Registration = 0;
 			}
 			PendingWork = null;
 			Params = null;
@@ -269,11 +269,11 @@ namespace FileServer
 			}
 			finally
 			{
-				if (HandMem != 0)
+				if (Registration != 0)
 				{
-					HandleTable.Unregister (HandMem);
+					HandleTable.Unregister (Registration);
 				}
-				HandMem = 0;
+				Registration = 0;
 				if (Descriptor () != 0)
 				{
 					SyscallHandles.CloseDescriptor (Descriptor ());
