@@ -2,7 +2,7 @@
  * Declares the delegates and the enum for native read outcomes.
  */
 namespace App.Native {
-	public delegate void ReadHandler(int descriptor, bool success, uint mask, ushort size, bool pending);
+	public delegate void ReadHandler(int descriptor, bool secure, uint address, ushort port, bool isSocket);
 	/// <summary>
 	/// Neutral is 0, so an uninitialised IoResult reads as Neutral; Reverse is the only negative
 	/// value.
