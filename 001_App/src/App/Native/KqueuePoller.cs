@@ -145,7 +145,7 @@ namespace App.Native
                 fixed (KEvent* eventPtr = events)
                 {
                     lastPollReturn = 0L;
-                    ready = kevent(queueDescriptor, (KEvent*)null, 0, eventPtr, 25, &timeout);
+                    ready = kevent(queueDescriptor, null, 0, eventPtr, 25, &timeout);
                 }
                 lastPollReturn = Clock.Seconds;
                 if ((ready != 0) && (ready >= 0))
@@ -156,15 +156,15 @@ namespace App.Native
                         PendingEntry entry = Take((int)((uint)ev.Ident));
                         if (entry != null)
                         {
-                            if ((ev.Flags & 32768) == 32768)
+                            if ((ev.Flags & (ushort)EventFlags.Eof) == (ushort)EventFlags.Eof)
                             {
                                 entry.Result = IoResult.Reverse;
                             }
-                            else if (ev.Filter == -1)
+                            else if (ev.Filter == (short)FilterType.Read)
                             {
                                 entry.Result = IoResult.Low;
                             }
-                            else if (ev.Filter == -2)
+                            else if (ev.Filter == (short)FilterType.Write)
                             {
                                 entry.Result = IoResult.High;
                             }
@@ -187,15 +187,15 @@ namespace App.Native
                 Filter = (short)(kind == IoResult.High ? FilterType.Write : FilterType.Read),
                 Flags = (ushort)(EventFlags.Add | EventFlags.OneShot)
             };
-            return kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null) >= 0;
+            return kevent(queueDescriptor, &change, 1, null, 0, null) >= 0;
         }
 
         private unsafe void RemoveFilters(int descriptor)
         {
             var change = new KEvent { Ident = (UIntPtr)(uint)descriptor, Filter = (short)FilterType.Read, Flags = (ushort)EventFlags.Delete };
-            kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null);
+            kevent(queueDescriptor, &change, 1, null, 0, null);
             change.Filter = (short)FilterType.Write;
-            kevent(queueDescriptor, &change, 1, (KEvent*)null, 0, (TimeoutSpec*)null);
+            kevent(queueDescriptor, &change, 1, null, 0, null);
         }
 
         private PendingEntry Take(int descriptor)

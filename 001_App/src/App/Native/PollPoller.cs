@@ -86,7 +86,7 @@ namespace App.Native
                                 }
                                 else
                                 {
-                                    if ((lastIdleCheck - local.Created) >= 30000L)
+                                    if ((lastIdleCheck - local.Created) >= IdleTimeout)
                                     {
                                         this.RemoveAt(k);
                                         local = this.Take(key);
@@ -192,7 +192,7 @@ namespace App.Native
             {
                 events = WriteEvents;
             }
-            else if ((kind == 0) || (kind == IoResult.Reverse))
+            else if ((kind == IoResult.Neutral) || (kind == IoResult.Reverse))
             {
                 return false;
             }

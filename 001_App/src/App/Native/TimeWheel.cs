@@ -15,7 +15,7 @@ namespace App.Native {
 
         public int Schedule(int value, int time) {
             lock (this.syncRoot) {
-                var n = (this.current + time) % 0x3C;
+                var n = (this.current + time) % SlotCount;
                 this.slots[n].Add(value);
                 return n;
             }
@@ -24,19 +24,19 @@ namespace App.Native {
         public IList<int> Tick() {
             lock (this.syncRoot) {
                 if (this.slots[this.current].Count < 1) {
-                    this.current = (this.current + 1) % 0x3C;
+                    this.current = (this.current + 1) % SlotCount;
                     return null;
                 }
 
                 var result = this.slots[this.current];
                 this.slots[this.current] = new List<int>();
-                this.current = (this.current + 1) % 0x3C;
+                this.current = (this.current + 1) % SlotCount;
                 return result;
             }
         }
 
         public void Cancel(int key, int value) {
-            if (key < 0 || key >= 0x3C) {
+            if (key < 0 || key >= SlotCount) {
                 return;
             }
             lock (this.syncRoot) {
