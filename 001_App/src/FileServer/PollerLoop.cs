@@ -45,7 +45,7 @@ namespace FileServer
 		private long LastTimeoutCheck = Clock.Milliseconds;
 
 		/// <summary> Список потоков, принимающих подключения. </summary>
-		private readonly IList<DescriptorWatcher> WaitTaskRead = new List<DescriptorWatcher> ();
+		private readonly IList<DescriptorWatcher> Watchers = new List<DescriptorWatcher> ();
 
 		/// <summary> Сроки ожидания дескрипторов. </summary>
 		private readonly TimeWheel Timeouts = new TimeWheel ();
@@ -160,7 +160,7 @@ namespace FileServer
 		{
 			DescriptorWatcher _task = new DescriptorWatcher (Handle, Event);
 			_task.Start (handler);
-			WaitTaskRead.Add (_task);
+			Watchers.Add (_task);
 		}
 
 		/// <summary> Ждать однократного события дескриптора. </summary>
@@ -207,16 +207,16 @@ namespace FileServer
 		/// <summary> Остановить потоки приёма подключений. </summary>
 		internal override void DisposeWatchers ()
 		{
-			if (WaitTaskRead.Count < 1)
+			if (Watchers.Count < 1)
 			{
 				return;
 			}
-			foreach (DescriptorWatcher _task in WaitTaskRead)
+			foreach (DescriptorWatcher _task in Watchers)
 			{
 				_task.Stop ();
 				_task.Dispose ();
 			}
-			WaitTaskRead.Clear ();
+			Watchers.Clear ();
 		}
 		#endregion
 		#region ExpireTimeouts / CheckBusyWatchers
@@ -253,7 +253,7 @@ namespace FileServer
 		/// </remarks>
 		private void CheckBusyWatchers (object Param)
 		{
-			if (WaitTaskRead.Count < 1)
+			if (Watchers.Count < 1)
 			{
 				return;
 			}
@@ -263,7 +263,7 @@ namespace FileServer
 			}
 			LastBusyCheck = Clock.Seconds;
 
-			foreach (DescriptorWatcher _task in WaitTaskRead)
+			foreach (DescriptorWatcher _task in Watchers)
 			{
 				if (_task != null && _task.IsStuck ())
 				{
