@@ -23,14 +23,14 @@ namespace App.Native
         private static long milliseconds;
         private static DateTime now;
 
-        public static void AddWatch(int descriptor, bool flag)
+        public static void AddWatch(int descriptor, bool secure)
         {
             if (!handlerSet)
             {
                 throw new Exception(StringDecoder.CachedText446());
             }
 
-            poller.AddWatch(descriptor, flag); // Call the wrapper function
+            poller.AddWatch(descriptor, secure); // Call the wrapper function
         }
 
         public static void SetHandler(ReadHandler handler)

@@ -76,13 +76,13 @@ namespace App.Native
             }
         }
 
-        internal override void AddWatch(int descriptor, bool flag)
+        internal override void AddWatch(int descriptor, bool secure)
         {
             if (watchers == null)
             {
                 watchers = new ArrayList();
             }
-            DescriptorWatcher watcher = new DescriptorWatcher(descriptor, flag);
+            DescriptorWatcher watcher = new DescriptorWatcher(descriptor, secure);
             watcher.Start(handler);
             watchers.Add(watcher);
         }

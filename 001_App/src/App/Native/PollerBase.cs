@@ -20,7 +20,7 @@ namespace App.Native
         internal abstract bool Watch(int descriptor, IoResult kind, IoCallback callback);
         internal abstract void DisposeWatchers();
         internal abstract void Close();
-        internal abstract void AddWatch(int descriptor, bool flag);
+        internal abstract void AddWatch(int descriptor, bool secure);
 
         internal struct WatchEntry
         {
