@@ -23,14 +23,14 @@ namespace App.Native
         private static long milliseconds;
         private static DateTime now;
 
-        public static void AddWatch(int descriptor, bool flag)
+        public static void AddWatch(int descriptor, bool secure)
         {
             if (!handlerSet)
             {
                 throw new Exception(StringDecoder.CachedText446());
             }
 
-            poller.AddWatch(descriptor, flag); // Call the wrapper function
+            poller.AddWatch(descriptor, secure); // Call the wrapper function
         }
 
         public static void SetHandler(ReadHandler handler)
@@ -59,7 +59,7 @@ namespace App.Native
 
             if (PlatformNative.IsMono())
             {
-                if (PosixApi.ajj == 1)
+                if (PosixApi.PollerKind == 1)
                 {
                     poller = new PollerLoop();
                 }
@@ -82,7 +82,7 @@ namespace App.Native
 
             counter = (long*)(void*)Marshal.AllocHGlobal(8);
 
-            C();
+            UpdateTime();
 
             new Thread(RunTimer)
             {
@@ -99,7 +99,7 @@ namespace App.Native
             }
         }
 
-        private static unsafe void C()
+        private static unsafe void UpdateTime()
         {
             milliseconds = PlatformNative.GetMillisSinceYearOne();
             now = DateTime.Now;
@@ -108,7 +108,7 @@ namespace App.Native
 
         private static void Tick()
         {
-            C();
+            UpdateTime();
 
             if (Interlocked.CompareExchange(ref checkRunning, 1, 0) != 0) return;
             NativeThreadPool.QueueWorkItem(RunChecks, null);

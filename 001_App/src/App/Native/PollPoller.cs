@@ -86,7 +86,7 @@ namespace App.Native
                                 }
                                 else
                                 {
-                                    if ((lastIdleCheck - local.Created) >= 30000L)
+                                    if ((lastIdleCheck - local.Created) >= IdleTimeout)
                                     {
                                         this.RemoveAt(k);
                                         local = this.Take(key);
@@ -161,13 +161,13 @@ namespace App.Native
         }
 
 
-        internal override void AddWatch(int descriptor, bool flag)
+        internal override void AddWatch(int descriptor, bool secure)
         {
             if (watchers == null)
             {
                 watchers = new ArrayList();
             }
-            DescriptorWatcher watcher = new DescriptorWatcher(descriptor, flag);
+            DescriptorWatcher watcher = new DescriptorWatcher(descriptor, secure);
             watcher.Start(handler);
             watchers.Add(watcher);
         }
@@ -192,7 +192,7 @@ namespace App.Native
             {
                 events = WriteEvents;
             }
-            else if ((kind == 0) || (kind == IoResult.Reverse))
+            else if ((kind == IoResult.Neutral) || (kind == IoResult.Reverse))
             {
                 return false;
             }
