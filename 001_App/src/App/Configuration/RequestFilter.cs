@@ -210,21 +210,21 @@ namespace App.Configuration
 
 		public int HostKey { get; private set; }
 
-		public int UploadLimit2 { get; private set; }
+		public int UploadLimit { get; private set; }
 
 		private void SetUploadLimit(int l)
 		{
 			if (l < 4096)
 			{
-				this.UploadLimit2 = 4194304;
+				this.UploadLimit = 4194304;
 				return;
 			}
 			if (l > 102400)
 			{
-				this.UploadLimit2 = 104857600;
+				this.UploadLimit = 104857600;
 				return;
 			}
-			this.UploadLimit2 = l * 1024;
+			this.UploadLimit = l * 1024;
 		}
 
 		public bool IsProtectedName(string l)
