@@ -273,7 +273,7 @@ namespace App.Configuration
 			this.SiteRootValue = l.BasePath;
 			this.PhysicalRootValue = l.RootDirectory;
 			this.cachedFilePath = Path.Combine(this.PhysicalRootValue, StringDecoder.LookupString949());
-			this.IsActive2 = l.FollowLinks;
+			this.IsActive2 = l.AllowCompression;
 			if (l.Aliases != null && l.Aliases.Count > 0)
 			{
 				foreach (string current in l.Aliases)

@@ -47,7 +47,7 @@ namespace App.Configuration{
 
 		private List<string> roots=new List<string>();
 
-		private bool followLinks=true;
+		private bool allowCompression=true;
 
 		private ArrayList tags;
 
@@ -234,7 +234,7 @@ namespace App.Configuration{
 				excludes.Add(_v2);
 			}else if(_k3==StringDecoder.GetString381()){
 				if(_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString377() || _v2.ToLower()==StringDecoder.GetString379()){
-					followLinks=true;
+					allowCompression=true;
 				}
 			}else if(_k3==StringDecoder.GetString376()){
 				if(_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString377() || _v2.ToLower()==StringDecoder.GetString379()){
@@ -705,9 +705,9 @@ namespace App.Configuration{
 			}
 		}
 
-		public bool FollowLinks{
+		public bool AllowCompression{
 			get{
-				return this.followLinks;
+				return this.allowCompression;
 			}
 		}
 
