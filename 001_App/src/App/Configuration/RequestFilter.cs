@@ -400,11 +400,11 @@ namespace App.Configuration
 					}
 				}
 			}
-			if (!string.IsNullOrEmpty(l.Primary) && !string.IsNullOrEmpty(l.Secondary))
+			if (!string.IsNullOrEmpty(l.CertificateFile) && !string.IsNullOrEmpty(l.PrivateKeyFile))
 			{
 				try
 				{
-					OpenSslNative.CreateServerContext(l.Primary, l.Secondary, l.Tertiary, l.Hosts, l.Quaternary);
+					OpenSslNative.CreateServerContext(l.CertificateFile, l.PrivateKeyFile, l.Protocols, l.Hosts, l.CipherList);
 				}
 				catch (Exception ex)
 				{

@@ -73,13 +73,13 @@ namespace App.Configuration{
 
 		private int[] ports;
 
-		private string primary=StringDecoder.GetString3();
+		private string certificateFile=StringDecoder.GetString3();
 
-		private string secondary=StringDecoder.GetString3();
+		private string privateKeyFile=StringDecoder.GetString3();
 
-		private string tertiary=StringDecoder.GetString3();
+		private string protocols=StringDecoder.GetString3();
 
-		private string quaternary=StringDecoder.GetString3();
+		private string cipherList=StringDecoder.GetString3();
 
 		private int envPort;
 
@@ -241,13 +241,13 @@ namespace App.Configuration{
 					strict=true;
 				}
 			}else if(_k3==StringDecoder.LookupString893()){
-				this.primary=_v2;
+				this.certificateFile=_v2;
 			}else if(_k3==StringDecoder.LookupString894()){
-				this.secondary=_v2;
+				this.privateKeyFile=_v2;
 			}else if(_k3==StringDecoder.LookupString895()){
-				this.tertiary=_v2;
+				this.protocols=_v2;
 			}else if(_k3==StringDecoder.LookupString896()){
-				this.quaternary=_v2;
+				this.cipherList=_v2;
 			}else if(_k3==StringDecoder.LookupString897()){
 				this.ParseCertificateSettings(_v2);
 			}else if(_k3==StringDecoder.LookupString898()){
@@ -334,11 +334,11 @@ namespace App.Configuration{
 				}
 				string _sl=_sf.ToLower();
 				if(_sl==StringDecoder.LookupString913() || _sl==StringDecoder.LookupString914()){
-					primary=_se;
+					certificateFile=_se;
 				}else if(_sl==StringDecoder.LookupString915() || _sl==StringDecoder.LookupString916()){
-					secondary=_se;
+					privateKeyFile=_se;
 				}else if(_sl==StringDecoder.LookupString917()){
-					tertiary=_se;
+					protocols=_se;
 				}
 			}
 		}
@@ -528,27 +528,27 @@ namespace App.Configuration{
 			}
 		}
 
-		public string Primary{
+		public string CertificateFile{
 			get{
-				return primary;
+				return certificateFile;
 			}
 		}
 
-		public string Secondary{
+		public string PrivateKeyFile{
 			get{
-				return secondary;
+				return privateKeyFile;
 			}	
 		}
 
-		public string Tertiary{
+		public string Protocols{
 			get{
-				return tertiary;
+				return protocols;
 			}	
 		}
 
-		public string Quaternary{
+		public string CipherList{
 			get{
-				return quaternary;
+				return cipherList;
 			}	
 		}
 
