@@ -31,22 +31,18 @@ namespace App.Configuration {
             offset = offset + valueLength;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public string Name() {
             return pairName;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public string Value() {
             return pairValue;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public static Encoding GetEncoding() {
             return encoding;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public static void SetEncoding(Encoding value) {
             encoding = value == null ? Encoding.Default : value;
         }
