@@ -116,9 +116,8 @@ namespace App.Configuration
 
 		public IList<IntPtr> TakePendingHandles()
 		{
-			object obj = this.pendingHandles;
 			IList<IntPtr> result;
-			lock (obj)
+			lock (this.pendingHandles)
 			{
 				if (this.pendingHandles.Count < 1)
 				{
@@ -140,8 +139,7 @@ namespace App.Configuration
 			{
 				return;
 			}
-			object obj = this.pendingHandles;
-			lock (obj)
+			lock (this.pendingHandles)
 			{
 				foreach (var current in l)
 				{
@@ -154,8 +152,7 @@ namespace App.Configuration
 		{
 			get
 			{
-				ReaderWriterLockSlim rwLock = this.engineLock;
-				rwLock.EnterReadLock();
+				this.engineLock.EnterReadLock();
 				IAspxEngine result;
 				try
 				{
@@ -163,14 +160,13 @@ namespace App.Configuration
 				}
 				finally
 				{
-					rwLock.ExitReadLock();
+					this.engineLock.ExitReadLock();
 				}
 				return result;
 			}
 			set
 			{
-				ReaderWriterLockSlim rwLock = this.engineLock;
-				rwLock.EnterWriteLock();
+				this.engineLock.EnterWriteLock();
 				try
 				{
 					if (value == null)
@@ -183,8 +179,7 @@ namespace App.Configuration
 					{
 						this.HostKey = value.HostKey;
 						this.engine = value;
-						object obj = Marshal.GetDelegateForFunctionPointer(value.GetAspProcessFunction(), typeof(Action)).Clone();
-						this.ProcessRequest = (Action<long>)obj;
+						this.ProcessRequest = (Action<long>)Marshal.GetDelegateForFunctionPointer(value.GetAspProcessFunction(), typeof(Action)).Clone();
 						this.RebuildExtensions();
 						this.SetUploadLimit(this.engine.MaxRequestLength);
 						ArrayList aspxExtFromWebconfig = value.AspxExtFromWebconfig;
@@ -203,7 +198,7 @@ namespace App.Configuration
 				}
 				finally
 				{
-					rwLock.ExitWriteLock();
+					this.engineLock.ExitWriteLock();
 				}
 			}
 		}
@@ -1274,8 +1269,7 @@ namespace App.Configuration
 				return this.cachedFileBytes;
 			}
 			this.cachedFileTime = Clock.Milliseconds;
-			object obj = this.cachedFileLock;
-			lock (obj)
+			lock (this.cachedFileLock)
 			{
 				this.cachedFileBytes = ((!File.Exists(this.cachedFilePath)) ? null : File.ReadAllBytes(this.cachedFilePath));
 			}

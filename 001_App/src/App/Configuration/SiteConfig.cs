@@ -123,9 +123,8 @@ namespace App.Configuration{
 			if(string.IsNullOrEmpty(_k) || string.IsNullOrEmpty(_v)){
 				return;
 			}
-			string _k2=_k;
 			string _v2=_v;
-			string _k3=_k2.ToLower();
+			string _k3=_k.ToLower();
 			if(_k3==StringDecoder.GetString371()){
 				string _base=StringDecoder.GetString3();
 				string _root=StringDecoder.GetString3();
