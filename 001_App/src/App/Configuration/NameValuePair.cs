@@ -8,7 +8,7 @@ namespace App.Configuration {
         private string pairName;
         private string pairValue;
         private static Encoding encoding = Encoding.Default;
-        public static readonly NameValuePair Empty = new NameValuePair((string) null, (string) null);
+        public static readonly NameValuePair Empty = new NameValuePair(null, null);
 
         public NameValuePair(string name, string value) {
             pairName = name;
