@@ -207,25 +207,25 @@ namespace App.Configuration
 
 		public int UploadLimit { get; private set; }
 
-		private void SetUploadLimit(int l)
+		private void SetUploadLimit(int kilobytes)
 		{
-			if (l < 4096)
+			if (kilobytes < 4096)
 			{
 				this.UploadLimit = 4194304;
 				return;
 			}
-			if (l > 102400)
+			if (kilobytes > 102400)
 			{
 				this.UploadLimit = 104857600;
 				return;
 			}
-			this.UploadLimit = l * 1024;
+			this.UploadLimit = kilobytes * 1024;
 		}
 
-		public bool IsProtectedName(string l)
+		public bool IsProtectedName(string extension)
 		{
-			l = l.ToLower();
-			if (l == StringDecoder.GetString37() || l == StringDecoder.GetString20() || l == StringDecoder.GetString21() || l == StringDecoder.GetString22() || l == StringDecoder.GetString23())
+			extension = extension.ToLower();
+			if (extension == StringDecoder.GetString37() || extension == StringDecoder.GetString20() || extension == StringDecoder.GetString21() || extension == StringDecoder.GetString22() || extension == StringDecoder.GetString23())
 			{
 				return true;
 			}
@@ -233,16 +233,16 @@ namespace App.Configuration
 			{
 				return true;
 			}
-			if (this.aspxExtensions.Contains(l, StringComparer.InvariantCultureIgnoreCase))
+			if (this.aspxExtensions.Contains(extension, StringComparer.InvariantCultureIgnoreCase))
 			{
 				return true;
 			}
 			return false;
 		}
 
-		public bool TryFindMapping(string l, ref SiteConfig.Route m)
+		public bool TryFindMapping(string extension, ref SiteConfig.Route route)
 		{
-			if (string.IsNullOrEmpty(l))
+			if (string.IsNullOrEmpty(extension))
 			{
 				return false;
 			}
@@ -252,9 +252,9 @@ namespace App.Configuration
 			}
 			foreach (SiteConfig.Route current in this.Config.Routes)
 			{
-				if (current.Patterns.Contains(l))
+				if (current.Patterns.Contains(extension))
 				{
-					m = current;
+					route = current;
 					return true;
 				}
 			}
@@ -526,20 +526,20 @@ namespace App.Configuration
 			}
 		}
 
-		public bool IsBypassed(string l)
+		public bool IsBypassed(string path)
 		{
 			if (this.bypassPrefixes.Count < 1)
 			{
 				return false;
 			}
-			if (string.IsNullOrEmpty(l))
+			if (string.IsNullOrEmpty(path))
 			{
 				return true;
 			}
-			l = l.Replace('\\', '/');
+			path = path.Replace('\\', '/');
 			foreach (string text in this.bypassPrefixes)
 			{
-				if (l.StartsWith(text, StringComparison.OrdinalIgnoreCase))
+				if (path.StartsWith(text, StringComparison.OrdinalIgnoreCase))
 				{
 					return true;
 				}
@@ -559,20 +559,20 @@ namespace App.Configuration
 			}
 		}
 
-		public int IsEngineMatch(string l, string m, int q, long w)
+		public int IsEngineMatch(string hostName, string path, int port, long address)
 		{
-			if (this.Config.FingerprintCalc != q)
+			if (this.Config.FingerprintCalc != port)
 			{
 				return 0;
 			}
-			if (this.Config.Strict && q != 443)
+			if (this.Config.Strict && port != 443)
 			{
 				return 0;
 			}
 			int num = 0;
 			if (this.Config.MaxSize != 0L)
 			{
-				if (w != this.Config.MaxSize)
+				if (address != this.Config.MaxSize)
 				{
 					return 0;
 				}
@@ -586,11 +586,11 @@ namespace App.Configuration
 			else
 			{
 				int num2 = 0;
-				if (string.IsNullOrEmpty(l))
+				if (string.IsNullOrEmpty(hostName))
 				{
-					l = ((w < 1L) ? StringDecoder.GetString341() : PlatformNative.UintToIPv4String((uint)w));
+					hostName = ((address < 1L) ? StringDecoder.GetString341() : PlatformNative.UintToIPv4String((uint)address));
 				}
-				if ((num2 = this.MatchHostScore(l)) == 0)
+				if ((num2 = this.MatchHostScore(hostName)) == 0)
 				{
 					return 0;
 				}
@@ -600,33 +600,33 @@ namespace App.Configuration
 			{
 				return num;
 			}
-			if (string.IsNullOrEmpty(m) || m.Trim() == StringDecoder.GetString3())
+			if (string.IsNullOrEmpty(path) || path.Trim() == StringDecoder.GetString3())
 			{
-				m = StringDecoder.GetString16();
+				path = StringDecoder.GetString16();
 			}
-			if (m == StringDecoder.GetString16())
+			if (path == StringDecoder.GetString16())
 			{
 				return 0;
 			}
-			if (m[m.Length - 1] != '/')
+			if (path[path.Length - 1] != '/')
 			{
-				m += StringDecoder.GetString16();
+				path += StringDecoder.GetString16();
 			}
-			if (m.StartsWith(this.SiteRootValue, StringComparison.OrdinalIgnoreCase))
+			if (path.StartsWith(this.SiteRootValue, StringComparison.OrdinalIgnoreCase))
 			{
 				return num + this.SiteRootValue.Length;
 			}
 			return 0;
 		}
 
-		private int MatchHostScore(string l)
+		private int MatchHostScore(string hostName)
 		{
 			int num = 0;
 			string[] array = this.Config.Hosts;
 			for (int i = 0; i < array.Length; i++)
 			{
-				string l2 = array[i];
-				int num2 = RequestFilter.MatchHost(l2, l);
+				string pattern = array[i];
+				int num2 = RequestFilter.MatchHost(pattern, hostName);
 				if (num2 > num)
 				{
 					num = num2;
@@ -635,28 +635,28 @@ namespace App.Configuration
 			return num;
 		}
 
-		private static int MatchHost(string l, string m)
+		private static int MatchHost(string pattern, string hostName)
 		{
-			if (string.IsNullOrEmpty(m) || l.Length > m.Length)
+			if (string.IsNullOrEmpty(hostName) || pattern.Length > hostName.Length)
 			{
 				return 0;
 			}
-			if (l == StringDecoder.LookupString912())
+			if (pattern == StringDecoder.LookupString912())
 			{
-				l = StringDecoder.GetString341();
+				pattern = StringDecoder.GetString341();
 			}
-			if (string.Equals(l, m, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(pattern, hostName, StringComparison.OrdinalIgnoreCase))
 			{
-				return 10000 + m.Length;
+				return 10000 + hostName.Length;
 			}
-			if (l.Length < 3 || l[0] != '*' || l[1] != '.')
+			if (pattern.Length < 3 || pattern[0] != '*' || pattern[1] != '.')
 			{
 				return 0;
 			}
-			string text = l.Substring(1);
-			if (text.Length < m.Length && m.EndsWith(text, StringComparison.OrdinalIgnoreCase))
+			string text = pattern.Substring(1);
+			if (text.Length < hostName.Length && hostName.EndsWith(text, StringComparison.OrdinalIgnoreCase))
 			{
-				return 5000 + m.Length * 2;
+				return 5000 + hostName.Length * 2;
 			}
 			return 0;
 		}
