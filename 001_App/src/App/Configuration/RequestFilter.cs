@@ -551,17 +551,17 @@ namespace App.Configuration
 
 		public SiteConfig Config { get; private set; }
 
-		public long ContentLimit
+		public long Address
 		{
 			get
 			{
-				return this.Config.MaxSize;
+				return this.Config.Address;
 			}
 		}
 
 		public int IsEngineMatch(string hostName, string path, int port, long address)
 		{
-			if (this.Config.FingerprintCalc != port)
+			if (this.Config.Port != port)
 			{
 				return 0;
 			}
@@ -570,9 +570,9 @@ namespace App.Configuration
 				return 0;
 			}
 			int num = 0;
-			if (this.Config.MaxSize != 0L)
+			if (this.Config.Address != 0L)
 			{
-				if (address != this.Config.MaxSize)
+				if (address != this.Config.Address)
 				{
 					return 0;
 				}

@@ -35,9 +35,9 @@ namespace App.Configuration{
 
 		private bool recursive=true;
 
-		private long maxSize=0L;
+		private long address=0L;
 
-		private int fingerprintCalc=80;
+		private int port=80;
 
 		private ArrayList includes=new ArrayList();
 
@@ -133,14 +133,14 @@ namespace App.Configuration{
 					rootDirectory=_root;
 				}
 			}else if(_k3==StringDecoder.CachedText387()){
-				if(!int.TryParse(_v2,out fingerprintCalc)){
-					fingerprintCalc=80;
+				if(!int.TryParse(_v2,out port)){
+					port=80;
 				}
-				if(fingerprintCalc<1){
-					fingerprintCalc=80;
+				if(port<1){
+					port=80;
 				}
-				if(fingerprintCalc>65534){
-					fingerprintCalc=80;
+				if(port>65534){
+					port=80;
 				}
 			}else if(_k3==StringDecoder.LookupString872() || _k3==StringDecoder.LookupString873()){
 				if(_v2==StringDecoder.GetString347() || _v2==StringDecoder.LookupString909() || _v2==StringDecoder.LookupString910()){
@@ -149,7 +149,7 @@ namespace App.Configuration{
 				if(_v2==StringDecoder.LookupString911() || _v2==StringDecoder.LookupString912()){
 					_v2=StringDecoder.GetString341();
 				}
-				maxSize=(PlatformNative.IsIpAddress(_v2)?PlatformNative.ParseIPv4ToLong(_v2):0L);
+				address=(PlatformNative.IsIpAddress(_v2)?PlatformNative.ParseIPv4ToLong(_v2):0L);
 			}else if(_k3==StringDecoder.LookupString874()){
 				extraHeaders.Add(_v2);
 			}else if(_k3==StringDecoder.LookupString875()){
@@ -557,15 +557,15 @@ namespace App.Configuration{
 			}
 		}
 
-		public int FingerprintCalc{
+		public int Port{
 			get{
-				return fingerprintCalc;
+				return port;
 			}
 		}
 
-		public long MaxSize{
+		public long Address{
 			get{
-				return maxSize;
+				return address;
 			}
 		}
 
