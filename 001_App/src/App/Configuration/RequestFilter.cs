@@ -829,7 +829,7 @@ namespace App.Configuration
 				{
 					return false;
 				}
-				if (!(l != current.Source))
+				if (l == current.Source)
 				{
 					y = current.RedirectStatus;
 					StringBuilder stringBuilder = new StringBuilder();
