@@ -8,7 +8,7 @@ namespace App.Configuration {
         private string pairName;
         private string pairValue;
         private static Encoding encoding = Encoding.Default;
-        public static readonly NameValuePair Empty = new NameValuePair((string) null, (string) null);
+        public static readonly NameValuePair Empty = new NameValuePair(null, null);
 
         public NameValuePair(string name, string value) {
             pairName = name;
@@ -31,22 +31,18 @@ namespace App.Configuration {
             offset = offset + valueLength;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public string Name() {
             return pairName;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public string Value() {
             return pairValue;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public static Encoding GetEncoding() {
             return encoding;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public static void SetEncoding(Encoding value) {
             encoding = value == null ? Encoding.Default : value;
         }

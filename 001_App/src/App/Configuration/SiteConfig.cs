@@ -35,9 +35,9 @@ namespace App.Configuration{
 
 		private bool recursive=true;
 
-		private long maxSize=0L;
+		private long address=0L;
 
-		private int fingerprintCalc=80;
+		private int port=80;
 
 		private ArrayList includes=new ArrayList();
 
@@ -47,7 +47,7 @@ namespace App.Configuration{
 
 		private List<string> roots=new List<string>();
 
-		private bool followLinks=true;
+		private bool allowCompression=true;
 
 		private ArrayList tags;
 
@@ -73,13 +73,13 @@ namespace App.Configuration{
 
 		private int[] ports;
 
-		private string primary=StringDecoder.GetString3();
+		private string certificateFile=StringDecoder.GetString3();
 
-		private string secondary=StringDecoder.GetString3();
+		private string privateKeyFile=StringDecoder.GetString3();
 
-		private string tertiary=StringDecoder.GetString3();
+		private string protocols=StringDecoder.GetString3();
 
-		private string quaternary=StringDecoder.GetString3();
+		private string cipherList=StringDecoder.GetString3();
 
 		private int envPort;
 
@@ -123,9 +123,8 @@ namespace App.Configuration{
 			if(string.IsNullOrEmpty(_k) || string.IsNullOrEmpty(_v)){
 				return;
 			}
-			string _k2=_k;
 			string _v2=_v;
-			string _k3=_k2.ToLower();
+			string _k3=_k.ToLower();
 			if(_k3==StringDecoder.GetString371()){
 				string _base=StringDecoder.GetString3();
 				string _root=StringDecoder.GetString3();
@@ -134,14 +133,14 @@ namespace App.Configuration{
 					rootDirectory=_root;
 				}
 			}else if(_k3==StringDecoder.CachedText387()){
-				if(!int.TryParse(_v2,out fingerprintCalc)){
-					fingerprintCalc=80;
+				if(!int.TryParse(_v2,out port)){
+					port=80;
 				}
-				if(fingerprintCalc<1){
-					fingerprintCalc=80;
+				if(port<1){
+					port=80;
 				}
-				if(fingerprintCalc>65534){
-					fingerprintCalc=80;
+				if(port>65534){
+					port=80;
 				}
 			}else if(_k3==StringDecoder.LookupString872() || _k3==StringDecoder.LookupString873()){
 				if(_v2==StringDecoder.GetString347() || _v2==StringDecoder.LookupString909() || _v2==StringDecoder.LookupString910()){
@@ -150,7 +149,7 @@ namespace App.Configuration{
 				if(_v2==StringDecoder.LookupString911() || _v2==StringDecoder.LookupString912()){
 					_v2=StringDecoder.GetString341();
 				}
-				maxSize=(PlatformNative.IsIpAddress(_v2)?PlatformNative.ParseIPv4ToLong(_v2):0L);
+				address=(PlatformNative.IsIpAddress(_v2)?PlatformNative.ParseIPv4ToLong(_v2):0L);
 			}else if(_k3==StringDecoder.LookupString874()){
 				extraHeaders.Add(_v2);
 			}else if(_k3==StringDecoder.LookupString875()){
@@ -234,20 +233,20 @@ namespace App.Configuration{
 				excludes.Add(_v2);
 			}else if(_k3==StringDecoder.GetString381()){
 				if(_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString377() || _v2.ToLower()==StringDecoder.GetString379()){
-					followLinks=true;
+					allowCompression=true;
 				}
 			}else if(_k3==StringDecoder.GetString376()){
 				if(_v2.ToLower()==StringDecoder.GetString378() || _v2.ToLower()==StringDecoder.GetString377() || _v2.ToLower()==StringDecoder.GetString379()){
 					strict=true;
 				}
 			}else if(_k3==StringDecoder.LookupString893()){
-				this.primary=_v2;
+				this.certificateFile=_v2;
 			}else if(_k3==StringDecoder.LookupString894()){
-				this.secondary=_v2;
+				this.privateKeyFile=_v2;
 			}else if(_k3==StringDecoder.LookupString895()){
-				this.tertiary=_v2;
+				this.protocols=_v2;
 			}else if(_k3==StringDecoder.LookupString896()){
-				this.quaternary=_v2;
+				this.cipherList=_v2;
 			}else if(_k3==StringDecoder.LookupString897()){
 				this.ParseCertificateSettings(_v2);
 			}else if(_k3==StringDecoder.LookupString898()){
@@ -334,11 +333,11 @@ namespace App.Configuration{
 				}
 				string _sl=_sf.ToLower();
 				if(_sl==StringDecoder.LookupString913() || _sl==StringDecoder.LookupString914()){
-					primary=_se;
+					certificateFile=_se;
 				}else if(_sl==StringDecoder.LookupString915() || _sl==StringDecoder.LookupString916()){
-					secondary=_se;
+					privateKeyFile=_se;
 				}else if(_sl==StringDecoder.LookupString917()){
-					tertiary=_se;
+					protocols=_se;
 				}
 			}
 		}
@@ -528,27 +527,27 @@ namespace App.Configuration{
 			}
 		}
 
-		public string Primary{
+		public string CertificateFile{
 			get{
-				return primary;
+				return certificateFile;
 			}
 		}
 
-		public string Secondary{
+		public string PrivateKeyFile{
 			get{
-				return secondary;
+				return privateKeyFile;
 			}	
 		}
 
-		public string Tertiary{
+		public string Protocols{
 			get{
-				return tertiary;
+				return protocols;
 			}	
 		}
 
-		public string Quaternary{
+		public string CipherList{
 			get{
-				return quaternary;
+				return cipherList;
 			}	
 		}
 
@@ -558,15 +557,15 @@ namespace App.Configuration{
 			}
 		}
 
-		public int FingerprintCalc{
+		public int Port{
 			get{
-				return fingerprintCalc;
+				return port;
 			}
 		}
 
-		public long MaxSize{
+		public long Address{
 			get{
-				return maxSize;
+				return address;
 			}
 		}
 
@@ -705,9 +704,9 @@ namespace App.Configuration{
 			}
 		}
 
-		public bool FollowLinks{
+		public bool AllowCompression{
 			get{
-				return this.followLinks;
+				return this.allowCompression;
 			}
 		}
 
