@@ -124,7 +124,7 @@ namespace App.Native {
                 byte[] result = null;
                 while (true) {
                     var decRslt = this.DecodeChunk(buf, offset, length);
-                    if (decRslt.Info == DecodState.Ok) {
+                    if (decRslt.Info == DecodeState.Ok) {
                         var newPos = decRslt.Data.Length;
                         if (result == null) {
                             result = new byte[newPos];
@@ -141,15 +141,15 @@ namespace App.Native {
                         continue;
                     }
 
-                    if (decRslt.Info == ChunkDecoder.DecodState.Complete) {
+                    if (decRslt.Info == ChunkDecoder.DecodeState.Complete) {
                         return result;
                     }
 
-                    if (decRslt.Info == ChunkDecoder.DecodState.Err) {
+                    if (decRslt.Info == ChunkDecoder.DecodeState.Err) {
                         return null;
                     }
 
-                    if (decRslt.Info == ChunkDecoder.DecodState.WaitNext) {
+                    if (decRslt.Info == ChunkDecoder.DecodeState.WaitNext) {
                         break;
                     }
                 }
@@ -159,7 +159,7 @@ namespace App.Native {
                 return result;
             }
 
-            private ChunkDecoder.DecodResult DecodeChunk(byte[] buf, int offset, int length) {
+            private ChunkDecoder.DecodeResult DecodeChunk(byte[] buf, int offset, int length) {
                 int mid = -1;
                 for (int n = 0; n < (length > 6 ? 7 : length) && n + 1 < length; n++) {
                     if (buf[offset + n] == 13 && buf[offset + n + 1] == 10) {
@@ -170,15 +170,15 @@ namespace App.Native {
 
                 // Size line not yet whole: the buffer ends before its CRLF, or right after a whole chunk
                 if (mid < 0 && length < 8) {
-                    return new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.WaitNext
+                    return new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
                 // Err decode
                 if (mid < 1) {
-                    var rErr = new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.Err
+                    var rErr = new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.Err
                     };
                     this.SetFailed(true);
                     return rErr;
@@ -191,16 +191,16 @@ namespace App.Native {
                     count = Protocol.ParseHex(lenData);
                 }
                 catch {
-                    var rErr = new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.Err
+                    var rErr = new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.Err
                     };
                     this.SetFailed(true);
                     return rErr;
                 }
 
                 if (count < 0) {
-                    var rErr = new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.Err
+                    var rErr = new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.Err
                     };
                     this.SetFailed(true);
                     return rErr;
@@ -210,36 +210,36 @@ namespace App.Native {
                 if (count == 0) {
                     if (buf[offset + length - 2] == 13 && buf[offset + length - 1] == 10) {
                         this.SetFinished(true);
-                        return new ChunkDecoder.DecodResult() {
-                            Info = ChunkDecoder.DecodState.Complete
+                        return new ChunkDecoder.DecodeResult() {
+                            Info = ChunkDecoder.DecodeState.Complete
                         };
                     }
 
-                    return new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.WaitNext
+                    return new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
                 // Buffer have no any data for reading, read next chunk
                 if (count > length - mid - 4) {
-                    return new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.WaitNext
+                    return new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
                 var pos = mid + 2 + count + offset;
                 if (buf[pos] != 13 || buf[pos + 1] != 10) {
-                    var rErr = new ChunkDecoder.DecodResult();
+                    var rErr = new ChunkDecoder.DecodeResult();
                     this.SetFailed(true);
-                    rErr.Info = ChunkDecoder.DecodState.Err;
+                    rErr.Info = ChunkDecoder.DecodeState.Err;
                     return rErr;
                 }
 
                 var rslt = new byte[count];
                 Buffer.BlockCopy(buf, offset + mid + 2, rslt, 0, rslt.Length);
                 var newPos = mid + 2 + count + 2;
-                return new ChunkDecoder.DecodResult() {
-                    Info = ChunkDecoder.DecodState.Ok,
+                return new ChunkDecoder.DecodeResult() {
+                    Info = ChunkDecoder.DecodeState.Ok,
                     Data = rslt,
                     ChunkedLen = newPos
                 };
@@ -267,13 +267,13 @@ namespace App.Native {
                 this.finished = value;
             }
 
-            private struct DecodResult {
-                public ChunkDecoder.DecodState Info;
+            private struct DecodeResult {
+                public ChunkDecoder.DecodeState Info;
                 public byte[] Data;
                 public int ChunkedLen;
             }
 
-            private enum DecodState {
+            private enum DecodeState {
                 Ok,
                 Err,
                 WaitNext,
