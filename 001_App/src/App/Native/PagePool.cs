@@ -729,27 +729,27 @@ namespace App.Native
             return ((short*)record)[2];
         }
 
-        public unsafe static void WriteMetadata(byte* record, int statusKind, int statusCode, long value, uint first, uint second, int third, int fourth, int fifth, bool flag)
+        public unsafe static void WriteMetadata(byte* record, int token, int descriptor, long session, uint localAddress, uint remoteAddress, int localPort, int remotePort, int requestsLeft, bool keepAlive)
         {
-            *(int*)(record + MetadataOffset) = statusKind;
+            *(int*)(record + MetadataOffset) = token;
             record += MetadataOffset + 4;
-            *(int*)record = statusCode;
+            *(int*)record = descriptor;
             record += 4;
-            *(long*)record = value;
+            *(long*)record = session;
             record += 8;
-            *(int*)record = (int)first;
+            *(int*)record = (int)localAddress;
             record += 4;
-            *(int*)record = (int)second;
+            *(int*)record = (int)remoteAddress;
             record += 4;
-            *(int*)record = third;
+            *(int*)record = localPort;
             record += 4;
-            *(int*)record = fourth;
+            *(int*)record = remotePort;
             record += 4;
-            *(int*)record = fifth;
-            *(int*)(record + 4) = (flag ? 1 : 0);
+            *(int*)record = requestsLeft;
+            *(int*)(record + 4) = (keepAlive ? 1 : 0);
         }
 
-        public unsafe static int ReadStatusCode(byte* record)
+        public unsafe static int ReadDescriptor(byte* record)
         {
             return *(int*)(record + MetadataOffset + 4);
         }
@@ -759,26 +759,26 @@ namespace App.Native
             return *(int*)(record + MetadataOffset);
         }
 
-        public unsafe static void ReadMetadata(byte* record, ref int statusKind, ref int statusCode, ref long value, ref uint first, ref uint second, ref int third, ref int fourth, ref int fifth, ref bool flag)
+        public unsafe static void ReadMetadata(byte* record, ref int token, ref int descriptor, ref long session, ref uint localAddress, ref uint remoteAddress, ref int localPort, ref int remotePort, ref int requestsLeft, ref bool keepAlive)
         {
             record += MetadataOffset;
-            statusKind = *(int*)record;
+            token = *(int*)record;
             record += 4;
-            statusCode = *(int*)record;
+            descriptor = *(int*)record;
             record += 4;
-            value = *(long*)record;
+            session = *(long*)record;
             record += 8;
-            first = *(uint*)record;
+            localAddress = *(uint*)record;
             record += 4;
-            second = *(uint*)record;
+            remoteAddress = *(uint*)record;
             record += 4;
-            third = *(int*)record;
+            localPort = *(int*)record;
             record += 4;
-            fourth = *(int*)record;
+            remotePort = *(int*)record;
             record += 4;
-            fifth = *(int*)record;
+            requestsLeft = *(int*)record;
             record += 4;
-            flag = *(int*)record == 1;
+            keepAlive = *(int*)record == 1;
         }
 
         public unsafe static byte[] ReadBody(byte* record)
