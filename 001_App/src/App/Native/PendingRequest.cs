@@ -58,7 +58,7 @@ namespace App.Native
 
         private void OnHandshakeEvent(IoResult result)
         {
-            int num;
+            int acceptResult;
             if ((result == IoResult.Reverse) || (result == 0))
             {
                 Close();
@@ -67,9 +67,9 @@ namespace App.Native
             {
                 lock (acceptLock)
                 {
-                    num = OpenSslNative.SslAccept(SslHandle);
+                    acceptResult = OpenSslNative.SslAccept(SslHandle);
                 }
-                if (num == 1)
+                if (acceptResult == 1)
                 {
                     OpenSslNative.IsHandshakeComplete(SslHandle);
                     if (onAccepted != null)
@@ -90,9 +90,9 @@ namespace App.Native
                 }
                 else
                 {
-                    OpenSslNative.SslErrorCode error = OpenSslNative.SslGetError(SslHandle, num);
+                    OpenSslNative.SslErrorCode error = OpenSslNative.SslGetError(SslHandle, acceptResult);
                     Mono.Unix.Native.Stdlib.GetLastError();
-                    if (((num == 0) || (error == OpenSslNative.SslErrorCode.Syscall)) || (error == OpenSslNative.SslErrorCode.Ssl))
+                    if (((acceptResult == 0) || (error == OpenSslNative.SslErrorCode.Syscall)) || (error == OpenSslNative.SslErrorCode.Ssl))
                     {
                         Close();
                     }
