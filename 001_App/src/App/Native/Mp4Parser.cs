@@ -28,10 +28,10 @@ namespace App.Native {
         }
     }
 
-    internal class ChunkFileParser {
+    internal class Mp4Parser {
         private ParseResult result;
         private FileStream stream;
-        public ChunkFileParser(string path) {
+        public Mp4Parser(string path) {
             if(!File.Exists(path)) {
                 throw new IOException(StringDecoder.CachedText430());
             }
