@@ -56,23 +56,23 @@ namespace App.Native
             mutex = IntPtr.Zero;
             condition = IntPtr.Zero;
 
-            int n = Environment.ProcessorCount + 1;
-            minThreads = (n > 2) ? n : 2;
+            int minimum = Environment.ProcessorCount + 1;
+            minThreads = (minimum > 2) ? minimum : 2;
             if (minThreads > 6)
             {
                 minThreads = 6;
             }
 
-            int m = (Environment.ProcessorCount * 2) + 2;
-            if (m < 4)
+            int maximum = (Environment.ProcessorCount * 2) + 2;
+            if (maximum < 4)
             {
-                m = 4;
+                maximum = 4;
             }
-            if (m > 32)
+            if (maximum > 32)
             {
-                m = 32;
+                maximum = 32;
             }
-            maxThreads = m;
+            maxThreads = maximum;
             mutex = Marshal.AllocHGlobal(MutexSize);
             condition = Marshal.AllocHGlobal(48);
 
