@@ -74,7 +74,7 @@ namespace App.Native
             }
             maxThreads = maximum;
             mutex = Marshal.AllocHGlobal(MutexSize);
-            condition = Marshal.AllocHGlobal(48);
+            condition = Marshal.AllocHGlobal(ConditionSize);
 
             int mutexResult = pthread_mutex_init(mutex, IntPtr.Zero);
             int condResult = pthread_cond_init(condition, IntPtr.Zero);

@@ -59,7 +59,7 @@ namespace App.Native
         private void OnHandshakeEvent(IoResult result)
         {
             int acceptResult;
-            if ((result == IoResult.Reverse) || (result == 0))
+            if ((result == IoResult.Reverse) || (result == IoResult.Neutral))
             {
                 Close();
             }
