@@ -367,12 +367,12 @@ namespace App.Native
             }
             if (balance == -2)
             {
-                int childBalance2 = node.Right.Balance;
-                if (childBalance2 == 1)
+                int childBalance = node.Right.Balance;
+                if (childBalance == 1)
                 {
                     newTop = this.RotateRightLeft(node);
                 }
-                else if (childBalance2 == -1)
+                else if (childBalance == -1)
                 {
                     newTop = this.RotateLeft(node);
                 }
