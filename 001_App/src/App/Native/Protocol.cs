@@ -43,23 +43,23 @@ namespace App.Native {
                 throw new ArgumentNullException(StringDecoder.GetString15());
             }
             int rslt = 0;
-            foreach (byte num in data) {
+            foreach (byte digit in data) {
                 if (rslt > (int.MaxValue >> 4)) {
                     throw new FormatException();
                 }
 
-                if (num > 47 && num < 58) {
-                    rslt = (rslt << 4) + (num - 48);
+                if (digit > 47 && digit < 58) {
+                    rslt = (rslt << 4) + (digit - 48);
                     continue;
                 }
 
-                if (num > 64 && num < 71) {
-                    rslt = (rslt << 4) + (num - 55);
+                if (digit > 64 && digit < 71) {
+                    rslt = (rslt << 4) + (digit - 55);
                     continue;
                 }
 
-                if (num > 96 && num < 103) {
-                    rslt = (rslt << 4) + (num - 87);
+                if (digit > 96 && digit < 103) {
+                    rslt = (rslt << 4) + (digit - 87);
                     continue;
                 }
                 
