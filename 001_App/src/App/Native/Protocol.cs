@@ -14,21 +14,21 @@ namespace App.Native {
             byte[] b = e.GetBytes(s);
             return EncodeChunk(b, 0, b.Length);
         }
-        public static byte[] EncodeChunk(byte[] b, int s, int l) {
-            if (b == null || b.Length < 1 || l == 0) {
+        public static byte[] EncodeChunk(byte[] buffer, int offset, int length) {
+            if (buffer == null || buffer.Length < 1 || length == 0) {
                 return Protocol.lastChunk;
             }
-            string strL = l.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
-            int len = strL.Length + l + 4;
+            string lengthText = length.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
+            int len = lengthText.Length + length + 4;
             var rslt = new byte[len];
-            int i = WriteSizeLine(rslt, strL);
-            Buffer.BlockCopy(b, s, rslt, i, l);
+            int i = WriteSizeLine(rslt, lengthText);
+            Buffer.BlockCopy(buffer, offset, rslt, i, length);
             rslt[len - 2] = 13;
             rslt[len - 1] = 10;
             return rslt;
         }
-        public static byte[] EncodeChunkSize(int i) {
-            string str = i.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
+        public static byte[] EncodeChunkSize(int size) {
+            string str = size.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
             int len = str.Length;
             var rslt = new byte[len + 2];
             for (int j = 0; j < len; j++) {
