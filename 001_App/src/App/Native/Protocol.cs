@@ -160,23 +160,23 @@ namespace App.Native {
             }
 
             private ChunkDecoder.DecodeResult DecodeChunk(byte[] buf, int offset, int length) {
-                int mid = -1;
+                int lineEnd = -1;
                 for (int n = 0; n < (length > 6 ? 7 : length) && n + 1 < length; n++) {
                     if (buf[offset + n] == 13 && buf[offset + n + 1] == 10) {
-                        mid = n;
+                        lineEnd = n;
                         break;
                     }
                 }
 
                 // Size line not yet whole: the buffer ends before its CRLF, or right after a whole chunk
-                if (mid < 0 && length < 8) {
+                if (lineEnd < 0 && length < 8) {
                     return new ChunkDecoder.DecodeResult() {
                         Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
                 // Err decode
-                if (mid < 1) {
+                if (lineEnd < 1) {
                     var rErr = new ChunkDecoder.DecodeResult() {
                         Info = ChunkDecoder.DecodeState.Err
                     };
@@ -184,7 +184,7 @@ namespace App.Native {
                     return rErr;
                 }
 
-                var lenData = new byte[mid];
+                var lenData = new byte[lineEnd];
                 Buffer.BlockCopy(buf, offset, lenData, 0, lenData.Length);
                 int count;
                 try {
@@ -221,13 +221,13 @@ namespace App.Native {
                 }
 
                 // Buffer have no any data for reading, read next chunk
-                if (count > length - mid - 4) {
+                if (count > length - lineEnd - 4) {
                     return new ChunkDecoder.DecodeResult() {
                         Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
-                var pos = mid + 2 + count + offset;
+                var pos = lineEnd + 2 + count + offset;
                 if (buf[pos] != 13 || buf[pos + 1] != 10) {
                     var rErr = new ChunkDecoder.DecodeResult();
                     this.SetFailed(true);
@@ -236,8 +236,8 @@ namespace App.Native {
                 }
 
                 var rslt = new byte[count];
-                Buffer.BlockCopy(buf, offset + mid + 2, rslt, 0, rslt.Length);
-                var newPos = mid + 2 + count + 2;
+                Buffer.BlockCopy(buf, offset + lineEnd + 2, rslt, 0, rslt.Length);
+                var newPos = lineEnd + 2 + count + 2;
                 return new ChunkDecoder.DecodeResult() {
                     Info = ChunkDecoder.DecodeState.Ok,
                     Data = rslt,
