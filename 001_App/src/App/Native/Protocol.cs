@@ -69,14 +69,14 @@ namespace App.Native {
             return rslt;
         }
 
-        private static int WriteSizeLine(byte[] b, string s) {
-            int l = s.Length;
-            for (int i = 0; i < l; i++) {
-                b[i] = (byte)s[i];
+        private static int WriteSizeLine(byte[] buffer, string sizeText) {
+            int position = sizeText.Length;
+            for (int i = 0; i < position; i++) {
+                buffer[i] = (byte)sizeText[i];
             }
-            b[l++] = 13;
-            b[l++] = 10;
-            return l;
+            buffer[position++] = 13;
+            buffer[position++] = 10;
+            return position;
         }
 
         private static readonly byte[] lastChunk = new byte[] {
