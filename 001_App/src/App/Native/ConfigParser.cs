@@ -141,16 +141,16 @@ namespace App.Native {
             if (String.IsNullOrEmpty(s)) {
                 return false;
             }
-            int e = s.IndexOf('=');
-            if (e == -1 || e == 0 || e == s.Length - 1) {
+            int equalsIndex = s.IndexOf('=');
+            if (equalsIndex == -1 || equalsIndex == 0 || equalsIndex == s.Length - 1) {
                 return false;
             }
-            name = s.Substring(0, e);
+            name = s.Substring(0, equalsIndex);
             name = CleanLine(name);
             if (String.IsNullOrEmpty(name)) {
                 return false;
             }
-            value = s.Substring(e + 1);
+            value = s.Substring(equalsIndex + 1);
             value = CleanLine(value);
             if (String.IsNullOrEmpty(value)) {
                 return false;
