@@ -76,7 +76,7 @@ namespace App.Native
                 if (!Slots[slot].InUse)
                 {
                     Slots[slot].InUse = true;
-                    Slots[slot].Owner = (nint)1;
+                    Slots[slot].Free = (nint)1;
                     allocatedKb += 8;
                     FreePages.Enqueue((nint)page);
                 }
@@ -92,7 +92,7 @@ namespace App.Native
             }
             byte* page = (byte*)result;
             int slot = SlotIndex(page);
-            Slots[slot].Owner = (nint)0;
+            Slots[slot].Free = (nint)0;
             return page;
         }
 
@@ -103,7 +103,7 @@ namespace App.Native
                 return;
             }
             int slot = SlotIndex(page);
-            if (Interlocked.CompareExchange(ref Slots[slot].Owner, (nint)1, (nint)0) != (nint)0)
+            if (Interlocked.CompareExchange(ref Slots[slot].Free, (nint)1, (nint)0) != (nint)0)
             {
                 return;
             }
@@ -118,7 +118,7 @@ namespace App.Native
         {
             public bool InUse;
 
-            public nint Owner;
+            public nint Free;
         }
     }
 
