@@ -148,47 +148,47 @@ namespace App.Native
             {
                 return null;
             }
-            fixed (byte* numPtr = data)
+            fixed (byte* dataPtr = data)
             {
-                if (numPtr[0] != 0x16)
+                if (dataPtr[0] != 0x16)
                 {
                     return null;
                 }
-                if (numPtr[5] != 1)
+                if (dataPtr[5] != 1)
                 {
                     return null;
                 }
                 int index = 0x2b;
-                index += numPtr[index] + 1;
-                index += SwapBytes(*((ushort*)(numPtr + index))) + 2;
+                index += dataPtr[index] + 1;
+                index += SwapBytes(*((ushort*)(dataPtr + index))) + 2;
 
                 if (index >= length) return null;
 
-                byte compressionLength = numPtr[index];
+                byte compressionLength = dataPtr[index];
                 index += compressionLength + 1;
 
                 if (index >= length) return null;
 
-                if (SwapBytes(*((ushort*)(numPtr + index))) < 10) return null;
+                if (SwapBytes(*((ushort*)(dataPtr + index))) < 10) return null;
 
                 index += 2;
 
-                if (SwapBytes(*((ushort*)(numPtr + index))) != 0) return null;
+                if (SwapBytes(*((ushort*)(dataPtr + index))) != 0) return null;
 
                 index += 6;
 
-                if (numPtr[index] != 0) return null;
+                if (dataPtr[index] != 0) return null;
 
                 index++;
 
-                ushort nameLength = SwapBytes(*((ushort*)(numPtr + index)));
+                ushort nameLength = SwapBytes(*((ushort*)(dataPtr + index)));
                 if (nameLength > 128) return null;
 
                 index += 2;
 
                 if ((index + nameLength) >= length) return null;
 
-                byte* namePtr = numPtr + index;
+                byte* namePtr = dataPtr + index;
                 byte[] buffer = new byte[nameLength];
                 System.Runtime.InteropServices.Marshal.Copy((IntPtr)namePtr, buffer, 0, nameLength);
                 return System.Text.Encoding.ASCII.GetString(buffer);
