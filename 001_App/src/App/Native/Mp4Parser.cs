@@ -45,7 +45,7 @@ namespace App.Native {
             int size = 0;
             byte[] header = new byte[ 8 ];
             for(int index = 0; index < 3; index++) {
-                stream.Seek(((long) position), SeekOrigin.Begin);
+                stream.Seek(position, SeekOrigin.Begin);
                 if(stream.Read(header, 0, 8) < 8) {
                     break;
                 }
@@ -55,7 +55,7 @@ namespace App.Native {
                 }
                 if(BigEndianReader.ReadFourCc(header, 4) == StringDecoder.CachedText431()) {
                     byte[] atom = new byte[ size ];
-                    stream.Seek(((long) position), SeekOrigin.Begin);
+                    stream.Seek(position, SeekOrigin.Begin);
                     stream.Read(atom, 0, size);
                     if(result == null) {
                         result = new ParseResult();
@@ -229,7 +229,7 @@ namespace App.Native {
                     break;
                 }
                 type = BigEndianReader.ReadFourCc(data, (position + 4));
-                Console.WriteLine(StringDecoder.CachedText440(), (object) type, (object) childSize);
+                Console.WriteLine(StringDecoder.CachedText440(), type, childSize);
                 if(type == StringDecoder.CachedText441()) {
                     this.ParseSampleTable(data, position, childSize);
                 }
@@ -250,7 +250,7 @@ namespace App.Native {
                     break;
                 }
                 type = BigEndianReader.ReadFourCc(data, (position + 4));
-                Console.WriteLine(StringDecoder.CachedText442(), (object) type, (object) childSize);
+                Console.WriteLine(StringDecoder.CachedText442(), type, childSize);
                 if(type == StringDecoder.CachedText443()) {
                     this.ParseChunkOffsets(data, position, childSize);
                 }

@@ -282,7 +282,7 @@ namespace App.Native {
             // SSL_MODE_ACCEPT_MOVING_WRITE_BUFFER: PosixApi's TLS writes retry from arrays that may have moved.
             SetMode(context, 2);
 
-            SslCtxLoadVerifyLocations(context, certificateFile, (string)null);
+            SslCtxLoadVerifyLocations(context, certificateFile, null);
             SslCtxSetVerifyDepth(context, 10);
 
             IntPtr sessionIdContext = Marshal.AllocHGlobal(31);
@@ -516,7 +516,7 @@ namespace App.Native {
             byte[] buffer = new byte[1024];
             fixed (byte* pointer = buffer) {
                 ErrErrorStringN(errorCode, pointer, 1024);
-                return Marshal.PtrToStringAnsi((IntPtr)(void*)pointer);
+                return Marshal.PtrToStringAnsi((IntPtr)pointer);
             }
         }
 

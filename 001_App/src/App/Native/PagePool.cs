@@ -76,7 +76,7 @@ namespace App.Native
                 if (!Slots[slot].InUse)
                 {
                     Slots[slot].InUse = true;
-                    Slots[slot].Free = (nint)1;
+                    Slots[slot].Free = 1;
                     allocatedKb += 8;
                     FreePages.Enqueue((nint)page);
                 }
@@ -92,7 +92,7 @@ namespace App.Native
             }
             byte* page = (byte*)result;
             int slot = SlotIndex(page);
-            Slots[slot].Free = (nint)0;
+            Slots[slot].Free = 0;
             return page;
         }
 
