@@ -213,7 +213,7 @@ namespace App.Native
             {
                 if (pthread_mutex_lock(mutex) != 0)
                 {
-                    break; // ✅ Lock failed
+                    break; // Lock failed
                 }
 
                 if (Interlocked.CompareExchange(ref queuedCount, 0, -1) < 1)
@@ -228,7 +228,7 @@ namespace App.Native
                     if (shuttingDown)
                     {
                         pthread_mutex_unlock(mutex);
-                        break; // ✅ Exit cleanly if shutting down
+                        break; // Exit cleanly if shutting down
                     }
                 }
 
@@ -244,13 +244,13 @@ namespace App.Native
                     }
                     else
                     {
-                        continue; // ✅ No job, but keep thread alive
+                        continue; // No job, but keep thread alive
                     }
                 }
 
                 if (shuttingDown)
                 {
-                    break; // ✅ Exit before executing task
+                    break; // Exit before executing task
                 }
 
                 SignalIdle();
@@ -261,7 +261,7 @@ namespace App.Native
                 catch (ThreadAbortException)
                 {
                     Thread.ResetAbort();
-                    break; // ✅ Exit thread cleanly
+                    break; // Exit thread cleanly
                 }
                 catch
                 {
