@@ -56,25 +56,25 @@ namespace App.Native
             mutex = IntPtr.Zero;
             condition = IntPtr.Zero;
 
-            int n = Environment.ProcessorCount + 1;
-            minThreads = (n > 2) ? n : 2;
+            int minimum = Environment.ProcessorCount + 1;
+            minThreads = (minimum > 2) ? minimum : 2;
             if (minThreads > 6)
             {
                 minThreads = 6;
             }
 
-            int m = (Environment.ProcessorCount * 2) + 2;
-            if (m < 4)
+            int maximum = (Environment.ProcessorCount * 2) + 2;
+            if (maximum < 4)
             {
-                m = 4;
+                maximum = 4;
             }
-            if (m > 32)
+            if (maximum > 32)
             {
-                m = 32;
+                maximum = 32;
             }
-            maxThreads = m;
+            maxThreads = maximum;
             mutex = Marshal.AllocHGlobal(MutexSize);
-            condition = Marshal.AllocHGlobal(48);
+            condition = Marshal.AllocHGlobal(ConditionSize);
 
             int mutexResult = pthread_mutex_init(mutex, IntPtr.Zero);
             int condResult = pthread_cond_init(condition, IntPtr.Zero);
@@ -213,7 +213,7 @@ namespace App.Native
             {
                 if (pthread_mutex_lock(mutex) != 0)
                 {
-                    break; // ✅ Lock failed
+                    break; // Lock failed
                 }
 
                 if (Interlocked.CompareExchange(ref queuedCount, 0, -1) < 1)
@@ -228,7 +228,7 @@ namespace App.Native
                     if (shuttingDown)
                     {
                         pthread_mutex_unlock(mutex);
-                        break; // ✅ Exit cleanly if shutting down
+                        break; // Exit cleanly if shutting down
                     }
                 }
 
@@ -244,13 +244,13 @@ namespace App.Native
                     }
                     else
                     {
-                        continue; // ✅ No job, but keep thread alive
+                        continue; // No job, but keep thread alive
                     }
                 }
 
                 if (shuttingDown)
                 {
-                    break; // ✅ Exit before executing task
+                    break; // Exit before executing task
                 }
 
                 SignalIdle();
@@ -261,7 +261,7 @@ namespace App.Native
                 catch (ThreadAbortException)
                 {
                     Thread.ResetAbort();
-                    break; // ✅ Exit thread cleanly
+                    break; // Exit thread cleanly
                 }
                 catch
                 {

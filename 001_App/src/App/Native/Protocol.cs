@@ -14,21 +14,21 @@ namespace App.Native {
             byte[] b = e.GetBytes(s);
             return EncodeChunk(b, 0, b.Length);
         }
-        public static byte[] EncodeChunk(byte[] b, int s, int l) {
-            if (b == null || b.Length < 1 || l == 0) {
+        public static byte[] EncodeChunk(byte[] buffer, int offset, int length) {
+            if (buffer == null || buffer.Length < 1 || length == 0) {
                 return Protocol.lastChunk;
             }
-            string strL = l.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
-            int len = strL.Length + l + 4;
+            string lengthText = length.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
+            int len = lengthText.Length + length + 4;
             var rslt = new byte[len];
-            int i = WriteSizeLine(rslt, strL);
-            Buffer.BlockCopy(b, s, rslt, i, l);
+            int i = WriteSizeLine(rslt, lengthText);
+            Buffer.BlockCopy(buffer, offset, rslt, i, length);
             rslt[len - 2] = 13;
             rslt[len - 1] = 10;
             return rslt;
         }
-        public static byte[] EncodeChunkSize(int i) {
-            string str = i.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
+        public static byte[] EncodeChunkSize(int size) {
+            string str = size.ToString(StringDecoder.GetString14(), CultureInfo.InvariantCulture);
             int len = str.Length;
             var rslt = new byte[len + 2];
             for (int j = 0; j < len; j++) {
@@ -43,23 +43,23 @@ namespace App.Native {
                 throw new ArgumentNullException(StringDecoder.GetString15());
             }
             int rslt = 0;
-            foreach (byte num in data) {
+            foreach (byte digit in data) {
                 if (rslt > (int.MaxValue >> 4)) {
                     throw new FormatException();
                 }
 
-                if (num > 47 && num < 58) {
-                    rslt = (rslt << 4) + (num - 48);
+                if (digit > 47 && digit < 58) {
+                    rslt = (rslt << 4) + (digit - 48);
                     continue;
                 }
 
-                if (num > 64 && num < 71) {
-                    rslt = (rslt << 4) + (num - 55);
+                if (digit > 64 && digit < 71) {
+                    rslt = (rslt << 4) + (digit - 55);
                     continue;
                 }
 
-                if (num > 96 && num < 103) {
-                    rslt = (rslt << 4) + (num - 87);
+                if (digit > 96 && digit < 103) {
+                    rslt = (rslt << 4) + (digit - 87);
                     continue;
                 }
                 
@@ -69,14 +69,14 @@ namespace App.Native {
             return rslt;
         }
 
-        private static int WriteSizeLine(byte[] b, string s) {
-            int l = s.Length;
-            for (int i = 0; i < l; i++) {
-                b[i] = (byte)s[i];
+        private static int WriteSizeLine(byte[] buffer, string sizeText) {
+            int position = sizeText.Length;
+            for (int i = 0; i < position; i++) {
+                buffer[i] = (byte)sizeText[i];
             }
-            b[l++] = 13;
-            b[l++] = 10;
-            return l;
+            buffer[position++] = 13;
+            buffer[position++] = 10;
+            return position;
         }
 
         private static readonly byte[] lastChunk = new byte[] {
@@ -124,7 +124,7 @@ namespace App.Native {
                 byte[] result = null;
                 while (true) {
                     var decRslt = this.DecodeChunk(buf, offset, length);
-                    if (decRslt.Info == DecodState.Ok) {
+                    if (decRslt.Info == DecodeState.Ok) {
                         var newPos = decRslt.Data.Length;
                         if (result == null) {
                             result = new byte[newPos];
@@ -141,15 +141,15 @@ namespace App.Native {
                         continue;
                     }
 
-                    if (decRslt.Info == ChunkDecoder.DecodState.Complete) {
+                    if (decRslt.Info == ChunkDecoder.DecodeState.Complete) {
                         return result;
                     }
 
-                    if (decRslt.Info == ChunkDecoder.DecodState.Err) {
+                    if (decRslt.Info == ChunkDecoder.DecodeState.Err) {
                         return null;
                     }
 
-                    if (decRslt.Info == ChunkDecoder.DecodState.WaitNext) {
+                    if (decRslt.Info == ChunkDecoder.DecodeState.WaitNext) {
                         break;
                     }
                 }
@@ -159,48 +159,48 @@ namespace App.Native {
                 return result;
             }
 
-            private ChunkDecoder.DecodResult DecodeChunk(byte[] buf, int offset, int length) {
-                int mid = -1;
+            private ChunkDecoder.DecodeResult DecodeChunk(byte[] buf, int offset, int length) {
+                int lineEnd = -1;
                 for (int n = 0; n < (length > 6 ? 7 : length) && n + 1 < length; n++) {
                     if (buf[offset + n] == 13 && buf[offset + n + 1] == 10) {
-                        mid = n;
+                        lineEnd = n;
                         break;
                     }
                 }
 
                 // Size line not yet whole: the buffer ends before its CRLF, or right after a whole chunk
-                if (mid < 0 && length < 8) {
-                    return new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.WaitNext
+                if (lineEnd < 0 && length < 8) {
+                    return new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
                 // Err decode
-                if (mid < 1) {
-                    var rErr = new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.Err
+                if (lineEnd < 1) {
+                    var rErr = new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.Err
                     };
                     this.SetFailed(true);
                     return rErr;
                 }
 
-                var lenData = new byte[mid];
+                var lenData = new byte[lineEnd];
                 Buffer.BlockCopy(buf, offset, lenData, 0, lenData.Length);
                 int count;
                 try {
                     count = Protocol.ParseHex(lenData);
                 }
                 catch {
-                    var rErr = new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.Err
+                    var rErr = new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.Err
                     };
                     this.SetFailed(true);
                     return rErr;
                 }
 
                 if (count < 0) {
-                    var rErr = new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.Err
+                    var rErr = new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.Err
                     };
                     this.SetFailed(true);
                     return rErr;
@@ -210,36 +210,36 @@ namespace App.Native {
                 if (count == 0) {
                     if (buf[offset + length - 2] == 13 && buf[offset + length - 1] == 10) {
                         this.SetFinished(true);
-                        return new ChunkDecoder.DecodResult() {
-                            Info = ChunkDecoder.DecodState.Complete
+                        return new ChunkDecoder.DecodeResult() {
+                            Info = ChunkDecoder.DecodeState.Complete
                         };
                     }
 
-                    return new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.WaitNext
+                    return new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
                 // Buffer have no any data for reading, read next chunk
-                if (count > length - mid - 4) {
-                    return new ChunkDecoder.DecodResult() {
-                        Info = ChunkDecoder.DecodState.WaitNext
+                if (count > length - lineEnd - 4) {
+                    return new ChunkDecoder.DecodeResult() {
+                        Info = ChunkDecoder.DecodeState.WaitNext
                     };
                 }
 
-                var pos = mid + 2 + count + offset;
+                var pos = lineEnd + 2 + count + offset;
                 if (buf[pos] != 13 || buf[pos + 1] != 10) {
-                    var rErr = new ChunkDecoder.DecodResult();
+                    var rErr = new ChunkDecoder.DecodeResult();
                     this.SetFailed(true);
-                    rErr.Info = ChunkDecoder.DecodState.Err;
+                    rErr.Info = ChunkDecoder.DecodeState.Err;
                     return rErr;
                 }
 
                 var rslt = new byte[count];
-                Buffer.BlockCopy(buf, offset + mid + 2, rslt, 0, rslt.Length);
-                var newPos = mid + 2 + count + 2;
-                return new ChunkDecoder.DecodResult() {
-                    Info = ChunkDecoder.DecodState.Ok,
+                Buffer.BlockCopy(buf, offset + lineEnd + 2, rslt, 0, rslt.Length);
+                var newPos = lineEnd + 2 + count + 2;
+                return new ChunkDecoder.DecodeResult() {
+                    Info = ChunkDecoder.DecodeState.Ok,
                     Data = rslt,
                     ChunkedLen = newPos
                 };
@@ -267,13 +267,13 @@ namespace App.Native {
                 this.finished = value;
             }
 
-            private struct DecodResult {
-                public ChunkDecoder.DecodState Info;
+            private struct DecodeResult {
+                public ChunkDecoder.DecodeState Info;
                 public byte[] Data;
                 public int ChunkedLen;
             }
 
-            private enum DecodState {
+            private enum DecodeState {
                 Ok,
                 Err,
                 WaitNext,
