@@ -268,7 +268,7 @@ namespace App.Configuration
 			this.SiteRootValue = l.BasePath;
 			this.PhysicalRootValue = l.RootDirectory;
 			this.cachedFilePath = Path.Combine(this.PhysicalRootValue, StringDecoder.LookupString949());
-			this.IsActive2 = l.AllowCompression;
+			this.AllowCompression = l.AllowCompression;
 			if (l.Aliases != null && l.Aliases.Count > 0)
 			{
 				foreach (string current in l.Aliases)
@@ -507,7 +507,7 @@ namespace App.Configuration
 		private void RebuildExtensions()
 		{
 			this.aspxExtensions.Clear();
-			foreach (string current in PlatformNative.SymbolTable)
+			foreach (string current in PlatformNative.PageExtensions)
 			{
 				if (!this.aspxExtensions.Contains(current))
 				{
@@ -547,7 +547,7 @@ namespace App.Configuration
 			return false;
 		}
 
-		public bool IsActive2 { get; private set; }
+		public bool AllowCompression { get; private set; }
 
 		public SiteConfig Config { get; private set; }
 
@@ -1044,7 +1044,7 @@ namespace App.Configuration
 			return null;
 		}
 
-		public bool IsAllowed(string l, string m, string q, string w)
+		public bool IsBlocked(string l, string m, string q, string w)
 		{
 			string key = string.Format(StringDecoder.LookupString987(), l, m, q, w);
 			this.allowCacheLock.EnterReadLock();

@@ -196,7 +196,7 @@ namespace App.Configuration{
 					if(_mt[i].Trim()==StringDecoder.GetString3()){
 						continue;
 					}
-					if(!PlatformNative.SymbolTable.Contains(_mt[i])){
+					if(!PlatformNative.PageExtensions.Contains(_mt[i])){
 						_ml.Add(_mt[i]);
 					}
 				}

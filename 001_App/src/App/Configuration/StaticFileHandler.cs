@@ -168,7 +168,7 @@ namespace App.Configuration
                     else
                     {
                         bool useCompressed = false;
-                        if( context.Closed && filter.IsActive2 && ( cached.CompressedContent != null ) )
+                        if( context.Closed && filter.AllowCompression && ( cached.CompressedContent != null ) )
                         {
                             useCompressed = true;
                         }
@@ -386,7 +386,7 @@ namespace App.Configuration
             }
             else
             {
-                if( filter.IsAllowed( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
+                if( filter.IsBlocked( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
                 {
                     HitTracker.Hit( channel.ReadMask() );
 
@@ -454,7 +454,7 @@ namespace App.Configuration
 							RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString852() ),
 							context.ComputeKey(),
 							context.Flushed,
-							context.Closed && filter.IsActive2,
+							context.Closed && filter.AllowCompression,
 							context.Secure,
 							context.Timestamp,
 							filter.Config.Notices
@@ -726,7 +726,7 @@ namespace App.Configuration
             bool denied = false;
             try
             {
-                denied = filter.IsAllowed( context.Id, context.Path, context.Url, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) );
+                denied = filter.IsBlocked( context.Id, context.Path, context.Url, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) );
             }
             catch( System.Exception )
             {

@@ -30,7 +30,7 @@ namespace App.Native
         private static string platformName;
 
         /// <summary> Page extensions (lower case, no dot) the ASP.NET engine is handed by default </summary>
-        public static readonly ICollection<string> SymbolTable = Array.AsReadOnly(new[]
+        public static readonly ICollection<string> PageExtensions = Array.AsReadOnly(new[]
         {
             "aspx", "asmx", "ashx", "axd", "svc", "soap", "rem",
             "asax", "ascx", "master", "config", "cs", "vb", "resx", "resources", "sitemap", "skin", "browser"
