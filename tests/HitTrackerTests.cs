@@ -11,8 +11,8 @@ namespace Tests
         // Decay runs a pass only once ConnectionManager's seconds have moved on by 10.
         private static void DecayPass(bool advance)
         {
-            FieldInfo sent = typeof(ConnectionManager).GetField("bytesSent", BindingFlags.NonPublic | BindingFlags.Static);
-            sent.SetValue(null, ConnectionManager.GetBytesSent() + (advance ? 10L : 0L));
+            FieldInfo clock = typeof(ConnectionManager).GetField("clockSeconds", BindingFlags.NonPublic | BindingFlags.Static);
+            clock.SetValue(null, ConnectionManager.GetClockSeconds() + (advance ? 10L : 0L));
             HitTracker.Decay(null);
         }
 

@@ -23,7 +23,7 @@ namespace FileServer
         private static readonly byte[] reserved;
         public static readonly long MaxConnections;
         private static long lastActivity;
-        private static long bytesSent;
+        private static long clockSeconds;
 
         static ConnectionManager()
         {
@@ -34,7 +34,7 @@ namespace FileServer
                 MaxConnections = 9800;
             }
 
-            SetBytesSent(PlatformNative.GetUnixTimeSeconds());
+            SetClockSeconds(PlatformNative.GetUnixTimeSeconds());
             SetLastActivity(PlatformNative.GetUnixTimeSeconds());
         }
 
@@ -44,7 +44,7 @@ namespace FileServer
 
             foreach (ServerDefaults.RequestSlot slot in slots)
             {
-                Clock.AddWatch(slot.Id, slot.InUse);
+                Clock.AddWatch(slot.Id, slot.Secure);
             }
 
             shuttingDown = false;
@@ -115,7 +115,7 @@ namespace FileServer
 
         private static void OnAccept(int c, bool isTls, uint address, ushort port, bool l)
         {
-            SetLastActivity(GetBytesSent());
+            SetLastActivity(GetClockSeconds());
 
             if (HitTracker.IsHot(address))
             {
@@ -212,7 +212,7 @@ namespace FileServer
 
         private static void OnReadCompleted(IoChannel c, object d, bool e)
         {
-            SetLastActivity(GetBytesSent());
+            SetLastActivity(GetClockSeconds());
             NativeBuffer g = d as NativeBuffer;
             if ((g == null) || e || (c == null))
             {
@@ -277,14 +277,14 @@ namespace FileServer
             lastActivity = c;
         }
 
-        public static long GetBytesSent()
+        public static long GetClockSeconds()
         {
-            return bytesSent;
+            return clockSeconds;
         }
 
-        private static void SetBytesSent(long c)
+        private static void SetClockSeconds(long c)
         {
-            bytesSent = c;
+            clockSeconds = c;
         }
 
         internal static void OnStatus(string c)
@@ -293,7 +293,7 @@ namespace FileServer
 
         private static void OnTimer(object c)
         {
-            SetBytesSent(Clock.Seconds);
+            SetClockSeconds(Clock.Seconds);
             ServerHost.Tick();
         }
     }

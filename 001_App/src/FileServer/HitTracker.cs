@@ -24,7 +24,7 @@ namespace FileServer
         private static readonly ReaderWriterLockSlim scoreLock;
 
         /// <summary>
-        /// Holds the ConnectionManager.GetBytesSent value from the last pass that actually decayed
+        /// Holds the ConnectionManager.GetClockSeconds value from the last pass that actually decayed
         /// scores.
         /// </summary>
         private static long lastDecay;
@@ -33,12 +33,12 @@ namespace FileServer
         {
             scores = new Dictionary<uint, int>(1000);
             scoreLock = new ReaderWriterLockSlim();
-            lastDecay = ConnectionManager.GetBytesSent();
+            lastDecay = ConnectionManager.GetClockSeconds();
         }
 
         public static void Decay(object state)
         {
-            var now = ConnectionManager.GetBytesSent();
+            var now = ConnectionManager.GetClockSeconds();
             // Cheap check before taking the lock: a pass runs only once the value has advanced by
             // at least 10.
             if ((now - lastDecay) < 10L)

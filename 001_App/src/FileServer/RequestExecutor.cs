@@ -84,7 +84,7 @@ namespace FileServer {
                     try {
                         handler.ProcessRequest((long) pendingHandle);
                     } catch {
-                        int queued = RecordBuffer.ReadStatusKind((byte*) pendingHandle);
+                        int queued = RecordBuffer.ReadToken((byte*) pendingHandle);
                         if (queued > 0) {
                             ServerHost.helper.Close(queued, false);
                         }
@@ -106,7 +106,7 @@ namespace FileServer {
                 context.Release();
                 if ((pending != null) && (pending.Count > 0)) {
                     foreach (nint pendingHandle in pending) {
-                        int queued = RecordBuffer.ReadStatusKind((byte*) pendingHandle);
+                        int queued = RecordBuffer.ReadToken((byte*) pendingHandle);
                         if (queued >= 1) {
                             ServerHost.helper.Close(queued, false);
                         }

@@ -38,7 +38,7 @@ namespace FileServer {
                         }
                     } finally {
                         entriesLock.ExitWriteLock();
-                        if ((ConnectionManager.GetBytesSent() - lastCleanup) > 300L) {
+                        if ((ConnectionManager.GetClockSeconds() - lastCleanup) > 300L) {
                             ThreadPool.QueueUserWorkItem(new WaitCallback(Cleanup));
                         }
                     }
@@ -90,7 +90,7 @@ namespace FileServer {
                                 }
                             }
                         }
-                        lastCleanup = ConnectionManager.GetBytesSent();
+                        lastCleanup = ConnectionManager.GetClockSeconds();
                     }
                 } catch {
                 } finally {

@@ -109,7 +109,7 @@ namespace FileServer
         private static int rateCount = 0;
         /// <summary>
         /// Reference values for the spacing checks in Tick and CheckParent, compared against
-        /// ConnectionManager.GetBytesSent.
+        /// ConnectionManager.GetClockSeconds.
         /// </summary>
         private static long lastTick = PlatformNative.GetUnixTimeSeconds();
         private static long lastCleanup = PlatformNative.GetUnixTimeSeconds();
@@ -710,27 +710,27 @@ namespace FileServer
 
         
         /// <summary>
-        /// Runs CheckParent only when ConnectionManager.GetBytesSent has grown by 3 or more since
+        /// Runs CheckParent only when ConnectionManager.GetClockSeconds has grown by 3 or more since
         /// the last run. Its exceptions are swallowed so the caller is not interrupted.
         /// </summary>
         internal static void Tick()
         {
-            if ((ConnectionManager.GetBytesSent() - lastTick) < 3) { return; }
-            lastTick = ConnectionManager.GetBytesSent();
+            if ((ConnectionManager.GetClockSeconds() - lastTick) < 3) { return; }
+            lastTick = ConnectionManager.GetClockSeconds();
             try { CheckParent(); }
             catch { }
         }
         /// <summary>
         /// Does nothing until Start has set startTime above 1000 and GetLastActivity reaches 1000.
         /// When the parent pid has changed, the worker stops. FileUtilities.Cleanup runs once
-        /// GetBytesSent has advanced by 300 since the last cleanup.
+        /// GetClockSeconds has advanced by 300 since the last cleanup.
         /// </summary>
         private static void CheckParent()
         {
             if (startTime <= 1000) { return; }
             if (ConnectionManager.GetLastActivity() < 1000) { return; }
             if (Syscall.getppid() != parentPid) { WorkerHost.RequestStop(); return; }
-            long stamp = ConnectionManager.GetBytesSent();
+            long stamp = ConnectionManager.GetClockSeconds();
             if ((stamp - lastCleanup) >= 300) { lastCleanup = stamp; FileUtilities.Cleanup(); }
         }
         /// <summary>
@@ -743,7 +743,7 @@ namespace FileServer
 
         /// <summary>
         /// Caches the working set in MB and the processor time in seconds. The cache is refreshed
-        /// only after GetBytesSent has advanced by 60, and a failed read keeps the previous values.
+        /// only after GetClockSeconds has advanced by 60, and a failed read keeps the previous values.
         /// </summary>
         private static class ProcessStats
         {
@@ -752,7 +752,7 @@ namespace FileServer
 
             private static void Refresh()
             {
-                long stamp = ConnectionManager.GetBytesSent();
+                long stamp = ConnectionManager.GetClockSeconds();
                 if ((stamp - lastRefresh) < 60) { return; }
                 lastRefresh = stamp;
                 try { memoryMb = (int)(process.WorkingSet64 / 1024 / 1024); cpuSeconds = (int)(process.TotalProcessorTime.TotalMilliseconds / 1000); }

@@ -38,7 +38,7 @@ namespace FileServer
                     ServerDefaults.RequestSlot item = new ServerDefaults.RequestSlot();
                     item.Id = int.Parse(strArray2[0]);
                     if (item.Id >= 3) {
-                        item.InUse = strArray2[1] == StringDecoder.GetString73();
+                        item.Secure = strArray2[1] == StringDecoder.GetString73();
                         list.Add(item);
                     }
                 }

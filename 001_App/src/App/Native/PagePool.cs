@@ -754,7 +754,7 @@ namespace App.Native
             return *(int*)(record + MetadataOffset + 4);
         }
 
-        public unsafe static int ReadStatusKind(byte* record)
+        public unsafe static int ReadToken(byte* record)
         {
             return *(int*)(record + MetadataOffset);
         }

@@ -31,7 +31,7 @@ namespace App.Native {
 
         public struct RequestSlot {
             public int Id;
-            public bool InUse;
+            public bool Secure;
         }
     }
 }
