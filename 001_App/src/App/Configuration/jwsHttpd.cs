@@ -19,7 +19,6 @@ using Mono.Unix.Native;
 using FileServer;
 using App.Configuration;
 using App.Resources;
-#pragma warning disable 156
 namespace App.Configuration
 {
 	internal sealed class ProxySession
@@ -1275,4 +1274,3 @@ namespace App.Configuration
 		}
 	}
 }
-#pragma warning restore 156
