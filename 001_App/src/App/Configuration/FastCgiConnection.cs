@@ -177,7 +177,6 @@ namespace App.Configuration {
             }
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         private bool IsDead() {
             if (socket == null) {
                 return true;

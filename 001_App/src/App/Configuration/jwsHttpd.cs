@@ -94,7 +94,6 @@ namespace App.Configuration
 			}
 		}
 
-		[SpecialName]
 		internal ushort GetSessionId()
 		{
 			return sessionId;
@@ -707,25 +706,21 @@ namespace App.Configuration
 			payloadLength = (ushort)length;
 		}
 
-		[SpecialName]
 		public byte GetVersion()
 		{
 			return version;
 		}
 
-		[SpecialName]
 		public RecordType GetKind()
 		{
 			return kind;
 		}
 
-		[SpecialName]
 		public ushort GetSessionId()
 		{
 			return sessionId;
 		}
 
-		[SpecialName]
 		public ushort GetPayloadLength()
 		{
 			return payloadLength;
