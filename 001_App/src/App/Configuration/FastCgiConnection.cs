@@ -39,11 +39,11 @@ namespace App.Configuration {
         }
 
         public static FastCgiConnection AcquireByPath(string path, ProxySession owner) {
-            return Acquire(path, (string) null, 0, owner);
+            return Acquire(path, null, 0, owner);
         }
 
         public static FastCgiConnection AcquireByEndpoint(string address, int tcpPort, ProxySession owner) {
-            return Acquire((string) null, address, tcpPort, owner);
+            return Acquire(null, address, tcpPort, owner);
         }
 
         private static FastCgiConnection Acquire(string path, string address, int tcpPort, ProxySession owner) {

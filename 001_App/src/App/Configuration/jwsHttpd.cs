@@ -27,7 +27,7 @@ namespace App.Configuration
 
 		private ResponseStream responseStream;
 
-		private static ushort nextSessionId = (ushort)1;
+		private static ushort nextSessionId = 1;
 
 		private static readonly object sessionIdLock = new object();
 
@@ -587,11 +587,11 @@ namespace App.Configuration
 			object obj = sessionIdLock;
 			lock (obj)
 			{
-				nextSessionId += (ushort)1;
+				nextSessionId += 1;
 				bool flag2 = nextSessionId > 65525;
 				if (flag2)
 				{
-					nextSessionId = (ushort)1;
+					nextSessionId = 1;
 				}
 
 				return nextSessionId;
