@@ -19,7 +19,6 @@ using Mono.Unix.Native;
 using FileServer;
 using App.Configuration;
 using App.Resources;
-#pragma warning disable 156
 namespace App.Configuration
 {
 	internal sealed class ProxySession
@@ -28,7 +27,7 @@ namespace App.Configuration
 
 		private ResponseStream responseStream;
 
-		private static ushort nextSessionId = (ushort)1;
+		private static ushort nextSessionId = 1;
 
 		private static readonly object sessionIdLock = new object();
 
@@ -95,7 +94,6 @@ namespace App.Configuration
 			}
 		}
 
-		[SpecialName]
 		internal ushort GetSessionId()
 		{
 			return sessionId;
@@ -589,11 +587,11 @@ namespace App.Configuration
 			object obj = sessionIdLock;
 			lock (obj)
 			{
-				nextSessionId += (ushort)1;
+				nextSessionId += 1;
 				bool flag2 = nextSessionId > 65525;
 				if (flag2)
 				{
-					nextSessionId = (ushort)1;
+					nextSessionId = 1;
 				}
 
 				return nextSessionId;
@@ -708,25 +706,21 @@ namespace App.Configuration
 			payloadLength = (ushort)length;
 		}
 
-		[SpecialName]
 		public byte GetVersion()
 		{
 			return version;
 		}
 
-		[SpecialName]
 		public RecordType GetKind()
 		{
 			return kind;
 		}
 
-		[SpecialName]
 		public ushort GetSessionId()
 		{
 			return sessionId;
 		}
 
-		[SpecialName]
 		public ushort GetPayloadLength()
 		{
 			return payloadLength;
@@ -1275,4 +1269,3 @@ namespace App.Configuration
 		}
 	}
 }
-#pragma warning restore 156
