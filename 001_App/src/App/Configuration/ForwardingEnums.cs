@@ -3,14 +3,14 @@ namespace App.Configuration
 	/// <summary>
 	/// How a proxy location picks its upstream (LocationRule.Policy).
 	/// </summary>
-	public enum j
+	public enum UpstreamPolicy
 	{
 		/// <summary>No policy option: by the value of the request field named in LocationRule.Label when one is set, else any upstream.</summary>
-		B = 0,
+		ByRequestField = 0,
 		/// <summary>Any upstream.</summary>
-		A,
+		Any,
 		/// <summary>By the client's address.</summary>
-		a
+		ByClientAddress
 	}
 
 	/// <summary>

@@ -16,6 +16,6 @@ namespace App.Configuration
 
 		public string Label;
 
-		public j Policy;
+		public UpstreamPolicy Policy;
 	}
 }

@@ -132,7 +132,7 @@ namespace App.Configuration
                     byte[] bodyStart = null;
                     int server_num = -1;
 
-                    if (!String.IsNullOrEmpty(config.Label) && config.Policy == j.B && coll.AllKeys.Contains(config.Label))
+                    if (!String.IsNullOrEmpty(config.Label) && config.Policy == UpstreamPolicy.ByRequestField && coll.AllKeys.Contains(config.Label))
                     {
                         string val = coll.Get(config.Label);
                         if (!string.IsNullOrEmpty(val))
@@ -150,7 +150,7 @@ namespace App.Configuration
 
                     }
 
-                    if (server_num == -1 && config.Policy == j.a)
+                    if (server_num == -1 && config.Policy == UpstreamPolicy.ByClientAddress)
                     {
                         server_num = (int)s.ReadMask();
                         if (server_num < 0)

@@ -142,7 +142,7 @@ namespace App.Configuration
         /// <summary>
         /// Parses balancing options
         /// </summary>
-        static void ParseOptions(string text, ref j policy, ref string label, ref bool enabled)
+        static void ParseOptions(string text, ref UpstreamPolicy policy, ref string label, ref bool enabled)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -178,11 +178,11 @@ namespace App.Configuration
                 {
                     if (value.ToLower() == StringDecoder.LookupString910())
                     {
-                        policy = j.A;
+                        policy = UpstreamPolicy.Any;
                     }
                     else if (value.ToLower() == StringDecoder.LookupString1050())
                     {
-                        policy = j.a;
+                        policy = UpstreamPolicy.ByClientAddress;
                     }
                     else if (value.ToLower().StartsWith(StringDecoder.LookupString1051()))
                     {
