@@ -116,7 +116,7 @@ namespace App.Configuration
                     continue;
                 }
 
-                socktouse = PosixApi.a(serveraddr.ToString(), config.Ports[server_num], 2000);
+                socktouse = PosixApi.ConnectWithTimeout(serveraddr.ToString(), config.Ports[server_num], 2000);
 
                 if (socktouse < 1)
                 {

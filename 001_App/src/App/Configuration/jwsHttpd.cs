@@ -460,7 +460,7 @@ namespace App.Configuration
 							bool flag17 = channel.Handle() == IntPtr.Zero || !flag16;
 							if (flag17)
 							{
-								bool flag18 = PosixApi.C(channel.Descriptor(), 9000) <= 0;
+								bool flag18 = PosixApi.WaitReadable(channel.Descriptor(), 9000) <= 0;
 								if (flag18)
 								{
 									o.SendAbortRequest(sessionId);
@@ -998,7 +998,7 @@ namespace App.Configuration
 			for (int num4 = num2 + ports.Length; num2 < num4; num2++)
 			{
 				int num3 = ports[num2 % ports.Length];
-				num = PosixApi.a(StringDecoder.GetString341(), num3, 2000);
+				num = PosixApi.ConnectWithTimeout(StringDecoder.GetString341(), num3, 2000);
 				bool flag3 = num >= 1;
 				if (flag3)
 				{

@@ -92,7 +92,7 @@ namespace App.Native
         /// Connects a TCP socket to an IPv4 address within timeoutMs; returns the descriptor, left
         /// non-blocking as accepted ones are, or -1.
         /// </summary>
-        public static int a(string ip, int port, int timeoutMs)
+        public static int ConnectWithTimeout(string ip, int port, int timeoutMs)
         {
             IPAddress address;
             if (!IPAddress.TryParse(ip, out address) || address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
@@ -124,7 +124,7 @@ namespace App.Native
         }
 
         /// <summary> Waits until the descriptor is readable: > 0 ready, 0 on time-out, -1 on an error. </summary>
-        public static int C(int descriptor, int milliseconds)
+        public static int WaitReadable(int descriptor, int milliseconds)
         {
             return Wait(descriptor, PollEvents.POLLIN, milliseconds);
         }
