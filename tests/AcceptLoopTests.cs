@@ -57,7 +57,7 @@ namespace Tests
                 acceptedAddress = address;
                 var channel = new IoChannel(descriptor, IntPtr.Zero, address, port);
                 byte[] buffer = new byte[8192];
-                BufferSendExtensions.SendWithCallback(channel, buffer, 0, buffer.Length, null, (c, count, state) => Reply(c, buffer, count));
+                BufferSendExtensions.ReadWithCallback(channel, buffer, 0, buffer.Length, null, (c, count, state) => Reply(c, buffer, count));
             }
             catch (Exception e)
             {

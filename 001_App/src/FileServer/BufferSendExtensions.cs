@@ -8,10 +8,10 @@ namespace FileServer
 	/// <summary> Методы расширения чтения для класса <see cref="IoChannel"/>. </summary>
 	internal static class BufferSendExtensions
 	{
-		#region SendWithCallback
+		#region ReadWithCallback
 
 		/// <summary> Чтение в массив. </summary>
-		public static bool SendWithCallback (this IoChannel channel, byte [] buffer, int offset, int length, object state, Action<IoChannel, int, object> callback)
+		public static bool ReadWithCallback (this IoChannel channel, byte [] buffer, int offset, int length, object state, Action<IoChannel, int, object> callback)
 		{
 			CallbackState callbk = new CallbackState ();
 			callbk.Buffer = buffer;
@@ -34,7 +34,7 @@ namespace FileServer
 
 
 		/// <summary> Чтение в неуправляемую память. </summary>
-		public static unsafe bool SendPointerWithCallback (this IoChannel channel, IntPtr pointer, int offset, int length, object state, Action<IoChannel, int, object> callback)
+		public static unsafe bool ReadPointerWithCallback (this IoChannel channel, IntPtr pointer, int offset, int length, object state, Action<IoChannel, int, object> callback)
 		{
 			CallbackState callbk = new CallbackState ();
 			callbk.Target = channel;

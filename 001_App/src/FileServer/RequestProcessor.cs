@@ -159,7 +159,7 @@ namespace FileServer
             var d = RecordBuffer.ReadTotalLength(c.GetHandle());
             var e = BufferCapacity - d;
             nint g = (IntPtr)(c.GetHandle() + DataOffset + d);
-            if (BufferSendExtensions.SendPointerWithCallback(c.GetTransport(), g, 0, e, c, OnDataReceived))
+            if (BufferSendExtensions.ReadPointerWithCallback(c.GetTransport(), g, 0, e, c, OnDataReceived))
             {
                 return;
             }

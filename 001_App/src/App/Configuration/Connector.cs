@@ -404,7 +404,7 @@ namespace App.Configuration
                 return;
             }
 
-            if (!global::FileServer.BufferSendExtensions.SendWithCallback(f, rxBuffer, 0, rxBuffer.Length, null, OnRead))
+            if (!global::FileServer.BufferSendExtensions.ReadWithCallback(f, rxBuffer, 0, rxBuffer.Length, null, OnRead))
             {
                 Shutdown();
                 return;
@@ -425,7 +425,7 @@ namespace App.Configuration
             }
 
             // Return to reading
-            if (!global::FileServer.BufferSendExtensions.SendWithCallback(f, rxBuffer, 0, rxBuffer.Length, null, OnRead))
+            if (!global::FileServer.BufferSendExtensions.ReadWithCallback(f, rxBuffer, 0, rxBuffer.Length, null, OnRead))
             {
                 Shutdown();
                 return;

@@ -1070,7 +1070,7 @@ namespace App.Configuration
 			}
 
 			byte[] buffer = new byte[24576];
-			bool flag6 = !BufferSendExtensions.SendWithCallback(backendChannel, buffer, 0, 24576, buffer, new Action<IoChannel, int, object>(OnBackendRead));
+			bool flag6 = !BufferSendExtensions.ReadWithCallback(backendChannel, buffer, 0, 24576, buffer, new Action<IoChannel, int, object>(OnBackendRead));
 			if (flag6)
 			{
 				closed = true;
@@ -1080,7 +1080,7 @@ namespace App.Configuration
 			else
 			{
 				buffer = new byte[8192];
-				bool flag7 = !BufferSendExtensions.SendWithCallback(clientChannel, buffer, 0, 8192, buffer, new Action<IoChannel, int, object>(OnClientRead));
+				bool flag7 = !BufferSendExtensions.ReadWithCallback(clientChannel, buffer, 0, 8192, buffer, new Action<IoChannel, int, object>(OnClientRead));
 				if (flag7)
 				{
 					closed = true;
@@ -1109,7 +1109,7 @@ namespace App.Configuration
 					int offset = 0;
 					int num = array.Length;
 					object userState = array;
-					bool flag3 = !BufferSendExtensions.SendWithCallback(channel, array, offset, num, userState, new Action<IoChannel, int, object>(OnClientRead));
+					bool flag3 = !BufferSendExtensions.ReadWithCallback(channel, array, offset, num, userState, new Action<IoChannel, int, object>(OnClientRead));
 					if (flag3)
 					{
 						closed = true;
@@ -1143,7 +1143,7 @@ namespace App.Configuration
 					else
 					{
 						byte[] array2 = new byte[8192];
-						bool flag7 = !BufferSendExtensions.SendWithCallback(channel, array2, 0, 8192, array2, new Action<IoChannel, int, object>(OnClientRead));
+						bool flag7 = !BufferSendExtensions.ReadWithCallback(channel, array2, 0, 8192, array2, new Action<IoChannel, int, object>(OnClientRead));
 						if (flag7)
 						{
 							closed = true;
@@ -1174,7 +1174,7 @@ namespace App.Configuration
 					int offset = 0;
 					int num = array.Length;
 					object userState = array;
-					bool flag3 = !BufferSendExtensions.SendWithCallback(channel, array, offset, num, userState, new Action<IoChannel, int, object>(OnBackendRead));
+					bool flag3 = !BufferSendExtensions.ReadWithCallback(channel, array, offset, num, userState, new Action<IoChannel, int, object>(OnBackendRead));
 					if (flag3)
 					{
 						closed = true;
@@ -1210,7 +1210,7 @@ namespace App.Configuration
 					else
 					{
 						byte[] array2 = new byte[24576];
-						bool flag7 = !BufferSendExtensions.SendWithCallback(channel, array2, 0, 24576, array2, new Action<IoChannel, int, object>(OnBackendRead));
+						bool flag7 = !BufferSendExtensions.ReadWithCallback(channel, array2, 0, 24576, array2, new Action<IoChannel, int, object>(OnBackendRead));
 						if (flag7)
 						{
 							closed = true;
