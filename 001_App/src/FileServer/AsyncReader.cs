@@ -22,8 +22,8 @@ namespace FileServer {
             this.callback = new ReadCallback(this.OnReadable);
             this.channel = source;
             this.completion = onCompleted;
-            this.handle = source.Handle();
-            if (source.Handle() != IntPtr.Zero) {
+            this.handle = source.Session();
+            if (source.Session() != IntPtr.Zero) {
                 this.OnReadable(source, IoResult.Low, null);
             } else if (!this.ScheduleRead()) {
                 this.completion.BeginInvoke(-1, null, this.state, null, null);

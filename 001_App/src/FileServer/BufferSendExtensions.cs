@@ -20,9 +20,9 @@ namespace FileServer
 			callbk.Length = length;
 			callbk.Target = channel;
 			callbk.State = state;
-			if (channel.Handle () != IntPtr.Zero)
+			if (channel.Session () != IntPtr.Zero)
 			{
-				int count = PosixApi.Read (channel.Handle (), callbk.Buffer, offset, length);
+				int count = PosixApi.Read (channel.Session (), callbk.Buffer, offset, length);
 				if (count != 0)
 				{
 					callback.BeginInvoke (channel, count, state, null, null);
@@ -43,9 +43,9 @@ namespace FileServer
 			callbk.Length = length;
 			callbk.State = state;
 			callbk.Callback = callback;
-			if (channel.Handle () != IntPtr.Zero)
+			if (channel.Session () != IntPtr.Zero)
 			{
-				int count = PosixApi.Read (channel.Handle (), (byte*) (void*) callbk.Pointer, offset, length);
+				int count = PosixApi.Read (channel.Session (), (byte*) (void*) callbk.Pointer, offset, length);
 				if (count != 0)
 				{
 					callback.BeginInvoke (channel, count, state, null, null);
@@ -83,9 +83,9 @@ namespace FileServer
 				Channel.Release ();
 				return;
 			}
-			if (callbk.Target.Handle () != IntPtr.Zero)
+			if (callbk.Target.Session () != IntPtr.Zero)
 			{
-				IntPtr ptr = callbk.Target.Handle ();
+				IntPtr ptr = callbk.Target.Session ();
 				int status = 0;
 				if (callbk.Buffer != null)
 				{

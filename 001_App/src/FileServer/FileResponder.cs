@@ -100,7 +100,7 @@ namespace FileServer
         {
             long size = 0L;
             long mtime = 0L;
-            channel.Handle();
+            channel.Session();
 
             if (!PlatformNative.TryGetFileTimeAndSize(filePath, ref mtime, ref size))
             {
@@ -412,7 +412,7 @@ namespace FileServer
 
             responded = true;
 
-            if (channel.Handle() != IntPtr.Zero)
+            if (channel.Session() != IntPtr.Zero)
             {
                 byte[] content = File.ReadAllBytes(path);
                 buffer.released = keepAlive;

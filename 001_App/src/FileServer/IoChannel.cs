@@ -63,21 +63,21 @@ namespace FileServer
 
 
 		/// <summary> Сессия шифрования. </summary>
-		public IntPtr Handle ()
+		public IntPtr Session ()
 		{
 			return SslSession;
 		}
 
 
 		/// <summary> Сессия шифрования. </summary>
-		internal void SetHandle (IntPtr _Value)
+		internal void SetSession (IntPtr _Value)
 		{
 			SslSession = _Value;
 		}
 
 
 		/// <summary> IP-адрес вызывающего. </summary>
-		public uint ReadMask ()
+		public uint RemoteAddress ()
 		{
 			return IpRemote;
 		}
@@ -91,7 +91,7 @@ namespace FileServer
 
 
 		/// <summary> Локальный IP-адрес. </summary>
-		public uint WriteMask ()
+		public uint LocalAddress ()
 		{
 			return IpLocal;
 		}
@@ -105,7 +105,7 @@ namespace FileServer
 
 
 		/// <summary> Порт вызывающего. </summary>
-		public ushort ReadSize ()
+		public ushort RemotePort ()
 		{
 			return PortRemote;
 		}
@@ -119,7 +119,7 @@ namespace FileServer
 
 
 		/// <summary> Локальный порт. </summary>
-		public ushort WriteSize ()
+		public ushort LocalPort ()
 		{
 			return PortLocal;
 		}
@@ -143,7 +143,7 @@ namespace FileServer
 		public IoChannel (int _Handle, IntPtr _Session, uint _IpAddress, ushort _Port)
 		{
 			Prepare (_Handle, _Session, _IpAddress, _Port);
-			Registration = HandleTable.Register (ReadMask ());
+			Registration = HandleTable.Register (RemoteAddress ());
 		}
 		private void Prepare (int _0, IntPtr _1, uint _IpAddr, ushort _Port)
 		{
@@ -173,7 +173,7 @@ namespace FileServer
 			SetRemotePort (pt_temp);
 			SetLocalPort (pt_local);
 			SetDescriptor (_0);
-			SetHandle (_1);
+			SetSession (_1);
 			CompleteCallback = new IoCallback (OnCompleted);
 			SetOpen (true);
 		}
@@ -242,11 +242,11 @@ namespace FileServer
 				{
 					return;
 				}
-				if (Handle () != IntPtr.Zero)
+				if (Session () != IntPtr.Zero)
 				{
-					OpenSslNative.FreeSession (Handle ());
+					OpenSslNative.FreeSession (Session ());
 				}
-				SetHandle (IntPtr.Zero);
+				SetSession (IntPtr.Zero);
 				SyscallHandles.CloseDescriptor (Descriptor ());
 				SetDescriptor (0);
 			}

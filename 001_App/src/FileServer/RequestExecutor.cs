@@ -74,7 +74,7 @@ namespace FileServer {
             try {
                 byte[] postbody = BuildRequestHead(context.Id, context.Path + context.Body, context.Url, context.Referer);
                 RecordBuffer.WriteBlob(buffer.GetHandle(), postbody);
-                RecordBuffer.WriteMetadata(buffer.GetHandle(), handle, transport.Descriptor(), (long) transport.Handle(), transport.WriteMask(), transport.ReadMask(), context.Port, (int) transport.ReadSize(), (0x80 - buffer.ReservedBytes), context.Secure);
+                RecordBuffer.WriteMetadata(buffer.GetHandle(), handle, transport.Descriptor(), (long) transport.Session(), transport.LocalAddress(), transport.RemoteAddress(), context.Port, (int) transport.RemotePort(), (0x80 - buffer.ReservedBytes), context.Secure);
                 long address = (long) buffer.GetHandle();
                 handler.ProcessRequest(address);
                 if (pending == null) {

@@ -150,11 +150,11 @@ namespace FileServer
 		/// <summary> Передать в запись. </summary>
 		private static int SendAction (IoChannel _0, byte [] _1, int _2, int _3)
 		{
-			if (_0.Handle () == IntPtr.Zero)
+			if (_0.Session () == IntPtr.Zero)
 			{
 				return PosixApi.Write (_0.Descriptor (), _1, _2, _3);
 			}
-			return PosixApi.Write (_0.Handle (), _1, _2, _3);
+			return PosixApi.Write (_0.Session (), _1, _2, _3);
 		}
 
 
@@ -192,13 +192,13 @@ namespace FileServer
 			if (_0.Remaining > 0)
 			{
 				int count = 0;
-				if (_0.Target.Handle () == IntPtr.Zero)
+				if (_0.Target.Session () == IntPtr.Zero)
 				{
 					count = PosixApi.Write (_0.Target.Descriptor (), _0.Buffer, _0.Offset, _0.Remaining);
 				}
 				else
 				{
-					count = PosixApi.Write (_0.Target.Handle (), _0.Buffer, _0.Offset, _0.Remaining);
+					count = PosixApi.Write (_0.Target.Session (), _0.Buffer, _0.Offset, _0.Remaining);
 				}
 				if (count < 0)
 				{
@@ -237,9 +237,9 @@ namespace FileServer
 			if (_0.FileDescriptor > 0 || _0.FileRemaining > 0)
 			{
 				int sent = 0;
-				if (_0.Target.Handle () != IntPtr.Zero)
+				if (_0.Target.Session () != IntPtr.Zero)
 				{
-					sent = PosixApi.SendFile (_0.Target.Handle (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
+					sent = PosixApi.SendFile (_0.Target.Session (), _0.FileDescriptor, ref _0.FileOffset, _0.FileRemaining);
 				}
 				else
 				{
@@ -286,9 +286,9 @@ namespace FileServer
 			}
 
 			int count = 0;
-			if (_0.Target.Handle () != IntPtr.Zero)
+			if (_0.Target.Session () != IntPtr.Zero)
 			{
-				count = PosixApi.WriteVector (_0.Target.Handle (), _0.Buffer, ref _0.Offset, ref _0.Remaining, _0.SecondBuffer, ref _0.SecondOffset, ref _0.SecondRemaining);
+				count = PosixApi.WriteVector (_0.Target.Session (), _0.Buffer, ref _0.Offset, ref _0.Remaining, _0.SecondBuffer, ref _0.SecondOffset, ref _0.SecondRemaining);
 			}
 			else
 			{

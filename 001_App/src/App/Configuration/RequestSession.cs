@@ -122,10 +122,10 @@ namespace App.Configuration
 
                     clStm = t;
 
-                    var ipremote = PlatformNative.UintToIPv4String(s.WriteMask());
-                    if (s.WriteSize() != 80)
+                    var ipremote = PlatformNative.UintToIPv4String(s.LocalAddress());
+                    if (s.LocalPort() != 80)
                     {
-                        ipremote = string.Format(StringDecoder.LookupString1053(), ipremote, s.WriteSize());
+                        ipremote = string.Format(StringDecoder.LookupString1053(), ipremote, s.LocalPort());
                     }
 
                     var coll = RecordBuffer.ReadParams(t.GetHandle());
@@ -152,7 +152,7 @@ namespace App.Configuration
 
                     if (server_num == -1 && config.Policy == UpstreamPolicy.ByClientAddress)
                     {
-                        server_num = (int)s.ReadMask();
+                        server_num = (int)s.RemoteAddress();
                         if (server_num < 0)
                         {
                             server_num = Math.Abs(server_num);

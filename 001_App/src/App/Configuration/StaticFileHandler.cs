@@ -32,9 +32,9 @@ namespace App.Configuration
         {
             IoChannel channel = buffer.GetTransport();
 
-            if( ServerHost.MaxRequests() > 0 && HandleTable.CountFor( channel.ReadMask() ) > ServerHost.MaxRequests() )
+            if( ServerHost.MaxRequests() > 0 && HandleTable.CountFor( channel.RemoteAddress() ) > ServerHost.MaxRequests() )
             {
-                HitTracker.Hit( channel.ReadMask() );
+                HitTracker.Hit( channel.RemoteAddress() );
 
                 byte[] busyResponse = ResponseFactory.CreateServiceUnavailable( StringDecoder.LookupString832() );
                 Send( channel, busyResponse );
@@ -48,21 +48,21 @@ namespace App.Configuration
 
             if( string.IsNullOrEmpty( context.Protocol ) )
             {
-                context.Protocol = PlatformNative.UintToIPv4String( channel.WriteMask() );
+                context.Protocol = PlatformNative.UintToIPv4String( channel.LocalAddress() );
             }
 
             if( context.Port == 0 )
             {
-                context.Port = channel.WriteSize();
+                context.Port = channel.LocalPort();
             }
 
-            RequestFilter filter = EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, (int) channel.WriteSize(), (long) channel.WriteMask() );
-            if( ( filter == null ) && ( channel.Handle() == IntPtr.Zero ) )
+            RequestFilter filter = EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, (int) channel.LocalPort(), (long) channel.LocalAddress() );
+            if( ( filter == null ) && ( channel.Session() == IntPtr.Zero ) )
             {
                 int originalPort = context.Port;
                 context.Port = 443;
                 context.ResetHash();
-                if( EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.WriteMask() ) != null )
+                if( EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.LocalAddress() ) != null )
                 {
                     string location = string.Format( StringDecoder.LookupString833(), context.Protocol, context.Query );
                     if( !string.IsNullOrEmpty( context.Url ) )
@@ -103,7 +103,7 @@ namespace App.Configuration
                 return;
             }
 
-            string clientAddress = PlatformNative.UintToIPv4String( channel.ReadMask() );
+            string clientAddress = PlatformNative.UintToIPv4String( channel.RemoteAddress() );
             buffer.released = context.Secure && filter.Config.AllowPartial;
             if( !buffer.released )
             {
@@ -138,7 +138,7 @@ namespace App.Configuration
                 return;
 			}
 
-			if( filter.IsOutsideRanges( (long) channel.ReadMask() ) || HitTracker.IsHot( channel.ReadMask() ) )
+			if( filter.IsOutsideRanges( (long) channel.RemoteAddress() ) || HitTracker.IsHot( channel.RemoteAddress() ) )
 			{
 				Send( channel, ResponseFactory.CreateForbidden() );
 
@@ -263,7 +263,7 @@ namespace App.Configuration
             filter.Rewrite( ref context );
             if( filter.IsBypassed( context.Path ) )
             {
-                HitTracker.Hit( channel.ReadMask() );
+                HitTracker.Hit( channel.RemoteAddress() );
 
                 byte [] notFound = ResponseFactory.CreateNotFound( StringDecoder.LookupString837() );
                 Send( channel, notFound );
@@ -388,7 +388,7 @@ namespace App.Configuration
             {
                 if( filter.IsBlocked( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
                 {
-                    HitTracker.Hit( channel.ReadMask() );
+                    HitTracker.Hit( channel.RemoteAddress() );
 
                     byte [] forbidden = ResponseFactory.CreateForbidden();
                     Send( channel, forbidden, 0, forbidden.Length );
@@ -590,7 +590,7 @@ namespace App.Configuration
             string location = StringDecoder.GetString3();
             int status = (int) HttpStatusCode.MovedPermanently;
 
-            if( !filter.TryRedirect( context.Protocol, context.Query, context.Url, channel.Handle() != IntPtr.Zero, ref location, ref status ) )
+            if( !filter.TryRedirect( context.Protocol, context.Query, context.Url, channel.Session() != IntPtr.Zero, ref location, ref status ) )
             {
 				return false;
             }
@@ -735,10 +735,10 @@ namespace App.Configuration
 
             if( denied )
             {
-                HitTracker.Hit( channel.ReadMask() );
+                HitTracker.Hit( channel.RemoteAddress() );
 
                 string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
-                string message = StringDecoder.LookupString844() + PlatformNative.UintToIPv4String( channel.ReadMask() ) + StringDecoder.LookupString845();
+                string message = StringDecoder.LookupString844() + PlatformNative.UintToIPv4String( channel.RemoteAddress() ) + StringDecoder.LookupString845();
                 message += StringDecoder.LookupString855() + context.Path + StringDecoder.LookupString847() + context.Protocol;
 
                 if( context.Url != StringDecoder.GetString3() )
@@ -765,7 +765,7 @@ namespace App.Configuration
 
             try
             {
-                string clientAddress = PlatformNative.UintToIPv4String( channel.ReadMask() );
+                string clientAddress = PlatformNative.UintToIPv4String( channel.RemoteAddress() );
 
                 string forwardedChain = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
                 if( string.IsNullOrEmpty( forwardedChain ) )
@@ -818,7 +818,7 @@ namespace App.Configuration
                     }
 
                     string queryString = context.Url;
-                    string token = StringDecoder.LookupString864() + channel.ReadMask().ToString( StringDecoder.GetString14() );
+                    string token = StringDecoder.LookupString864() + channel.RemoteAddress().ToString( StringDecoder.GetString14() );
 
                     if( string.IsNullOrEmpty( queryString ) || ( queryString.IndexOf( StringDecoder.LookupString864() ) == -1 ) )
                     {

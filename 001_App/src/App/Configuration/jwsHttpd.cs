@@ -321,8 +321,8 @@ namespace App.Configuration
 			Dictionary<string, string> dictionary = new Dictionary<string, string>(50);
 			dictionary.Add(StringDecoder.LookupString1104(), StringDecoder.LookupString1105());
 			dictionary.Add(StringDecoder.LookupString1106(), protocol);
-			dictionary.Add(StringDecoder.LookupString1107(), channel.WriteSize().ToString());
-			dictionary.Add(StringDecoder.LookupString1108(), PlatformNative.UintToIPv4String(channel.WriteMask()));
+			dictionary.Add(StringDecoder.LookupString1107(), channel.LocalPort().ToString());
+			dictionary.Add(StringDecoder.LookupString1108(), PlatformNative.UintToIPv4String(channel.LocalAddress()));
 			dictionary.Add(StringDecoder.LookupString1109(), StringDecoder.LookupString912());
 			dictionary.Add(StringDecoder.LookupString1110(), StringDecoder.LookupString1111());
 			dictionary.Add(StringDecoder.LookupString1112(), documentRoot);
@@ -337,8 +337,8 @@ namespace App.Configuration
 				dictionary.Add(StringDecoder.LookupString1118(), queryString);
 			}
 
-			dictionary.Add(StringDecoder.LookupString1119(), PlatformNative.UintToIPv4String(channel.ReadMask()));
-			dictionary.Add(StringDecoder.LookupString1120(), channel.ReadSize().ToString());
+			dictionary.Add(StringDecoder.LookupString1119(), PlatformNative.UintToIPv4String(channel.RemoteAddress()));
+			dictionary.Add(StringDecoder.LookupString1120(), channel.RemotePort().ToString());
 			bool flag3 = !string.IsNullOrEmpty(pathInfo);
 			if (flag3)
 			{
@@ -457,7 +457,7 @@ namespace App.Configuration
 						bool flag16 = true;
 						while (contentLength > 0)
 						{
-							bool flag17 = channel.Handle() == IntPtr.Zero || !flag16;
+							bool flag17 = channel.Session() == IntPtr.Zero || !flag16;
 							if (flag17)
 							{
 								bool flag18 = PosixApi.WaitReadable(channel.Descriptor(), 9000) <= 0;
@@ -473,14 +473,14 @@ namespace App.Configuration
 							int num = 0;
 							int num2 = 0;
 							int num3 = Math.Min(contentLength, 65535);
-							bool flag19 = channel.Handle() == IntPtr.Zero;
+							bool flag19 = channel.Session() == IntPtr.Zero;
 							if (flag19)
 							{
 								num2 = PosixApi.Read(channel.Descriptor(), array2, 0, num3, ref num);
 							}
 							else
 							{
-								num2 = PosixApi.Read(channel.Handle(), array2, 0, num3);
+								num2 = PosixApi.Read(channel.Session(), array2, 0, num3);
 							}
 
 							bool flag20 = num2 < 0;
@@ -1025,9 +1025,9 @@ namespace App.Configuration
 			}
 
 			clientChannel = client;
-			string text = PlatformNative.UintToIPv4String(client.ReadMask());
-			string text2 = text + StringDecoder.LookupString809() + client.ReadSize().ToString();
-			string text3 = (client.Handle() != IntPtr.Zero) ? StringDecoder.kw() : StringDecoder.LookupString978();
+			string text = PlatformNative.UintToIPv4String(client.RemoteAddress());
+			string text2 = text + StringDecoder.LookupString809() + client.RemotePort().ToString();
+			string text3 = (client.Session() != IntPtr.Zero) ? StringDecoder.kw() : StringDecoder.LookupString978();
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat(StringDecoder.kX(), text);
 			stringBuilder.AppendFormat(StringDecoder.kx(), text2);
@@ -1057,7 +1057,7 @@ namespace App.Configuration
 				throw new Exception();
 			}
 
-			IoChannel clientDup = new IoChannel(num2, clientChannel.Handle(), clientChannel.ReadMask(), clientChannel.ReadSize());
+			IoChannel clientDup = new IoChannel(num2, clientChannel.Session(), clientChannel.RemoteAddress(), clientChannel.RemotePort());
 			backendQueue = new WriteQueue(backendDup, new Action<WriteQueue>(OnBackendQueueClosed));
 			clientQueue = new WriteQueue(clientDup, new Action<WriteQueue>(OnClientQueueClosed));
 			bool flag5 = !backendQueue.Enqueue(data);
@@ -1261,7 +1261,7 @@ namespace App.Configuration
 					clientChannel.Release();
 					clientChannel = null;
 					// The client's release freed the TLS session that the duplicate shares.
-					queue.Channel().SetHandle(IntPtr.Zero);
+					queue.Channel().SetSession(IntPtr.Zero);
 				}
 
 				queue.Channel().Release();
