@@ -13,20 +13,20 @@ namespace FileServer
         private static readonly PooledContext[] pool = new PooledContext[PoolSize];
         private static readonly Queue<int> freeSlots = new Queue<int>(PoolSize);
         public int Port;
-        public bool Secure;
-        public bool Flushed;
-        public bool Closed;
+        public bool KeepAlive;
+        public bool HasRange;
+        public bool AcceptsCompression;
         public long Timestamp;
-        public string Id = StringDecoder.GetString3();
         public string Method = StringDecoder.GetString3();
-        public string Query = StringDecoder.GetString3();
+        public string RawPath = StringDecoder.GetString3();
+        public string RequestPath = StringDecoder.GetString3();
         public string Path = StringDecoder.GetString3();
-        public string Url = StringDecoder.GetString3();
-        public string Referer = StringDecoder.GetString3();
-        public string Protocol = StringDecoder.GetString3();
-        public string Cookie = StringDecoder.GetString3();
-        public string Version = StringDecoder.GetString3();
-        public string Body = StringDecoder.GetString3();
+        public string QueryString = StringDecoder.GetString3();
+        public string HttpVersion = StringDecoder.GetString3();
+        public string Host = StringDecoder.GetString3();
+        public string PhysicalPath = StringDecoder.GetString3();
+        public string ETag = StringDecoder.GetString3();
+        public string PathInfo = StringDecoder.GetString3();
 
         public static PooledContext Rent()
         {
@@ -60,22 +60,22 @@ namespace FileServer
                 if (pool[index] == null)
                 {
                     g.hashKey = 0;
-                    g.Version = StringDecoder.GetString3();
-                    g.Protocol = StringDecoder.GetString3();
+                    g.ETag = StringDecoder.GetString3();
+                    g.Host = StringDecoder.GetString3();
                     g.Port = 0;
-                    g.Body = StringDecoder.GetString3();
-                    g.Url = StringDecoder.GetString3();
-                    g.Referer = StringDecoder.GetString3();
+                    g.PathInfo = StringDecoder.GetString3();
+                    g.QueryString = StringDecoder.GetString3();
+                    g.HttpVersion = StringDecoder.GetString3();
                     g.Payload = null;
                     g.Path = StringDecoder.GetString3();
-                    g.Closed = false;
-                    g.Cookie = StringDecoder.GetString3();
-                    g.Secure = false;
+                    g.AcceptsCompression = false;
+                    g.PhysicalPath = StringDecoder.GetString3();
+                    g.KeepAlive = false;
                     g.reusable = false;
-                    g.Flushed = false;
+                    g.HasRange = false;
+                    g.RawPath = StringDecoder.GetString3();
                     g.Method = StringDecoder.GetString3();
-                    g.Id = StringDecoder.GetString3();
-                    g.Query = StringDecoder.GetString3();
+                    g.RequestPath = StringDecoder.GetString3();
                     g.Timestamp = 0L;
                     pool[index] = g;
                     freeSlots.Enqueue(index);
@@ -94,7 +94,7 @@ namespace FileServer
             {
                 return this.hashKey;
             }
-            this.hashKey = string.Format(StringDecoder.CachedText477(), new object[] { this.Id, this.Method, this.Protocol, this.Port, this.Url }).GetHashCode();
+            this.hashKey = string.Format(StringDecoder.CachedText477(), new object[] { this.Method, this.RawPath, this.Host, this.Port, this.QueryString }).GetHashCode();
             return this.hashKey;
         }
 

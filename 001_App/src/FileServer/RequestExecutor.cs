@@ -72,9 +72,9 @@ namespace FileServer {
             }
             IList<nint> pending = handler.TakePendingHandles();
             try {
-                byte[] postbody = BuildRequestHead(context.Id, context.Path + context.Body, context.Url, context.Referer);
+                byte[] postbody = BuildRequestHead(context.Method, context.Path + context.PathInfo, context.QueryString, context.HttpVersion);
                 RecordBuffer.WriteBlob(buffer.GetHandle(), postbody);
-                RecordBuffer.WriteMetadata(buffer.GetHandle(), handle, transport.Descriptor(), (long) transport.Session(), transport.LocalAddress(), transport.RemoteAddress(), context.Port, (int) transport.RemotePort(), (0x80 - buffer.ReservedBytes), context.Secure);
+                RecordBuffer.WriteMetadata(buffer.GetHandle(), handle, transport.Descriptor(), (long) transport.Session(), transport.LocalAddress(), transport.RemoteAddress(), context.Port, (int) transport.RemotePort(), (0x80 - buffer.ReservedBytes), context.KeepAlive);
                 long address = (long) buffer.GetHandle();
                 handler.ProcessRequest(address);
                 if (pending == null) {

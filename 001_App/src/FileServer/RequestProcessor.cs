@@ -252,7 +252,7 @@ namespace FileServer
                                     continue;
                                 }
 
-                                ParseHost(ar, ref c.Protocol, ref c.Port);
+                                ParseHost(ar, ref c.Host, ref c.Port);
 
                                 continue;
                             case 5:
@@ -260,7 +260,7 @@ namespace FileServer
                                 {
                                     continue;
                                 }
-                                c.Flushed = true;
+                                c.HasRange = true;
                                 continue;
                             case 6:
                                 if (((*ap != 1701869637) || (ao[2] != 29795)) || !string.Equals(Marshal.PtrToStringAnsi((IntPtr)(an + 7), al - 7).Trim(), StringDecoder.LookupString800(), StringComparison.OrdinalIgnoreCase))
@@ -283,7 +283,7 @@ namespace FileServer
                                     continue;
                                 }
 
-                                c.Version = ExtractEntityTag(@as);
+                                c.ETag = ExtractEntityTag(@as);
 
                                 continue;
                             case 10:
@@ -312,7 +312,7 @@ namespace FileServer
                                     continue;
                                 }
 
-                                c.Version = ExtractEntityTag(at);
+                                c.ETag = ExtractEntityTag(at);
                                 continue;
                             case 15:
                                 if (((*aq != 4984768388655178561) || (aq[1] != 4208453775736660846)) || string.IsNullOrEmpty(Marshal.PtrToStringAnsi((IntPtr)(an + 16), al - 16).Trim()))
@@ -326,7 +326,7 @@ namespace FileServer
                                     continue;
                                 }
 
-                                c.Closed = AcceptsEncoding(au);
+                                c.AcceptsCompression = AcceptsEncoding(au);
                                 continue;
                             case 17:
                                 if ((*aq != 7379539893622236745) || (aq[1] != 7164779863157794153) || (ao[8] != 14949))
@@ -370,7 +370,7 @@ namespace FileServer
                 ad = System.Text.Encoding.ASCII.GetString(af, 0, ag);
                 c.Payload = new byte[af.Length - ag - 1];
                 Buffer.BlockCopy(af, ag + 1, c.Payload, 0, c.Payload.Length);
-                c.Url = System.Text.Encoding.ASCII.GetString(c.Payload);
+                c.QueryString = System.Text.Encoding.ASCII.GetString(c.Payload);
             }
 
             ae = System.Text.Encoding.ASCII.GetString(t, t.Length - 8, 8);
@@ -380,12 +380,12 @@ namespace FileServer
                 ad = StringDecoder.GetString16();
             }
 
-            c.Id = ac.ToUpper();
-            c.Referer = ae.ToUpper();
-            c.reusable = ((c.Id == StringDecoder.LookupString801()) || (c.Id == StringDecoder.LookupString802()) || (c.Id == StringDecoder.LookupString803()));
+            c.Method = ac.ToUpper();
+            c.HttpVersion = ae.ToUpper();
+            c.reusable = ((c.Method == StringDecoder.LookupString801()) || (c.Method == StringDecoder.LookupString802()) || (c.Method == StringDecoder.LookupString803()));
 
             var ah = !ConnectionManager.Stopped && (ab != StringDecoder.LookupString782());
-            if (ah && (c.Referer == StringDecoder.LookupString804()) && (ab != StringDecoder.LookupString805()))
+            if (ah && (c.HttpVersion == StringDecoder.LookupString804()) && (ab != StringDecoder.LookupString805()))
             {
                 ah = false;
             }
@@ -395,42 +395,42 @@ namespace FileServer
                 ah = 128 > (g - 1);
             }
 
-            c.Secure = ah;
+            c.KeepAlive = ah;
 
-            if (!string.IsNullOrEmpty(c.Url))
+            if (!string.IsNullOrEmpty(c.QueryString))
             {
-                c.Url = c.Url.Replace(StringDecoder.LookupString806(), StringDecoder.LookupString807());
+                c.QueryString = c.QueryString.Replace(StringDecoder.LookupString806(), StringDecoder.LookupString807());
             }
 
-            c.Method = ad.Trim();
+            c.RawPath = ad.Trim();
 
             // check if we were passing Host in the path.
-            if (c.Method.Length >= 12)
+            if (c.RawPath.Length >= 12)
             {
-                if ((c.Method[4] == ':') || (c.Method[5] == ':'))
+                if ((c.RawPath[4] == ':') || (c.RawPath[5] == ':'))
                 {
-                    string ax = c.Method;
+                    string ax = c.RawPath;
                     if (ax.StartsWith(StringDecoder.GetString16()))
                     {
                         ax = ax.Substring(1);
                     }
 
-                    string ay = StringDecoder.LookupString808() + c.Protocol + ((c.Port == 0) || (c.Port == 80)
+                    string ay = StringDecoder.LookupString808() + c.Host + ((c.Port == 0) || (c.Port == 80)
                                             ? StringDecoder.GetString3()
                                             : StringDecoder.LookupString809() + c.Port);
                     if (ax.StartsWith(ay, StringComparison.OrdinalIgnoreCase))
                     {
-                        c.Method = ax.Substring(ay.Length);
-                        if (string.IsNullOrEmpty(c.Method))
+                        c.RawPath = ax.Substring(ay.Length);
+                        if (string.IsNullOrEmpty(c.RawPath))
                         {
-                            c.Method = StringDecoder.GetString16();
+                            c.RawPath = StringDecoder.GetString16();
                         }
                     }
                 }
             }
 
-            c.Query = ResolvePath(c.Method);
-            c.Path = c.Query;
+            c.RequestPath = ResolvePath(c.RawPath);
+            c.Path = c.RequestPath;
         }
 
         private static void SendContinue(IoChannel c)

@@ -664,7 +664,7 @@ namespace App.Configuration
 		public bool TryResolvePath(ref PooledContext l, ref bool m)
 		{
 			m = false;
-			if (string.IsNullOrEmpty(l.Query))
+			if (string.IsNullOrEmpty(l.RequestPath))
 			{
 				return false;
 			}
@@ -672,27 +672,27 @@ namespace App.Configuration
 			bool cached;
 			lock (this)
 			{
-				cached = this.pathCache.TryGetValue(l.Query, out j);
+				cached = this.pathCache.TryGetValue(l.RequestPath, out j);
 			}
 			if (cached)
 			{
 				m = j.IsDirectory;
-				l.Cookie = j.PhysicalPath;
+				l.PhysicalPath = j.PhysicalPath;
 				l.Path = j.VirtualPath;
-				l.Body = j.Suffix;
+				l.PathInfo = j.Suffix;
 				return !string.IsNullOrEmpty(j.PhysicalPath);
 			}
 			j = default(CachedPath);
 			if (this.TryResolvePathInfo(ref l))
 			{
 				j.VirtualPath = l.Path;
-				j.PhysicalPath = l.Cookie;
+				j.PhysicalPath = l.PhysicalPath;
 				j.IsDirectory = false;
-				j.Suffix = l.Body;
+				j.Suffix = l.PathInfo;
 			}
 			else
 			{
-				this.ResolveFile(l.Query, out j.PhysicalPath, out j.VirtualPath, out j.IsDirectory);
+				this.ResolveFile(l.RequestPath, out j.PhysicalPath, out j.VirtualPath, out j.IsDirectory);
 				if (string.IsNullOrEmpty(j.PhysicalPath) && !j.IsDirectory)
 				{
 					return false;
@@ -704,12 +704,12 @@ namespace App.Configuration
 				{
 					this.pathCache.Clear();
 				}
-				this.pathCache[l.Query] = j;
+				this.pathCache[l.RequestPath] = j;
 			}
 			m = j.IsDirectory;
-			l.Body = j.Suffix;
+			l.PathInfo = j.Suffix;
 			l.Path = j.VirtualPath;
-			l.Cookie = j.PhysicalPath;
+			l.PhysicalPath = j.PhysicalPath;
 			return !string.IsNullOrEmpty(j.PhysicalPath);
 		}
 
@@ -717,22 +717,22 @@ namespace App.Configuration
 		{
 			lock (this)
 			{
-				if (this.pathCache.ContainsKey(l.Query))
+				if (this.pathCache.ContainsKey(l.RequestPath))
 				{
-					this.pathCache.Remove(l.Query);
+					this.pathCache.Remove(l.RequestPath);
 				}
 			}
 		}
 
 		private bool TryResolvePathInfo(ref PooledContext l)
 		{
-			int num = l.Query.LastIndexOf('.');
-			if (num < 0 || l.Query.IndexOf('/', num) < 0)
+			int num = l.RequestPath.LastIndexOf('.');
+			if (num < 0 || l.RequestPath.IndexOf('/', num) < 0)
 			{
 				return false;
 			}
 			bool flag = false;
-			string text = l.Query;
+			string text = l.RequestPath;
 			if (text.IndexOf('%') != -1)
 			{
 				text = HttpUtility.UrlDecode(text, Encoding.UTF8);
@@ -740,7 +740,7 @@ namespace App.Configuration
 			string text2 = this.MapToDisk(text, ref flag);
 			if (flag)
 			{
-				l.Query = text;
+				l.RequestPath = text;
 				return false;
 			}
 			int num2 = text.LastIndexOf('.');
@@ -759,9 +759,9 @@ namespace App.Configuration
 				}
 				if (text2.StartsWith(this.PhysicalRootValue, StringComparison.Ordinal) && File.Exists(text2))
 				{
-					l.Cookie = text2;
+					l.PhysicalPath = text2;
 					l.Path = text3;
-					l.Body = text.Substring(num3);
+					l.PathInfo = text.Substring(num3);
 					return true;
 				}
 				num2 = text.LastIndexOf('.', num2 - 1);
@@ -899,11 +899,11 @@ namespace App.Configuration
 
 		public void Rewrite(ref PooledContext l)
 		{
-			string text = l.Query;
-			l.Path = l.Query;
-			if (!string.IsNullOrEmpty(l.Url))
+			string text = l.RequestPath;
+			l.Path = l.RequestPath;
+			if (!string.IsNullOrEmpty(l.QueryString))
 			{
-				text = text + StringDecoder.LookupString834() + l.Url;
+				text = text + StringDecoder.LookupString834() + l.QueryString;
 			}
 			string text2 = StringDecoder.GetString3();
 			if (this.TryRewrite(text, out text2))
@@ -912,14 +912,14 @@ namespace App.Configuration
 				if (num > 0)
 				{
 					l.Path = text2.Substring(0, num);
-					l.Url = text2.Substring(num + 1);
+					l.QueryString = text2.Substring(num + 1);
 				}
 				else
 				{
 					l.Path = text2;
-					l.Url = StringDecoder.GetString3();
+					l.QueryString = StringDecoder.GetString3();
 				}
-				l.Query = l.Path;
+				l.RequestPath = l.Path;
 			}
 		}
 

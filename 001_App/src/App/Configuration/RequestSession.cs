@@ -99,7 +99,7 @@ namespace App.Configuration
             // store references on objects & streams
             clSock = s;
 
-            if (context.Query.Length < parent.BasePath.Length)
+            if (context.RequestPath.Length < parent.BasePath.Length)
             {
 
                 s.Release();
@@ -165,7 +165,7 @@ namespace App.Configuration
                     }
 
                     // Read request bodies completely before connecting
-                    if (context.reusable || context.Id == StringDecoder.LookupString802() || context.Id == StringDecoder.LookupString803())
+                    if (context.reusable || context.Method == StringDecoder.LookupString802() || context.Method == StringDecoder.LookupString803())
                     {
                         bodyStart = RecordBuffer.ReadRemainder(t.GetHandle());
                         RecordBuffer.ClearHeader(t.GetHandle());
@@ -191,8 +191,8 @@ namespace App.Configuration
                         {
                             var prs = new PendingState
                             {
-                                Host = context.Referer,
-                                Method = context.Id,
+                                Host = context.HttpVersion,
+                                Method = context.Method,
                                 Path = context.Path,
                                 Preamble = context.Payload,
                                 Endpoint = config,
@@ -217,7 +217,7 @@ namespace App.Configuration
                         {
                             throw new NullReferenceException(StringDecoder.LookupString1055());
                         }
-                        proxyClientObj.Send(context.Id, context.Path, context.Payload, context.Referer, coll, bodyStart, ipremote);
+                        proxyClientObj.Send(context.Method, context.Path, context.Payload, context.HttpVersion, coll, bodyStart, ipremote);
                     }
                     catch (Exception)
                     {

@@ -46,9 +46,9 @@ namespace App.Configuration
                 return;
             }
 
-            if( string.IsNullOrEmpty( context.Protocol ) )
+            if( string.IsNullOrEmpty( context.Host ) )
             {
-                context.Protocol = PlatformNative.UintToIPv4String( channel.LocalAddress() );
+                context.Host = PlatformNative.UintToIPv4String( channel.LocalAddress() );
             }
 
             if( context.Port == 0 )
@@ -56,18 +56,18 @@ namespace App.Configuration
                 context.Port = channel.LocalPort();
             }
 
-            RequestFilter filter = EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, (int) channel.LocalPort(), (long) channel.LocalAddress() );
+            RequestFilter filter = EngineRegistry.ResolveHost( context.ComputeKey(), context.Host, context.RawPath, (int) channel.LocalPort(), (long) channel.LocalAddress() );
             if( ( filter == null ) && ( channel.Session() == IntPtr.Zero ) )
             {
                 int originalPort = context.Port;
                 context.Port = 443;
                 context.ResetHash();
-                if( EngineRegistry.ResolveHost( context.ComputeKey(), context.Protocol, context.Method, 443, (long) channel.LocalAddress() ) != null )
+                if( EngineRegistry.ResolveHost( context.ComputeKey(), context.Host, context.RawPath, 443, (long) channel.LocalAddress() ) != null )
                 {
-                    string location = string.Format( StringDecoder.LookupString833(), context.Protocol, context.Query );
-                    if( !string.IsNullOrEmpty( context.Url ) )
+                    string location = string.Format( StringDecoder.LookupString833(), context.Host, context.RequestPath );
+                    if( !string.IsNullOrEmpty( context.QueryString ) )
                     {
-                        location += StringDecoder.LookupString834() + context.Url;
+                        location += StringDecoder.LookupString834() + context.QueryString;
                     }
                     byte[] redirect = ResponseFactory.CreateRedirect( location );
                     Send( channel, redirect );
@@ -104,10 +104,10 @@ namespace App.Configuration
             }
 
             string clientAddress = PlatformNative.UintToIPv4String( channel.RemoteAddress() );
-            buffer.released = context.Secure && filter.Config.AllowPartial;
+            buffer.released = context.KeepAlive && filter.Config.AllowPartial;
             if( !buffer.released )
             {
-                context.Secure = false;
+                context.KeepAlive = false;
             }
 
             byte [] cachedFile = filter.LoadCachedFile();
@@ -125,10 +125,10 @@ namespace App.Configuration
                 return;
 			}
 
-			if( ( filter.SiteRootValue.Length == ( context.Method.Length + 1 ) ) &&
-				( filter.SiteRootValue == ( context.Method + StringDecoder.GetString16() ) ) )
+			if( ( filter.SiteRootValue.Length == ( context.RawPath.Length + 1 ) ) &&
+				( filter.SiteRootValue == ( context.RawPath + StringDecoder.GetString16() ) ) )
 			{
-                byte [] slashRedirect = ResponseFactory.CreateRedirect( context.Method + StringDecoder.GetString16() );
+                byte [] slashRedirect = ResponseFactory.CreateRedirect( context.RawPath + StringDecoder.GetString16() );
                 Send( channel, slashRedirect, 0, slashRedirect.Length );
 
                 buffer.Free();
@@ -149,16 +149,16 @@ namespace App.Configuration
 				return;
 			}
 
-            if( !context.Flushed && !context.reusable )
+            if( !context.HasRange && !context.reusable )
             {
                 FileUtilities.CachedResource cached = FileUtilities.FindCached( context.ComputeKey() );
                 if( cached != null )
                 {
-                    if( ( string.Compare( cached.ETag, context.Version, true ) == 0 ) ||
+                    if( ( string.Compare( cached.ETag, context.ETag, true ) == 0 ) ||
                         ( context.Timestamp == cached.Timestamp ) )
                     {
-                        byte[] notModified = ResponseFactory.CreateNotModified( cached.ETag, cached.LastModified, context.Secure, 128 - buffer.ReservedBytes );
-                        buffer.released = context.Secure;
+                        byte[] notModified = ResponseFactory.CreateNotModified( cached.ETag, cached.LastModified, context.KeepAlive, 128 - buffer.ReservedBytes );
+                        buffer.released = context.KeepAlive;
                         if( !SendExtensions.SendAsync( channel, notModified, buffer, ConnectionManager.CreateCallback() ) )
                         {
                             buffer.Free();
@@ -168,7 +168,7 @@ namespace App.Configuration
                     else
                     {
                         bool useCompressed = false;
-                        if( context.Closed && filter.AllowCompression && ( cached.CompressedContent != null ) )
+                        if( context.AcceptsCompression && filter.AllowCompression && ( cached.CompressedContent != null ) )
                         {
                             useCompressed = true;
                         }
@@ -184,7 +184,7 @@ namespace App.Configuration
                                                                : cached.Content.Length ),
                                     cached.ETag,
                                     cached.LastModified,
-                                    context.Secure,
+                                    context.KeepAlive,
                                     useCompressed,
                                     filter.Config.Notices
                                 );
@@ -194,12 +194,12 @@ namespace App.Configuration
                             cachedHeaders = ResponseFactory.CreateHeaders
                                 (
                                     cached.Header,
-                                    context.Secure,
+                                    context.KeepAlive,
                                     filter.Config.Notices
                                 );
                         }
 
-                        buffer.released = context.Secure;
+                        buffer.released = context.KeepAlive;
                         
                         if( !SendExtensions.SendAsync( channel, cachedHeaders, ( useCompressed ) ? cached.CompressedContent : cached.Content, buffer, ConnectionManager.CreateCallback() ) )
                         {
@@ -208,7 +208,7 @@ namespace App.Configuration
                         }
                     }
 
-                    ServerHost.LogError( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    ServerHost.LogError( filter.AppNameValue, clientAddress, context.Host, context.Method, context.RawPath, context.RequestPath, context.QueryString );
                     context.Release();
 
                     return;
@@ -234,7 +234,7 @@ namespace App.Configuration
                             body.Length,
                             StringDecoder.GetString3(),
                             PlatformNative.UnixSecondsToDateTime( modified ).ToUniversalTime(),
-                            context.Secure,
+                            context.KeepAlive,
                             false,
 
                             new List<string>
@@ -246,14 +246,14 @@ namespace App.Configuration
                         body
                     );
 
-                    buffer.released = context.Secure;
+                    buffer.released = context.KeepAlive;
                     if( !SendExtensions.SendAsync( channel, response, buffer, ConnectionManager.CreateCallback() ) )
                     {
                         buffer.Free();
                         channel.Release();
                     }
 
-                    ServerHost.LogError( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Method, context.Query, context.Url );
+                    ServerHost.LogError( filter.AppNameValue, clientAddress, context.Host, context.Method, context.RawPath, context.RequestPath, context.QueryString );
                     context.Release();
 
                     return;
@@ -286,10 +286,10 @@ namespace App.Configuration
 
             if( needsSlash )
             {
-                string slashLocation = context.Query + StringDecoder.GetString16();
-                if( !string.IsNullOrEmpty( context.Url ) )
+                string slashLocation = context.RequestPath + StringDecoder.GetString16();
+                if( !string.IsNullOrEmpty( context.QueryString ) )
                 {
-                    slashLocation += StringDecoder.LookupString834() + context.Url;
+                    slashLocation += StringDecoder.LookupString834() + context.QueryString;
                 }
 
                 byte [] slashResponse = ResponseFactory.CreateRedirect( slashLocation );
@@ -311,8 +311,8 @@ namespace App.Configuration
                     if( !string.IsNullOrEmpty( directory ) )
                     {
                         context.Path = configPath;
-                        context.Cookie = directory;
-                        RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString838(), context.Query );
+                        context.PhysicalPath = directory;
+                        RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString838(), context.RequestPath );
 
                         resolved = true;
                     }
@@ -332,12 +332,12 @@ namespace App.Configuration
 				return;
 			}
 
-            string extension = PlatformNative.GetFileExtension( context.Cookie );
+            string extension = PlatformNative.GetFileExtension( context.PhysicalPath );
             string lowerExtension = extension.ToLower();
 
 			if( extension == StringDecoder.CachedText656() )
 			{
-				string fileName = Path.GetFileName( context.Cookie );
+				string fileName = Path.GetFileName( context.PhysicalPath );
 				if( ( string.Compare( fileName, StringDecoder.LookupString840(), true ) == 0 ) ||
 					( string.Compare( fileName, StringDecoder.LookupString841(), true ) == 0 ) ||
 					( string.Compare( fileName, StringDecoder.LookupString842(), true ) == 0 ) )
@@ -362,18 +362,18 @@ namespace App.Configuration
                         channel,
                         buffer,
                 
-                        context.Cookie,
-                        context.Query,
-                        context.Url,
-                        context.Closed,
-                        context.Secure
+                        context.PhysicalPath,
+                        context.RequestPath,
+                        context.QueryString,
+                        context.AcceptsCompression,
+                        context.KeepAlive
                     );
 
 					handler.Process();
 
-                    if( context.Url == StringDecoder.LookupString843() )
+                    if( context.QueryString == StringDecoder.LookupString843() )
                     {
-                        ServerHost.LogError( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                        ServerHost.LogError( filter.AppNameValue, clientAddress, context.Host, context.Method, context.RequestPath, context.Path, context.QueryString );
                     }
 
                     context.Release();
@@ -386,7 +386,7 @@ namespace App.Configuration
             }
             else
             {
-                if( filter.IsBlocked( context.Id, context.Path, context.Url, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
+                if( filter.IsBlocked( context.Method, context.Path, context.QueryString, RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) )
                 {
                     HitTracker.Hit( channel.RemoteAddress() );
 
@@ -395,7 +395,7 @@ namespace App.Configuration
 
                     string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
                     string message = StringDecoder.LookupString844() + clientAddress + StringDecoder.LookupString845();
-                    message += StringDecoder.LookupString846() + context.Path + StringDecoder.LookupString847() + context.Protocol;
+                    message += StringDecoder.LookupString846() + context.Path + StringDecoder.LookupString847() + context.Host;
                     if( !string.IsNullOrEmpty( forwardedFor ) )
                     {
                         message += StringDecoder.LookupString848() + forwardedFor;
@@ -410,12 +410,12 @@ namespace App.Configuration
                     return;
                 }
 
-                ServerHost.LogError( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                ServerHost.LogError( filter.AppNameValue, clientAddress, context.Host, context.Method, context.RequestPath, context.Path, context.QueryString );
 
-				if( context.Id == StringDecoder.LookupString849() )
+				if( context.Method == StringDecoder.LookupString849() )
 				{
-					if( ( context.Method == StringDecoder.GetString347() ) ||
-						( context.Method == StringDecoder.LookupString850() ) )
+					if( ( context.RawPath == StringDecoder.GetString347() ) ||
+						( context.RawPath == StringDecoder.LookupString850() ) )
 					{
                         byte [] optionsResponse = ResponseFactory.CreateOptionsResponse( buffer.released );
                         Send( channel, optionsResponse );
@@ -433,8 +433,8 @@ namespace App.Configuration
 				if( !serveStatic )
 				{
 					mapped = filter.TryFindMapping( lowerExtension, ref route );
-					serveStatic = !string.IsNullOrEmpty( context.Cookie ) && !mapped && !filter.IsProtectedName( lowerExtension ) &&
-						( filter.Config.Ports == null ) && string.Equals( context.Id, StringDecoder.LookupString851() );
+					serveStatic = !string.IsNullOrEmpty( context.PhysicalPath ) && !mapped && !filter.IsProtectedName( lowerExtension ) &&
+						( filter.Config.Ports == null ) && string.Equals( context.Method, StringDecoder.LookupString851() );
 				}
 
 				if( serveStatic )
@@ -447,15 +447,15 @@ namespace App.Configuration
 						(
 							channel,
 							buffer,
-							context.Cookie,
+							context.PhysicalPath,
 							context.Path,
-							context.Url,
-							context.Version,
+							context.QueryString,
+							context.ETag,
 							RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString852() ),
 							context.ComputeKey(),
-							context.Flushed,
-							context.Closed && filter.AllowCompression,
-							context.Secure,
+							context.HasRange,
+							context.AcceptsCompression && filter.AllowCompression,
+							context.KeepAlive,
 							context.Timestamp,
 							filter.Config.Notices
                         );
@@ -505,9 +505,9 @@ namespace App.Configuration
                     return;
                 }
 
-                if( !string.IsNullOrEmpty( context.Cookie ) )
+                if( !string.IsNullOrEmpty( context.PhysicalPath ) )
                 {
-                    if( context.Id == StringDecoder.LookupString853() )
+                    if( context.Method == StringDecoder.LookupString853() )
                     {
                         SendHeadResponse( channel, buffer, filter.PhysicalRootValue, filter.SiteRootValue, context.Path );
 
@@ -527,13 +527,13 @@ namespace App.Configuration
                             {
                                 case SiteConfig.RouteKind.Local:
                                 {
-                                    proxy = new ProxySession( route.Path, context.Id, context.Referer );
+                                    proxy = new ProxySession( route.Path, context.Method, context.HttpVersion );
                                     break;
                                 }
 
                                 case SiteConfig.RouteKind.Remote:
                                 {
-                                    proxy = new ProxySession( route.Host, route.Port, context.Id, context.Referer );
+                                    proxy = new ProxySession( route.Host, route.Port, context.Method, context.HttpVersion );
                                     break;
                                 }
 
@@ -590,7 +590,7 @@ namespace App.Configuration
             string location = StringDecoder.GetString3();
             int status = (int) HttpStatusCode.MovedPermanently;
 
-            if( !filter.TryRedirect( context.Protocol, context.Query, context.Url, channel.Session() != IntPtr.Zero, ref location, ref status ) )
+            if( !filter.TryRedirect( context.Host, context.RequestPath, context.QueryString, channel.Session() != IntPtr.Zero, ref location, ref status ) )
             {
 				return false;
             }
@@ -726,7 +726,7 @@ namespace App.Configuration
             bool denied = false;
             try
             {
-                denied = filter.IsBlocked( context.Id, context.Path, context.Url, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) );
+                denied = filter.IsBlocked( context.Method, context.Path, context.QueryString, ( RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() ) ) );
             }
             catch( System.Exception )
             {
@@ -739,11 +739,11 @@ namespace App.Configuration
 
                 string forwardedFor = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString816() );
                 string message = StringDecoder.LookupString844() + PlatformNative.UintToIPv4String( channel.RemoteAddress() ) + StringDecoder.LookupString845();
-                message += StringDecoder.LookupString855() + context.Path + StringDecoder.LookupString847() + context.Protocol;
+                message += StringDecoder.LookupString855() + context.Path + StringDecoder.LookupString847() + context.Host;
 
-                if( context.Url != StringDecoder.GetString3() )
+                if( context.QueryString != StringDecoder.GetString3() )
                 {
-                    message += StringDecoder.LookupString856() + context.Url;
+                    message += StringDecoder.LookupString856() + context.QueryString;
                 }
 
                 if( !string.IsNullOrEmpty( forwardedFor ) )
@@ -779,7 +779,7 @@ namespace App.Configuration
 
                 RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString816(), forwardedChain );
                 RecordBuffer.WriteNamedValue( buffer.GetHandle(), StringDecoder.LookupString817(), clientAddress );
-                ServerHost.LogError( filter.AppNameValue, clientAddress, context.Protocol, context.Id, context.Query, context.Path, context.Url );
+                ServerHost.LogError( filter.AppNameValue, clientAddress, context.Host, context.Method, context.RequestPath, context.Path, context.QueryString );
 
                 RequestSession session = new RequestSession( filter.Config );
                 session.BeginRequest( channel, buffer, context, rule );
@@ -800,13 +800,13 @@ namespace App.Configuration
         private static unsafe bool IsHotlinkRejected( IoChannel channel, PooledContext context, NativeBuffer buffer )
         {
             string referer = RecordBuffer.ReadNamedValue( buffer.GetHandle(), StringDecoder.LookupString858() );
-            if( !string.IsNullOrEmpty( context.Query ) )
+            if( !string.IsNullOrEmpty( context.RequestPath ) )
             {
-                if( context.Query.EndsWith( StringDecoder.LookupString859(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.LookupString860(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.LookupString861(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.LookupString862(), StringComparison.OrdinalIgnoreCase ) ||
-                    context.Query.EndsWith( StringDecoder.LookupString863(), StringComparison.OrdinalIgnoreCase ) )
+                if( context.RequestPath.EndsWith( StringDecoder.LookupString859(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.RequestPath.EndsWith( StringDecoder.LookupString860(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.RequestPath.EndsWith( StringDecoder.LookupString861(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.RequestPath.EndsWith( StringDecoder.LookupString862(), StringComparison.OrdinalIgnoreCase ) ||
+                    context.RequestPath.EndsWith( StringDecoder.LookupString863(), StringComparison.OrdinalIgnoreCase ) )
                 {
                     if( string.IsNullOrEmpty( referer ) )
                     {
@@ -817,14 +817,14 @@ namespace App.Configuration
                         return true;
                     }
 
-                    string queryString = context.Url;
+                    string queryString = context.QueryString;
                     string token = StringDecoder.LookupString864() + channel.RemoteAddress().ToString( StringDecoder.GetString14() );
 
                     if( string.IsNullOrEmpty( queryString ) || ( queryString.IndexOf( StringDecoder.LookupString864() ) == -1 ) )
                     {
                         string signedQuery = token + StringDecoder.LookupString865() + PlatformNative.GetUnixTimeSeconds().ToString( StringDecoder.GetString14() );
-                        byte[] signedRedirect = ResponseFactory.CreateRedirect( string.Format( StringDecoder.LookupString866(), context.Protocol, ( context.Port == 80 ) ? StringDecoder.GetString3()
-                                                                            : StringDecoder.LookupString809() + context.Port.ToString(), context.Query, signedQuery ) );
+                        byte[] signedRedirect = ResponseFactory.CreateRedirect( string.Format( StringDecoder.LookupString866(), context.Host, ( context.Port == 80 ) ? StringDecoder.GetString3()
+                                                                            : StringDecoder.LookupString809() + context.Port.ToString(), context.RequestPath, signedQuery ) );
                         Send( channel, signedRedirect );
                         EndConnection( channel, buffer );
 
@@ -883,10 +883,10 @@ namespace App.Configuration
 
             if( !string.IsNullOrEmpty( referer ) &&
                 ( referer.Length > 8 ) &&
-                !string.IsNullOrEmpty( context.Protocol ) &&
-                ( context.Protocol.Length > 5 ) )
+                !string.IsNullOrEmpty( context.Host ) &&
+                ( context.Host.Length > 5 ) )
             {
-                string domain = context.Protocol;
+                string domain = context.Host;
                 int index = domain.IndexOf( '.' );
                 domain = domain.Substring( index + 1 );
 

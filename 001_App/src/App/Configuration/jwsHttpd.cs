@@ -210,8 +210,8 @@ namespace App.Configuration
 
 		internal unsafe void Initialize(IoChannel channel, NativeBuffer requestBuffer, PooledContext context, string root)
 		{
-			pathInfo = context.Body;
-			scriptName = context.Query;
+			pathInfo = context.PathInfo;
+			scriptName = context.RequestPath;
 			buffer = requestBuffer;
 			bool flag = !string.IsNullOrEmpty(pathInfo);
 			if (flag)
@@ -221,8 +221,8 @@ namespace App.Configuration
 
 			this.channel = channel;
 			documentRoot = root;
-			cookie = context.Cookie;
-			queryString = context.Url;
+			cookie = context.PhysicalPath;
+			queryString = context.QueryString;
 			documentRoot = documentRoot.TrimEnd(new char[]
 			{
 				'/'
@@ -268,7 +268,7 @@ namespace App.Configuration
 			}
 			catch (Exception exc)
 			{
-				Log(string.Format(StringDecoder.LookupString1103(), context.Protocol, exc.Message));
+				Log(string.Format(StringDecoder.LookupString1103(), context.Host, exc.Message));
 				try
 				{
 					buffer.released = false;
