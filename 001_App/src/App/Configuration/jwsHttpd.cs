@@ -113,14 +113,14 @@ namespace App.Configuration
 
 			if (packet.GetKind() == RecordType.EndRequest)
 			{
-				byte[] array = packet.GetPayload();
+				byte[] payload = packet.GetPayload();
 
-				int num = 0;
-				ErrorCode obj = default(ErrorCode);
-				ParseEndRequest(array, ref num, ref obj);
-				if (obj != 0 || num != 0)
+				int appStatus = 0;
+				ErrorCode protocolStatus = default(ErrorCode);
+				ParseEndRequest(payload, ref appStatus, ref protocolStatus);
+				if (protocolStatus != 0 || appStatus != 0)
 				{
-					Log(string.Format(StringDecoder.LookupString1100(), num, obj));
+					Log(string.Format(StringDecoder.LookupString1100(), appStatus, protocolStatus));
 					bool flag2 = buffer != null;
 					if (flag2)
 					{
@@ -394,113 +394,113 @@ namespace App.Configuration
 			}
 
 			dictionary.Remove(StringDecoder.ks());
-			FastCgiConnection o = CreateConnection();
+			FastCgiConnection connection = CreateConnection();
 			for (int j = 0; j < 10; j++)
 			{
 				try
 				{
-					o.SendBeginRequest(sessionId);
+					connection.SendBeginRequest(sessionId);
 				}
 				catch
 				{
-					o = CreateConnection();
+					connection = CreateConnection();
 					continue;
 				}
 
 				break;
 			}
 
-			byte[] array = NameValuePair.EncodeDictionary(dictionary);
-			bool flag11 = array == null;
+			byte[] encodedParams = NameValuePair.EncodeDictionary(dictionary);
+			bool flag11 = encodedParams == null;
 			FastCgiConnection result;
 			if (flag11)
 			{
-				o.SendAbortRequest(sessionId);
-				result = o;
+				connection.SendAbortRequest(sessionId);
+				result = connection;
 			}
 			else
 			{
-				Packet u = new Packet(1, RecordType.Params, sessionId, array);
-				o.SendRecord(u);
-				u = new Packet(1, RecordType.Params, sessionId, new byte[0]);
-				o.SendRecord(u);
+				Packet record = new Packet(1, RecordType.Params, sessionId, encodedParams);
+				connection.SendRecord(record);
+				record = new Packet(1, RecordType.Params, sessionId, new byte[0]);
+				connection.SendRecord(record);
 				bool flag12 = contentLength < 1;
 				if (flag12)
 				{
-					result = o;
+					result = connection;
 				}
 				else
 				{
 					bool flag13 = contentLength > 209715200;
 					if (flag13)
 					{
-						o.SendAbortRequest(sessionId);
-						result = o;
+						connection.SendAbortRequest(sessionId);
+						result = connection;
 					}
 					else
 					{
 						bool flag14 = body != null && body.Length != 0;
 						if (flag14)
 						{
-							o.SendStdinData(sessionId, body);
+							connection.SendStdinData(sessionId, body);
 							contentLength -= body.Length;
 							body = null;
 							bool flag15 = contentLength < 1;
 							if (flag15)
 							{
-								o.SendEndOfStdin(sessionId);
-								return o;
+								connection.SendEndOfStdin(sessionId);
+								return connection;
 							}
 						}
 
-						byte[] array2 = new byte[65535];
-						bool flag16 = true;
+						byte[] chunk = new byte[65535];
+						bool firstPass = true;
 						while (contentLength > 0)
 						{
-							bool flag17 = channel.Handle() == IntPtr.Zero || !flag16;
+							bool flag17 = channel.Handle() == IntPtr.Zero || !firstPass;
 							if (flag17)
 							{
 								bool flag18 = PosixApi.C(channel.Descriptor(), 9000) <= 0;
 								if (flag18)
 								{
-									o.SendAbortRequest(sessionId);
-									result = o;
+									connection.SendAbortRequest(sessionId);
+									result = connection;
 									return result;
 								}
 							}
 
-							flag16 = false;
-							int num = 0;
-							int num2 = 0;
-							int num3 = Math.Min(contentLength, 65535);
+							firstPass = false;
+							int error = 0;
+							int read = 0;
+							int toRead = Math.Min(contentLength, 65535);
 							bool flag19 = channel.Handle() == IntPtr.Zero;
 							if (flag19)
 							{
-								num2 = PosixApi.Read(channel.Descriptor(), array2, 0, num3, ref num);
+								read = PosixApi.Read(channel.Descriptor(), chunk, 0, toRead, ref error);
 							}
 							else
 							{
-								num2 = PosixApi.Read(channel.Handle(), array2, 0, num3);
+								read = PosixApi.Read(channel.Handle(), chunk, 0, toRead);
 							}
 
-							bool flag20 = num2 < 0;
+							bool flag20 = read < 0;
 							if (flag20)
 							{
-								o.SendAbortRequest(sessionId);
-								result = o;
+								connection.SendAbortRequest(sessionId);
+								result = connection;
 								return result;
 							}
 
-							bool flag21 = num2 > 0;
+							bool flag21 = read > 0;
 							if (flag21)
 							{
-								o.SendStdinChunk(sessionId, array2, 0, num2);
-								contentLength -= num2;
+								connection.SendStdinChunk(sessionId, chunk, 0, read);
+								contentLength -= read;
 							}
 						}
 
-						o.SendEndOfStdin(sessionId);
-						result = o;
+						connection.SendEndOfStdin(sessionId);
+						result = connection;
 					}
 				}
 			}
