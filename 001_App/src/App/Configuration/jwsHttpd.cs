@@ -411,9 +411,8 @@ namespace App.Configuration
 			}
 
 			byte[] encodedParams = NameValuePair.EncodeDictionary(dictionary);
-			bool flag11 = encodedParams == null;
 			FastCgiConnection result;
-			if (flag11)
+			if (encodedParams == null)
 			{
 				connection.SendAbortRequest(sessionId);
 				result = connection;
@@ -457,8 +456,7 @@ namespace App.Configuration
 						bool firstPass = true;
 						while (contentLength > 0)
 						{
-							bool flag17 = channel.Handle() == IntPtr.Zero || !firstPass;
-							if (flag17)
+							if (channel.Handle() == IntPtr.Zero || !firstPass)
 							{
 								bool flag18 = PosixApi.C(channel.Descriptor(), 9000) <= 0;
 								if (flag18)
@@ -483,16 +481,14 @@ namespace App.Configuration
 								read = PosixApi.Read(channel.Handle(), chunk, 0, toRead);
 							}
 
-							bool flag20 = read < 0;
-							if (flag20)
+							if (read < 0)
 							{
 								connection.SendAbortRequest(sessionId);
 								result = connection;
 								return result;
 							}
 
-							bool flag21 = read > 0;
-							if (flag21)
+							if (read > 0)
 							{
 								connection.SendStdinChunk(sessionId, chunk, 0, read);
 								contentLength -= read;
