@@ -148,10 +148,10 @@ namespace App.Configuration
 					return;
 				}
 
-				WriteResult obj2 = responseStream.WriteBody(packet.GetPayload(), packet.GetPayloadLength());
-				if (obj2 == 0 || obj2 == WriteResult.Aborted)
+				WriteResult writeResult = responseStream.WriteBody(packet.GetPayload(), packet.GetPayloadLength());
+				if (writeResult == 0 || writeResult == WriteResult.Aborted)
 				{
-					bool flag4 = obj2 == WriteResult.Aborted;
+					bool flag4 = writeResult == WriteResult.Aborted;
 					if (flag4)
 					{
 						buffer.released = false;
@@ -230,40 +230,40 @@ namespace App.Configuration
 			bool flag2 = method == StringDecoder.LookupString801() || method == StringDecoder.LookupString802() || method == StringDecoder.LookupString803();
 			if (flag2)
 			{
-				int num = 0;
-				string text = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.LookupString1054());
-				bool flag3 = !string.IsNullOrEmpty(text) && !int.TryParse(text, out num);
+				int length = 0;
+				string lengthText = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.LookupString1054());
+				bool flag3 = !string.IsNullOrEmpty(lengthText) && !int.TryParse(lengthText, out length);
 				if (flag3)
 				{
-					num = -1;
+					length = -1;
 				}
 
-				bool flag4 = num < 0;
+				bool flag4 = length < 0;
 				if (flag4)
 				{
 					Release();
 					return;
 				}
 
-				contentLength = num;
+				contentLength = length;
 			}
 
 			try
 			{
 				NameValueCollection nameValueCollection = RecordBuffer.ReadParams(requestBuffer.GetHandle());
-				byte[] array = null;
+				byte[] body = null;
 				bool flag5 = contentLength > 0;
 				if (flag5)
 				{
-					array = RecordBuffer.ReadRemainder(requestBuffer.GetHandle());
+					body = RecordBuffer.ReadRemainder(requestBuffer.GetHandle());
 					RecordBuffer.ClearHeader(requestBuffer.GetHandle());
 				}
 
-				FastCgiConnection o = BuildRequest(nameValueCollection, array);
-				bool flag6 = o != null;
+				FastCgiConnection connection = BuildRequest(nameValueCollection, body);
+				bool flag6 = connection != null;
 				if (flag6)
 				{
-					o.ReadResponses();
+					connection.ReadResponses();
 				}
 			}
 			catch (Exception exc)
