@@ -118,7 +118,7 @@ namespace App.Configuration
 				int appStatus = 0;
 				ErrorCode protocolStatus = default(ErrorCode);
 				ParseEndRequest(payload, ref appStatus, ref protocolStatus);
-				if (protocolStatus != 0 || appStatus != 0)
+				if (protocolStatus != ErrorCode.RequestComplete || appStatus != 0)
 				{
 					Log(string.Format(StringDecoder.LookupString1100(), appStatus, protocolStatus));
 					bool flag2 = buffer != null;
@@ -149,7 +149,7 @@ namespace App.Configuration
 				}
 
 				WriteResult writeResult = responseStream.WriteBody(packet.GetPayload(), packet.GetPayloadLength());
-				if (writeResult == 0 || writeResult == WriteResult.Aborted)
+				if (writeResult == WriteResult.Failed || writeResult == WriteResult.Aborted)
 				{
 					bool flag4 = writeResult == WriteResult.Aborted;
 					if (flag4)
