@@ -151,8 +151,7 @@ namespace App.Configuration
 				WriteResult writeResult = responseStream.WriteBody(packet.GetPayload(), packet.GetPayloadLength());
 				if (writeResult == WriteResult.Failed || writeResult == WriteResult.Aborted)
 				{
-					bool flag4 = writeResult == WriteResult.Aborted;
-					if (flag4)
+					if (writeResult == WriteResult.Aborted)
 					{
 						buffer.released = false;
 						try
@@ -227,19 +226,16 @@ namespace App.Configuration
 			{
 				'/'
 			});
-			bool flag2 = method == StringDecoder.LookupString801() || method == StringDecoder.LookupString802() || method == StringDecoder.LookupString803();
-			if (flag2)
+			if (method == StringDecoder.LookupString801() || method == StringDecoder.LookupString802() || method == StringDecoder.LookupString803())
 			{
 				int length = 0;
 				string lengthText = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.LookupString1054());
-				bool flag3 = !string.IsNullOrEmpty(lengthText) && !int.TryParse(lengthText, out length);
-				if (flag3)
+				if (!string.IsNullOrEmpty(lengthText) && !int.TryParse(lengthText, out length))
 				{
 					length = -1;
 				}
 
-				bool flag4 = length < 0;
-				if (flag4)
+				if (length < 0)
 				{
 					Release();
 					return;
@@ -260,8 +256,7 @@ namespace App.Configuration
 				}
 
 				FastCgiConnection connection = BuildRequest(nameValueCollection, body);
-				bool flag6 = connection != null;
-				if (flag6)
+				if (connection != null)
 				{
 					connection.ReadResponses();
 				}
@@ -275,8 +270,7 @@ namespace App.Configuration
 					bool flag7 = responseStream == null;
 					if (flag7)
 					{
-						bool flag8 = !SendExtensions.SendAsync(channel, ResponseFactory.CreateErrorResponse(), null, new CompletionCallback(OnSendCompleted));
-						if (flag8)
+						if (!SendExtensions.SendAsync(channel, ResponseFactory.CreateErrorResponse(), null, new CompletionCallback(OnSendCompleted)))
 						{
 							Release();
 						}
