@@ -636,13 +636,13 @@ namespace App.Configuration
 				throw new ArgumentNullException(StringDecoder.LookupString920());
 			}
 
-			byte[] array = new byte[8];
-			ReceiveExactly(socket, array, 8);
-			version = array[0];
-			kind = (RecordType)array[1];
-			sessionId = ReadUInt16(array, 2);
-			payloadLength = ReadUInt16(array, 4);
-			byte b = array[6];
+			byte[] header = new byte[8];
+			ReceiveExactly(socket, header, 8);
+			version = header[0];
+			kind = (RecordType)header[1];
+			sessionId = ReadUInt16(header, 2);
+			payloadLength = ReadUInt16(header, 4);
+			byte padding = header[6];
 			bool flag = payloadLength > 0;
 			if (flag)
 			{
@@ -650,10 +650,10 @@ namespace App.Configuration
 				ReceiveExactly(socket, payload, payloadLength);
 			}
 
-			bool flag2 = b > 0;
+			bool flag2 = padding > 0;
 			if (flag2)
 			{
-				ReceiveExactly(socket, Packet.paddingBuffer, b);
+				ReceiveExactly(socket, Packet.paddingBuffer, padding);
 			}
 		}
 
@@ -983,27 +983,27 @@ namespace App.Configuration
 
 		public RelaySession(int[] ports)
 		{
-			int num = 0;
-			int num2 = RelaySession.NextIndex(ports.Length);
-			for (int num4 = num2 + ports.Length; num2 < num4; num2++)
+			int descriptor = 0;
+			int index = RelaySession.NextIndex(ports.Length);
+			for (int end = index + ports.Length; index < end; index++)
 			{
-				int num3 = ports[num2 % ports.Length];
-				num = PosixApi.a(StringDecoder.GetString341(), num3, 2000);
-				bool flag3 = num >= 1;
+				int port = ports[index % ports.Length];
+				descriptor = PosixApi.a(StringDecoder.GetString341(), port, 2000);
+				bool flag3 = descriptor >= 1;
 				if (flag3)
 				{
-					PosixApi.SetNoDelay(num, true);
+					PosixApi.SetNoDelay(descriptor, true);
 					break;
 				}
 			}
 
-			bool flag4 = num < 1;
+			bool flag4 = descriptor < 1;
 			if (flag4)
 			{
 				throw new SocketException(11001);
 			}
 
-			backendChannel = new IoChannel(num);
+			backendChannel = new IoChannel(descriptor);
 		}
 
 		public void Start(IoChannel client, byte[] data)
