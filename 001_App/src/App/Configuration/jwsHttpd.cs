@@ -636,8 +636,8 @@ namespace App.Configuration
 				throw new ArgumentNullException(StringDecoder.LookupString920());
 			}
 
-			byte[] header = new byte[8];
-			ReceiveExactly(socket, header, 8);
+			byte[] header = new byte[HeaderSize];
+			ReceiveExactly(socket, header, HeaderSize);
 			version = header[0];
 			kind = (RecordType)header[1];
 			sessionId = ReadUInt16(header, 2);
