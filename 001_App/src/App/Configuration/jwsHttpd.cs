@@ -650,8 +650,7 @@ namespace App.Configuration
 				ReceiveExactly(socket, payload, payloadLength);
 			}
 
-			bool flag2 = padding > 0;
-			if (flag2)
+			if (padding > 0)
 			{
 				ReceiveExactly(socket, Packet.paddingBuffer, padding);
 			}
@@ -989,16 +988,14 @@ namespace App.Configuration
 			{
 				int port = ports[index % ports.Length];
 				descriptor = PosixApi.a(StringDecoder.GetString341(), port, 2000);
-				bool flag3 = descriptor >= 1;
-				if (flag3)
+				if (descriptor >= 1)
 				{
 					PosixApi.SetNoDelay(descriptor, true);
 					break;
 				}
 			}
 
-			bool flag4 = descriptor < 1;
-			if (flag4)
+			if (descriptor < 1)
 			{
 				throw new SocketException(11001);
 			}
