@@ -1029,22 +1029,22 @@ namespace App.Configuration
 
 			injectPending = false;
 			awaitingResponse = true;
-			int num = Syscall.dup(backendChannel.Descriptor());
-			bool flag3 = num == -1;
+			int backendDescriptor = Syscall.dup(backendChannel.Descriptor());
+			bool flag3 = backendDescriptor == -1;
 			if (flag3)
 			{
 				throw new Exception();
 			}
 
-			IoChannel backendDup = new IoChannel(num);
-			int num2 = Syscall.dup(clientChannel.Descriptor());
-			bool flag4 = num2 == -1;
+			IoChannel backendDup = new IoChannel(backendDescriptor);
+			int clientDescriptor = Syscall.dup(clientChannel.Descriptor());
+			bool flag4 = clientDescriptor == -1;
 			if (flag4)
 			{
 				throw new Exception();
 			}
 
-			IoChannel clientDup = new IoChannel(num2, clientChannel.Handle(), clientChannel.ReadMask(), clientChannel.ReadSize());
+			IoChannel clientDup = new IoChannel(clientDescriptor, clientChannel.Handle(), clientChannel.ReadMask(), clientChannel.ReadSize());
 			backendQueue = new WriteQueue(backendDup, new Action<WriteQueue>(OnBackendQueueClosed));
 			clientQueue = new WriteQueue(clientDup, new Action<WriteQueue>(OnClientQueueClosed));
 			bool flag5 = !backendQueue.Enqueue(data);
