@@ -578,8 +578,7 @@ namespace App.Configuration
 			lock (obj)
 			{
 				nextSessionId += 1;
-				bool flag2 = nextSessionId > 65525;
-				if (flag2)
+				if (nextSessionId > 65525)
 				{
 					nextSessionId = 1;
 				}
@@ -643,8 +642,7 @@ namespace App.Configuration
 			sessionId = ReadUInt16(header, 2);
 			payloadLength = ReadUInt16(header, 4);
 			byte padding = header[6];
-			bool flag = payloadLength > 0;
-			if (flag)
+			if (payloadLength > 0)
 			{
 				payload = new byte[payloadLength];
 				ReceiveExactly(socket, payload, payloadLength);
@@ -1030,16 +1028,14 @@ namespace App.Configuration
 			injectPending = false;
 			awaitingResponse = true;
 			int backendDescriptor = Syscall.dup(backendChannel.Descriptor());
-			bool flag3 = backendDescriptor == -1;
-			if (flag3)
+			if (backendDescriptor == -1)
 			{
 				throw new Exception();
 			}
 
 			IoChannel backendDup = new IoChannel(backendDescriptor);
 			int clientDescriptor = Syscall.dup(clientChannel.Descriptor());
-			bool flag4 = clientDescriptor == -1;
-			if (flag4)
+			if (clientDescriptor == -1)
 			{
 				throw new Exception();
 			}
