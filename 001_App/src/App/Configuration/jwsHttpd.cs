@@ -574,8 +574,7 @@ namespace App.Configuration
 
 		private static ushort NextSessionId()
 		{
-			object obj = sessionIdLock;
-			lock (obj)
+			lock (sessionIdLock)
 			{
 				nextSessionId += 1;
 				if (nextSessionId > 65525)
