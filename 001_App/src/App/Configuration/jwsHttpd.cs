@@ -113,14 +113,14 @@ namespace App.Configuration
 
 			if (packet.GetKind() == RecordType.EndRequest)
 			{
-				byte[] array = packet.GetPayload();
+				byte[] payload = packet.GetPayload();
 
-				int num = 0;
-				ErrorCode obj = default(ErrorCode);
-				ParseEndRequest(array, ref num, ref obj);
-				if (obj != 0 || num != 0)
+				int appStatus = 0;
+				ErrorCode protocolStatus = default(ErrorCode);
+				ParseEndRequest(payload, ref appStatus, ref protocolStatus);
+				if (protocolStatus != ErrorCode.RequestComplete || appStatus != 0)
 				{
-					Log(string.Format(StringDecoder.LookupString1100(), num, obj));
+					Log(string.Format(StringDecoder.LookupString1100(), appStatus, protocolStatus));
 					bool flag2 = buffer != null;
 					if (flag2)
 					{
@@ -148,11 +148,10 @@ namespace App.Configuration
 					return;
 				}
 
-				WriteResult obj2 = responseStream.WriteBody(packet.GetPayload(), packet.GetPayloadLength());
-				if (obj2 == 0 || obj2 == WriteResult.Aborted)
+				WriteResult writeResult = responseStream.WriteBody(packet.GetPayload(), packet.GetPayloadLength());
+				if (writeResult == WriteResult.Failed || writeResult == WriteResult.Aborted)
 				{
-					bool flag4 = obj2 == WriteResult.Aborted;
-					if (flag4)
+					if (writeResult == WriteResult.Aborted)
 					{
 						buffer.released = false;
 						try
@@ -227,43 +226,39 @@ namespace App.Configuration
 			{
 				'/'
 			});
-			bool flag2 = method == StringDecoder.LookupString801() || method == StringDecoder.LookupString802() || method == StringDecoder.LookupString803();
-			if (flag2)
+			if (method == StringDecoder.LookupString801() || method == StringDecoder.LookupString802() || method == StringDecoder.LookupString803())
 			{
-				int num = 0;
-				string text = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.LookupString1054());
-				bool flag3 = !string.IsNullOrEmpty(text) && !int.TryParse(text, out num);
-				if (flag3)
+				int length = 0;
+				string lengthText = RecordBuffer.ReadNamedValue(requestBuffer.GetHandle(), StringDecoder.LookupString1054());
+				if (!string.IsNullOrEmpty(lengthText) && !int.TryParse(lengthText, out length))
 				{
-					num = -1;
+					length = -1;
 				}
 
-				bool flag4 = num < 0;
-				if (flag4)
+				if (length < 0)
 				{
 					Release();
 					return;
 				}
 
-				contentLength = num;
+				contentLength = length;
 			}
 
 			try
 			{
 				NameValueCollection nameValueCollection = RecordBuffer.ReadParams(requestBuffer.GetHandle());
-				byte[] array = null;
+				byte[] body = null;
 				bool flag5 = contentLength > 0;
 				if (flag5)
 				{
-					array = RecordBuffer.ReadRemainder(requestBuffer.GetHandle());
+					body = RecordBuffer.ReadRemainder(requestBuffer.GetHandle());
 					RecordBuffer.ClearHeader(requestBuffer.GetHandle());
 				}
 
-				FastCgiConnection o = BuildRequest(nameValueCollection, array);
-				bool flag6 = o != null;
-				if (flag6)
+				FastCgiConnection connection = BuildRequest(nameValueCollection, body);
+				if (connection != null)
 				{
-					o.ReadResponses();
+					connection.ReadResponses();
 				}
 			}
 			catch (Exception exc)
@@ -275,8 +270,7 @@ namespace App.Configuration
 					bool flag7 = responseStream == null;
 					if (flag7)
 					{
-						bool flag8 = !SendExtensions.SendAsync(channel, ResponseFactory.CreateErrorResponse(), null, new CompletionCallback(OnSendCompleted));
-						if (flag8)
+						if (!SendExtensions.SendAsync(channel, ResponseFactory.CreateErrorResponse(), null, new CompletionCallback(OnSendCompleted)))
 						{
 							Release();
 						}
@@ -394,113 +388,109 @@ namespace App.Configuration
 			}
 
 			dictionary.Remove(StringDecoder.ks());
-			FastCgiConnection o = CreateConnection();
+			FastCgiConnection connection = CreateConnection();
 			for (int j = 0; j < 10; j++)
 			{
 				try
 				{
-					o.SendBeginRequest(sessionId);
+					connection.SendBeginRequest(sessionId);
 				}
 				catch
 				{
-					o = CreateConnection();
+					connection = CreateConnection();
 					continue;
 				}
 
 				break;
 			}
 
-			byte[] array = NameValuePair.EncodeDictionary(dictionary);
-			bool flag11 = array == null;
+			byte[] encodedParams = NameValuePair.EncodeDictionary(dictionary);
 			FastCgiConnection result;
-			if (flag11)
+			if (encodedParams == null)
 			{
-				o.SendAbortRequest(sessionId);
-				result = o;
+				connection.SendAbortRequest(sessionId);
+				result = connection;
 			}
 			else
 			{
-				Packet u = new Packet(1, RecordType.Params, sessionId, array);
-				o.SendRecord(u);
-				u = new Packet(1, RecordType.Params, sessionId, new byte[0]);
-				o.SendRecord(u);
+				Packet record = new Packet(1, RecordType.Params, sessionId, encodedParams);
+				connection.SendRecord(record);
+				record = new Packet(1, RecordType.Params, sessionId, new byte[0]);
+				connection.SendRecord(record);
 				bool flag12 = contentLength < 1;
 				if (flag12)
 				{
-					result = o;
+					result = connection;
 				}
 				else
 				{
 					bool flag13 = contentLength > 209715200;
 					if (flag13)
 					{
-						o.SendAbortRequest(sessionId);
-						result = o;
+						connection.SendAbortRequest(sessionId);
+						result = connection;
 					}
 					else
 					{
 						bool flag14 = body != null && body.Length != 0;
 						if (flag14)
 						{
-							o.SendStdinData(sessionId, body);
+							connection.SendStdinData(sessionId, body);
 							contentLength -= body.Length;
 							body = null;
 							bool flag15 = contentLength < 1;
 							if (flag15)
 							{
-								o.SendEndOfStdin(sessionId);
-								return o;
+								connection.SendEndOfStdin(sessionId);
+								return connection;
 							}
 						}
 
-						byte[] array2 = new byte[65535];
-						bool flag16 = true;
+						byte[] chunk = new byte[65535];
+						bool firstPass = true;
 						while (contentLength > 0)
 						{
-							bool flag17 = channel.Session() == IntPtr.Zero || !flag16;
-							if (flag17)
+							if (channel.Session() == IntPtr.Zero || !firstPass)
 							{
 								bool flag18 = PosixApi.WaitReadable(channel.Descriptor(), 9000) <= 0;
 								if (flag18)
 								{
-									o.SendAbortRequest(sessionId);
-									result = o;
+									connection.SendAbortRequest(sessionId);
+									result = connection;
 									return result;
 								}
 							}
 
-							flag16 = false;
-							int num = 0;
-							int num2 = 0;
-							int num3 = Math.Min(contentLength, 65535);
+							firstPass = false;
+							int error = 0;
+							int read = 0;
+							int toRead = Math.Min(contentLength, 65535);
 							bool flag19 = channel.Session() == IntPtr.Zero;
 							if (flag19)
 							{
-								num2 = PosixApi.Read(channel.Descriptor(), array2, 0, num3, ref num);
+								read = PosixApi.Read(channel.Descriptor(), chunk, 0, toRead, ref error);
 							}
 							else
 							{
-								num2 = PosixApi.Read(channel.Session(), array2, 0, num3);
+								read = PosixApi.Read(channel.Session(), chunk, 0, toRead);
 							}
 
-							bool flag20 = num2 < 0;
-							if (flag20)
+							if (read < 0)
 							{
-								o.SendAbortRequest(sessionId);
-								result = o;
+								connection.SendAbortRequest(sessionId);
+								result = connection;
 								return result;
 							}
 
-							bool flag21 = num2 > 0;
-							if (flag21)
+							if (read > 0)
 							{
-								o.SendStdinChunk(sessionId, array2, 0, num2);
-								contentLength -= num2;
+								connection.SendStdinChunk(sessionId, chunk, 0, read);
+								contentLength -= read;
 							}
 						}
 
-						o.SendEndOfStdin(sessionId);
-						result = o;
+						connection.SendEndOfStdin(sessionId);
+						result = connection;
 					}
 				}
 			}
@@ -584,12 +574,10 @@ namespace App.Configuration
 
 		private static ushort NextSessionId()
 		{
-			object obj = sessionIdLock;
-			lock (obj)
+			lock (sessionIdLock)
 			{
 				nextSessionId += 1;
-				bool flag2 = nextSessionId > 65525;
-				if (flag2)
+				if (nextSessionId > 65525)
 				{
 					nextSessionId = 1;
 				}
@@ -646,24 +634,22 @@ namespace App.Configuration
 				throw new ArgumentNullException(StringDecoder.LookupString920());
 			}
 
-			byte[] array = new byte[8];
-			ReceiveExactly(socket, array, 8);
-			version = array[0];
-			kind = (RecordType)array[1];
-			sessionId = ReadUInt16(array, 2);
-			payloadLength = ReadUInt16(array, 4);
-			byte b = array[6];
-			bool flag = payloadLength > 0;
-			if (flag)
+			byte[] header = new byte[HeaderSize];
+			ReceiveExactly(socket, header, HeaderSize);
+			version = header[0];
+			kind = (RecordType)header[1];
+			sessionId = ReadUInt16(header, 2);
+			payloadLength = ReadUInt16(header, 4);
+			byte padding = header[6];
+			if (payloadLength > 0)
 			{
 				payload = new byte[payloadLength];
 				ReceiveExactly(socket, payload, payloadLength);
 			}
 
-			bool flag2 = b > 0;
-			if (flag2)
+			if (padding > 0)
 			{
-				ReceiveExactly(socket, Packet.paddingBuffer, b);
+				ReceiveExactly(socket, Packet.paddingBuffer, padding);
 			}
 		}
 
@@ -993,27 +979,25 @@ namespace App.Configuration
 
 		public RelaySession(int[] ports)
 		{
-			int num = 0;
-			int num2 = RelaySession.NextIndex(ports.Length);
-			for (int num4 = num2 + ports.Length; num2 < num4; num2++)
+			int descriptor = 0;
+			int index = RelaySession.NextIndex(ports.Length);
+			for (int end = index + ports.Length; index < end; index++)
 			{
-				int num3 = ports[num2 % ports.Length];
-				num = PosixApi.ConnectWithTimeout(StringDecoder.GetString341(), num3, 2000);
-				bool flag3 = num >= 1;
-				if (flag3)
+				int port = ports[index % ports.Length];
+				descriptor = PosixApi.ConnectWithTimeout(StringDecoder.GetString341(), port, 2000);
+				if (descriptor >= 1)
 				{
-					PosixApi.SetNoDelay(num, true);
+					PosixApi.SetNoDelay(descriptor, true);
 					break;
 				}
 			}
 
-			bool flag4 = num < 1;
-			if (flag4)
+			if (descriptor < 1)
 			{
 				throw new SocketException(11001);
 			}
 
-			backendChannel = new IoChannel(num);
+			backendChannel = new IoChannel(descriptor);
 		}
 
 		public void Start(IoChannel client, byte[] data)
@@ -1042,22 +1026,20 @@ namespace App.Configuration
 
 			injectPending = false;
 			awaitingResponse = true;
-			int num = Syscall.dup(backendChannel.Descriptor());
-			bool flag3 = num == -1;
-			if (flag3)
+			int backendDescriptor = Syscall.dup(backendChannel.Descriptor());
+			if (backendDescriptor == -1)
 			{
 				throw new Exception();
 			}
 
-			IoChannel backendDup = new IoChannel(num);
-			int num2 = Syscall.dup(clientChannel.Descriptor());
-			bool flag4 = num2 == -1;
-			if (flag4)
+			IoChannel backendDup = new IoChannel(backendDescriptor);
+			int clientDescriptor = Syscall.dup(clientChannel.Descriptor());
+			if (clientDescriptor == -1)
 			{
 				throw new Exception();
 			}
 
-			IoChannel clientDup = new IoChannel(num2, clientChannel.Session(), clientChannel.RemoteAddress(), clientChannel.RemotePort());
+			IoChannel clientDup = new IoChannel(clientDescriptor, clientChannel.Session(), clientChannel.RemoteAddress(), clientChannel.RemotePort());
 			backendQueue = new WriteQueue(backendDup, new Action<WriteQueue>(OnBackendQueueClosed));
 			clientQueue = new WriteQueue(clientDup, new Action<WriteQueue>(OnClientQueueClosed));
 			bool flag5 = !backendQueue.Enqueue(data);
