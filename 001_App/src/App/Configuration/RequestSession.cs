@@ -23,7 +23,7 @@ namespace App.Configuration
             public string Method;
             public string Path;
             public byte[] Preamble;
-            public string Host;
+            public string HttpVersion;
             public int EndpointIndex;
             public NameValueCollection Headers;
             public string StatusLine;
@@ -191,7 +191,7 @@ namespace App.Configuration
                         {
                             var prs = new PendingState
                             {
-                                Host = context.HttpVersion,
+                                HttpVersion = context.HttpVersion,
                                 Method = context.Method,
                                 Path = context.Path,
                                 Preamble = context.Payload,
@@ -262,7 +262,7 @@ namespace App.Configuration
                 {
                     throw new NullReferenceException(StringDecoder.LookupString1055());
                 }
-                proxyClientObj.Send(prs.Method, prs.Path, prs.Preamble, prs.Host, prs.Headers, body, prs.StatusLine);
+                proxyClientObj.Send(prs.Method, prs.Path, prs.Preamble, prs.HttpVersion, prs.Headers, body, prs.StatusLine);
             }
             catch (Exception)
             {

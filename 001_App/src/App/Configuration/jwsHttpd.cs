@@ -49,7 +49,7 @@ namespace App.Configuration
 
 		private string documentRoot = StringDecoder.GetString3();
 
-		private string cookie = StringDecoder.GetString3();
+		private string physicalPath = StringDecoder.GetString3();
 
 		private string scriptName = StringDecoder.GetString3();
 
@@ -220,7 +220,7 @@ namespace App.Configuration
 
 			this.channel = channel;
 			documentRoot = root;
-			cookie = context.PhysicalPath;
+			physicalPath = context.PhysicalPath;
 			queryString = context.QueryString;
 			documentRoot = documentRoot.TrimEnd(new char[]
 			{
@@ -321,7 +321,7 @@ namespace App.Configuration
 			dictionary.Add(StringDecoder.LookupString1110(), StringDecoder.LookupString1111());
 			dictionary.Add(StringDecoder.LookupString1112(), documentRoot);
 			dictionary.Add(StringDecoder.LookupString1113(), scriptName);
-			dictionary.Add(StringDecoder.LookupString1114(), cookie);
+			dictionary.Add(StringDecoder.LookupString1114(), physicalPath);
 			dictionary.Add(StringDecoder.LookupString1115(), method);
 			dictionary.Add(StringDecoder.LookupString1116(), method);
 			dictionary.Add(StringDecoder.LookupString1117(), string.IsNullOrEmpty(queryString) ? (scriptName + pathInfo) : (scriptName + pathInfo + StringDecoder.LookupString834() + queryString));
